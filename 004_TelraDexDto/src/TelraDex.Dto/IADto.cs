@@ -1,0 +1,9 @@
+namespace TelraDex.Dto
+{
+	public class IADto : IAAbstractDto
+	{
+		public IADto()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelraDex.Model.Responses
+{
+	public class ConnexionResponse
+	{
+		public string PublicKey { get; set; }
+	}
+}

@@ -1,0 +1,37 @@
+namespace TelraDex.Service.Cheptel
+{
+    using TelraDex.Service.Pays;
+
+    /// <summary>
+    /// The cheptel service mapper.
+    /// </summary>
+    public static class CheptelServiceMapper
+    {
+        /// <summary>
+        /// The to cheptel entity.
+        /// </summary>
+        /// <param name="cheptel">
+        /// The cheptel.
+        /// </param>
+        /// <returns>
+        /// The <see cref="Entity.Cheptel"/>.
+        /// </returns>
+        public static Entity.Cheptel ToCheptelEntity(this Dto.CheptelDto cheptel)
+        {
+            if (cheptel == null)
+            {
+                return null;
+            }
+
+            return new Entity.Cheptel
+            {
+                Numero = cheptel.Numero,
+                PaysId = cheptel.PaysId,
+                Pays =  cheptel.Pays?.ToPaysEntity(),
+                Id = cheptel.Id,
+                DateMaj = cheptel.DateMaj,
+                Consentement = cheptel.Consentement
+            };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using TelraDex.Dto;
+
+namespace TelraDex.Service.Presence
+{
+    public interface IPresenceService
+    {
+        
+    }
+}

@@ -1,0 +1,68 @@
+using TelraDex.Common.Exceptions;
+using TelraDex.Db;
+using TelraDex.Dto;
+using TelraDex.Entity;
+using TelraDex.Resources;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace TelraDex.Service.RefErreurNotif
+{
+    public class RefErreurNotifService : BaseService, IRefErreurNotifService
+    {
+        public RefErreurNotifService(TelraDexContext db, ILoggerProvider logProvider) : base(db, typeof(RefErreurNotifService), logProvider)
+        {
+        }
+
+        public async Task<RefErreurNotifDto> AddAsync(string paysId, string codeErreur, string libelle, string langageCode)
+        {
+            if (await db.RefErreurNotif.AnyAsync(o => o.Code == codeErreur && o.PaysId == paysId))
+            {
+                return (await db.RefErreurNotif.FirstAsync(o => o.Code == codeErreur && o.PaysId == paysId)).ToRefErreurNotifDto();
+            }
+            var pays = await db.Pays.FirstOrDefaultAsync(o => String.Equals(o.Id, paysId, StringComparison.CurrentCultureIgnoreCase));
+            var refErreurNotif = new TelraDex.Entity.RefErreurNotif() { Code = codeErreur, DateMaj = DateTime.Now, PaysId = pays.Id };
+            TelraDex.Entity.RefLibelleErreurNotif libelleErreur = null;
+            try
+            {
+                db.RefErreurNotif.Add(refErreurNotif);
+                var langage = await db.Langages.FirstAsync(o => o.Code == langageCode);
+                if (!await db.RefLibelleErreurNotif.AnyAsync(o => o.CodeRefErreurNotif == refErreurNotif.Code && o.LangageId == langage.Id))
+                {
+                    libelleErreur = new TelraDex.Entity.RefLibelleErreurNotif()
+                    {
+                        RefErreurNotif = refErreurNotif,
+                        DateMaj = DateTime.Now,
+                        LangageId = langage.Id,
+                        Libelle = libelle
+                    };
+                    db.RefLibelleErreurNotif.Add(libelleErreur);
+                }
+                await db.SaveChangesAsync();
+                return refErreurNotif.ToRefErreurNotifDto();
+            }
+            catch (DbUpdateException e)
+            {
+                Log.LogError(e, "Erreur SQL");
+                throw new MetierException(AppResources.ErreurSQL + " : " + e.InnerException?.Message, e);
+            }
+            catch (Exception e)
+            {
+                db.Entry(refErreurNotif).State = EntityState.Detached;
+                if (libelleErreur != null)
+                    db.Entry(libelleErreur).State = EntityState.Detached;
+                throw new MetierException(AppResources.ErreurSauvegarde, e);
+            }
+        }
+
+        public async Task<RefErreurNotifDto> GetAsync(string codePays, string codeErreur)
+        {
+            var refErreurNotif = await db.RefErreurNotif.Include(o => o.Pays).FirstOrDefaultAsync(o => o.Pays.Code == codePays && o.Code == codeErreur);
+
+            return refErreurNotif?.ToRefErreurNotifDto();
+        }
+    }
+}

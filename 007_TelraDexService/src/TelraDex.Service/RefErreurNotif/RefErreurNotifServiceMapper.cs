@@ -1,0 +1,24 @@
+using TelraDex.Dto;
+using TelraDex.Entity;
+using TelraDex.Service.Pays;
+using TelraDex.Service.RefLibelleErreurNotif;
+
+namespace TelraDex.Service.RefErreurNotif
+{
+    public static class RefErreurNotifServiceMapper
+    {
+        public static TelraDex.Entity.RefErreurNotif ToRefErreurNotifEntity(this RefErreurNotifDto refErreurNotif)
+        {
+            if (refErreurNotif == null)
+                return null;
+
+            return new TelraDex.Entity.RefErreurNotif()
+            {
+                Code = refErreurNotif.Code,
+                Pays = refErreurNotif.Pays.ToPaysEntity(),
+                PaysId = refErreurNotif.PaysId,
+                DateMaj = refErreurNotif.DateMaj
+            };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using TelraDex.Entity;
+
+namespace TelraDex.Service.RefEtatNotif
+{
+    public interface IRefEtatNotifService
+    {
+        TelraDex.Dto.RefEtatNotifDto Get(string code);
+    }
+}

@@ -1,0 +1,22 @@
+using TelraDex.Dto;
+using System;
+
+namespace TelraDex.Service.RefIdentifiantWSOrganisme
+{
+    public static class RefIdentifiantWSOOrganismeMapper
+    {
+        public static RefIdentifiantWSOrganismeDto ToRefLienOrganismeDto(this TelraDex.Entity.RefIdentifiantWSOrganisme refIdentifiantWSOrganisme, Type[] excludedTypes = null)
+        {
+            if (refIdentifiantWSOrganisme == null)
+                return null;
+
+            return (new RefIdentifiantWSOrganismeDto()
+            {
+                login = refIdentifiantWSOrganisme.Login,
+                mdp = refIdentifiantWSOrganisme.MotDePasse,
+                CodeOrganisme = refIdentifiantWSOrganisme.CodeOrganisme,
+                DateMaj = refIdentifiantWSOrganisme.DateMaj
+            });
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using TelraDex.Db;
+using TelraDex.Dto;
+using TelraDex.Entity;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace TelraDex.Service.RefIdentifiantWSOrganisme
+{
+    public class RefIdentifiantWSOrganismeService : BaseService, IRefIdentifiantWSOrganismeService
+    {
+        public RefIdentifiantWSOrganismeService(TelraDexContext db, ILoggerProvider logProvider) : base(db, typeof(RefIdentifiantWSOrganismeService), logProvider)
+        {
+        }
+
+        public async Task<RefIdentifiantWSOrganismeDto> GetRefIdentifiantWithCodeAsync(string CodeOrga)
+        {
+            var ref_ws_orga = (await db.RefIdentifiantWSOrganisme.FirstOrDefaultAsync(o => o.CodeOrganisme == CodeOrga)).ToRefLienOrganismeDto();
+            return ref_ws_orga;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using TelraDex.Db;
+using TelraDex.Dto;
+using TelraDex.Exceptions;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace TelraDex.Service.Pays
+{
+    public interface IPaysService
+    {
+        Task<List<PaysDto>> GetAllAsync();
+        Task<string> getIdByCode(string code);
+    }
+}
