@@ -1,0 +1,9 @@
+using System;
+
+namespace TelraDex.Dto
+{
+	public interface IEntityDto
+	{
+		DateTime DateMaj { get; set; }
+	}
+}

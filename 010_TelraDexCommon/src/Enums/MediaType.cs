@@ -1,0 +1,8 @@
+namespace TelraDex.Common.Enums
+{
+	public enum MediaType
+	{
+		Image,
+		Video
+	}
+}

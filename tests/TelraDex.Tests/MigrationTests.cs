@@ -1,0 +1,60 @@
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+using TelraDex.Db;
+using TelraDex.Db.Migrations;
+using Xunit;
+
+namespace TelraDex.Tests
+{
+	public class MigrationTests
+	{
+		[Fact]
+		public void NewDatabaseIsCreatedAtLastVersionWithSeeds()
+		{
+			using var db = TestDb.Create();
+
+			Assert.Equal(19, db._DatabaseInfo.Single().Version);
+			Assert.Equal(new[] { "de", "en", "es", "fr" }, db.Langages.Select(o => o.Code).OrderBy(o => o).ToArray());
+			Assert.Equal(27, db.Pays.Count());
+			Assert.Equal("dd69007c-0510-4bf1-a198-d85198fcda48", db.Pays.Single(o => o.Code == "FR").Id);
+			Assert.Equal(8, db.RefEtatNotifs.Count());
+			Assert.Equal(3, db.RefSexages.Count());
+		}
+
+		[Fact]
+		public void OlderDatabaseRunsLaterScriptsInOrderAndStoresHighest()
+		{
+			var folder = TestDb.NewFolder();
+			using (var db = TestDb.Create(folder))
+			{
+				// Base telle qu'en version 16 : colonnes ajoutées par 17 et 18 absentes, état ajouté par 19 absent.
+				db.Database.ExecuteSqlRaw("ALTER TABLE Utilisateurs DROP COLUMN admin; ALTER TABLE Utilisateurs DROP COLUMN DateSuppression;");
+				db.Database.ExecuteSqlRaw("DELETE FROM RefEtatNotifs WHERE Code = 'EN_Externe'; UPDATE _DatabaseInfo SET Version = 16;");
+			}
+
+			using (var db = TestDb.Create(folder))
+			{
+				Assert.Equal(19, db._DatabaseInfo.Single().Version);
+				Assert.True(db.RefEtatNotifs.Any(o => o.Code == "EN_Externe"));
+				Assert.Empty(db.Utilisateurs.Where(o => o.admin || o.DateSuppression != null).ToList());
+			}
+		}
+
+		[Fact]
+		public void MigratingTwiceChangesNothing()
+		{
+			var folder = TestDb.NewFolder();
+			TestDb.Create(folder).Dispose();
+
+			using var db = TestDb.Create(folder);
+			db.Migrate();
+
+			Assert.Equal(19, db._DatabaseInfo.Single().Version);
+			Assert.Equal(4, db.Langages.Count());
+			Assert.Equal(27, db.Pays.Count());
+			Assert.Equal(8, db.RefEtatNotifs.Count());
+			Assert.Equal(3, db.RefSexages.Count());
+			Assert.Equal(19, MigrationHelper.MigrationVersion());
+		}
+	}
+}
