@@ -4,6 +4,8 @@ using TelraDex.Dto;
 using TelraDex.Entity;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.Pays;
+using TelraDex.Service.Presence;
+using TelraDex.Service.HistoriqueVelages;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Threading.Tasks;
@@ -183,6 +185,36 @@ namespace TelraDex.Service.Animal
 
     public static class AnimalServiceMapper
     {
+        public static AnimalDto ToAnimalDto(this Entity.Animal animal, params Type[] excludedTypes)
+        {
+            if(animal == null)
+            {
+                return null;
+            }
+            return new AnimalDto()
+            {
+                DateNaissance = animal.DateNaissance,
+                Nom = animal.Nom,
+                NumeroOfficiel = animal.NumeroOfficiel,
+                NumeroTravail = animal.NumeroTravail,
+                Race = animal.Race,
+                Id = animal.Id,
+                Cheptel = excludedTypes.HasType(e => animal.Cheptel.ToCheptelDto(e)),
+                CheptelId = animal.CheptelId,
+                Pays = excludedTypes.HasType(() => animal.Pays.ToPaysDto()),
+                PaysId = animal.PaysId,
+                DateMaj = animal.DateMaj,
+                NomMere = animal.NomMere,
+                NomPere = animal.NomPere,
+                NumeroOfficielMere = animal.NumeroOfficielMere,
+                NumeroOfficielPere = animal.NumeroOfficielPere,
+                CodePaysMere = animal.CodePaysMere,
+                CodePaysPere = animal.CodePaysPere,
+                Presences = animal.Presences?.Select(o => o.ToPresenceDto(excludedTypes)).ToList(),
+                HistoriqueVelages = animal.HistoriqueVelages?.Select(o => o.ToHistoriqueVelageDto(excludedTypes)).ToList()
+            };
+        }
+
         public static Entity.Animal ToAnimalEntity(this AnimalDto animal)
         {
             if(animal == null)

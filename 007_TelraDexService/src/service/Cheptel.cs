@@ -1,7 +1,7 @@
 using TelraDex;
 using TelraDex.Db;
 using TelraDex.Dto;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 using TelraDex.Model;
 using TelraDex.Service.Pays;
 using Microsoft.EntityFrameworkCore;

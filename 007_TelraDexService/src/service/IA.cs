@@ -4,11 +4,9 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DtoSearch = TelraDex.Dto.Search;
-using TelraDex.Mapper;
 using TelraDex.Dto;
 using Microsoft.Extensions.Configuration;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 
 namespace TelraDex.Service.IA
 {

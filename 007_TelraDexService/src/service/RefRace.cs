@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using TelraDex.Db;
 using TelraDex.Dto;
 using TelraDex.Entity;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,6 @@
 using TelraDex.Db;
 using TelraDex.Dto;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

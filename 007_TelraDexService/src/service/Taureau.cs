@@ -1,7 +1,7 @@
 using TelraDex.Db;
 using TelraDex.Dto;
 using TelraDex.Entity;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;

@@ -1,7 +1,7 @@
 using TelraDex.Db;
 using TelraDex.Dto;
 using TelraDex.Entity;
-using TelraDex.Exceptions;
+using TelraDex.Common.Exceptions;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -11,7 +11,6 @@ using System.IO;
 using System.Threading.Tasks;
 using TelraDex.Model;
 using Microsoft.Extensions.Logging;
-using TelraDex.Common.MasterData;
 
 namespace TelraDex.Service.TaureauCheptel
 {

@@ -7,10 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
-using TelraDex.Service.WebServiceConnector.FilMail;
 using TelraDex.Entity;
-using TelraDex.Mapper;
-using TelraDex.Common.MasterData;
 
 namespace TelraDex.Service.Utilisateur
 {

@@ -1,5 +1,7 @@
 namespace TelraDex.Service.Cheptel
 {
+    using System;
+
     using TelraDex.Service.Pays;
 
     /// <summary>
@@ -7,6 +9,37 @@ namespace TelraDex.Service.Cheptel
     /// </summary>
     public static class CheptelServiceMapper
     {
+        /// <summary>
+        /// The to cheptel dto.
+        /// </summary>
+        /// <param name="cheptel">
+        /// The cheptel.
+        /// </param>
+        /// <param name="excludedTypes">
+        /// The excluded types.
+        /// </param>
+        /// <returns>
+        /// The <see cref="Dto.CheptelDto"/>.
+        /// </returns>
+        public static Dto.CheptelDto ToCheptelDto(this Entity.Cheptel cheptel, params Type[] excludedTypes)
+        {
+            if (cheptel == null)
+            {
+                return null;
+            }
+
+            return new Dto.CheptelDto
+            {
+                Numero = cheptel.Numero,
+                PaysId = cheptel.PaysId,
+                Pays = excludedTypes.HasType(() => cheptel.Pays.ToPaysDto()),
+                Id = cheptel.Id,
+                DateMaj = cheptel.DateMaj,
+                Consentement = cheptel.Consentement,
+                DateDernierAppelEdel = cheptel.DateDernierAppelEdel
+            };
+        }
+
         /// <summary>
         /// The to cheptel entity.
         /// </summary>

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using TelraDex.Db;
 using Microsoft.Extensions.Logging;
-using TelraDex.Resources.Exception;
+using TelraDex.Common.Exceptions;
 
 namespace TelraDex.Service.HistoriqueVelages
 {

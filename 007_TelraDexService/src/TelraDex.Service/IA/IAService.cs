@@ -113,11 +113,37 @@ namespace TelraDex.Service.IA
                 .Include(o => o.Erreur)
                 .Include(o => o.Etat)
                 .Include(o => o.Sexage).Where(o => o.CheptelId == cheptelId && (!lastMonth || o.DateIA >= dernierMois) && (!inError || o.CodeEtat == "EN_Erreur") && (!noTransfered || (o.CodeEtat != "EN_Envoye" && o.CodeEtat != "EN_Valide")))
-                .Select(o => IAServiceMapper.ToIADto(o))
-                .OrderByDescending(o => o.DateIA).ToListAsync();
+                .OrderByDescending(o => o.DateIA)
+                .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
 
             return list;
         }
+
+        public object GetIAsForListAsync(string cheptelId)
+        {
+            var query = db.IAs
+                .Where(o => o.CheptelId == cheptelId)
+                .OrderByDescending(o => o.DateIA)
+                .Select(o => new
+                {
+                    o.Id,
+                    o.DateIA,
+                    o.CodePaysAnimal,
+                    o.NumeroOfficielAnimal,
+                    o.NumeroTravailAnimal,
+                    o.NomAnimal,
+                    o.CodePaysTaureau,
+                    o.NumeroOfficielTaureau,
+                    o.NomTaureau,
+                    o.CodeSexage,
+                    o.CodeEtat,
+                    o.Note,
+                    o.Commentaire,
+                }).ToList();
+
+            return query;
+        }
+
         public async Task<List<IADto>> GetIAsVacheAsync(string codePays, string numeroOfficiel)
         {
             var list = await db.IAs

@@ -1,6 +1,7 @@
 using TelraDex.Db;
 using TelraDex.Entity;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Data.Common;

@@ -4,6 +4,7 @@ using TelraDex.Dto;
 using TelraDex.Entity;
 using TelraDex.Resources;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using System;
@@ -381,7 +382,7 @@ namespace TelraDex.Service.Taureau
                             AddParameter(command, "@PaysId", taureau.PaysId);
                             AddParameter(command, "@PaysUtilisationId", taureau.PaysUtilisationId);
                             AddParameter(command, "@Race", taureau.Race);
-                            AddParameter(command, "@Local", Convert.ToString(taureau.Local));
+                            AddParameter(command, "@Local", taureau.Local == true ? "1" : "0");
                             await command.ExecuteNonQueryAsync();
                         }
                     }

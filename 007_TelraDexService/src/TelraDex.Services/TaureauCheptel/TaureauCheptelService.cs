@@ -3,6 +3,7 @@ using TelraDex.Db;
 using TelraDex.Dto;
 using TelraDex.Entity;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

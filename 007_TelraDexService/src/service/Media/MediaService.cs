@@ -227,7 +227,7 @@ namespace TelraDex.Service.Media
         {
             int nbMedias = 0;
 
-            Animal animal = db.Animaux.Find(animalId);
+            Entity.Animal animal = db.Animaux.Include(o => o.Pays).FirstOrDefault(o => o.Id == animalId);
 
             if (animal != null)
             {

@@ -100,7 +100,7 @@ namespace TelraDex.Service.Utilisateur
                         Entity.Cheptel cheptelDb = await db.Cheptels.FirstOrDefaultAsync(o => string.Equals(o.Pays.Code, cheptel.CodePays, StringComparison.CurrentCultureIgnoreCase) && o.Numero == cheptel.Numero);
                         if (cheptelDb == null)
                         {
-                            Pays paysDb = await db.Pays.FirstOrDefaultAsync(o => string.Equals(o.Code, cheptel.CodePays, StringComparison.CurrentCultureIgnoreCase));
+                            Entity.Pays paysDb = await db.Pays.FirstOrDefaultAsync(o => string.Equals(o.Code, cheptel.CodePays, StringComparison.CurrentCultureIgnoreCase));
                             cheptelDb = new Entity.Cheptel()
                             {
                                 DateMaj = DateTime.Now,
@@ -111,7 +111,7 @@ namespace TelraDex.Service.Utilisateur
                         }
                         if (!db.CheptelUtilisateurs.Any(o => o.UtilisateurId == userDb.Id && o.CheptelId == cheptelDb.Id))
                         {
-                            var cheptelUtilisateur = new CheptelUtilisateur()
+                            var cheptelUtilisateur = new Entity.CheptelUtilisateur()
                             {
                                 CheptelId = cheptelDb.Id,
                                 UtilisateurId = userDb.Id

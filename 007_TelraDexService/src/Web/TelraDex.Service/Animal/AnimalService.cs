@@ -143,7 +143,7 @@ namespace TelraDex.Service.Animal
                                             o.DateSortie >= dateDuJour
                                         )
                                  select o.Animal;
-            var animaux = await queryPresences
+            var animaux = await db.Animaux.Where(o => queryPresences.Contains(o))
                 .Include(o => o.HistoriqueVelages)
                 .Include(o => o.Pays)
                 .ToListAsync();
