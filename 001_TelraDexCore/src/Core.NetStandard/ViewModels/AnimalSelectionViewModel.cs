@@ -286,7 +286,7 @@ namespace TelraDex.Core.ViewModels
         {
             if (!SearchOnly)
             {
-                var android = Context.OS == OS.Droid;
+                var android = Context.OS == OS.Android;
 
                 var config = new ActionSheetConfig();
                 config.Add(AppResources.Selectionner, async () =>

@@ -159,7 +159,7 @@ namespace TelraDex.Core.ViewModels
             }
             else
             {
-                var param = new GalerieMediaViewModelParameters{ MediaPath = media.FullPath, IsImage = media.Type == TelraDex.Common.Enums.MediaType.Photo};
+                var param = new GalerieMediaViewModelParameters{ MediaPath = media.FullPath, IsImage = media.Type == TelraDex.Common.Enums.MediaType.Image};
                 await NavigationService.Navigate<GalerieMediaViewModel, GalerieMediaViewModelParameters>(param);
             }
         }

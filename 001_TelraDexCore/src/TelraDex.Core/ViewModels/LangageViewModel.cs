@@ -1,5 +1,4 @@
-using TelraDex.Common.Constant;
-using TelraDex.Core.Converters;
+using TelraDex.Common.Consts;
 using TelraDex.Dto;
 using TelraDex.Service.Langage;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using TelraDex.Common.Constant;
+using TelraDex.Common.Consts;
 using TelraDex.Dto;
 using TelraDex.Resources;
 using TelraDex.Service.Cheptel;

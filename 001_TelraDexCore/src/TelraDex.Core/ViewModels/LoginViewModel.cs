@@ -3,7 +3,7 @@ using TelraDex.Core.Extensions;
 using TelraDex.Core.Services;
 using TelraDex.Core.Services.Synchronisation;
 using TelraDex.Core.Services.Synchronisation.Client;
-using TelraDex.Model.Loader;
+using TelraDex.Model.Requests;
 using TelraDex.Model.Responses;
 using TelraDex.Resources;
 using MvvmCross.Commands;
@@ -121,7 +121,7 @@ namespace TelraDex.Core.ViewModels
                         // Connexion
                         loader.Title = "Connexion...";
 
-                        var connexion = new c<string,string>(Identifiant,Password);
+                        var connexion = new ConnexionRequest { Login = Identifiant, Password = Password };
 
                         var connexionResponse = await client.PostAsync<ConnexionResponse>("auth/connexion", connexion, false);
 
@@ -143,15 +143,15 @@ namespace TelraDex.Core.ViewModels
 
                         // Récupère les paramètres
                         loader.Title = "Récupération paramètres...";
-                        await synchronisationService.SynchroniseParametresApplicationAsync();
+                        await synchronisationService.SynchroniseParametresApplicationAsync(null, (a, b, c) => { });
 
                         // Récupère les cheptels
                         loader.Title = "Récupération cheptels...";
-                        await synchronisationService.SynchroniseCheptelsAsync(synhchroniseFrom: null, wsClient:client);
+                        await synchronisationService.SynchroniseCheptelsAsync(dateMaj: null, wsClient:client);
 
                         // Récupère les vaches
                         loader.Title = "Récupération vaches...";
-                        await synchronisationService.SynchroniseVachesAsync(synhchroniseFrom: null, wsClient: client);
+                        await synchronisationService.SynchroniseVachesAsync(dateMaj: null, wsClient: client);
 
 
                         Preferences.Set("dateDerniereSynchroUserData", DateTime.Now);

@@ -1,5 +1,4 @@
 using TelraDex.Core.Services;
-using TelraDex.Model.Filtre;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.IA;
 using Microsoft.Extensions.Logging;

@@ -437,7 +437,7 @@ namespace TelraDex.Core.ViewModels
                     {
                         await iaService.SaveAsync(ia);
 
-                        messenger.Publish(new MessageNotif(this, EnumTypeModif.MODIFICATION, "IA"));
+                        messenger.Publish(new MessageNotif(this, await iaService.NumberAIToSend(), "IA"));
 
                         await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Close(this);
 

@@ -169,7 +169,7 @@ namespace TelraDex.Core.ViewModels
         {
             int nbMedias = mediaService.GetNbMedias(AnimalHistorique.Id);
             MediasConnus = string.Format(AppResources.FicVache_Media, nbMedias);
-            if (Context.OS == OSType.Android)
+            if (Context.OS == TelraDex.Core.Enums.OS.Android)
             {
                 MediasConnus += " {md-search}";
             }

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Reflection;
+using MvvmCross.ViewModels;
+
+namespace TelraDex.Core.Validator
+{
+	public interface IViewModelValidator
+	{
+		Action OnHasErrorChanged { get; set; }
+
+		IValidationEntry For<T>(Expression<Func<T>> property);
+
+		IValidationEntry For(String propertyName);
+
+		IValidationEntry For(PropertyInfo pInfo);
+
+		IValidationEntry For<TViewModel, T>(TViewModel viewModel, Expression<Func<TViewModel, T>> property)
+			where TViewModel : MvxNotifyPropertyChanged;
+
+		IValidationEntry For(MvxNotifyPropertyChanged viewModel, PropertyInfo pInfo);
+
+		void ClearAll();
+
+		void ClearErrors();
+
+		void ClearSavedState();
+
+		IValidationErrors ErrorsFor(String fullName);
+
+		bool Enabled { get; set; }
+
+		bool HasError { get; }
+
+		List<IValidationEntry> AllErrors { get; }
+
+		bool IsSateChanged { get; }
+
+		void SaveState();
+
+		bool IsSateSaved { get; }
+	}
+}
