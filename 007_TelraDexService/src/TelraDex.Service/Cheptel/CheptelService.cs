@@ -43,9 +43,10 @@ namespace TelraDex.Service.Cheptel
                     .Where(o => o.Utilisateur.Login == login).Select(o => o.CheptelId).ToList();
             if (!includePays)
             {
+                var excludedTypes = new[] { typeof(PaysDto) };
                 return (await db.CheptelUtilisateurs
                     .Where(o => o.Utilisateur.Login == login && o.Cheptel.DateMaj >= date)
-                    .Select(o => o.Cheptel.ToCheptelDto(typeof(PaysDto))).ToListAsync())
+                    .Select(o => o.Cheptel.ToCheptelDto(excludedTypes)).ToListAsync())
                     .Where(o => userCheptelIds.Contains(o.Id)).ToList();
             }
             return (await db.CheptelUtilisateurs

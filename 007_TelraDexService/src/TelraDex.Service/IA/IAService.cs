@@ -86,8 +86,8 @@ namespace TelraDex.Service.IA
                 .Include(o => o.Erreur)
                 .Include(o => o.Etat)
                 .Include(o => o.Sexage).Where(o => o.Cheptel.CheptelUtilisateurs.Any(c => c.Utilisateur.Login == login) && o.DateMaj > date && o.CodeEtat != "EN_Envoye" && o.CodeEtat != "EN_Renvoyer" && o.CodeEtat != "EN_Deporte")
-                .Select(o => IAServiceMapper.ToIADto(o))
-                .OrderByDescending(o => o.DateIA).ToListAsync();
+                .OrderByDescending(o => o.DateIA)
+                .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
 
             foreach (var ia in list)
             {

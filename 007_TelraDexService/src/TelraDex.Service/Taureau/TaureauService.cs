@@ -546,7 +546,7 @@ namespace TelraDex.Service.Taureau
 
         public async Task<List<TaureauDto>> GetAllTaureauxLocaux()
         {
-            List<TaureauDto> taureaux = await db.Taureaux.Select(o => TaureauServiceMapper.ToTaureauDto(o)).Where(o=> o.Local == true).ToListAsync();
+            List<TaureauDto> taureaux = await db.Taureaux.Where(o=> o.Local == true).Select(o => TaureauServiceMapper.ToTaureauDto(o)).ToListAsync();
 
             foreach(var t in taureaux)
             {

@@ -110,14 +110,15 @@ namespace TelraDex.Service.Animal
             var userCheptelIds = await (from o in db.CheptelUtilisateurs
                                         where o.Utilisateur.Login == login
                                         select o.CheptelId).ToListAsync();
-            var queryPresences = from o in db.Presences
-                                 where userCheptelIds.Contains(o.CheptelId)
-                                 select o.Animal;
+            var queryPresences = from o in db.Animaux
+                                 where o.Presences.Any(p => userCheptelIds.Contains(p.CheptelId))
+                                 select o;
+            var excludedTypes = new[] { typeof(AnimalDto), typeof(CheptelDto), typeof(PaysDto) };
             var sql = from o in queryPresences
                       .Include(o => o.Presences)
                       .Include(o => o.HistoriqueVelages)
                       where o.DateMaj >= date
-                      select AnimalServiceMapper.ToAnimalDto(o, new[] { typeof(AnimalDto), typeof(CheptelDto), typeof(PaysDto) });
+                      select AnimalServiceMapper.ToAnimalDto(o, excludedTypes);
 
             var animaux = await sql.ToListAsync();
             animaux = (from o in animaux
