@@ -30,7 +30,7 @@ namespace TelraDex.Droid.BackgroundServices
     ///  https://developer.android.com/guide/components/services#java
     /// </summary>
     [Service]
-    public class SynchroBackgroundService : Service
+    public class SynchroBackgroundService : Android.App.Service
     {
         #region Variables
 

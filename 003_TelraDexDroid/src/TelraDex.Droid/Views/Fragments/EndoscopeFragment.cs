@@ -7,7 +7,6 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using TelraDex.Droid.Views.Base;
 using MvvmCross.Plugin.Messenger;
 using n2jSoft.Iconify.Droid.Widget;
-using TelraDex.Core.Messages;
 using TelraDex.Core.Services;
 using System.Threading.Tasks;
 using System.IO;

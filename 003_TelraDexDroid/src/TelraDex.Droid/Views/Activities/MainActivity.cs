@@ -1,0 +1,46 @@
+using Android.App;
+using Android.OS;
+using AndroidX.AppCompat.Widget;
+using MvvmCross;
+using TelraDex.Core.ViewModels;
+using TelraDex.Droid.BackgroundServices;
+using TelraDex.Droid.Views.Base;
+using Xamarin.Essentials;
+
+namespace TelraDex.Droid.Views.Activities
+{
+    /// <summary>
+    /// Activité principale : héberge les fragments du MainViewModel dans "contentFrame", l'endoscope en accueil.
+    /// </summary>
+    [Activity(Label = "TelraDex")]
+    public class MainActivity : BaseMvxActivity<MainViewModel>
+    {
+        #region Méthodes de cycle de vie
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+
+            SetContentView(Resource.Layout.activity_main);
+            SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.TopMenuToolbar));
+
+            Mvx.IoCProvider.Resolve<IStartService>().StartForegroundServiceCompat();
+
+            ViewModel.ShowViewModel<EndoscopeViewModel, bool>(Intent.GetBooleanExtra("gotoParameters", false));
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Preferences.Set("IsInBackground", false);
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            Preferences.Set("IsInBackground", true);
+        }
+
+        #endregion
+    }
+}

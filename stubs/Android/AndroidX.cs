@@ -1,0 +1,509 @@
+// Stand-in for AndroidX (the .NET Android workload can't be had here): fragments, action bar, search and recycler views.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidX.Fragment.App
+{
+    // Lifecycle driven by its activity: shown -> OnAttach, OnCreate, OnCreateView (the view goes into the container),
+    // OnViewCreated, OnStart, OnResume; covered or activity paused -> OnPause, OnStop; removed -> OnDestroyView,
+    // OnDestroy, OnDetach.
+    public class Fragment : Java.Lang.Object
+    {
+        private bool _hasOptionsMenu;
+
+        internal ActivityState State;
+        internal bool Shown;
+        internal bool AddedToBackStack;
+        internal int ContainerId;
+        internal ViewGroup Container;
+
+        public FragmentActivity Activity { get; private set; }
+        public Context Context => Activity;
+        public Resources Resources => (Activity ?? Application.Context).Resources;
+        public View View { get; private set; }
+        public Bundle Arguments { get; set; }
+        public bool IsAdded => Activity != null && State != ActivityState.Destroyed;
+        public bool IsResumed => State == ActivityState.Resumed;
+        public bool IsVisible => Shown && IsResumed;
+
+        public bool HasOptionsMenu
+        {
+            get => _hasOptionsMenu;
+            set
+            {
+                _hasOptionsMenu = value;
+                if (Shown && Activity != null) Activity.InvalidateOptionsMenu();
+            }
+        }
+
+        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
+
+        public Context RequireContext() => RequireActivity();
+
+        public virtual void OnAttach(Context context) { }
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
+        public virtual void OnStart() { }
+        public virtual void OnResume() { }
+        public virtual void OnPause() { }
+        public virtual void OnStop() { }
+        public virtual void OnDestroyView() { }
+        public virtual void OnDestroy() { }
+        public virtual void OnDetach() { }
+        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        internal virtual void OnViewLifecycle(ViewLifecycle stage) { }
+
+        internal void PerformAttach(FragmentActivity activity)
+        {
+            Activity = activity;
+            OnAttach(activity);
+        }
+
+        internal void PerformCreate(ViewGroup container)
+        {
+            OnViewLifecycle(ViewLifecycle.BeforeCreate);
+            OnCreate(null);
+            State = ActivityState.Created;
+            View = OnCreateView(Activity.LayoutInflater, container, null);
+            if (View != null)
+            {
+                container.AddView(View);
+                OnViewCreated(View, null);
+            }
+            Shown = true;
+            OnViewLifecycle(ViewLifecycle.Created);
+        }
+
+        internal void PerformResume()
+        {
+            OnViewLifecycle(ViewLifecycle.Appearing);
+            OnResume();
+            State = ActivityState.Resumed;
+            OnViewLifecycle(ViewLifecycle.Appeared);
+        }
+
+        internal void PerformPause()
+        {
+            OnViewLifecycle(ViewLifecycle.Disappearing);
+            OnPause();
+            State = ActivityState.Paused;
+            OnViewLifecycle(ViewLifecycle.Disappeared);
+        }
+
+        internal void PerformStop()
+        {
+            OnStop();
+            State = ActivityState.Stopped;
+        }
+
+        internal void BringToFront()
+        {
+            if (State == ActivityState.Resumed || State == ActivityState.Destroyed) return;
+            if (State != ActivityState.Paused && State != ActivityState.Started)
+            {
+                OnStart();
+                State = ActivityState.Started;
+            }
+            PerformResume();
+        }
+
+        internal void PerformDestroy()
+        {
+            if (State == ActivityState.Destroyed) return;
+            if (State == ActivityState.Resumed) PerformPause();
+            if (State == ActivityState.Paused || State == ActivityState.Started) PerformStop();
+            if (View != null) OnDestroyView();
+            OnDestroy();
+            State = ActivityState.Destroyed;
+            OnViewLifecycle(ViewLifecycle.Destroyed);
+            OnDetach();
+        }
+    }
+
+    public class FragmentManager : Java.Lang.Object
+    {
+        private readonly FragmentActivity _activity;
+
+        internal FragmentManager(FragmentActivity activity) => _activity = activity;
+
+        // Attached fragments, the ones kept on the back stack included, oldest first.
+        public IList<Fragment> Fragments => _activity.Attached.ToList();
+        public int BackStackEntryCount => _activity.Attached.Count(f => f.AddedToBackStack);
+    }
+
+    public class FragmentActivity : global::Android.App.Activity
+    {
+        internal readonly List<Fragment> Attached = new List<Fragment>();
+
+        // Set by the MvvmCross presenter: closes the fragment's view model when back pops the fragment.
+        internal static Func<Fragment, bool> BackHandler;
+
+        public FragmentManager SupportFragmentManager => new FragmentManager(this);
+
+        private List<Fragment> ShownFragments() => Attached.Where(f => f.Shown && f.State != ActivityState.Destroyed).ToList();
+
+        // The new fragment replaces the one shown in the container; with addToBackStack the old one is kept (and
+        // comes back when the new one is closed), else it is destroyed and handed to `dropped`.
+        internal void ShowFragment(Fragment fragment, ViewGroup container, int containerId, bool addToBackStack, Action<Fragment> dropped)
+        {
+            var previous = Attached.LastOrDefault(f => f.Shown && f.ContainerId == containerId);
+            if (previous != null)
+            {
+                if (previous.State == ActivityState.Resumed) previous.PerformPause();
+                if (previous.State == ActivityState.Paused || previous.State == ActivityState.Started) previous.PerformStop();
+                if (previous.View != null) container.RemoveView(previous.View);
+                previous.Shown = false;
+                if (!addToBackStack)
+                {
+                    previous.PerformDestroy();
+                    Attached.Remove(previous);
+                    dropped?.Invoke(previous);
+                }
+            }
+            fragment.ContainerId = containerId;
+            fragment.Container = container;
+            fragment.AddedToBackStack = addToBackStack;
+            Attached.Add(fragment);
+            fragment.PerformAttach(this);
+            fragment.PerformCreate(container);
+            if (State == ActivityState.Resumed) fragment.BringToFront();
+            InvalidateOptionsMenu();
+        }
+
+        // Removes the fragment; if it was shown, the one below it in the same container comes back.
+        internal void CloseFragment(Fragment fragment)
+        {
+            if (!Attached.Contains(fragment)) return;
+            var wasShown = fragment.Shown;
+            if (fragment.State == ActivityState.Resumed) fragment.PerformPause();
+            if (fragment.State == ActivityState.Paused || fragment.State == ActivityState.Started) fragment.PerformStop();
+            if (wasShown && fragment.View != null) fragment.Container.RemoveView(fragment.View);
+            fragment.Shown = false;
+            fragment.PerformDestroy();
+            Attached.Remove(fragment);
+            if (wasShown)
+            {
+                var back = Attached.LastOrDefault(f => !f.Shown && f.ContainerId == fragment.ContainerId);
+                if (back != null)
+                {
+                    if (back.View != null) back.Container.AddView(back.View);
+                    back.Shown = true;
+                    if (State == ActivityState.Resumed) back.BringToFront();
+                }
+            }
+            InvalidateOptionsMenu();
+        }
+
+        internal override void PauseChildren()
+        {
+            foreach (var f in ShownFragments().Where(f => f.State == ActivityState.Resumed)) f.PerformPause();
+        }
+
+        internal override void ResumeChildren()
+        {
+            foreach (var f in ShownFragments()) f.BringToFront();
+        }
+
+        internal override void StopChildren()
+        {
+            foreach (var f in ShownFragments().Where(f => f.State == ActivityState.Paused || f.State == ActivityState.Started)) f.PerformStop();
+        }
+
+        internal override void DestroyChildren()
+        {
+            foreach (var f in Attached.ToList()) f.PerformDestroy();
+            Attached.Clear();
+        }
+
+        internal override void CreateChildOptionsMenus(IMenu menu)
+        {
+            foreach (var f in ShownFragments().Where(f => f.HasOptionsMenu)) f.OnCreateOptionsMenu(menu, MenuInflater);
+        }
+
+        internal override bool ChildOptionsItemSelected(IMenuItem item)
+            => ShownFragments().Where(f => f.HasOptionsMenu).Any(f => f.OnOptionsItemSelected(item));
+
+        internal override bool HandleBackPressed()
+        {
+            var top = Attached.LastOrDefault(f => f.Shown && f.AddedToBackStack);
+            if (top == null) return false;
+            if (BackHandler?.Invoke(top) != true) CloseFragment(top);
+            return true;
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.App
+{
+    using AndroidX.Fragment.App;
+    using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
+
+    public class AppCompatActivity : FragmentActivity
+    {
+        private ActionBar _actionBar;
+
+        // Never null: a plain action bar until SetSupportActionBar gives it a toolbar.
+        public ActionBar SupportActionBar => _actionBar ??= new ActionBar(null);
+
+        public void SetSupportActionBar(Toolbar toolbar) => _actionBar = new ActionBar(toolbar);
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        private readonly Toolbar _toolbar;
+        private string _title;
+
+        internal ActionBar(Toolbar toolbar) => _toolbar = toolbar;
+
+        public string Title
+        {
+            get => _toolbar != null ? _toolbar.Title : _title;
+            set
+            {
+                if (_toolbar != null) _toolbar.Title = value;
+                else _title = value;
+            }
+        }
+
+        public string Subtitle { get; set; }
+        public bool IsShowing { get; private set; } = true;
+        public bool DisplayHomeAsUpEnabled { get; private set; }
+
+        public void Show() => IsShowing = true;
+        public void Hide() => IsShowing = false;
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
+        public void SetHomeButtonEnabled(bool enabled) { }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+    }
+
+    // SetQuery raises QueryTextChange (when the text changes) and, with submit, QueryTextSubmit.
+    public class SearchView : LinearLayout
+    {
+        public SearchView(Context context) : base(context) { }
+        public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Query { get; private set; } = "";
+        public string QueryHint { get; set; }
+
+        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
+        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
+
+        public void SetQuery(string query, bool submit) => Instrumentation.Execute(() =>
+        {
+            query ??= "";
+            if (query != Query)
+            {
+                Query = query;
+                QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, query));
+            }
+            if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, query));
+        });
+
+        public class QueryTextChangeEventArgs : EventArgs
+        {
+            public QueryTextChangeEventArgs(bool handled, string newText)
+            {
+                Handled = handled;
+                NewText = newText;
+            }
+
+            public bool Handled { get; set; }
+            public string NewText { get; }
+        }
+
+        public class QueryTextSubmitEventArgs : EventArgs
+        {
+            public QueryTextSubmitEventArgs(bool handled, string query)
+            {
+                Handled = handled;
+                Query = query;
+            }
+
+            public bool Handled { get; set; }
+            public string Query { get; }
+        }
+    }
+}
+
+namespace AndroidX.DrawerLayout.Widget
+{
+    public class DrawerLayout : ViewGroup
+    {
+        public DrawerLayout(Context context) : base(context) { }
+        public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public bool IsDrawerOpen { get; private set; }
+
+        public void OpenDrawer(int gravity) => IsDrawerOpen = true;
+        public void CloseDrawer(int gravity) => IsDrawerOpen = false;
+        public void CloseDrawers() => IsDrawerOpen = false;
+    }
+}
+
+namespace AndroidX.ViewPager.Widget
+{
+    public class ViewPager : ViewGroup
+    {
+        public ViewPager(Context context) : base(context) { }
+        public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int CurrentItem { get; set; }
+    }
+}
+
+namespace AndroidX.CoordinatorLayout.Widget
+{
+    public class CoordinatorLayout : ViewGroup
+    {
+        public CoordinatorLayout(Context context) : base(context) { }
+        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace AndroidX.RecyclerView.Widget
+{
+    // Lays out every item at once: when an adapter is set, and on each Notify*, all view holders are created
+    // (OnCreateViewHolder), bound (OnBindViewHolder) and their item views become the children.
+    public class RecyclerView : ViewGroup
+    {
+        private Adapter _adapter;
+        private LayoutManager _layoutManager;
+        private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
+        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
+
+        public RecyclerView(Context context) : base(context) { }
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int ItemDecorationCount => _decorations.Count;
+
+        public Adapter GetAdapter() => _adapter;
+
+        public void SetAdapter(Adapter adapter)
+        {
+            if (_adapter != null) _adapter.Owner = null;
+            _adapter = adapter;
+            if (adapter != null) adapter.Owner = this;
+            Relayout();
+        }
+
+        public LayoutManager GetLayoutManager() => _layoutManager;
+        public void SetLayoutManager(LayoutManager layout) => _layoutManager = layout;
+        public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
+
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.AdapterPosition == position);
+
+        internal void Relayout()
+        {
+            RemoveAllViews();
+            _holders.Clear();
+            if (_adapter == null) return;
+            for (var position = 0; position < _adapter.ItemCount; position++)
+            {
+                var viewType = _adapter.GetItemViewType(position);
+                var holder = _adapter.OnCreateViewHolder(this, viewType);
+                holder.ItemViewType = viewType;
+                holder.AdapterPosition = position;
+                _adapter.OnBindViewHolder(holder, position);
+                _holders.Add(holder);
+                if (holder.ItemView.Parent == null) AddView(holder.ItemView);
+            }
+        }
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            internal RecyclerView Owner;
+
+            public abstract int ItemCount { get; }
+            public virtual int GetItemViewType(int position) => 0;
+            public virtual long GetItemId(int position) => -1;
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+
+            public void NotifyDataSetChanged() => Owner?.Relayout();
+            public void NotifyItemChanged(int position) => Owner?.Relayout();
+            public void NotifyItemInserted(int position) => Owner?.Relayout();
+            public void NotifyItemRemoved(int position) => Owner?.Relayout();
+        }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            public const int NoPosition = -1;
+
+            protected ViewHolder(View itemView) => ItemView = itemView ?? throw new ArgumentNullException(nameof(itemView));
+
+            public View ItemView { get; }
+            public int AdapterPosition { get; internal set; } = NoPosition;
+            public int LayoutPosition => AdapterPosition;
+            public int ItemViewType { get; internal set; }
+        }
+
+        public abstract class ItemDecoration : Java.Lang.Object
+        {
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object
+        {
+        }
+    }
+
+    public class DividerItemDecoration : RecyclerView.ItemDecoration
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+
+        public DividerItemDecoration(Context context, int orientation) => Orientation = orientation;
+
+        public int Orientation { get; }
+    }
+
+    public class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+
+        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
+
+        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) => Orientation = orientation;
+
+        public int Orientation { get; }
+    }
+
+    public class GridLayoutManager : LinearLayoutManager
+    {
+        public GridLayoutManager(Context context, int spanCount) : base(context) => SpanCount = spanCount;
+
+        public int SpanCount { get; }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public class FileProvider : Java.Lang.Object
+    {
+        // content://<authority>/root<absolute path>
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+            => Android.Net.Uri.Parse($"content://{authority}/root{new System.Uri(file.AbsolutePath).AbsolutePath}");
+    }
+}

@@ -1,0 +1,449 @@
+// Stand-in for Android (Mono.Android; the .NET Android workload can't be had here): activities, services, notifications.
+using System;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+
+namespace Android.App
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
+        public bool NoHistory { get; set; }
+        public string Theme { get; set; }
+        public string Icon { get; set; }
+        public string RoundIcon { get; set; }
+        public string Name { get; set; }
+        public bool Exported { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ServiceAttribute : Attribute
+    {
+        public string Name { get; set; }
+        public string Label { get; set; }
+        public bool Enabled { get; set; } = true;
+        public bool Exported { get; set; }
+    }
+
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1,
+        FirstUser = 1
+    }
+
+    internal enum ActivityState
+    {
+        Initialized,
+        Created,
+        Started,
+        Resumed,
+        Paused,
+        Stopped,
+        Destroyed
+    }
+
+    // What a view's lifecycle means for its view model (MvvmCross views map these to ViewCreated, ViewAppearing...).
+    internal enum ViewLifecycle
+    {
+        BeforeCreate,
+        Created,
+        Appearing,
+        Appeared,
+        Disappearing,
+        Disappeared,
+        Destroyed
+    }
+
+    // Run by Instrumentation: created -> OnCreate, OnStart, OnResume; covered or sent to the background ->
+    // OnPause, OnStop; back on top -> OnRestart, OnStart, OnResume; finished -> OnPause, OnStop, OnDestroy.
+    public class Activity : ContextWrapper
+    {
+        private Window _window;
+        private bool _menuBuilt;
+        private bool _menuInvalid;
+
+        internal ActivityState State { get; private set; }
+
+        public Intent Intent { get; set; }
+        public Window Window => _window ??= new Window(this);
+        public IWindowManager WindowManager => WindowManagerImpl.Instance;
+        public LayoutInflater LayoutInflater => LayoutInflater.From(this);
+        public MenuInflater MenuInflater => new MenuInflater(this);
+        public bool IsFinishing { get; private set; }
+        public bool IsDestroyed => State == ActivityState.Destroyed;
+        // The options menu as last built (after the first OnResume, then on each InvalidateOptionsMenu).
+        public IMenu OptionsMenu { get; private set; }
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnRestart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
+
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        // Pops the top fragment when it was added to the back stack, else finishes the activity.
+        public virtual void OnBackPressed()
+        {
+            if (!HandleBackPressed()) Finish();
+        }
+
+        public virtual void SetContentView(int layoutResID)
+        {
+            Window.Content.RemoveAllViews();
+            LayoutInflater.Inflate(layoutResID, Window.Content, true);
+        }
+
+        public virtual void SetContentView(View view)
+        {
+            Window.Content.RemoveAllViews();
+            Window.Content.AddView(view);
+        }
+
+        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
+
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
+
+        public void RunOnUiThread(Action action) => action();
+
+        // Every permission is granted: OnRequestPermissionsResult is called back once the current lifecycle step is over.
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            var results = permissions.Select(_ => Permission.Granted).ToArray();
+            Instrumentation.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+        }
+
+        public void Finish()
+        {
+            IsFinishing = true;
+            Instrumentation.Finish(this);
+        }
+
+        public void FinishAffinity()
+        {
+            IsFinishing = true;
+            Instrumentation.FinishAffinity();
+        }
+
+        public void InvalidateOptionsMenu()
+        {
+            if (State != ActivityState.Resumed)
+            {
+                _menuInvalid = true;
+                return;
+            }
+            _menuBuilt = true;
+            _menuInvalid = false;
+            var menu = new MenuImpl();
+            OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
+            if (OptionsMenu != null) CreateChildOptionsMenus(menu);
+        }
+
+        // ---- driven by Instrumentation (and the location-settings resolution) ----
+
+        internal void DeliverActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
+
+        internal bool DispatchOptionsItemSelected(IMenuItem item) => OnOptionsItemSelected(item) || ChildOptionsItemSelected(item);
+
+        internal void PerformCreate(Bundle savedInstanceState)
+        {
+            OnViewLifecycle(ViewLifecycle.BeforeCreate);
+            OnCreate(savedInstanceState);
+            State = ActivityState.Created;
+            OnViewLifecycle(ViewLifecycle.Created);
+        }
+
+        internal void PerformStart()
+        {
+            if (State == ActivityState.Stopped) OnRestart();
+            OnStart();
+            State = ActivityState.Started;
+        }
+
+        internal void PerformResume()
+        {
+            OnViewLifecycle(ViewLifecycle.Appearing);
+            OnResume();
+            State = ActivityState.Resumed;
+            OnViewLifecycle(ViewLifecycle.Appeared);
+            ResumeChildren();
+            if (!_menuBuilt || _menuInvalid) InvalidateOptionsMenu();
+        }
+
+        internal void PerformPause()
+        {
+            PauseChildren();
+            OnViewLifecycle(ViewLifecycle.Disappearing);
+            OnPause();
+            State = ActivityState.Paused;
+            OnViewLifecycle(ViewLifecycle.Disappeared);
+        }
+
+        internal void PerformStop()
+        {
+            StopChildren();
+            OnStop();
+            State = ActivityState.Stopped;
+        }
+
+        internal void PerformDestroy()
+        {
+            IsFinishing = true;
+            DestroyChildren();
+            OnDestroy();
+            State = ActivityState.Destroyed;
+            OnViewLifecycle(ViewLifecycle.Destroyed);
+        }
+
+        // Back on top: start if stopped (or never started), then resume.
+        internal void BringToFront()
+        {
+            if (State == ActivityState.Resumed || State == ActivityState.Destroyed) return;
+            if (State != ActivityState.Paused && State != ActivityState.Started) PerformStart();
+            PerformResume();
+        }
+
+        internal virtual void OnViewLifecycle(ViewLifecycle stage) { }
+        internal virtual void PauseChildren() { }
+        internal virtual void ResumeChildren() { }
+        internal virtual void StopChildren() { }
+        internal virtual void DestroyChildren() { }
+        internal virtual void CreateChildOptionsMenus(IMenu menu) { }
+        internal virtual bool ChildOptionsItemSelected(IMenuItem item) => false;
+        internal virtual bool HandleBackPressed() => false;
+    }
+
+    public class Application : ContextWrapper
+    {
+        private static readonly Application Instance = new Application();
+
+        // The application context. Its data folder is $ANDROID_DATA, else <AppContext.BaseDirectory>/data.
+        public static global::Android.Content.Context Context => Instance;
+
+        public override global::Android.Content.Context ApplicationContext => this;
+
+        internal static string DataDirectory
+        {
+            get
+            {
+                var data = Environment.GetEnvironmentVariable("ANDROID_DATA");
+                return string.IsNullOrEmpty(data) ? Path.Combine(AppContext.BaseDirectory, "data") : data;
+            }
+        }
+    }
+
+    public enum StartCommandResult
+    {
+        StickyCompatibility = 0,
+        Sticky = 1,
+        NotSticky = 2,
+        RedeliverIntent = 3
+    }
+
+    [Flags]
+    public enum StartCommandFlags
+    {
+        Redelivery = 1,
+        Retry = 2
+    }
+
+    // Started by Context.StartService / StartForegroundService: created once (OnCreate), then OnStartCommand per start.
+    public abstract class Service : ContextWrapper
+    {
+        internal int StartId;
+
+        public abstract IBinder OnBind(Intent intent);
+
+        public virtual void OnCreate() { }
+
+        public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
+            => StartCommandResult.Sticky;
+
+        public virtual void OnDestroy() { }
+
+        // The notification given to StartForeground (null when not in the foreground).
+        public Notification ForegroundNotification { get; private set; }
+
+        public void StartForeground(int id, Notification notification)
+        {
+            ForegroundNotification = notification;
+            Instrumentation.PostNotification(id, notification);
+        }
+
+        public void StopForeground(bool removeNotification) => ForegroundNotification = null;
+
+        public void StopSelf() => Instrumentation.StopService(GetType());
+    }
+
+    public enum NotificationImportance
+    {
+        Unspecified = -1000,
+        None = 0,
+        Min = 1,
+        Low = 2,
+        Default = 3,
+        High = 4,
+        Max = 5
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+            Name = name;
+            Importance = importance;
+        }
+
+        public string Id { get; }
+        public string Name { get; set; }
+        public NotificationImportance Importance { get; set; }
+        public string Description { get; set; }
+    }
+
+    // What NotificationCompat.Builder.Build() made.
+    public class Notification : Java.Lang.Object
+    {
+        internal Notification() { }
+
+        public string ChannelId { get; internal set; }
+        public string ContentTitle { get; internal set; }
+        public string ContentText { get; internal set; }
+        public int SmallIcon { get; internal set; }
+        public PendingIntent ContentIntent { get; internal set; }
+        public int Number { get; internal set; }
+        public bool AutoCancel { get; internal set; }
+        public bool ShowWhen { get; internal set; }
+        public bool Ongoing { get; internal set; }
+        public int ProgressMax { get; internal set; }
+        public int Progress { get; internal set; }
+        public bool ProgressIndeterminate { get; internal set; }
+    }
+
+    // Notify and channels are recorded in Instrumentation.Notifications / NotificationChannels; Notify prints
+    // "[notification] title: text" when the title or text differs from the last one posted with that id.
+    public class NotificationManager : Java.Lang.Object
+    {
+        internal NotificationManager() { }
+
+        public void CreateNotificationChannel(NotificationChannel channel) => Instrumentation.AddChannel(channel);
+
+        public void Notify(int id, Notification notification) => Instrumentation.PostNotification(id, notification);
+
+        public void Cancel(int id) { }
+
+        public void CancelAll() { }
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        Mutable = 0x2000000,
+        Immutable = 0x4000000,
+        UpdateCurrent = 0x8000000,
+        CancelCurrent = 0x10000000,
+        NoCreate = 0x20000000,
+        OneShot = 0x40000000
+    }
+
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        private readonly Context _context;
+
+        private PendingIntent(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            _context = context;
+            RequestCode = requestCode;
+            Intent = intent;
+            Flags = flags;
+        }
+
+        public int RequestCode { get; }
+        public Intent Intent { get; }
+        public PendingIntentFlags Flags { get; }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+            => new PendingIntent(context, requestCode, intent, flags);
+
+        // As when the user taps the notification: starts the intent's activity.
+        public void Send() => _context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    using Android.App;
+
+    public class NotificationCompat : Java.Lang.Object
+    {
+        public class Builder : Java.Lang.Object
+        {
+            private string _channelId;
+            private string _title;
+            private string _text;
+            private int _smallIcon;
+            private PendingIntent _contentIntent;
+            private int _number;
+            private bool _autoCancel;
+            private bool _showWhen = true;
+            private bool _ongoing;
+            private int _progressMax;
+            private int _progress;
+            private bool _indeterminate;
+
+            public Builder(Context context, string channelId) => _channelId = channelId;
+
+            public Builder SetChannelId(string channelId) { _channelId = channelId; return this; }
+            public Builder SetContentTitle(string title) { _title = title; return this; }
+            public Builder SetContentText(string text) { _text = text; return this; }
+            public Builder SetSmallIcon(int icon) { _smallIcon = icon; return this; }
+            public Builder SetContentIntent(PendingIntent intent) { _contentIntent = intent; return this; }
+            public Builder SetNumber(int number) { _number = number; return this; }
+            public Builder SetAutoCancel(bool autoCancel) { _autoCancel = autoCancel; return this; }
+            public Builder SetShowWhen(bool show) { _showWhen = show; return this; }
+            public Builder SetOngoing(bool ongoing) { _ongoing = ongoing; return this; }
+
+            public Builder SetProgress(int max, int progress, bool indeterminate)
+            {
+                _progressMax = max;
+                _progress = progress;
+                _indeterminate = indeterminate;
+                return this;
+            }
+
+            public Notification Build() => new Notification
+            {
+                ChannelId = _channelId,
+                ContentTitle = _title,
+                ContentText = _text,
+                SmallIcon = _smallIcon,
+                ContentIntent = _contentIntent,
+                Number = _number,
+                AutoCancel = _autoCancel,
+                ShowWhen = _showWhen,
+                Ongoing = _ongoing,
+                ProgressMax = _progressMax,
+                Progress = _progress,
+                ProgressIndeterminate = _indeterminate
+            };
+        }
+    }
+}

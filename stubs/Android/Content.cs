@@ -1,0 +1,553 @@
+// Stand-in for Android (Mono.Android; the .NET Android workload can't be had here): contexts, intents, resources, OS basics.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Locations;
+using Android.Net;
+using Android.Net.Wifi;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android
+{
+    public sealed class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
+            public const string ChangeWifiState = "android.permission.CHANGE_WIFI_STATE";
+            public const string Internet = "android.permission.INTERNET";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+
+    // The framework's R class (the app's own one is generated in the app's namespace).
+    public sealed class Resource
+    {
+        public static class Attribute
+        {
+            public const int ColorPrimary = 16843827;
+        }
+
+        public static class Id
+        {
+            public const int Content = 16908290;
+            public const int Home = 16908332;
+        }
+    }
+}
+
+namespace Android.Content
+{
+    // Data files live under the device's data folder: $ANDROID_DATA (read at each access), else
+    // <AppContext.BaseDirectory>/data, the folder the Xamarin.Essentials stand-in keeps preferences in.
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string ConnectivityService = "connectivity";
+        public const string LocationService = "location";
+        public const string NotificationService = "notification";
+        public const string WifiService = "wifi";
+
+        private Resources.Theme _theme;
+
+        public virtual Context ApplicationContext => Application.Context;
+        public virtual string PackageName => ResourceTable.PackageName;
+        public PackageManager PackageManager => new PackageManager();
+        private Resources _resources;
+        public virtual Resources Resources => _resources ??= new Resources(this);
+        public virtual Resources.Theme Theme => _theme ??= new Resources.Theme();
+
+        public Java.IO.File DataDir => Folder(null);
+        public Java.IO.File FilesDir => Folder("files");
+        public Java.IO.File CacheDir => Folder("cache");
+
+        public Java.IO.File GetExternalFilesDir(string type)
+            => Folder(type == null ? System.IO.Path.Combine("external", "files") : System.IO.Path.Combine("external", "files", type));
+
+        public string GetString(int resId) => Resources.GetString(resId);
+
+        public Drawable GetDrawable(int id) => Resources.GetDrawable(id);
+
+        public Java.Lang.Object GetSystemService(string name) => name switch
+        {
+            ConnectivityService => new ConnectivityManager(),
+            LocationService => new LocationManager(),
+            NotificationService => new NotificationManager(),
+            WifiService => new WifiManager(),
+            _ => null
+        };
+
+        public virtual void StartActivity(Intent intent) => Instrumentation.StartActivity(intent);
+
+        public ComponentName StartService(Intent service) => Instrumentation.StartService(service);
+
+        public ComponentName StartForegroundService(Intent service) => Instrumentation.StartService(service);
+
+        public bool StopService(Intent service) => service?.Component?.Type != null && Instrumentation.StopService(service.Component.Type);
+
+        public Permission CheckSelfPermission(string permission) => Permission.Granted;
+
+        // A filter for ACTION_BATTERY_CHANGED returns the sticky battery intent (the receiver may be null).
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            Intent sticky = filter != null && filter.HasAction(Intent.ActionBatteryChanged) ? BatteryIntent() : null;
+            if (receiver == null) return sticky;
+            Instrumentation.RegisterReceiver(receiver, filter);
+            if (sticky != null) Instrumentation.Post(() => receiver.OnReceive(this, sticky));
+            return sticky;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Instrumentation.UnregisterReceiver(receiver);
+
+        public void SendBroadcast(Intent intent) => Instrumentation.SendBroadcast(this, intent);
+
+        private static Intent BatteryIntent()
+            => new Intent(Intent.ActionBatteryChanged)
+                .PutExtra(BatteryManager.ExtraLevel, AndroidDevice.BatteryLevel)
+                .PutExtra(BatteryManager.ExtraScale, AndroidDevice.BatteryScale)
+                .PutExtra(BatteryManager.ExtraStatus, (int)(AndroidDevice.BatteryCharging ? BatteryStatus.Charging : BatteryStatus.Discharging))
+                .PutExtra(BatteryManager.ExtraPlugged, AndroidDevice.BatteryCharging ? (int)BatteryPlugged.Usb : 0);
+
+        private static Java.IO.File Folder(string relative)
+        {
+            var path = relative == null ? Application.DataDirectory : System.IO.Path.Combine(Application.DataDirectory, relative);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
+        }
+    }
+
+    public class ContextWrapper : Context
+    {
+    }
+
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(string pkg, string cls)
+        {
+            PackageName = pkg;
+            ClassName = cls;
+        }
+
+        public ComponentName(Context pkg, Type cls) : this(pkg?.PackageName ?? ResourceTable.PackageName, cls.FullName) => Type = cls;
+
+        public string PackageName { get; }
+        public string ClassName { get; }
+        internal Type Type { get; }
+
+        public override string ToString() => $"{PackageName}/{ClassName}";
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        GrantReadUriPermission = 0x1,
+        GrantWriteUriPermission = 0x2,
+        ClearTask = 0x8000,
+        NoAnimation = 0x10000,
+        ReorderToFront = 0x20000,
+        ClearTop = 0x4000000,
+        NewTask = 0x10000000,
+        SingleTop = 0x20000000,
+        NoHistory = 0x40000000
+    }
+
+    public class Intent : Java.Lang.Object, IParcelable
+    {
+        public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
+        public const string ActionMain = "android.intent.action.MAIN";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
+        private readonly Bundle _extras = new Bundle();
+
+        public Intent() { }
+
+        public Intent(string action) => Action = action;
+
+        public Intent(Context packageContext, Type type) => Component = new ComponentName(packageContext, type);
+
+        public Intent(Intent o)
+        {
+            Action = o.Action;
+            Component = o.Component;
+            Flags = o.Flags;
+            Type = o.Type;
+            Data = o.Data;
+            _extras.PutAll(o._extras);
+        }
+
+        public string Action { get; set; }
+        public ComponentName Component { get; set; }
+        public ActivityFlags Flags { get; set; }
+        public string Type { get; set; }
+        public Android.Net.Uri Data { get; set; }
+        public Bundle Extras => _extras.Size() == 0 ? null : new Bundle(_extras);
+
+        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent SetType(string type) { Type = type; return this; }
+        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
+
+        public Intent PutExtra(string name, string value) { _extras.Set(name, value); return this; }
+        public Intent PutExtra(string name, bool value) { _extras.Set(name, value); return this; }
+        public Intent PutExtra(string name, int value) { _extras.Set(name, value); return this; }
+        public Intent PutExtra(string name, long value) { _extras.Set(name, value); return this; }
+        public Intent PutExtra(string name, double value) { _extras.Set(name, value); return this; }
+        public Intent PutExtra(string name, IParcelable value) { _extras.Set(name, value); return this; }
+        public Intent PutExtras(Bundle extras) { _extras.PutAll(extras); return this; }
+
+        public bool HasExtra(string name) => _extras.ContainsKey(name);
+        public string GetStringExtra(string name) => _extras.GetString(name);
+        public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
+        public int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
+        public long GetLongExtra(string name, long defaultValue) => _extras.GetLong(name, defaultValue);
+        public double GetDoubleExtra(string name, double defaultValue) => _extras.Get(name) is double d ? d : defaultValue;
+        public Java.Lang.Object GetParcelableExtra(string name) => _extras.Get(name) as Java.Lang.Object;
+
+        public override string ToString()
+            => "Intent { " + string.Join(" ", new[]
+            {
+                Action == null ? null : "act=" + Action,
+                Type == null ? null : "typ=" + Type,
+                Component == null ? null : "cmp=" + Component,
+                _extras.Size() == 0 ? null : "(has extras)"
+            }.Where(s => s != null)) + " }";
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        private readonly List<string> _actions = new List<string>();
+
+        public IntentFilter() { }
+
+        public IntentFilter(string action) => AddAction(action);
+
+        public void AddAction(string action)
+        {
+            if (!_actions.Contains(action)) _actions.Add(action);
+        }
+
+        public bool HasAction(string action) => _actions.Contains(action);
+        public int CountActions() => _actions.Count;
+        public string GetAction(int index) => _actions[index];
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+}
+
+namespace Android.Content.PM
+{
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        Activities = 0x1,
+        Receivers = 0x2,
+        Services = 0x4,
+        MetaData = 0x80
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1,
+        User = 2,
+        Behind = 3,
+        Sensor = 4,
+        Nosensor = 5,
+        SensorLandscape = 6,
+        SensorPortrait = 7,
+        Locked = 14
+    }
+
+    [Flags]
+    public enum ConfigChanges
+    {
+        Locale = 0x4,
+        Keyboard = 0x10,
+        KeyboardHidden = 0x20,
+        Orientation = 0x80,
+        ScreenLayout = 0x100,
+        UiMode = 0x200,
+        ScreenSize = 0x400,
+        SmallestScreenSize = 0x800,
+        Density = 0x1000,
+        LayoutDirection = 0x2000
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        internal PackageManager() { }
+
+        // Only the app's own package is installed here.
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            if (packageName != ResourceTable.PackageName) throw new NameNotFoundException(packageName);
+            return new PackageInfo(packageName, ResourceTable.VersionName, ResourceTable.VersionCode);
+        }
+
+        public class NameNotFoundException : Exception
+        {
+            public NameNotFoundException(string name) : base(name) { }
+        }
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        internal PackageInfo(string packageName, string versionName, int versionCode)
+        {
+            PackageName = packageName;
+            VersionName = versionName;
+            VersionCode = versionCode;
+        }
+
+        public string PackageName { get; }
+        public string VersionName { get; }
+        public int VersionCode { get; }
+        public long LongVersionCode => VersionCode;
+    }
+}
+
+namespace Android.Content.Res
+{
+    public class Configuration : Java.Lang.Object
+    {
+        public Java.Util.Locale Locale { get; private set; }
+
+        public void SetLocale(Java.Util.Locale locale) => Locale = locale;
+    }
+
+    public class Resources : Java.Lang.Object
+    {
+        private readonly Context _context;
+
+        internal Resources(Context context) => _context = context;
+
+        public DisplayMetrics DisplayMetrics => DisplayMetrics.Current();
+
+        // The locale the app gives its resources (Localize).
+        public Configuration Configuration { get; private set; } = new Configuration();
+
+        public void UpdateConfiguration(Configuration config, DisplayMetrics metrics) => Configuration = config;
+
+        // From Resources/values/*.xml of the app's output folder, by the name the app's Resource.String gives the id.
+        public string GetString(int id)
+        {
+            var name = ResourceTable.GetName("String", id) ?? throw new NotFoundException($"String resource ID #0x{id:x}");
+            return ResourceTable.GetString(name) ?? throw new NotFoundException($"No <string name=\"{name}\"> in Resources/values");
+        }
+
+        public string GetString(int id, params object[] formatArgs) => string.Format(GetString(id), formatArgs);
+
+        // From the app's Resource class (nested class named like defType: "id", "layout", "string"...); 0 if unknown.
+        public int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.GetId(defType, name);
+
+        public string GetResourceEntryName(int resid) => ResourceTable.GetName("Id", resid) ?? throw new NotFoundException($"Resource ID #0x{resid:x}");
+
+        // The theme's colorPrimary (Resources/values colors "colorPrimary") and the app's colours give a
+        // ColorDrawable; anything else a plain drawable standing for the resource.
+        public Drawable GetDrawable(int id)
+        {
+            if (id == ResourceTable.ColorPrimaryId) return new ColorDrawable(ResourceTable.PrimaryColor);
+            var colorName = ResourceTable.GetName("Color", id);
+            if (colorName != null && ResourceTable.GetColor(colorName) is Color color) return new ColorDrawable(color);
+            return new ResourceDrawable(id);
+        }
+
+        public sealed class Theme : Java.Lang.Object
+        {
+            internal Theme() { }
+
+            public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs)
+            {
+                if (resid != Android.Resource.Attribute.ColorPrimary) return false;
+                outValue.ResourceId = ResourceTable.ColorPrimaryId;
+                outValue.Data = ResourceTable.PrimaryColor.ToArgb();
+                return true;
+            }
+        }
+
+        public class NotFoundException : Exception
+        {
+            public NotFoundException(string message) : base(message) { }
+        }
+
+        private sealed class ResourceDrawable : Drawable
+        {
+            internal ResourceDrawable(int id) => ResourceId = id;
+            internal int ResourceId { get; }
+        }
+    }
+}
+
+namespace Android.OS
+{
+    public interface IParcelable : IJavaObject
+    {
+    }
+
+    public interface IBinder : IJavaObject
+    {
+    }
+
+    public class Binder : Java.Lang.Object, IBinder
+    {
+    }
+
+    public sealed class Bundle : Java.Lang.Object, IParcelable
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public Bundle() { }
+
+        public Bundle(Bundle b) => PutAll(b);
+
+        public int Size() => _values.Count;
+        public bool IsEmpty => _values.Count == 0;
+        public ICollection<string> KeySet() => _values.Keys.ToList();
+        public bool ContainsKey(string key) => _values.ContainsKey(key);
+        public void Remove(string key) => _values.Remove(key);
+        public void Clear() => _values.Clear();
+
+        public void PutAll(Bundle bundle)
+        {
+            if (bundle == null) return;
+            foreach (var pair in bundle._values) _values[pair.Key] = pair.Value;
+        }
+
+        public void PutString(string key, string value) => Set(key, value);
+        public void PutBoolean(string key, bool value) => Set(key, value);
+        public void PutInt(string key, int value) => Set(key, value);
+        public void PutLong(string key, long value) => Set(key, value);
+        public void PutParcelable(string key, IParcelable value) => Set(key, value);
+
+        public string GetString(string key) => Get(key) as string;
+        public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
+        public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
+        public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
+        public long GetLong(string key, long defaultValue = 0) => Get(key) switch { long l => l, int i => i, _ => defaultValue };
+        public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
+
+        internal void Set(string key, object value) => _values[key] = value;
+        internal object Get(string key) => key != null && _values.TryGetValue(key, out var value) ? value : null;
+    }
+
+    public enum BuildVersionCodes
+    {
+        Base = 1,
+        Kitkat = 19,
+        Lollipop = 21,
+        LollipopMr1 = 22,
+        M = 23,
+        N = 24,
+        NMr1 = 25,
+        O = 26,
+        OMr1 = 27,
+        P = 28,
+        Q = 29,
+        R = 30,
+        S = 31,
+        SV2 = 32,
+        Tiramisu = 33,
+        UpsideDownCake = 34,
+        VanillaIceCream = 35
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            // AndroidDevice.SdkInt (default 29, Android 10).
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)AndroidDevice.SdkInt;
+        }
+    }
+
+    public enum BatteryStatus
+    {
+        Unknown = 1,
+        Charging = 2,
+        Discharging = 3,
+        NotCharging = 4,
+        Full = 5
+    }
+
+    public enum BatteryPlugged
+    {
+        Ac = 1,
+        Usb = 2,
+        Wireless = 4
+    }
+
+    public class BatteryManager : Java.Lang.Object
+    {
+        public const string ExtraLevel = "level";
+        public const string ExtraPlugged = "plugged";
+        public const string ExtraScale = "scale";
+        public const string ExtraStatus = "status";
+    }
+
+    public sealed class Looper : Java.Lang.Object
+    {
+        private Looper() { }
+
+        public static Looper MainLooper { get; } = new Looper();
+
+        public static Looper MyLooper() => MainLooper;
+    }
+
+    // Post runs the action at once (the caller is treated as the main thread); PostDelayed queues it on the
+    // stand-in's main thread after the delay.
+    public class Handler : Java.Lang.Object
+    {
+        public Handler() { }
+
+        public Handler(Looper looper) { }
+
+        public bool Post(Action action)
+        {
+            action();
+            return true;
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis)))
+                .ContinueWith(_ =>
+                {
+                    try { Instrumentation.Post(action); }
+                    catch (Exception e) { Instrumentation.ReportCrash(e); }
+                });
+            return true;
+        }
+    }
+}

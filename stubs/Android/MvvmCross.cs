@@ -1,0 +1,599 @@
+// Stand-in for MvvmCross 7's Android platform (not served by any registry here): setup, views, presenter, binding inflate.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.App;
+using AndroidX.Fragment.App;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Core;
+using MvvmCross.IoC;
+using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Core;
+using MvvmCross.Platforms.Android.Presenters;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using MvvmCross.Platforms.Android.Views;
+using MvvmCross.Presenters;
+using MvvmCross.ViewModels;
+
+namespace MvvmCross.Platforms.Android
+{
+    public interface IMvxAndroidGlobals
+    {
+        Context ApplicationContext { get; }
+        string ExecutableNamespace { get; }
+        Assembly ExecutableAssembly { get; }
+    }
+
+    internal sealed class MvxAndroidGlobals : IMvxAndroidGlobals
+    {
+        internal MvxAndroidGlobals(Context applicationContext, Assembly executableAssembly)
+        {
+            ApplicationContext = applicationContext;
+            ExecutableAssembly = executableAssembly;
+        }
+
+        public Context ApplicationContext { get; }
+        public Assembly ExecutableAssembly { get; }
+        public string ExecutableNamespace => ExecutableAssembly.GetName().Name;
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Core
+{
+    // MvxSetup's sequence: RegisterDefaultSetupDependencies (here also IMvxAndroidGlobals), CreateLogProvider,
+    // CreateViewPresenter (registered as IMvxAndroidViewPresenter and IMvxViewPresenter), the binding registry and
+    // FillTargetFactories, CreateApp + Initialize, then the app start (Initialize blocks until it is done and
+    // rethrows its failure).
+    public abstract class MvxAndroidSetup : MvxSetup
+    {
+        protected MvxAndroidSetup() => ResourceTable.SetAppAssembly(GetType().Assembly);
+
+        // The setup's own assembly; the presenter looks for views in these assemblies.
+        protected virtual IEnumerable<Assembly> AndroidViewAssemblies => new[] { GetType().Assembly };
+
+        protected virtual IMvxAndroidViewPresenter CreateViewPresenter() => new MvxAndroidViewPresenter(AndroidViewAssemblies);
+
+        protected override void RegisterDefaultSetupDependencies(IMvxIoCProvider iocProvider)
+        {
+            base.RegisterDefaultSetupDependencies(iocProvider);
+            iocProvider.RegisterSingleton<IMvxAndroidGlobals>(new MvxAndroidGlobals(Application.Context, GetType().Assembly));
+        }
+
+        protected override void InitializeViewsContainer()
+        {
+            var presenter = CreateViewPresenter();
+            Mvx.IoCProvider.RegisterSingleton<IMvxAndroidViewPresenter>(presenter);
+            Mvx.IoCProvider.RegisterSingleton<IMvxViewPresenter>(presenter);
+        }
+
+        // The concrete MvxAndroidSetup subclass of the assembly (else of any loaded assembly).
+        internal static Type FindSetupType(Assembly preferred)
+        {
+            bool IsSetup(Type t) => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && typeof(MvxAndroidSetup).IsAssignableFrom(t);
+            return ResourceTable.SafeTypes(preferred).FirstOrDefault(IsSetup)
+                   ?? AppDomain.CurrentDomain.GetAssemblies()
+                       .Where(a => !a.IsDynamic && !ResourceTable.IsFramework(a))
+                       .SelectMany(ResourceTable.SafeTypes)
+                       .FirstOrDefault(IsSetup)
+                   ?? throw new InvalidOperationException($"No class deriving from MvxAndroidSetup<TApplication> in {preferred.GetName().Name}");
+        }
+    }
+
+    public abstract class MvxAndroidSetup<TApplication> : MvxAndroidSetup where TApplication : class, IMvxApplication, new()
+    {
+        protected override IMvxApplication CreateApp() => new TApplication();
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Views
+{
+    public interface IMvxAndroidView<TViewModel> : IMvxBindingContextOwner where TViewModel : class, IMvxViewModel
+    {
+        TViewModel ViewModel { get; set; }
+    }
+
+    // Turns a view's lifecycle into its view model's: ViewCreated after OnCreate, ViewAppearing / ViewAppeared around
+    // OnResume, ViewDisappearing / ViewDisappeared around OnPause, ViewDestroy after OnDestroy.
+    internal static class MvxViewLifecycle
+    {
+        internal static void Dispatch(IMvxViewModel viewModel, ViewLifecycle stage)
+        {
+            if (viewModel == null) return;
+            switch (stage)
+            {
+                case ViewLifecycle.Created: viewModel.ViewCreated(); break;
+                case ViewLifecycle.Appearing: viewModel.ViewAppearing(); break;
+                case ViewLifecycle.Appeared: viewModel.ViewAppeared(); break;
+                case ViewLifecycle.Disappearing: viewModel.ViewDisappearing(); break;
+                case ViewLifecycle.Disappeared: viewModel.ViewDisappeared(); break;
+                case ViewLifecycle.Destroyed: viewModel.ViewDestroy(true); break;
+            }
+        }
+    }
+
+    // Shown by the presenter, its ViewModel is set before OnCreate. Started any other way (a plain intent), it makes
+    // its own view model (the type of its ViewModel property: constructed by the IoC container, Start, Prepare,
+    // Initialize) and the presenter adds it to its stack.
+    public abstract class MvxActivity : AppCompatActivity, IMvxBindingContextOwner
+    {
+        public IMvxViewModel ViewModel { get; set; }
+
+        public override void SetContentView(int layoutResId) => base.SetContentView(layoutResId);
+
+        internal override void OnViewLifecycle(ViewLifecycle stage)
+        {
+            if (stage == ViewLifecycle.BeforeCreate && ViewModel == null) MvxAndroidViewPresenter.Adopt(this);
+            MvxViewLifecycle.Dispatch(ViewModel, stage);
+            if (stage == ViewLifecycle.Destroyed) MvxAndroidViewPresenter.Forget(this);
+        }
+    }
+
+    // OnCreate shows the layout, then creates the app's MvxAndroidSetup subclass (found in this activity's assembly)
+    // and runs it; the app start then navigates to the first view model. A failure propagates to the host.
+    public abstract class MvxSplashScreenActivity : MvxActivity
+    {
+        protected const int NoContent = 0;
+
+        private readonly int _resourceId;
+
+        protected MvxSplashScreenActivity(int resourceId = NoContent) => _resourceId = resourceId;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            if (_resourceId != NoContent) SetContentView(_resourceId);
+            var setup = (MvxAndroidSetup)Instrumentation.Create(MvxAndroidSetup.FindSetupType(GetType().Assembly));
+            setup.Initialize();
+        }
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Views.Fragments
+{
+    public class MvxFragment : Fragment, IMvxBindingContextOwner
+    {
+        public virtual IMvxViewModel ViewModel { get; set; }
+
+        internal override void OnViewLifecycle(ViewLifecycle stage) => MvxViewLifecycle.Dispatch(ViewModel, stage);
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Presenters.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class MvxActivityPresentationAttribute : Attribute
+    {
+    }
+
+    // Shows the fragment in the view named fragmentContentResourceName (an id of the app's Resource.Id) of the
+    // activity of activityHostViewModelType.
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class MvxFragmentPresentationAttribute : Attribute
+    {
+        public MvxFragmentPresentationAttribute(Type activityHostViewModelType = null, string fragmentContentResourceName = null, bool addToBackStack = false)
+        {
+            ActivityHostViewModelType = activityHostViewModelType;
+            FragmentContentResourceName = fragmentContentResourceName;
+            AddToBackStack = addToBackStack;
+        }
+
+        public MvxFragmentPresentationAttribute(Type activityHostViewModelType, int fragmentContentId, bool addToBackStack = false)
+        {
+            ActivityHostViewModelType = activityHostViewModelType;
+            FragmentContentId = fragmentContentId;
+            AddToBackStack = addToBackStack;
+        }
+
+        public Type ActivityHostViewModelType { get; set; }
+        public string FragmentContentResourceName { get; set; }
+        public int FragmentContentId { get; set; }
+        public bool AddToBackStack { get; set; }
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Presenters
+{
+    public interface IMvxAndroidViewPresenter : IMvxViewPresenter
+    {
+    }
+
+    // The view of a view model is the Activity or Fragment subclass (in the view assemblies) whose public ViewModel
+    // property is declared with exactly that view-model type; a view model with none is a plain view (only its View*
+    // calls are made). Show prints "[presenter] Show <ViewModel>"; the work is done on the stand-in's main thread,
+    // after the lifecycle step in progress, if any. Shown / Current expose the stack, bottom to top.
+    public class MvxAndroidViewPresenter : IMvxAndroidViewPresenter
+    {
+        private enum Kind
+        {
+            Activity,
+            Fragment,
+            Plain
+        }
+
+        private sealed class Entry
+        {
+            public IMvxViewModel ViewModel;
+            public Kind Kind;
+            public Activity Activity;
+            public Fragment Fragment;
+            public bool Covered;
+        }
+
+        private static readonly object Gate = new object();
+        private static readonly List<Entry> Entries = new List<Entry>();
+        private readonly List<Assembly> _assemblies;
+        private Dictionary<Type, Type> _views;
+
+        static MvxAndroidViewPresenter()
+        {
+            Instrumentation.Resetting += () =>
+            {
+                lock (Gate) Entries.Clear();
+            };
+            FragmentActivity.BackHandler = CloseThroughNavigation;
+        }
+
+        public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies)
+            => _assemblies = (androidViewAssemblies ?? Enumerable.Empty<Assembly>()).Where(a => a != null).Distinct().ToList();
+
+        protected IEnumerable<Assembly> AndroidViewAssemblies => _assemblies;
+
+        public static IReadOnlyList<IMvxViewModel> Shown
+        {
+            get { lock (Gate) return Entries.Select(e => e.ViewModel).ToList(); }
+        }
+
+        public static IMvxViewModel Current
+        {
+            get { lock (Gate) return Entries.LastOrDefault()?.ViewModel; }
+        }
+
+        // The Activity or Fragment showing the view model (null for a plain view or one not shown).
+        public static object ViewFor(IMvxViewModel viewModel)
+        {
+            lock (Gate)
+            {
+                var entry = Entries.LastOrDefault(e => e.ViewModel == viewModel);
+                return (object)entry?.Fragment ?? entry?.Activity;
+            }
+        }
+
+        public virtual Task<bool> Show(MvxViewModelRequest request)
+        {
+            if (request == null) throw new ArgumentNullException(nameof(request));
+            var viewModelType = request.ViewModelType ?? request.ViewModelInstance?.GetType()
+                                ?? throw new ArgumentException("The request names no view model", nameof(request));
+            Console.WriteLine($"[presenter] Show {viewModelType.Name}");
+            var viewModel = request.ViewModelInstance ?? LoadViewModel(viewModelType);
+            var viewType = GetViewType(viewModelType);
+            if (viewType == null)
+                Instrumentation.Post(() => ShowPlain(viewModel));
+            else if (typeof(Activity).IsAssignableFrom(viewType))
+                Instrumentation.Post(() => ShowActivity(viewType, viewModel));
+            else
+            {
+                var attribute = viewType.GetCustomAttribute<MvxFragmentPresentationAttribute>(true) ?? new MvxFragmentPresentationAttribute();
+                Instrumentation.Post(() => ShowFragment(viewType, viewModel, attribute, false));
+            }
+            return Task.FromResult(true);
+        }
+
+        // ViewDisappearing, the view's OnPause (fragment removed or activity finished), ViewDisappeared; the view
+        // below comes back. False when the view model is not shown.
+        public virtual Task<bool> Close(IMvxViewModel viewModel)
+        {
+            Entry entry;
+            lock (Gate) entry = Entries.LastOrDefault(e => e.ViewModel == viewModel);
+            if (entry == null) return Task.FromResult(false);
+            Console.WriteLine($"[presenter] Close {viewModel.GetType().Name}");
+            Instrumentation.Post(() => CloseEntry(entry));
+            return Task.FromResult(true);
+        }
+
+        protected virtual Type GetViewType(Type viewModelType)
+        {
+            if (_views == null)
+            {
+                var views = new Dictionary<Type, Type>();
+                foreach (var type in _assemblies.SelectMany(ResourceTable.SafeTypes))
+                {
+                    if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters) continue;
+                    if (!typeof(Activity).IsAssignableFrom(type) && !typeof(Fragment).IsAssignableFrom(type)) continue;
+                    var declared = ViewModelProperty(type)?.PropertyType;
+                    if (declared != null && declared != typeof(IMvxViewModel) && typeof(IMvxViewModel).IsAssignableFrom(declared))
+                        views.TryAdd(declared, type);
+                }
+                _views = views;
+            }
+            return _views.TryGetValue(viewModelType, out var view) ? view : null;
+        }
+
+        // ---- the work, on the main thread ----
+
+        private static void ShowPlain(IMvxViewModel viewModel)
+        {
+            Push(new Entry { ViewModel = viewModel, Kind = Kind.Plain });
+            viewModel.ViewCreated();
+            viewModel.ViewAppearing();
+            viewModel.ViewAppeared();
+        }
+
+        private static void ShowActivity(Type viewType, IMvxViewModel viewModel)
+        {
+            var entry = new Entry { ViewModel = viewModel, Kind = Kind.Activity };
+            Push(entry);
+            try
+            {
+                Instrumentation.StartActivityNow(new Intent(Application.Context, viewType), activity =>
+                {
+                    entry.Activity = activity;
+                    SetViewModel(activity, viewModel);
+                });
+            }
+            catch
+            {
+                Remove(entry);
+                throw;
+            }
+        }
+
+        private static void ShowFragment(Type viewType, IMvxViewModel viewModel, MvxFragmentPresentationAttribute attribute, bool hostRequested)
+        {
+            var hostType = attribute.ActivityHostViewModelType;
+            var current = Instrumentation.Current as FragmentActivity;
+            var host = hostType == null || (current is MvxActivity mvx && hostType.IsInstanceOfType(mvx.ViewModel)) ? current : null;
+            if (host == null)
+            {
+                if (hostType == null || hostRequested)
+                    throw new InvalidOperationException($"No activity{(hostType == null ? "" : " of " + hostType.Name)} is there to host {viewType.Name}");
+                // Show the host first (its own navigation and lifecycle), then come back.
+                NavigateTo(hostType).ContinueWith(t =>
+                {
+                    if (t.IsFaulted) Instrumentation.ReportCrash(t.Exception.GetBaseException());
+                    else Instrumentation.Post(() => ShowFragment(viewType, viewModel, attribute, true));
+                }, TaskContinuationOptions.ExecuteSynchronously);
+                return;
+            }
+            var frameName = attribute.FragmentContentResourceName ?? "contentFrame";
+            var frameId = attribute.FragmentContentId != 0 ? attribute.FragmentContentId : ResourceTable.GetId("Id", frameName);
+            var container = (frameId == 0 ? null : host.FindViewById(frameId)) as ViewGroup
+                            ?? throw new InvalidOperationException($"{host.GetType().Name} has no ViewGroup with id {frameName} to show {viewType.Name} in");
+            var fragment = (Fragment)Instrumentation.Create(viewType);
+            SetViewModel(fragment, viewModel);
+            var entry = new Entry { ViewModel = viewModel, Kind = Kind.Fragment, Fragment = fragment, Activity = host };
+            Push(entry);
+            try
+            {
+                host.ShowFragment(fragment, container, frameId, attribute.AddToBackStack,
+                    dropped => { lock (Gate) Entries.RemoveAll(e => e.Fragment == dropped); });
+            }
+            catch
+            {
+                Remove(entry);
+                throw;
+            }
+        }
+
+        private static void CloseEntry(Entry entry)
+        {
+            lock (Gate)
+            {
+                if (!Entries.Contains(entry)) return;
+            }
+            Remove(entry);
+            switch (entry.Kind)
+            {
+                case Kind.Plain:
+                    if (!entry.Covered)
+                    {
+                        entry.ViewModel.ViewDisappearing();
+                        entry.ViewModel.ViewDisappeared();
+                    }
+                    entry.ViewModel.ViewDestroy(true);
+                    break;
+                case Kind.Fragment:
+                    ((FragmentActivity)entry.Activity).CloseFragment(entry.Fragment);
+                    break;
+                case Kind.Activity:
+                    entry.Activity?.Finish();
+                    break;
+            }
+            UncoverTop();
+        }
+
+        // A plain view covered by another view gets ViewDisappearing / ViewDisappeared, and the Appearing pair back
+        // when it is on top again.
+        private static void Push(Entry entry)
+        {
+            Entry top;
+            lock (Gate)
+            {
+                top = Entries.LastOrDefault();
+                Entries.Add(entry);
+            }
+            if (top == null || top.Kind != Kind.Plain || top.Covered) return;
+            top.Covered = true;
+            top.ViewModel.ViewDisappearing();
+            top.ViewModel.ViewDisappeared();
+        }
+
+        private static void Remove(Entry entry)
+        {
+            lock (Gate) Entries.Remove(entry);
+        }
+
+        private static void UncoverTop()
+        {
+            Entry top;
+            lock (Gate) top = Entries.LastOrDefault();
+            if (top == null || top.Kind != Kind.Plain || !top.Covered) return;
+            top.Covered = false;
+            top.ViewModel.ViewAppearing();
+            top.ViewModel.ViewAppeared();
+        }
+
+        // ---- activities started without the presenter ----
+
+        internal static void Adopt(MvxActivity activity)
+        {
+            var type = ViewModelProperty(activity.GetType())?.PropertyType;
+            if (type == null || type.IsInterface || type.IsAbstract || Mvx.IoCProvider == null) return;
+            var viewModel = LoadViewModel(type);
+            SetViewModel(activity, viewModel);
+            Push(new Entry { ViewModel = viewModel, Kind = Kind.Activity, Activity = activity });
+        }
+
+        internal static void Forget(Activity activity)
+        {
+            lock (Gate) Entries.RemoveAll(e => e.Activity == activity);
+        }
+
+        private static bool CloseThroughNavigation(Fragment fragment)
+        {
+            Entry entry;
+            lock (Gate) entry = Entries.LastOrDefault(e => e.Fragment == fragment);
+            if (entry == null || Mvx.IoCProvider?.CanResolve<IMvxNavigationService>() != true) return false;
+            Mvx.IoCProvider.Resolve<IMvxNavigationService>().Close(entry.ViewModel).ContinueWith(t =>
+            {
+                if (t.IsFaulted) Instrumentation.ReportCrash(t.Exception.GetBaseException());
+            }, TaskContinuationOptions.ExecuteSynchronously);
+            return true;
+        }
+
+        // ---- helpers ----
+
+        // As the navigation service does: constructed by the IoC container, Start, Prepare, Initialize awaited
+        // (a failing Initialize is written down, as MvvmCross swallows it).
+        private static IMvxViewModel LoadViewModel(Type type)
+        {
+            var ioc = Mvx.IoCProvider ?? throw new InvalidOperationException("MvvmCross is not set up");
+            var viewModel = (IMvxViewModel)ioc.IoCConstruct(type);
+            viewModel.Start();
+            viewModel.Prepare();
+            try
+            {
+                viewModel.Initialize().GetAwaiter().GetResult();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine($"[presenter] Initialize of {type.Name} failed: {e}");
+            }
+            return viewModel;
+        }
+
+        private static Task<bool> NavigateTo(Type viewModelType)
+        {
+            var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+            var navigate = typeof(IMvxNavigationService).GetMethods()
+                .First(m => m.Name == nameof(IMvxNavigationService.Navigate) && m.GetGenericArguments().Length == 1 && m.GetParameters().Length == 0);
+            try
+            {
+                return (Task<bool>)navigate.MakeGenericMethod(viewModelType).Invoke(navigation, null);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                ExceptionDispatchInfo.Throw(e.InnerException);
+                throw;
+            }
+        }
+
+        // The ViewModel property declared nearest to the view's own class (BaseMvxActivity<T> hides MvxActivity's).
+        private static PropertyInfo ViewModelProperty(Type viewType)
+        {
+            for (var type = viewType; type != null && type != typeof(object); type = type.BaseType)
+            {
+                var property = type.GetProperty("ViewModel", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (property != null) return property;
+            }
+            return null;
+        }
+
+        private static void SetViewModel(object view, IMvxViewModel viewModel)
+        {
+            var property = ViewModelProperty(view.GetType());
+            if (property?.CanWrite == true) property.SetValue(view, viewModel);
+        }
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Binding.BindingContext
+{
+    public static class MvxBindingContextOwnerExtensions
+    {
+        // Inflates the layout with the owner's context (a fragment's activity, an activity itself). No bindings:
+        // the MvxBind attributes of the layout are not read.
+        public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup, bool attachToParent)
+        {
+            var context = owner switch
+            {
+                Fragment fragment => fragment.Context,
+                Context ownContext => ownContext,
+                _ => null
+            } ?? viewGroup?.Context ?? Application.Context;
+            return LayoutInflater.From(context).Inflate(resourceId, viewGroup, attachToParent);
+        }
+
+        public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
+            => owner.BindingInflate(resourceId, viewGroup, viewGroup != null);
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Binding.Views
+{
+    public class MvxSpinner : Spinner
+    {
+        public MvxSpinner(Context context) : base(context) { }
+        public MvxSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class MvxAppCompatAutoCompleteTextView : EditText
+    {
+        public MvxAppCompatAutoCompleteTextView(Context context) : base(context) { }
+        public MvxAppCompatAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class MvxAppCompatRadioGroup : LinearLayout
+    {
+        public MvxAppCompatRadioGroup(Context context) : base(context) { }
+        public MvxAppCompatRadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace MvvmCross.DroidX
+{
+    public class MvxSwipeRefreshLayout : ViewGroup
+    {
+        public MvxSwipeRefreshLayout(Context context) : base(context) { }
+        public MvxSwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public bool Refreshing { get; set; }
+    }
+}
+
+namespace MvvmCross.DroidX.RecyclerView
+{
+    public class MvxRecyclerView : global::AndroidX.RecyclerView.Widget.RecyclerView
+    {
+        public MvxRecyclerView(Context context) : base(context) { }
+        public MvxRecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace MvvmCross.DroidX.RecyclerView.ItemTemplates
+{
+    public interface IMvxTemplateSelector
+    {
+        int GetItemViewType(object forItemObject);
+        int GetItemLayoutId(int fromViewType);
+    }
+}

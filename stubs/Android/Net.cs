@@ -1,0 +1,560 @@
+// Stand-in for Android networking, location and Play Services (the .NET Android workload can't be had here).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Net.Wifi;
+using Android.OS;
+
+namespace Android.Net
+{
+    public abstract class Uri : Java.Lang.Object, IParcelable
+    {
+        public abstract string Scheme { get; }
+        public abstract string Path { get; }
+        public string LastPathSegment => Path?.Split('/').LastOrDefault(s => s.Length > 0);
+
+        // "scheme://..." is split as a URI; anything else (a file path) is a path with no scheme.
+        public static Uri Parse(string uriString) => new StringUri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
+
+        public static Uri FromFile(Java.IO.File file) => Parse("file://" + new System.Uri(file.AbsolutePath).AbsolutePath);
+
+        private sealed class StringUri : Uri
+        {
+            private readonly string _text;
+            private readonly System.Uri _parsed;
+
+            internal StringUri(string text)
+            {
+                _text = text;
+                if (text.Contains("://") && System.Uri.TryCreate(text, UriKind.Absolute, out var parsed)) _parsed = parsed;
+            }
+
+            public override string Scheme => _parsed?.Scheme;
+            public override string Path => _parsed == null ? _text : System.Uri.UnescapeDataString(_parsed.AbsolutePath);
+            public override string ToString() => _text;
+        }
+    }
+
+    public enum TransportType
+    {
+        Cellular = 0,
+        Wifi = 1,
+        Bluetooth = 2,
+        Ethernet = 3,
+        Vpn = 4
+    }
+
+    public enum NetCapability
+    {
+        NotMetered = 11,
+        Internet = 12,
+        Validated = 16
+    }
+
+    public enum ConnectivityType
+    {
+        Mobile = 0,
+        Wifi = 1
+    }
+
+    public abstract class NetworkSpecifier : Java.Lang.Object
+    {
+    }
+
+    public sealed class Network : Java.Lang.Object
+    {
+        internal Network(TransportType transport, string ssid)
+        {
+            Transport = transport;
+            Ssid = ssid;
+        }
+
+        internal TransportType Transport { get; }
+        internal string Ssid { get; }
+
+        public override bool Equals(object obj) => obj is Network other && other.Transport == Transport && other.Ssid == Ssid;
+        public override int GetHashCode() => HashCode.Combine(Transport, Ssid);
+        public override string ToString() => Transport == TransportType.Wifi ? $"wifi \"{Ssid}\"" : Transport.ToString().ToLowerInvariant();
+    }
+
+    public class NetworkInfo : Java.Lang.Object, IParcelable
+    {
+        internal NetworkInfo(ConnectivityType type, bool connected, string extraInfo)
+        {
+            Type = type;
+            IsConnected = connected;
+            ExtraInfo = extraInfo;
+        }
+
+        public ConnectivityType Type { get; }
+        public string TypeName => Type == ConnectivityType.Wifi ? "WIFI" : "MOBILE";
+        public bool IsConnected { get; }
+        public bool IsConnectedOrConnecting => IsConnected;
+        public string ExtraInfo { get; }
+    }
+
+    public class NetworkCapabilities : Java.Lang.Object
+    {
+        private readonly Network _network;
+
+        internal NetworkCapabilities(Network network) => _network = network;
+
+        public bool HasTransport(TransportType transportType) => _network.Transport == transportType;
+
+        // INTERNET and VALIDATED follow AndroidDevice.InternetConnected; other capabilities are always there.
+        public bool HasCapability(NetCapability capability)
+            => (capability != NetCapability.Internet && capability != NetCapability.Validated) || AndroidDevice.InternetConnected;
+    }
+
+    public class NetworkRequest : Java.Lang.Object
+    {
+        private NetworkRequest(IReadOnlyList<TransportType> transports, NetworkSpecifier specifier)
+        {
+            Transports = transports;
+            Specifier = specifier;
+        }
+
+        internal IReadOnlyList<TransportType> Transports { get; }
+        internal NetworkSpecifier Specifier { get; }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly List<TransportType> _transports = new List<TransportType>();
+            private NetworkSpecifier _specifier;
+
+            public Builder AddTransportType(TransportType transportType)
+            {
+                _transports.Add(transportType);
+                return this;
+            }
+
+            public Builder AddCapability(NetCapability capability) => this;
+            public Builder RemoveCapability(NetCapability capability) => this;
+
+            public Builder SetNetworkSpecifier(NetworkSpecifier networkSpecifier)
+            {
+                _specifier = networkSpecifier;
+                return this;
+            }
+
+            public NetworkRequest Build() => new NetworkRequest(_transports.ToList(), _specifier);
+        }
+    }
+
+    // Over AndroidDevice's Wi-Fi state. RequestNetwork with a WifiNetworkSpecifier connects when an access point
+    // with that SSID is in range and the passphrase is its key (OnAvailable), else calls OnUnavailable. Callbacks
+    // registered with RegisterNetworkCallback hear OnAvailable / OnLost as Wi-Fi connects and disconnects.
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        private static readonly object Gate = new object();
+        private static readonly List<(NetworkRequest Request, NetworkCallback Callback)> Registered = new List<(NetworkRequest, NetworkCallback)>();
+        private static Network _bound;
+
+        static ConnectivityManager()
+        {
+            Instrumentation.Resetting += () =>
+            {
+                lock (Gate)
+                {
+                    Registered.Clear();
+                    _bound = null;
+                }
+            };
+        }
+
+        internal ConnectivityManager() { }
+
+        public Network BoundNetworkForProcess { get { lock (Gate) return _bound; } }
+
+        public Network ActiveNetwork
+        {
+            get
+            {
+                var ssid = AndroidDevice.WifiEnabled ? AndroidDevice.CurrentSsid : null;
+                if (ssid != null) return new Network(TransportType.Wifi, ssid);
+                return AndroidDevice.InternetConnected ? new Network(TransportType.Cellular, null) : null;
+            }
+        }
+
+        public NetworkInfo ActiveNetworkInfo
+        {
+            get
+            {
+                var network = ActiveNetwork;
+                if (network == null) return null;
+                return network.Transport == TransportType.Wifi
+                    ? new NetworkInfo(ConnectivityType.Wifi, true, AndroidDevice.Quote(network.Ssid))
+                    : new NetworkInfo(ConnectivityType.Mobile, true, null);
+            }
+        }
+
+        public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities(network);
+
+        public bool BindProcessToNetwork(Network network)
+        {
+            lock (Gate) _bound = network;
+            return true;
+        }
+
+        public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback)
+        {
+            lock (Gate) Registered.Add((request, networkCallback));
+            var current = ActiveNetwork;
+            if (current != null && Matches(request, current))
+                Instrumentation.Post(() => networkCallback.OnAvailable(current));
+        }
+
+        public void UnregisterNetworkCallback(NetworkCallback networkCallback)
+        {
+            lock (Gate) Registered.RemoveAll(r => r.Callback == networkCallback);
+        }
+
+        public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
+        {
+            Instrumentation.Post(() =>
+            {
+                Network network = null;
+                if (request.Specifier is WifiNetworkSpecifier wifi)
+                {
+                    if (AndroidDevice.WifiEnabled && AndroidDevice.KeyMatches(wifi.Ssid, wifi.Passphrase))
+                    {
+                        AndroidDevice.SetConnected(wifi.Ssid);
+                        network = new Network(TransportType.Wifi, wifi.Ssid);
+                    }
+                }
+                else
+                {
+                    var current = ActiveNetwork;
+                    if (current != null && Matches(request, current)) network = current;
+                }
+                if (network != null) networkCallback.OnAvailable(network);
+                else networkCallback.OnUnavailable();
+            });
+        }
+
+        private static bool Matches(NetworkRequest request, Network network)
+            => request.Transports.Count == 0 || request.Transports.Contains(network.Transport);
+
+        internal static void OnWifiChanged(string previousSsid, string ssid)
+        {
+            List<(NetworkRequest Request, NetworkCallback Callback)> wifiCallbacks;
+            lock (Gate)
+            {
+                wifiCallbacks = Registered.Where(r => r.Request.Transports.Count == 0 || r.Request.Transports.Contains(TransportType.Wifi)).ToList();
+                if (previousSsid != null && _bound?.Ssid == previousSsid) _bound = null;
+            }
+            if (wifiCallbacks.Count == 0) return;
+            Instrumentation.Post(() =>
+            {
+                foreach (var (_, callback) in wifiCallbacks)
+                {
+                    if (previousSsid != null) callback.OnLost(new Network(TransportType.Wifi, previousSsid));
+                    if (ssid != null) callback.OnAvailable(new Network(TransportType.Wifi, ssid));
+                }
+            });
+        }
+
+        public class NetworkCallback : Java.Lang.Object
+        {
+            public virtual void OnAvailable(Network network) { }
+            public virtual void OnLost(Network network) { }
+            public virtual void OnUnavailable() { }
+        }
+    }
+}
+
+namespace Android.Net.Wifi
+{
+    public class ScanResult : Java.Lang.Object
+    {
+        internal ScanResult(string ssid) => Ssid = ssid;
+
+        public string Ssid { get; }
+    }
+
+    public class WifiConfiguration : Java.Lang.Object
+    {
+        // Quoted, as on Android: "\"name\"".
+        public string Ssid { get; set; }
+        public string PreSharedKey { get; set; }
+        public int Priority { get; set; }
+        public int NetworkId { get; set; } = -1;
+    }
+
+    public class WifiInfo : Java.Lang.Object
+    {
+        internal const string UnknownSsid = "<unknown ssid>";
+
+        internal WifiInfo(string ssid, int networkId)
+        {
+            SSID = ssid;
+            NetworkId = networkId;
+        }
+
+        // Quoted ("\"name\""), or "<unknown ssid>" when not connected.
+        public string SSID { get; }
+        // -1 when not connected.
+        public int NetworkId { get; }
+    }
+
+    public class WifiNetworkSpecifier : NetworkSpecifier
+    {
+        private WifiNetworkSpecifier(string ssid, string passphrase)
+        {
+            Ssid = ssid;
+            Passphrase = passphrase;
+        }
+
+        internal string Ssid { get; }
+        internal string Passphrase { get; }
+
+        public class Builder : Java.Lang.Object
+        {
+            private string _ssid;
+            private string _passphrase;
+
+            public Builder SetSsid(string ssid)
+            {
+                _ssid = ssid;
+                return this;
+            }
+
+            public Builder SetWpa2Passphrase(string passphrase)
+            {
+                _passphrase = passphrase;
+                return this;
+            }
+
+            public WifiNetworkSpecifier Build() => new WifiNetworkSpecifier(_ssid, _passphrase);
+        }
+    }
+
+    // Over AndroidDevice's Wi-Fi state; every call works whatever the SDK level (as for an app targeting API < 29).
+    // StartScan broadcasts SCAN_RESULTS to the registered receivers; ScanResults are the access points in range.
+    public class WifiManager : Java.Lang.Object
+    {
+        public const string ExtraNetworkInfo = "networkInfo";
+        public const string ExtraResultsUpdated = "resultsUpdated";
+        public const string ExtraWifiState = "wifi_state";
+        public const string NetworkStateChangedAction = "android.net.wifi.STATE_CHANGE";
+        public const string ScanResultsAvailableAction = "android.net.wifi.SCAN_RESULTS";
+        public const string SupplicantConnectionChangeAction = "android.net.wifi.supplicant.CONNECTION_CHANGE";
+        public const string WifiStateChangedAction = "android.net.wifi.WIFI_STATE_CHANGED";
+
+        internal WifiManager() { }
+
+        public bool IsWifiEnabled => AndroidDevice.WifiEnabled;
+
+        public IList<ScanResult> ScanResults
+            => AndroidDevice.WifiEnabled ? AndroidDevice.AccessPoints.Select(a => new ScanResult(a.Ssid)).ToList() : new List<ScanResult>();
+
+        public IList<WifiConfiguration> ConfiguredNetworks => AndroidDevice.SavedNetworks.ToList();
+
+        public WifiInfo ConnectionInfo => AndroidDevice.ConnectionInfo();
+
+        public bool SetWifiEnabled(bool enabled)
+        {
+            AndroidDevice.WifiEnabled = enabled;
+            return true;
+        }
+
+        public bool StartScan()
+        {
+            if (!AndroidDevice.WifiEnabled) return false;
+            Application.Context.SendBroadcast(new Intent(ScanResultsAvailableAction).PutExtra(ExtraResultsUpdated, true));
+            return true;
+        }
+
+        public int AddNetwork(WifiConfiguration config) => AndroidDevice.AddNetwork(config);
+        public bool RemoveNetwork(int netId) => AndroidDevice.RemoveNetwork(netId);
+        public bool EnableNetwork(int netId, bool attemptConnect) => AndroidDevice.EnableNetwork(netId, attemptConnect);
+        public bool Disconnect() => AndroidDevice.Disconnect();
+        public bool Reconnect() => AndroidDevice.Reconnect();
+    }
+}
+
+namespace Android.Locations
+{
+    public class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps";
+        public const string NetworkProvider = "network";
+
+        internal LocationManager() { }
+
+        public bool IsLocationEnabled => AndroidDevice.GpsEnabled;
+
+        public bool IsProviderEnabled(string provider) => AndroidDevice.GpsEnabled;
+    }
+}
+
+namespace Android.Gms.Common
+{
+    public class ConnectionResult : Java.Lang.Object
+    {
+        public const int Success = 0;
+        public const int ServiceMissing = 1;
+        public const int ServiceUpdateRequired = 2;
+        public const int ServiceVersionUpdateRequired = 2;
+        public const int ServiceDisabled = 3;
+        public const int ServiceInvalid = 9;
+        public const int ServiceUpdating = 18;
+    }
+
+    // Answers AndroidDevice.PlayServicesStatus (ConnectionResult.Success by default).
+    public class GoogleApiAvailability : Java.Lang.Object
+    {
+        private GoogleApiAvailability() { }
+
+        public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
+
+        public int IsGooglePlayServicesAvailable(Context context) => AndroidDevice.PlayServicesStatus;
+
+        public bool IsUserResolvableError(int errorCode)
+            => errorCode == ConnectionResult.ServiceMissing || errorCode == ConnectionResult.ServiceUpdateRequired
+               || errorCode == ConnectionResult.ServiceDisabled || errorCode == ConnectionResult.ServiceInvalid
+               || errorCode == ConnectionResult.ServiceUpdating;
+
+        public string GetErrorString(int errorCode) => errorCode switch
+        {
+            ConnectionResult.Success => "SUCCESS",
+            ConnectionResult.ServiceMissing => "SERVICE_MISSING",
+            ConnectionResult.ServiceUpdateRequired => "SERVICE_VERSION_UPDATE_REQUIRED",
+            ConnectionResult.ServiceDisabled => "SERVICE_DISABLED",
+            ConnectionResult.ServiceInvalid => "SERVICE_INVALID",
+            ConnectionResult.ServiceUpdating => "SERVICE_UPDATING",
+            _ => $"UNKNOWN_ERROR_CODE({errorCode})"
+        };
+    }
+}
+
+namespace Android.Gms.Common.Apis
+{
+    public sealed class Api : Java.Lang.Object
+    {
+        internal Api(string name) => Name = name;
+
+        internal string Name { get; }
+    }
+
+    public class CommonStatusCodes : Java.Lang.Object
+    {
+        public const int Success = 0;
+        public const int ResolutionRequired = 6;
+        public const int NetworkError = 7;
+        public const int InternalError = 8;
+    }
+
+    public abstract class GoogleApiClient : Java.Lang.Object
+    {
+        public abstract bool IsConnected { get; }
+        public abstract void Connect();
+        public abstract void Disconnect();
+
+        public class Builder : Java.Lang.Object
+        {
+            public Builder(Context context) { }
+
+            public Builder AddApi(Api api) => this;
+
+            public GoogleApiClient Build() => new Client();
+        }
+
+        private sealed class Client : GoogleApiClient
+        {
+            private bool _connected;
+
+            public override bool IsConnected => _connected;
+            public override void Connect() => _connected = true;
+            public override void Disconnect() => _connected = false;
+        }
+    }
+
+    // com.google.android.gms.common.api.Status.
+    public class Statuses : Java.Lang.Object
+    {
+        internal Statuses(int statusCode) => StatusCode = statusCode;
+
+        public int StatusCode { get; }
+        public bool IsSuccess => StatusCode == CommonStatusCodes.Success;
+
+        // The "turn on location" dialog: the activity pauses, the user answers (AndroidDevice.AcceptLocationResolution;
+        // yes turns GPS on), OnActivityResult(requestCode, Ok or Canceled, null) is called and the activity resumes.
+        public void StartResolutionForResult(Activity activity, int requestCode) => Instrumentation.Post(() =>
+        {
+            var wasResumed = activity.State == ActivityState.Resumed;
+            if (wasResumed) activity.PerformPause();
+            var accepted = AndroidDevice.AcceptLocationResolution;
+            if (accepted) AndroidDevice.GpsEnabled = true;
+            activity.DeliverActivityResult(requestCode, accepted ? Result.Ok : Result.Canceled, null);
+            if (wasResumed && !activity.IsFinishing) activity.PerformResume();
+        });
+    }
+}
+
+namespace Android.Gms.Location
+{
+    using Android.Gms.Common.Apis;
+
+    public class LocationRequest : Java.Lang.Object
+    {
+        public const int PriorityHighAccuracy = 100;
+        public const int PriorityBalancedPowerAccuracy = 102;
+        public const int PriorityLowPower = 104;
+        public const int PriorityNoPower = 105;
+
+        private LocationRequest() { }
+
+        public int Priority { get; private set; } = PriorityBalancedPowerAccuracy;
+        public long Interval { get; private set; }
+        public long FastestInterval { get; private set; }
+
+        public static LocationRequest Create() => new LocationRequest();
+
+        public LocationRequest SetPriority(int priority) { Priority = priority; return this; }
+        public LocationRequest SetInterval(long millis) { Interval = millis; return this; }
+        public LocationRequest SetFastestInterval(long millis) { FastestInterval = millis; return this; }
+    }
+
+    public class LocationSettingsRequest : Java.Lang.Object
+    {
+        private LocationSettingsRequest() { }
+
+        public class Builder : Java.Lang.Object
+        {
+            public Builder AddLocationRequest(LocationRequest request) => this;
+            public Builder SetAlwaysShow(bool show) => this;
+            public LocationSettingsRequest Build() => new LocationSettingsRequest();
+        }
+    }
+
+    public class LocationSettingsResult : Java.Lang.Object
+    {
+        internal LocationSettingsResult(Statuses status) => Status = status;
+
+        public Statuses Status { get; }
+    }
+
+    public interface ISettingsApi : Android.Runtime.IJavaObject
+    {
+        // Success when location is on (AndroidDevice.GpsEnabled), else RESOLUTION_REQUIRED.
+        Task<LocationSettingsResult> CheckLocationSettingsAsync(GoogleApiClient client, LocationSettingsRequest locationSettingsRequest);
+    }
+
+    public static class LocationServices
+    {
+        public static Api API { get; } = new Api("LocationServices.API");
+        public static ISettingsApi SettingsApi { get; } = new SettingsApiImpl();
+
+        private sealed class SettingsApiImpl : Java.Lang.Object, ISettingsApi
+        {
+            public Task<LocationSettingsResult> CheckLocationSettingsAsync(GoogleApiClient client, LocationSettingsRequest locationSettingsRequest)
+                => Task.FromResult(new LocationSettingsResult(new Statuses(AndroidDevice.GpsEnabled
+                    ? CommonStatusCodes.Success
+                    : CommonStatusCodes.ResolutionRequired)));
+        }
+    }
+}

@@ -1,0 +1,335 @@
+// Stand-in for Android, Material and Iconify widgets and LibVLCSharp's Android VideoView (no .NET Android workload here).
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Widget
+{
+    public class TextView : View
+    {
+        public TextView(Context context) : base(context) { }
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Text { get; set; } = "";
+        public string Hint { get; set; }
+        // The error shown on the field (null = none).
+        public string Error { get; set; }
+        public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
+
+        public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class CheckBox : Button
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public bool Checked { get; set; }
+    }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        // A bitmap set with SetImageBitmap is kept as a BitmapDrawable.
+        public Drawable Drawable { get; private set; }
+
+        public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
+        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+        public void SetImageResource(int resId) => Drawable = Context.GetDrawable(resId);
+    }
+
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int Max { get; set; } = 100;
+        public int Progress { get; set; }
+        public bool Indeterminate { get; set; }
+    }
+
+    public class VideoView : View
+    {
+        public VideoView(Context context) : base(context) { }
+        public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        // The video given with SetVideoURI / SetVideoPath.
+        public Android.Net.Uri VideoUri { get; private set; }
+        public bool IsPlaying { get; private set; }
+
+        public void SetVideoURI(Android.Net.Uri uri) => VideoUri = uri;
+        public void SetVideoPath(string path) => VideoUri = path == null ? null : Android.Net.Uri.Parse(path);
+        public void Start() => IsPlaying = VideoUri != null;
+        public void Pause() => IsPlaying = false;
+        public void StopPlayback() => IsPlaying = false;
+    }
+
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+        }
+    }
+
+    public class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context) : base(context) { }
+        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public float Weight { get; set; }
+        }
+    }
+
+    public enum LayoutRules
+    {
+        LeftOf = 0,
+        RightOf = 1,
+        Above = 2,
+        Below = 3,
+        AlignBaseline = 4,
+        AlignLeft = 5,
+        AlignTop = 6,
+        AlignRight = 7,
+        AlignBottom = 8,
+        AlignParentLeft = 9,
+        AlignParentTop = 10,
+        AlignParentRight = 11,
+        AlignParentBottom = 12,
+        CenterInParent = 13,
+        CenterHorizontal = 14,
+        CenterVertical = 15,
+        StartOf = 16,
+        EndOf = 17,
+        AlignStart = 18,
+        AlignEnd = 19,
+        AlignParentStart = 20,
+        AlignParentEnd = 21
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public const int True = -1;
+
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            private readonly int[] _rules = new int[22];
+
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public void AddRule(LayoutRules verb) => _rules[(int)verb] = True;
+            public void AddRule(LayoutRules verb, int subject) => _rules[(int)verb] = subject;
+            public void RemoveRule(LayoutRules verb) => _rules[(int)verb] = 0;
+            public int GetRule(LayoutRules verb) => _rules[(int)verb];
+            public int[] GetRules() => (int[])_rules.Clone();
+        }
+    }
+
+    public class Spinner : ViewGroup
+    {
+        public Spinner(Context context) : base(context) { }
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int SelectedItemPosition { get; set; } = -1;
+    }
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1
+    }
+
+    // Show() prints "[toast] text" and adds the text to Instrumentation.Toasts.
+    public class Toast : Java.Lang.Object
+    {
+        private Toast(string text, ToastLength duration)
+        {
+            Text = text;
+            Duration = duration;
+        }
+
+        public string Text { get; }
+        public ToastLength Duration { get; }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
+
+        public void Show() => Instrumentation.ShowToast(Text);
+    }
+}
+
+namespace Google.Android.Material.FloatingActionButton
+{
+    public class FloatingActionButton : ImageView
+    {
+        public FloatingActionButton(Context context) : base(context) { }
+        public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Google.Android.Material.Internal
+{
+    public class ScrimInsetsFrameLayout : FrameLayout
+    {
+        public ScrimInsetsFrameLayout(Context context) : base(context) { }
+        public ScrimInsetsFrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Google.Android.Material.TextField
+{
+    public class TextInputLayout : LinearLayout
+    {
+        public TextInputLayout(Context context) : base(context) { }
+        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Error { get; set; }
+        public bool ErrorEnabled { get; set; }
+    }
+}
+
+namespace Google.Android.Material.AppBar
+{
+    public class AppBarLayout : LinearLayout
+    {
+        public AppBarLayout(Context context) : base(context) { }
+        public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace n2jSoft.Iconify.Droid
+{
+    // Registers icon fonts: Iconify.With<FontAwesomeIcons>("...ttf").With<MaterialIcons>("...ttf"). T is an enum of
+    // icon names. Nothing is drawn here; the registrations are kept.
+    public static class Iconify
+    {
+        private static readonly List<(Type Icons, string FontPath)> Modules = new List<(Type, string)>();
+
+        public static IReadOnlyList<(Type Icons, string FontPath)> Registered
+        {
+            get { lock (Modules) return Modules.ToArray(); }
+        }
+
+        public static IconifyInitializer With<T>(string fontPath) where T : struct, Enum
+        {
+            lock (Modules)
+            {
+                if (!Modules.Contains((typeof(T), fontPath))) Modules.Add((typeof(T), fontPath));
+            }
+            return IconifyInitializer.Instance;
+        }
+
+        public sealed class IconifyInitializer
+        {
+            internal static readonly IconifyInitializer Instance = new IconifyInitializer();
+
+            private IconifyInitializer() { }
+
+            public IconifyInitializer With<T>(string fontPath) where T : struct, Enum => Iconify.With<T>(fontPath);
+        }
+    }
+
+    // An icon ("md-add", "fa-bolt"...) as a drawable.
+    public class IconDrawable : Drawable
+    {
+        public IconDrawable(Context context, string iconKey) => Key = iconKey;
+
+        public string Key { get; }
+        public int SizeInDp { get; private set; }
+        public global::Android.Graphics.Color IconColor { get; private set; } = global::Android.Graphics.Color.Black;
+
+        public IconDrawable SizeDp(int size)
+        {
+            SizeInDp = size;
+            return this;
+        }
+
+        public IconDrawable Color(global::Android.Graphics.Color color)
+        {
+            IconColor = color;
+            return this;
+        }
+    }
+}
+
+namespace n2jSoft.Iconify.Droid.Widget
+{
+    // Text holding {md-...} / {fa-...} tokens; kept as written.
+    public class IconTextView : TextView
+    {
+        public IconTextView(Context context) : base(context) { }
+        public IconTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class IconButton : Button
+    {
+        public IconButton(Context context) : base(context) { }
+        public IconButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace n2jSoft.Iconify.Fonts
+{
+    public enum FontAwesomeIcons
+    {
+    }
+
+    public enum MaterialIcons
+    {
+    }
+}
+
+namespace LibVLCSharp.Platforms.Android
+{
+    // The surface a LibVLC MediaPlayer draws into; here it only holds the player.
+    public class VideoView : View, LibVLCSharp.Shared.IVideoView
+    {
+        public VideoView(Context context) : base(context) { }
+        public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public LibVLCSharp.Shared.MediaPlayer MediaPlayer { get; set; }
+    }
+}
