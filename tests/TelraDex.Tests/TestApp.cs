@@ -1,12 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using Android.OS;
+using Microsoft.AspNetCore.Builder;
+using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.ViewModels;
+using TelraDex.Core.Services;
+using TelraDex.Core.ViewModels;
 using TelraDex.Droid;
+using TelraDex.Server;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -43,6 +51,43 @@ namespace TelraDex.Tests
 			foreach (var reponse in reponses)
 				UserDialogs.Answers.Enqueue(reponse);
 			Instrumentation.Launch(typeof(SplashScreen));
+			return MvxAndroidViewPresenter.Current;
+		}
+
+		private static WebApplication serveur;
+
+		/// <summary>Le serveur de remplacement (stubs/TelraDex.Server), démarré une fois pour tous les tests, sur un port libre.</summary>
+		public static string UrlServeur { get; private set; }
+
+		public static void DemarrerServeur()
+		{
+			if (serveur != null)
+				return;
+			var libre = new TcpListener(IPAddress.Loopback, 0);
+			libre.Start();
+			int port = ((IPEndPoint)libre.LocalEndpoint).Port;
+			libre.Stop();
+			serveur = TelraDexServer.Build(port, TestDb.NewFolder());
+			serveur.StartAsync().GetAwaiter().GetResult();
+			UrlServeur = $"http://127.0.0.1:{port}";
+		}
+
+		/// <summary>
+		/// Un nouvel utilisateur : langue choisie, texte légal accepté, configuration.ini pointée sur le serveur, puis
+		/// connexion par l'écran de login (utilisateur, paramètres, cheptels et vaches téléchargés).
+		/// </summary>
+		public static async Task<IMvxViewModel> Connecter(string login = "eleveur@telradex.test", string motDePasse = "vache2024")
+		{
+			DemarrerServeur();
+			NouvelAppareil(("langue", "fr"), ("infoslegales", true));
+			var ecran = (LoginViewModel)Lancer();
+			var configuration = Mvx.IoCProvider.Resolve<ContextService>().Configuration;
+			configuration.Synchronisation.Url = UrlServeur;
+			configuration.Save();
+
+			ecran.Identifiant = login;
+			ecran.Password = motDePasse;
+			await ecran.LoginCommand.ExecuteAsync();
 			return MvxAndroidViewPresenter.Current;
 		}
 

@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using AndroidX.AppCompat.Widget;
 using MvvmCross;
+using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid.BackgroundServices;
 using TelraDex.Droid.Views.Base;
@@ -10,7 +11,7 @@ using Xamarin.Essentials;
 namespace TelraDex.Droid.Views.Activities
 {
     /// <summary>
-    /// Activité principale : héberge les fragments du MainViewModel dans "contentFrame", l'endoscope en accueil.
+    /// Activité principale : le menu en tiroir, les fragments du MainViewModel dans "contentFrame", l'endoscope en accueil.
     /// </summary>
     [Activity(Label = "TelraDex")]
     public class MainActivity : BaseMvxActivity<MainViewModel>
@@ -26,7 +27,11 @@ namespace TelraDex.Droid.Views.Activities
 
             Mvx.IoCProvider.Resolve<IStartService>().StartForegroundServiceCompat();
 
-            ViewModel.ShowViewModel<EndoscopeViewModel, bool>(Intent.GetBooleanExtra("gotoParameters", false));
+            // Le menu en tiroir, puis l'endoscope en accueil, sauf en version complète sans vache choisie (le menu y mène)
+            bool gotoParameters = Intent.GetBooleanExtra("gotoParameters", false);
+            ViewModel.ShowViewModel<MenuViewModel>();
+            if (ViewModel.Animal != null || ContextService.isVersionLight || gotoParameters)
+                ViewModel.ShowViewModel<EndoscopeViewModel, bool>(gotoParameters);
         }
 
         protected override void OnResume()
