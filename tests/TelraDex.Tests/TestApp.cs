@@ -59,6 +59,9 @@ namespace TelraDex.Tests
 		/// <summary>Le serveur de remplacement (stubs/TelraDex.Server), démarré une fois pour tous les tests, sur un port libre.</summary>
 		public static string UrlServeur { get; private set; }
 
+		/// <summary>Le dossier de données du serveur : sa base (telradex-server.db), les médias et journaux reçus.</summary>
+		public static string DossierServeur { get; private set; }
+
 		public static void DemarrerServeur()
 		{
 			if (serveur != null)
@@ -67,7 +70,7 @@ namespace TelraDex.Tests
 			libre.Start();
 			int port = ((IPEndPoint)libre.LocalEndpoint).Port;
 			libre.Stop();
-			serveur = TelraDexServer.Build(port, TestDb.NewFolder());
+			serveur = TelraDexServer.Build(port, DossierServeur = TestDb.NewFolder());
 			serveur.StartAsync().GetAwaiter().GetResult();
 			UrlServeur = $"http://127.0.0.1:{port}";
 		}

@@ -129,7 +129,7 @@ namespace TelraDex.Core.Services.Synchronisation
         {
             WebServiceClient client = wsClient ?? new WebServiceClient(context.Configuration.Synchronisation.Url);
             List<TaureauCheptelDto> tauCheptels = taureauxFromServer;
-            List<TaureauCheptel> completedFavList = await taureauCheptelService.GetTaureauxToSend(tauCheptels, await cheptelService.GetAllAsync());
+            List<TaureauCheptel> completedFavList = await taureauCheptelService.GetTaureauxToSend(tauCheptels, await cheptelService.GetAllAsync() ?? new List<CheptelDto>());
             if (completedFavList.Count > 0)
             {
                 await client.PostAsync("/taureaux/envoiTaureauxFavs", completedFavList, true);

@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using AndroidX.AppCompat.Widget;
 using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid.BackgroundServices;
@@ -16,6 +17,8 @@ namespace TelraDex.Droid.Views.Activities
     [Activity(Label = "TelraDex")]
     public class MainActivity : BaseMvxActivity<MainViewModel>
     {
+        private MvxSubscriptionToken notifToken;
+
         #region Méthodes de cycle de vie
 
         protected override void OnCreate(Bundle bundle)
@@ -26,6 +29,13 @@ namespace TelraDex.Droid.Views.Activities
             SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.TopMenuToolbar));
 
             Mvx.IoCProvider.Resolve<IStartService>().StartForegroundServiceCompat();
+
+            // Les notifications (IA enregistrée, modifications à synchroniser) publiées par les écrans
+            notifToken = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<MessageNotif>(message =>
+            {
+                ContextService.messages.Add(message);
+                Mvx.IoCProvider.Resolve<NotificationService>().SendNotification(message.nombre, message.typeNotif);
+            });
 
             // Le menu en tiroir, puis l'endoscope en accueil, sauf en version complète sans vache choisie (le menu y mène)
             bool gotoParameters = Intent.GetBooleanExtra("gotoParameters", false);
@@ -44,6 +54,12 @@ namespace TelraDex.Droid.Views.Activities
         {
             base.OnPause();
             Preferences.Set("IsInBackground", true);
+        }
+
+        protected override void OnDestroy()
+        {
+            notifToken?.Dispose();
+            base.OnDestroy();
         }
 
         #endregion

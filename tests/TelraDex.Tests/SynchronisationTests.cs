@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using Plugin.Connectivity;
+using TelraDex.Core.Services;
+using TelraDex.Core.ViewModels;
+using TelraDex.Db;
+using TelraDex.Droid.BackgroundServices;
+using TelraDex.Droid.Views.Activities;
+using TelraDex.Dto;
+using TelraDex.Resources;
+using TelraDex.Server;
+using TelraDex.Service.Animal;
+using TelraDex.Service.Cheptel;
+using TelraDex.Service.IA;
+using TelraDex.Service.Media;
+using TelraDex.Service.Taureau;
+using TelraDex.Service.TaureauCheptel;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace TelraDex.Tests
+{
+	/// <summary>
+	/// Connexion, synchronisations manuelle et en tâche de fond, réinitialisation et notifications, contre le serveur de remplacement.
+	/// </summary>
+	public class SynchronisationTests
+	{
+		private static T Service<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+		private static TelraDexContext Telephone => Service<TelraDexContext>();
+
+		private static TelraDexContext Serveur() => ServerDb.Open(Path.Combine(TestApp.DossierServeur, "telradex-server.db"));
+
+		/// <summary>L'écran de synchronisation ouvert, puis "Synchroniser".</summary>
+		private static async Task<SynchronisationViewModel> Synchroniser()
+		{
+			await Service<IMvxNavigationService>().Navigate<SynchronisationViewModel>();
+			var ecran = TestApp.Ecran<SynchronisationViewModel>();
+			await ecran.SynchronizeCommand.ExecuteAsync();
+			return ecran;
+		}
+
+		private static async Task Attendre(Func<bool> condition)
+		{
+			for (int i = 0; i < 300 && !condition(); i++)
+				await Task.Delay(100);
+			Assert.True(condition());
+		}
+
+		/// <summary>Une IA en attente pour la première vache du cheptel FR 35123456.</summary>
+		private static async Task<IADto> NouvelleIA()
+		{
+			var cheptel = Telephone.Cheptels.Single(o => o.Numero == "35123456");
+			var vache = Telephone.Animaux.First(o => o.CheptelId == cheptel.Id);
+			return await Service<IIAService>().SaveAsync(new IADto { Id = Guid.NewGuid().ToString(), CheptelId = cheptel.Id, CodePaysAnimal = "FR", NumeroOfficielAnimal = vache.NumeroOfficiel,
+				NomAnimal = vache.Nom, CodePaysTaureau = "FR", NumeroOfficielTaureau = "2997001234", NomTaureau = "JOCKO", CodeEtat = "EN_EnAttente", CodeSexage = "NonSexe", DateIA = DateTime.Now, DateMaj = DateTime.Now });
+		}
+
+		[Fact]
+		public async Task ConnexionRefuseLeMauvaisMotDePasseEtLeChampVideAvantDeTelechargerLUtilisateur()
+		{
+			var ecran = (LoginViewModel)await TestApp.Connecter("eleveur@telradex.test", "mauvais");
+			Assert.Contains($"[alert] {AppResources.LoginMdPIncorrect}", UserDialogs.Shown);
+
+			UserDialogs.Reset();
+			ecran.Password = " ";
+			await ecran.LoginCommand.ExecuteAsync();
+			Assert.Equal(new[] { $"[alert] {AppResources.LoginMdPIncorrect}" }, UserDialogs.Shown);
+
+			ecran.Password = "vache2024";
+			await ecran.LoginCommand.ExecuteAsync();
+			Assert.IsType<MainViewModel>(TestApp.Ecran<MainViewModel>());
+			Assert.Equal("eleveur@telradex.test", Preferences.Get("login", null));
+			Assert.False(Preferences.Get("isVersionLight", true));
+			Assert.Equal("15", Preferences.Get("FRAMERATE", null));
+			Assert.Equal("eleveur@telradex.test", Telephone.Utilisateurs.Single().Login);
+			Assert.Equal(new[] { "22654321", "35123456" }, Telephone.Cheptels.Select(o => o.Numero).OrderBy(o => o));
+			Assert.Equal(5, Telephone.Animaux.Count());
+		}
+
+		[Fact]
+		public async Task SynchronisationManuelleTelechargeEtEnvoieTout()
+		{
+			await TestApp.Connecter();
+			var cheptel = Telephone.Cheptels.Single(o => o.Numero == "35123456");
+			var ia = await NouvelleIA();
+			string numero = new Random().Next(100000000, 999999999).ToString();
+			await Service<ITaureauService>().AddAsync(new TaureauDto { Nom = "LOCAL", NumeroOfficiel = numero, PaysId = ServerDb.FR, PaysUtilisationId = ServerDb.FR, Race = "66", Local = true }, cheptel.Id);
+			var local = Telephone.Taureaux.Single(o => o.NumeroOfficiel == numero);
+			await Service<ITaureauCheptelService>().CreateTaureauFavoris(local.Id, cheptel.Id);
+			string photo = $"{DateTime.Now:yyyyMMddHHmmss}_FR{numero}.png";
+			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, photo), new byte[] { 1, 2, 3 });
+			await Service<IMediaService>().AddAsync(new MediaDto(photo, cheptel.Id, "FR", numero));
+
+			var ecran = await Synchroniser();
+
+			Assert.DoesNotContain(ecran.SynchroSteps, o => o.Etat == AppResources.Synchro_Erreur);
+			Assert.Equal(AppResources.Synchro_Succes, ecran.SynchroSteps.Last().Rapport);
+			Assert.Equal("1/1", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
+			Assert.True(Telephone.Taureaux.Count() >= 8);
+			Assert.Equal(4, Telephone.RefRace.Count());
+			Assert.True(Telephone.TaureauxCheptelComplement.Count() >= 3);
+			using (var serveur = Serveur())
+			{
+				Assert.Equal("EN_Envoye", serveur.IAs.Find(ia.Id).CodeEtat);
+				Assert.True(serveur.Taureaux.Single(o => o.NumeroOfficiel == numero).Local);
+				Assert.True(serveur.TaureauxCheptelComplement.Single(o => o.IdTaureau == local.Id).IsFavori);
+				Assert.Equal(cheptel.Id, serveur.Medias.Single(o => o.NomFichier == photo).CheptelId);
+			}
+			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", photo)));
+			Assert.Contains(Directory.GetFiles(Path.Combine(TestApp.DossierServeur, "logs", "eleveur@telradex.test")), o => o.EndsWith("DeviceInfo.txt"));
+			Assert.True((await Service<IMediaService>().GetByFileNameAsync(photo)).Envoye);
+
+			await Synchroniser();
+			Telephone.ChangeTracker.Clear();
+			Assert.Equal("EN_Valide", Telephone.IAs.Find(ia.Id).CodeEtat);
+		}
+
+		[Fact]
+		public async Task SynchronisationSansCheptelPuisServeurArrete()
+		{
+			await TestApp.Connecter("light@telradex.test", "light2024");
+			var ecran = await Synchroniser();
+			Assert.Equal(AppResources.Synchro_Succes, ecran.SynchroSteps.Last().Rapport);
+
+			// Serveur arrêté : la connexion échoue, rien d'autre n'est tenté et la date de synchronisation ne bouge pas
+			var date = ecran.DateDerniereSynchro;
+			var configuration = Service<ContextService>().Configuration;
+			configuration.Synchronisation.Url = "http://127.0.0.1:9";
+			await ecran.SynchronizeCommand.ExecuteAsync();
+			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single().Etat);
+			Assert.Equal(date, ecran.DateDerniereSynchro);
+		}
+
+		[Fact]
+		public async Task ReinitialiserEffaceVachesEtTaureauxPuisRetelechargeTout()
+		{
+			await TestApp.Connecter();
+			var ecran = await Synchroniser();
+			int vaches = Telephone.Animaux.Count(), taureaux = Telephone.Taureaux.Count();
+			var avant = ecran.DateDerniereSynchro;
+			await Service<IAnimalService>().DeleteAllAsync();
+
+			// Annuler : rien n'est téléchargé
+			ecran.ReinitEffectif();
+			Assert.Equal(0, Telephone.Animaux.Count());
+			Assert.Equal(avant, ecran.DateDerniereSynchro);
+
+			UserDialogs.Answers.Enqueue(true);
+			ecran.ReinitEffectif();
+			await Attendre(() => ecran.DateDerniereSynchro > avant && !ecran.Synchronizing);
+			Assert.Equal(AppResources.Synchro_Succes, ecran.SynchroSteps.Last().Rapport);
+			Assert.Equal(vaches, Telephone.Animaux.Count());
+			Assert.Equal(taureaux, Telephone.Taureaux.Count());
+		}
+
+		[Fact]
+		public async Task SynchronisationEnTacheDeFondApresUnJourQuandLApplicationEstEnArrierePlan()
+		{
+			await TestApp.Connecter();
+			var service = Instrumentation.Services.OfType<SynchroBackgroundService>().Single();
+			var ia = await NouvelleIA();
+			CrossConnectivity.IsConnectedOverride = true;
+			try
+			{
+				// Au premier plan : rien
+				service.OnStartCommand(null, 0, 2);
+				await Task.Delay(500);
+				Assert.False(Preferences.ContainsKey("showErrorSynchro"));
+
+				Instrumentation.MoveToBackground();
+				service.OnStartCommand(null, 0, 3);
+				await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
+			}
+			finally
+			{
+				CrossConnectivity.IsConnectedOverride = null;
+			}
+			var fin = Instrumentation.Notifications.Last();
+			Assert.Equal(AppResources.Synchro_Succes, fin.Text);
+			Assert.Contains(Instrumentation.Notifications, o => o.Text == AppResources.Synchro_EnvoiIAs);
+			Assert.Equal(0, (DateTime.Now - Preferences.Get("dateDerniereSynchro", DateTime.MinValue)).Days);
+			using (var serveur = Serveur())
+				Assert.Equal("EN_Envoye", serveur.IAs.Find(ia.Id).CodeEtat);
+
+			// La notification ouvre l'écran de synchronisation avec les étapes de la tâche de fond
+			Instrumentation.MoveToForeground();
+			fin.Notification.ContentIntent.Send();
+			Assert.IsType<SynchronisationActivity>(Instrumentation.Current);
+			Assert.Equal(AppResources.Synchro_Succes, TestApp.Ecran<SynchronisationViewModel>().SynchroSteps.Last().Rapport);
+			Assert.False(Preferences.ContainsKey("showErrorSynchro"));
+		}
+
+		[Fact]
+		public async Task NotificationsDIAEnregistreeEtDeModificationsASynchroniser()
+		{
+			await TestApp.Connecter();
+			await Synchroniser();
+			var cheptel = await Service<ICheptelService>().GetAsync("FR", "35123456");
+			Service<ContextService>().AnimalSelected = await Service<IAnimalService>().GetAsync("FR", Telephone.Animaux.First(o => o.CheptelId == cheptel.Id).NumeroOfficiel);
+			await Service<IMvxNavigationService>().Navigate<SaisieIAViewModel, SaisieIAViewModelParameters>(new SaisieIAViewModelParameters { Cheptel = cheptel });
+			var saisie = TestApp.Ecran<SaisieIAViewModel>();
+			saisie.TaureauSelected = await Service<ITaureauService>().GetTaureauByCodePaysAndNumeroAsync("FR", "2997001234");
+			saisie.SaisieIASaveCommand.Execute();
+			await Attendre(() => Instrumentation.Notifications.Any(o => o.Title == AppResources.Notif_IA_Titre));
+
+			var ia = Instrumentation.Notifications.Last();
+			Assert.Equal($"{AppResources.Notif_IA_Texte} (1)", ia.Text);
+			Assert.Equal(1, ia.Notification.Number);
+			Assert.Contains(ContextService.messages, o => o.typeNotif == "IA");
+
+			// Au-delà de 100 modifications, le texte sans nombre ; la synchronisation oublie les messages "Synchro"
+			Service<IMvxMessenger>().Publish(new MessageNotif(this, 150, "Synchro"));
+			Assert.Equal(AppResources.Notif_Synchro_Texte_SansNombre, Instrumentation.Notifications.Last().Text);
+			Service<IMvxMessenger>().Publish(new MessageNotif(this, 3, "Synchro"));
+			Assert.Equal(string.Format(AppResources.Notif_Synchro_Texte, 3), Instrumentation.Notifications.Last().Text);
+			await Synchroniser();
+			Assert.DoesNotContain(ContextService.messages, o => o.typeNotif == "Synchro");
+		}
+	}
+}
