@@ -583,9 +583,11 @@ namespace Android.OS
             }
         }
 
+        // As Android, a WPA key must be 8 to 63 characters (quoted); an invalid configuration is refused (-1).
         internal static int AddNetwork(WifiConfiguration config)
         {
             if (config == null || string.IsNullOrEmpty(config.Ssid)) return -1;
+            if (config.PreSharedKey != null && Unquote(config.PreSharedKey).Length is < 8 or > 63) return -1;
             lock (Gate)
             {
                 config.NetworkId = _nextNetworkId++;

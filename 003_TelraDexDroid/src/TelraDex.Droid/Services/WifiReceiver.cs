@@ -42,10 +42,11 @@ namespace TelraDex.Droid.Services
 
             bool etaitConnecte = communicationService.WifiConnected;
             communicationService.WifiConnected = endoscope != null;
+            // La tentative de connexion est terminée (réussie ou non)
+            CommunicationAndroidService.IsConnecting = false;
 
             if (endoscope != null && !etaitConnecte)
             {
-                CommunicationAndroidService.IsConnecting = false;
                 Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IsConnectedMessage(this, true));
             }
         }

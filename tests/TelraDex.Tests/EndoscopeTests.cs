@@ -1,0 +1,241 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using Android.OS;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Presenters;
+using n2jSoft.Iconify.Droid.Widget;
+using TelraDex.Core.Services;
+using TelraDex.Core.ViewModels;
+using TelraDex.Droid;
+using TelraDex.Droid.Helpers;
+using TelraDex.Droid.Views.Fragments;
+using TelraDex.Endoscope;
+using TelraDex.Resources;
+using TelraDex.Service.Animal;
+using TelraDex.Service.Cheptel;
+using TelraDex.Service.Media;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace TelraDex.Tests
+{
+	/// <summary>
+	/// L'endoscope : image en direct, photo, vidéo, batteries et connexion Wi-Fi, contre l'endoscope de remplacement.
+	/// </summary>
+	public class EndoscopeTests : IDisposable
+	{
+		private const string Ssid = "TELRADEX_0042", Cle = "cle-endo-42";
+		private EndoscopeStandIn endoscope;
+
+		// L'écran quitté (l'application passe en arrière-plan, le flux est arrêté), puis l'endoscope éteint.
+		public void Dispose()
+		{
+			Instrumentation.MoveToBackground();
+			endoscope?.Dispose();
+		}
+
+		private static int PortLibre()
+		{
+			var libre = new TcpListener(IPAddress.Loopback, 0);
+			libre.Start();
+			int port = ((IPEndPoint)libre.LocalEndpoint).Port;
+			libre.Stop();
+			return port;
+		}
+
+		/// <summary>L'endoscope de remplacement allumé (son Wi-Fi à portée), configuration.ini pointée sur lui.</summary>
+		private void Allumer(int niveau = 75)
+		{
+			int mjpeg = PortLibre(), tcp = PortLibre();
+			endoscope = EndoscopeStandIn.Start(mjpeg, tcp, niveau);
+			AndroidDevice.AddAccessPoint(Ssid, Cle);
+			var configuration = Mvx.IoCProvider.Resolve<ContextService>().Configuration;
+			configuration.Endoscope.IPAddress = "127.0.0.1";
+			configuration.Endoscope.MJpegPort = mjpeg;
+			configuration.Endoscope.TCPPort = tcp;
+			configuration.Save();
+		}
+
+		private void Eteindre()
+		{
+			AndroidDevice.RemoveAccessPoint(Ssid);
+			endoscope.Dispose();
+		}
+
+		/// <summary>Le téléphone déjà sur le Wi-Fi de l'endoscope ; « Réessayer » sur l'écran lance le flux.</summary>
+		private static void Connecter(EndoscopeViewModel ecran)
+		{
+			AndroidDevice.CurrentSsid = Ssid;
+			ecran.RetryCommand.Execute();
+			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
+		}
+
+		private static bool Attendre(Func<bool> condition, int secondes = 10)
+		{
+			var fin = DateTime.Now.AddSeconds(secondes);
+			while (!condition() && DateTime.Now < fin)
+				Thread.Sleep(50);
+			return condition();
+		}
+
+		private static async Task<EndoscopeViewModel> VersionLight()
+			=> (EndoscopeViewModel)await TestApp.Connecter("light@telradex.test", "light2024");
+
+		/// <summary>Version complète : une vache choisie, puis l'endoscope en accueil comme le montre MainActivity.</summary>
+		private static async Task<EndoscopeViewModel> AvecVache()
+		{
+			await TestApp.Connecter();
+			var contexte = Mvx.IoCProvider.Resolve<ContextService>();
+			contexte.CheptelAnimalSelected = (await Mvx.IoCProvider.Resolve<ICheptelService>().GetAllAsync()).Single(o => o.Numero == "35123456");
+			contexte.AnimalSelected = (await Mvx.IoCProvider.Resolve<IAnimalService>().GetAllForCheptelAsync(contexte.CheptelAnimalSelected.Id)).Single(o => o.NumeroOfficiel == "3512345001");
+			TestApp.Ecran<MainViewModel>().ShowViewModel<EndoscopeViewModel, bool>(false);
+			return TestApp.Ecran<EndoscopeViewModel>();
+		}
+
+		private static string Medias => Mvx.IoCProvider.Resolve<FileSystemService>().DossierMedias;
+
+		[Fact]
+		public async Task ImageEnDirectUneFoisConnecteEtAttenteQuandLeFluxSArrete()
+		{
+			var ecran = await VersionLight();
+			Assert.True(ecran.WaitingForNetwork && ecran.Retrying);
+			Allumer();
+
+			Connecter(ecran);
+			Assert.True(ecran.ImageIsDisplayed && !ecran.WaitingForNetwork);
+
+			// Endoscope éteint : de nouveau en attente, le Wi-Fi n'est plus là et la relance est proposée
+			Eteindre();
+			Assert.True(Attendre(() => !ecran.ImageIsDisplayed && ecran.WaitingForNetwork && ecran.Retrying));
+			Assert.True(Attendre(() => UserDialogs.Shown.Any(o => o.Contains(AppResources.Endo_Indispo))));
+		}
+
+		[Fact]
+		public async Task Android10RejointLEndoscopeMemoriseAvecSaCle()
+		{
+			var ecran = await VersionLight();
+			Allumer();
+			AndroidDevice.SaveNetwork("Maison", "maison-wifi");
+			AndroidDevice.AddAccessPoint("Maison", "maison-wifi");
+			AndroidDevice.CurrentSsid = "Maison";
+			Preferences.Set("previousSsid", Ssid);
+			Preferences.Set("endoscopes", $"{{\"{Ssid}\":\"{Cle}\"}}");
+
+			ecran.RetryCommand.Execute();
+
+			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
+			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
+		}
+
+		[Fact]
+		public async Task PhotoEnregistreLImageSousLaDateEtLaVacheAvecSonMedia()
+		{
+			var ecran = await AvecVache();
+			// Pas encore d'image : message d'erreur, aucun fichier
+			ecran.TakePhoto.Execute();
+			Assert.True(Attendre(() => Instrumentation.Toasts.Contains(AppResources.Endoscope_ErreurEnregistrementImage)));
+			Assert.Empty(Directory.GetFiles(Medias));
+			Allumer();
+			Connecter(ecran);
+
+			ecran.TakePhoto.Execute();
+			// Un appui seul ne prend pas de photo, un double appui si
+			ecran.ClickOnImage.Execute();
+			Thread.Sleep(300);
+			ecran.ClickOnImage.Execute();
+			ecran.ClickOnImage.Execute();
+
+			Assert.True(Attendre(() => Instrumentation.Toasts.Count(o => o == AppResources.Endoscope_ImageEnregistree) == 2));
+			var photos = Directory.GetFiles(Medias, "*.png");
+			Assert.Equal(2, photos.Length);
+			foreach (var photo in photos)
+			{
+				var nom = Path.GetFileName(photo);
+				Assert.Matches(@"^\d{14}_3512345001\.png$", nom);
+				Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(photo).Take(2));
+				var media = await Mvx.IoCProvider.Resolve<IMediaService>().GetByFileNameAsync(nom);
+				Assert.Equal(("FR", "3512345001"), (media.CodePaysAnimal, media.NumeroOfficiel));
+			}
+		}
+
+		[Fact]
+		public async Task VideoDemarreeEtArreteeParLesBoutonsDonneUnMp4AvecSonMedia()
+		{
+			var ecran = await AvecVache();
+			Allumer();
+			Connecter(ecran);
+			var vue = ((EndoscopeFragment)MvxAndroidViewPresenter.ViewFor(ecran)).View;
+
+			Instrumentation.RunOnMainThread(() => vue.FindViewById<IconButton>(Resource.Id.Endoscope_SaveVideoButtonLeft).PerformClick());
+			Assert.True(ecran.IsRecording);
+			// VLC transcode le flux MJPEG : les images arrivent dans le fichier après la mise en tampon
+			Assert.True(Attendre(() => Directory.GetFiles(Medias, "*.mp4").Any(o => new FileInfo(o).Length > 0), 20));
+			Instrumentation.RunOnMainThread(() => vue.FindViewById<DynamicImageView>(Resource.Id.Endoscope_CameraSwitchButton).PerformLongClick());
+
+			Assert.False(ecran.IsRecording);
+			var video = Assert.Single(Directory.GetFiles(Medias, "*.mp4"));
+			Assert.Matches(@"^\d{14}_3512345001\.mp4$", Path.GetFileName(video));
+			Assert.True(new FileInfo(video).Length > 1000);
+			Assert.NotNull(await Mvx.IoCProvider.Resolve<IMediaService>().GetByFileNameAsync(Path.GetFileName(video)));
+		}
+
+		[Fact]
+		public async Task NiveauxDeBatterieDuTelephoneEtDeLEndoscope()
+		{
+			var ecran = await VersionLight();
+			Assert.Equal(AndroidDevice.BatteryLevel, ecran.BatteryLevelPhone);
+			Assert.True(ecran.Unknown);
+			Allumer(75);
+			Connecter(ecran);
+
+			Assert.True(Attendre(() => ecran.BatteryLevelEndoscope == 75));
+			Assert.False(ecran.Unknown || ecran.Charging);
+			// L'application en arrière-plan, l'endoscope éteint : niveau inconnu
+			Instrumentation.MoveToBackground();
+			endoscope.Dispose();
+			Assert.True(Attendre(() => ecran.Unknown && ecran.BatteryLevelEndoscope == null));
+		}
+
+		[Fact]
+		public async Task WifiScanListeLesEndoscopesGardeLaCleSaisieEtSeConnecte()
+		{
+			var ecran = await VersionLight();
+			AndroidDevice.GpsEnabled = false;
+			ecran.RetryCommand.Execute();
+			Assert.Contains("[alert] " + AppResources.LocalisationNonActive, UserDialogs.Shown);
+
+			// Android 9 : le téléphone sur le Wi-Fi de la maison, l'endoscope à portée
+			AndroidDevice.SdkInt = 28;
+			AndroidDevice.SaveNetwork("Maison", "maison-wifi");
+			AndroidDevice.AddAccessPoint("Maison", "maison-wifi");
+			AndroidDevice.CurrentSsid = "Maison";
+			Allumer();
+			var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+			await navigation.Navigate<WifiScanViewModel>();
+			var wifi = TestApp.Ecran<WifiScanViewModel>();
+
+			wifi.ConnectWifiCommand.Execute();
+			Assert.True(Attendre(() => wifi.EndoscopeNetworks?.Count == 1));
+			Assert.Equal(Ssid, wifi.EndoscopeNetworks[0].Ssid);
+			UserDialogs.Answers.Enqueue(Cle);
+			var choix = DateTime.Now;
+			wifi.WifiSelectedCommand.Execute(wifi.EndoscopeNetworks[0]);
+
+			Assert.Equal($"{{\"{Ssid}\":\"{Cle}\"}}", Preferences.Get("endoscopes", null));
+			Assert.True(Attendre(() => wifi.WifiConnected && wifi.EndoscopeNetworks[0].IsConnected));
+			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
+			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
+			await navigation.Close(wifi);
+			// La recherche (toutes les 5 s) fait son dernier tour avant la fin du test
+			Thread.Sleep(choix.AddSeconds(5.5) - DateTime.Now);
+		}
+	}
+}
