@@ -135,8 +135,8 @@ namespace TelraDex.Core.ViewModels
             {
                 showLoading = false;
                 Cheptels = await cheptelService.GetAllAsync();
-                if (Cheptels != null && Cheptels.Any()) noCheptel = false;
-                else noCheptel = true;
+                if (Cheptels != null && Cheptels.Any()) NoCheptel = false;
+                else NoCheptel = true;
 
                 NoAnimal = Context.AnimalSelected == null;
 

@@ -128,14 +128,14 @@ namespace TelraDex.Core.ViewModels
 		{
 			this.cheptel = parameters.Cheptel;
 
-			this.pays = await paysService.GetAllAsync();
+			this.Pays = await paysService.GetAllAsync();
 			this.SelectedPays = this.pays.FirstOrDefault(o => o.Id == this.cheptel.PaysId);
 
 			this.IsTaureau = parameters.IsTaureau;
 
 			if (IsTaureau)
 			{
-				races = await refRaceService.GetRaces();
+				Races = await refRaceService.GetRaces();
             }
 
 			this.AddValidationFor(() => this.NumeroAnimal).WithErrorProperty(() => NumeroAnimalErrors).Required(null)

@@ -167,9 +167,9 @@ namespace TelraDex.Core.ViewModels
             {
                 Cheptels = await cheptelService.GetAllAsync();
                 if (Cheptels != null && Cheptels.Any())
-                    noCheptel = false;
+                    NoCheptel = false;
                 else
-                    noCheptel = true;
+                    NoCheptel = true;
                 this.CheptelSelected = this.Cheptel;
                 await loadIAs();
                 UserDialogs.Instance.HideLoading();

@@ -396,6 +396,7 @@ namespace TelraDex.Core.ViewModels
                                 ia.NumeroOfficielTaureau == taureauDto.NumeroOfficiel &&
                                 ia.NomTaureau == taureauDto.Nom &&
                                 ia.CodeSexage == SexageSelected.Code &&
+                                ia.CodeEtat == Etat.Code &&
                                 ia.DateIA.Date == Date.Date)
                             {
                                 canContinue = false;
@@ -416,7 +417,7 @@ namespace TelraDex.Core.ViewModels
                         NomAnimal = vache.Nom,
                         NumeroTravailAnimal = vache.NumeroTravail,
                         CheptelId = cheptel.Id,
-                        CodeEtat = Etat.Code != "EN_EnAttente" ? IsModif ? "EN_Renvoyer" : Etat.Code : "EN_EnAttente",
+                        CodeEtat = Etat.Code != "EN_EnAttente" ? IsModif && Etat.Code != "EN_Ignore" ? "EN_Renvoyer" : Etat.Code : "EN_EnAttente",
                         CodeSexage = SexageSelected.Code,
                         DateIA = Date,
                         DateMaj = DateTime.Now,

@@ -149,8 +149,8 @@ namespace TelraDex.Service.IA
             var list = await db.IAs
                 .Include(o => o.Etat)
                 .Include(o => o.Sexage).Where(o => o.CodePaysAnimal == codePays && o.NumeroOfficielAnimal == numeroOfficiel)
-                .Select(o => IAServiceMapper.ToIADto(o))
-                .OrderByDescending(o => o.DateIA).ToListAsync();
+                .OrderByDescending(o => o.DateIA)
+                .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
 
             return list;
         }
@@ -195,6 +195,7 @@ namespace TelraDex.Service.IA
             catch (DbUpdateException ex)
             {
                 Log.LogError(ex, "Erreur SQL");
+                db.Entry(iaToAddOrUpdate).State = EntityState.Detached;
                 throw new MetierException($"{AppResources.ErreurSQL} : {ex.InnerException?.Message}", ex);
             }
             catch (Exception ex)
