@@ -117,7 +117,10 @@ namespace TelraDex.Server
 
             app.MapGet("/utilisateurs/me", (HttpContext c) => Me(c));
 
-            app.MapGet("/cheptels", async (HttpContext c, CheptelService s) => await s.GetAllAsync(Me(c).Login, DateMaj(c)));
+            // A light-version user gets only the placeholder herd 99999999 that holds its media (MainViewModel reads it so)
+            app.MapGet("/cheptels", async (HttpContext c, CheptelService s) => Me(c).isVersionLight
+                ? new List<CheptelDto> { await s.GetCheptelLightMode() }
+                : await s.GetAllAsync(Me(c).Login, DateMaj(c)));
 
             app.MapGet("/vaches", async (HttpContext c, AnimalService s) => await s.GetAllAsync(Me(c).Login, DateMaj(c)));
 

@@ -167,6 +167,21 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task PhotoEnVersionLegereRangeeDansLeCheptelDeLUtilisateur()
+		{
+			var ecran = await VersionLight();
+			Allumer();
+			Connecter(ecran);
+
+			ecran.TakePhoto.Execute();
+
+			Assert.True(Attendre(() => Instrumentation.Toasts.Contains(AppResources.Endoscope_ImageEnregistree)));
+			var nom = Path.GetFileName(Directory.GetFiles(Medias, "*.png").Single());
+			Assert.Matches(@"^\d{14}_9999999999_light@telradex\.test\.png$", nom);
+			Assert.Equal("fc0e3ed4-0444-4232-a410-c3fdce397de6", (await Mvx.IoCProvider.Resolve<IMediaService>().GetByFileNameAsync(nom)).CheptelId);
+		}
+
+		[Fact]
 		public async Task VideoDemarreeEtArreteeParLesBoutonsDonneUnMp4AvecSonMedia()
 		{
 			var ecran = await AvecVache();
