@@ -502,8 +502,10 @@ namespace AndroidX.Core.Content
 {
     public class FileProvider : Java.Lang.Object
     {
-        // content://<authority>/root<absolute path>
+        // content://<authority>/root<absolute path>; the authority must be a <provider> of the manifest, as on Android.
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
-            => Android.Net.Uri.Parse($"content://{authority}/root{new System.Uri(file.AbsolutePath).AbsolutePath}");
+            => ResourceTable.HasProvider(authority)
+                ? Android.Net.Uri.Parse($"content://{authority}/root{new System.Uri(file.AbsolutePath).AbsolutePath}")
+                : throw new ArgumentException($"Couldn't find meta-data for provider with authority {authority}");
     }
 }

@@ -317,6 +317,9 @@ namespace Android.Content.Res
 
         internal static string PackageName => (string)Manifest()?.Attribute("package") ?? DefaultPackage;
 
+        internal static bool HasProvider(string authority)
+            => Manifest()?.Descendants("provider").Any(p => (string)p.Attribute(XName.Get("authorities", AndroidNs)) == authority) == true;
+
         internal static string VersionName
         {
             get

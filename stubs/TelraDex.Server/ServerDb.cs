@@ -24,9 +24,9 @@ namespace TelraDex.Server
         {
             var db = SqliteContextFactory<TelraDexContext>.GetContext(dbPath);
             var connection = (SqliteConnection)db.Database.GetDbConnection();
-            // The services' export SQL is MySQL's: concat() as MySQL has it (NULL as soon as one argument is NULL)...
+            // The services' export SQL is MySQL's: concat() (an empty column, NULL, written as nothing, so that no row is lost)...
             connection.CreateFunction("concat", (object[] args) =>
-                args.Any(o => o == null || o is DBNull) ? null : string.Concat(args.Select(o => Convert.ToString(o, CultureInfo.InvariantCulture))), true);
+                string.Concat(args.Select(o => o is DBNull ? null : Convert.ToString(o, CultureInfo.InvariantCulture))), true);
             // ...and ";" in double quotes a string, as MySQL takes it (SQLite's DQS setting, off in this SQLite build).
             connection.StateChange += (_, e) =>
             {

@@ -135,7 +135,7 @@ namespace TelraDex.Core.ViewModels
                 }
                 else
                 {
-                    var numberToRemove = taureauFavoris.Count(o => xf(o));
+                    var numberToRemove = taureauxFavorisCollection.Count(o => xf(o));
 
                     if (numberToRemove == TaureauxFavoris.Count)
                     {
@@ -210,11 +210,11 @@ namespace TelraDex.Core.ViewModels
                     Cheptels = await cheptelService.GetAllAsync();
                     if (Cheptels != null && Cheptels.Any())
                     {
-                        noCheptel = false;
+                        NoCheptel = false;
                     }
                     else
                     {
-                        noCheptel = true;
+                        NoCheptel = true;
                     }
 
                     if (cheptelSelected == null)
@@ -263,11 +263,11 @@ namespace TelraDex.Core.ViewModels
                 Cheptels = await cheptelService.GetAllAsync();
                 if (Cheptels != null && Cheptels.Any())
                 {
-                    noCheptel = false;
+                    NoCheptel = false;
                 }
                 else
                 {
-                    noCheptel = true;
+                    NoCheptel = true;
                 }
 
                 UserDialogs.Instance.HideLoading();
@@ -340,6 +340,7 @@ namespace TelraDex.Core.ViewModels
             Context.CheptelAnimalSelected = cheptel;
             var taurs = CheptelSelected != null ? await taureauCheptelService.GetTaureauxFavToShow(CheptelSelected.Id) : null;
             this.taureauxFavorisCollection = CheptelSelected != null && taurs != null ? new List<TaureauCheptelDto>(taurs.OrderBy(o => o.Taureau.Nom)) : new List<TaureauCheptelDto>();
+            TaureauxFavoris = null;
             Filter = null;
         }
 
@@ -349,6 +350,7 @@ namespace TelraDex.Core.ViewModels
             {
                 await taureauCheptelService.UpdateTaureauExistantFavori(taureau.IdTaureau, taureau.IdCheptel, !taureau.IsFavori);
                 TaureauxFavoris.Remove(taureau);
+                taureauxFavorisCollection.Remove(taureau);
                 await RaisePropertyChanged("TaureauxFavoris");
 
             }

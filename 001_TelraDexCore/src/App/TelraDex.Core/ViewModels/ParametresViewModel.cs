@@ -1,4 +1,5 @@
 using System;
+using MvvmCross.Commands;
 using Xamarin.Essentials;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -38,6 +39,7 @@ namespace TelraDex.Core.ViewModels
 
         public async Task MajInfosAsync() => await Browser.OpenAsync(Context.MyTelraDexLoginUrl, BrowserLaunchMode.SystemPreferred);
 
+        public IMvxAsyncCommand AdvancedCommand => new MvxAsyncCommand(onAdvancedCommand);
         private async Task onAdvancedCommand() => await NavigationService.Navigate<ParametresAvancesViewModel>();
 
 

@@ -137,11 +137,11 @@ namespace TelraDex.Core.ViewModels
                     Cheptels = await cheptelService.GetAllAsync();
                     if (Cheptels != null && Cheptels.Any())
                     {
-                        noCheptel = false;
+                        NoCheptel = false;
                     }
                     else
                     {
-                        noCheptel = true;
+                        NoCheptel = true;
                     }
 
                     if (cheptelSelected == null)
@@ -166,11 +166,11 @@ namespace TelraDex.Core.ViewModels
                 Cheptels = await cheptelService.GetAllAsync();
                 if (Cheptels != null && Cheptels.Any())
                 {
-                    noCheptel = false;
+                    NoCheptel = false;
                 }
                 else
                 {
-                    noCheptel = true;
+                    NoCheptel = true;
                 }
                 UserDialogs.Instance.HideLoading();
             }
@@ -192,14 +192,14 @@ namespace TelraDex.Core.ViewModels
         }
         private async Task onPageSuivanteCommand()
         {
-            page++;
+            Page++;
             await RaisePropertyChanged("EnablePagePrecedente");
             await RaisePropertyChanged("EnablePageSuivante");
             await updateTaureauxPage();
         }
         private async Task onPagePrecedenteCommand()
         {
-            page--;
+            Page--;
             await RaisePropertyChanged("EnablePagePrecedente");
             await RaisePropertyChanged("EnablePageSuivante");
             await updateTaureauxPage();
@@ -254,9 +254,10 @@ namespace TelraDex.Core.ViewModels
             var count = await taureauService.CountTaureauxAsync();
             nbMaxPage = (int)Math.Ceiling(count / 1000d);
 
-            var taureaux = await taureauService.GetTaureauxAvecBornes(0, 999, cheptelSelected.Id);
+            var taureaux = await taureauService.GetTaureauxAvecBornes(0, 1000, cheptelSelected.Id);
             taureauxCollection = CheptelSelected != null && taureaux != null ? new List<TaureauDto>(taureaux.OrderBy(o => o.Nom)) : new List<TaureauDto>();
 
+            Taureaux = null;
             Filter = null;
             await RaisePropertyChanged("EnablePageSuivante");
         }
@@ -278,7 +279,7 @@ namespace TelraDex.Core.ViewModels
                         var index = Taureaux.IndexOf(taureau);
                         taureau.IsFromFavoris = true;
                         Taureaux[index] = taureau;
-                        await RaisePropertyChanged("taureau");
+                        await RaisePropertyChanged("Taureaux");
                     }
                 }
             }

@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using Android.Content;
+using AndroidX.RecyclerView.Widget;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Presenters;
+using TelraDex.Core.Services;
+using TelraDex.Core.Services.Synchronisation;
+using TelraDex.Core.ViewModels;
+using TelraDex.Droid;
+using TelraDex.Droid.Views.Adapters;
+using TelraDex.Droid.Views.Base;
+using TelraDex.Dto;
+using TelraDex.Resources;
+using TelraDex.Service.Media;
+using TelraDex.Service.Taureau;
+using TelraDex.Service.TaureauCheptel;
+using Xamarin.Essentials;
+using Xunit;
+using Fragment = AndroidX.Fragment.App.Fragment;
+
+namespace TelraDex.Tests
+{
+	/// <summary>Les écrans des taureaux, de la galerie, des paramètres et « À propos », menés comme l'utilisateur.</summary>
+	public class SettingsGalleryTests
+	{
+		private const string Fr = "dd69007c-0510-4bf1-a198-d85198fcda48", Cheptel1 = "3025684b-6f36-4ba2-9c24-093f16ddc3b0", Cheptel2 = "8737449d-1a97-4916-800e-1aead74d0ba6";
+		private const string Jocko = "85c5649a-fccc-4f4c-b1d8-5eb2da39359a", Majestic = "d080c7fd-dfbc-4303-a464-b885428c3b59", Kirchner = "3d43e15c-5da8-4485-b2fd-1e6fc06f7c16", Oscar = "a9b8038d-4e15-4a95-ab22-8082389347ae";
+
+		private static async Task<T> Ouvrir<T>(MenuViewModel menu, string titre) where T : class, MvvmCross.ViewModels.IMvxViewModel
+		{
+			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems.Single(o => o.Label == titre));
+			return TestApp.Ecran<T>();
+		}
+
+		private static T Service<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+		private static async Task Attendre(Func<bool> condition)
+		{
+			for (int i = 0; i < 200 && !condition(); i++) await Task.Delay(50);
+			Assert.True(condition());
+		}
+
+		/// <summary>Races et taureaux par la synchronisation ; les favoris (ceux du serveur partagé varient) ajoutés comme par l'utilisateur.</summary>
+		private static async Task<MenuViewModel> ConnecterAvecTaureaux(params (string taureau, string cheptel)[] favoris)
+		{
+			var menu = (MenuViewModel)await TestApp.Connecter();
+			var synchro = Service<SynchronisationService>();
+			Action<long?, long, double?> telechargement = (a, b, c) => { };
+			await synchro.SynchroniseRacesAsync(null, telechargement, (a, b) => { });
+			await synchro.SynchroniseTaureauxAsync(null, telechargement, (a, b) => { });
+			foreach (var (taureau, cheptel) in favoris)
+				await Service<ITaureauCheptelService>().CreateTaureauFavoris(taureau, cheptel);
+			return menu;
+		}
+
+		/// <summary>Photos et vidéo enregistrées comme par l'endoscope (fichier daté, ligne Media), puis la galerie.</summary>
+		private static async Task<(GalerieViewModel, RecyclerView, string)> OuvrirGalerie()
+		{
+			var menu = (MenuViewModel)await TestApp.Connecter();
+			var dossier = Service<FileSystemService>().DossierMedias;
+			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+			foreach (var (nom, cheptel) in new[] { ("20240301101500_3512345001.png", Cheptel1), ("20240301120000_2265432101.png", Cheptel2),
+				("20240302090000_3512345001.png", Cheptel1), ("20240302093000_2265432101.mp4", Cheptel2), ("20240303080000_3512345003.png", Cheptel1) })
+			{
+				await Service<IMediaService>().AddAsync(new MediaDto(nom, cheptel, "FR", nom.Substring(15, 10)));
+				File.WriteAllBytes(Path.Combine(dossier, nom), png);
+			}
+			var ecran = await Ouvrir<GalerieViewModel>(menu, AppResources.Galerie_Titre);
+			return (ecran, ((Fragment)MvxAndroidViewPresenter.ViewFor(ecran)).View.FindViewById<RecyclerView>(Resource.Id.Galerie_RecyclerView), dossier);
+		}
+
+		[Fact]
+		public async Task FavorisParCheptelFiltresTriesEtRetires()
+		{
+			var menu = await ConnecterAvecTaureaux((Jocko, Cheptel1), (Kirchner, Cheptel1), (Oscar, Cheptel1), (Majestic, Cheptel2));
+			var ecran = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
+			string Noms() => string.Join(",", ecran.TaureauxFavoris.Select(o => o.Taureau.Nom));
+
+			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel2));
+			Assert.Equal("MAJESTIC", Noms());
+			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel1));
+			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
+
+			// Moins de trois caractères : pas de filtre ; le filtre se resserre puis s'élargit
+			ecran.Filter = "29";
+			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
+			ecran.Filter = "2997001";
+			Assert.Equal("JOCKO", Noms());
+			ecran.Filter = "29970";
+			Assert.Equal("JOCKO,KIRCHNER", Noms());
+			ecran.Filter = "";
+
+			// Tri par race, croissant puis décroissant
+			await ecran.SortNumericCommand.ExecuteAsync();
+			Assert.Equal(("OSCAR,JOCKO,KIRCHNER", "{fa-sort-numeric-desc}"), (Noms(), ecran.TriIcone));
+			await ecran.SortNumericCommand.ExecuteAsync();
+			Assert.Equal(("JOCKO,KIRCHNER,OSCAR", "{fa-sort-numeric-asc}"), (Noms(), ecran.TriIcone));
+
+			// Retirer un favori : Non ne change rien, OK le retire, même après un filtre
+			UserDialogs.Answers.Enqueue(false);
+			await ecran.TaureauFavoriCommand.ExecuteAsync(ecran.TaureauxFavoris[0]);
+			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
+			UserDialogs.Answers.Enqueue(true);
+			await ecran.TaureauFavoriCommand.ExecuteAsync(ecran.TaureauxFavoris[0]);
+			ecran.Filter = "KIRCH";
+			ecran.Filter = null;
+			Assert.Equal("KIRCHNER,OSCAR", Noms());
+			Assert.False((await Service<ITaureauCheptelService>().GetTaureauxFav(Cheptel1)).Single(o => o.Taureau.Nom == "JOCKO").IsFavori);
+		}
+
+		[Fact]
+		public async Task TousLesTaureauxParPagesRechercheAjoutFavoriEtTaureauLocal()
+		{
+			var menu = await ConnecterAvecTaureaux((Jocko, Cheptel1), (Majestic, Cheptel2));
+			// 1001 taureaux (deux pages) par l'import de la synchronisation
+			var taureaux = Service<ITaureauService>();
+			await taureaux.ImportSqlCsv(string.Join(Environment.NewLine, Enumerable.Range(0, 1001 - await taureaux.CountTaureauxAsync())
+				.Select(i => $"{Guid.NewGuid()};2024-01-01T00:00:00;T{i:000};99000{i:00000};{i:0000};{Fr};{Fr};66;0")), (a, b) => { });
+			var favoris = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
+			await favoris.CheptelSelectedCommand.ExecuteAsync(favoris.Cheptels.Single(o => o.Id == Cheptel1));
+			await favoris.AddCommand.ExecuteAsync();
+			var ecran = TestApp.Ecran<ListeTaureauxExternesViewModel>();
+			var notifies = new List<string>();
+			ecran.PropertyChanged += (s, e) => notifies.Add(e.PropertyName);
+			bool Favori(string nom) => ecran.Taureaux.Single(o => o.Nom == nom).IsFromFavoris == true;
+
+			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel2));
+			Assert.True(Favori("MAJESTIC") && !Favori("JOCKO"));
+			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel1));
+			Assert.True(Favori("JOCKO") && !Favori("MAJESTIC"));
+			Assert.Equal((1000, false, true), (ecran.Taureaux.Count, ecran.EnablePagePrecedente, ecran.EnablePageSuivante));
+			await ecran.PageSuivanteCommand.ExecuteAsync();
+			Assert.Equal((2, 1, true, false), (ecran.Page, ecran.Taureaux.Count, ecran.EnablePagePrecedente, ecran.EnablePageSuivante));
+			Assert.Contains("Page", notifies);
+			await ecran.PagePrecedenteCommand.ExecuteAsync();
+			Assert.Equal((1, 1000), (ecran.Page, ecran.Taureaux.Count));
+
+			// Recherche, puis ajout aux favoris : Non, OK, puis un taureau déjà favori ne demande rien
+			ecran.Filter = "kirch";
+			await Attendre(() => ecran.Taureaux.Count == 1);
+			var kirchner = ecran.Taureaux[0];
+			UserDialogs.Answers.Enqueue(false);
+			await ecran.TaureauCommand.ExecuteAsync(kirchner);
+			Assert.Null(kirchner.IsFromFavoris);
+			notifies.Clear();
+			UserDialogs.Answers.Enqueue(true);
+			await ecran.TaureauCommand.ExecuteAsync(kirchner);
+			Assert.True(kirchner.IsFromFavoris == true && notifies.Contains("Taureaux"));
+			ecran.Filter = "";
+			await Attendre(() => ecran.Taureaux.Count == 1000);
+			var questions = UserDialogs.Shown.Count;
+			await ecran.TaureauCommand.ExecuteAsync(ecran.Taureaux.Single(o => o.Nom == "KIRCHNER"));
+			Assert.Equal(questions, UserDialogs.Shown.Count);
+
+			// Un taureau local, favori du cheptel
+			var creation = ecran.AddCommand.ExecuteAsync();
+			var local = TestApp.Ecran<AnimalCreationViewModel>();
+			await Attendre(() => local.Races?.Count > 1);
+			(local.NumeroAnimal, local.NumeroTravail, local.Nom) = ("3599000123", "0123", "VAILLANT");
+			local.SelectedRace = local.Races.First(o => o.StartsWith("66"));
+			local.AnimalCreationCommand.Execute();
+			await creation;
+			await Service<IMvxNavigationService>().Close(ecran);
+			await Attendre(() => favoris.TaureauxFavoris.Count == 3);
+			Assert.Equal("JOCKO,KIRCHNER,VAILLANT", string.Join(",", favoris.TaureauxFavoris.Select(o => o.Taureau.Nom)));
+		}
+
+		[Fact]
+		public async Task GalerieParDateParVacheFiltreeSelectionSupprimeeEtPartage()
+		{
+			var (ecran, liste, dossier) = await OuvrirGalerie();
+			RecyclerView.ViewHolder Case(int i) => liste.FindViewHolderForAdapterPosition(i);
+			string Textes() => string.Join("|", Enumerable.Range(0, liste.GetAdapter().ItemCount)
+				.Select(i => Case(i) is HeaderMediaAdapterViewHolder e ? "# " + e.Caption.Text : ((MediaAdapterViewHolder)Case(i)).Caption.Text));
+			void Relire() => Instrumentation.RunOnMainThread(() => { ecran.RecupererMedias(); liste.GetAdapter().NotifyDataSetChanged(); });
+
+			Assert.Equal("# 03/03/2024|08:00:00 - 3512345003|# 02/03/2024|09:30:00 - 2265432101|09:00:00 - 3512345001|# 01/03/2024|12:00:00 - 2265432101|10:15:00 - 3512345001", Textes());
+			Assert.Equal("0:00 {md-play-circle-filled}", ((MediaAdapterViewHolder)Case(3)).ImageType.Text);
+			ecran.TriParAnimal = true;
+			Relire();
+			Assert.Equal("# 2265432101|09:30:00|12:00:00|# 3512345001|09:00:00|10:15:00|# 3512345003|08:00:00", Textes());
+
+			// Sélection multiple (appui long) des deux médias de 3512345001 ; Non, puis Oui les supprime
+			Instrumentation.RunOnMainThread(() => { Case(4).ItemView.PerformLongClick(); Case(4).ItemView.PerformClick(); Case(5).ItemView.PerformClick(); });
+			Assert.Equal("{md-check-circle}", ((MediaAdapterViewHolder)Case(5)).SelectedBox.Text);
+			UserDialogs.Answers.Enqueue(false);
+			ecran.DeleteSelectedCommand.Execute();
+			Assert.Equal(8, ecran.Medias.Count);
+			UserDialogs.Answers.Enqueue(true);
+			ecran.DeleteSelectedCommand.Execute();
+			await Attendre(() => ecran.Medias.Count == 5);
+			Assert.Equal("# 2265432101|09:30:00|12:00:00|# 3512345003|08:00:00", Textes());
+			Assert.False(File.Exists(Path.Combine(dossier, "20240301101500_3512345001.png")));
+			Assert.Equal('S', (await Service<IMediaService>().GetByFileNameAsync("20240301101500_3512345001.png")).Suppression);
+
+			// Filtre par vache choisie dans la sélection
+			ecran.SelectAnimalCommand.Execute();
+			var selection = TestApp.Ecran<AnimalSelectionViewModel>();
+			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels.Single(o => o.Id == Cheptel2));
+			await selection.AnimalSelectedCommand.ExecuteAsync(selection.Animaux.Single(o => o.Nom == "ROSETTE"));
+			await Attendre(() => ecran.FiltreNumeroOfficiel == "2265432101");
+			Relire();
+			Assert.Equal("# 2265432101|09:30:00|12:00:00", Textes());
+
+			// Partage d'un fichier, par le FileProvider de l'application
+			var chemin = ecran.Medias[2].FullPath;
+			Instrumentation.RunOnMainThread(() => ((BaseMvxActivity)Instrumentation.Current).EnvoyerFichier(chemin));
+			var partage = Instrumentation.StartedIntents.Last();
+			var copie = Path.Combine(TestApp.Dossier, "files", "partage", Path.GetFileName(chemin));
+			Assert.Equal((Intent.ActionSend, "*/*"), (partage.Action, partage.Type));
+			Assert.Equal("content://com.telradex.app.fileprovider/root" + copie, partage.GetParcelableExtra(Intent.ExtraStream).ToString());
+			Assert.True(File.Exists(copie));
+		}
+
+		[Fact]
+		public async Task UnMediaVuCommenteEtSupprime()
+		{
+			var (_, liste, dossier) = await OuvrirGalerie();
+			Instrumentation.RunOnMainThread(() => liste.FindViewHolderForAdapterPosition(1).ItemView.PerformClick());
+			var ecran = TestApp.Ecran<GalerieMediaViewModel>();
+			await Attendre(() => ecran.Media != null);
+			Assert.Equal((true, Path.Combine(dossier, "20240303080000_3512345003.png")), (ecran.IsImage, ecran.MediaPath));
+			var medias = Service<IMediaService>();
+			int changes = 0;
+			ecran.PropertyChanged += (s, e) => changes += e.PropertyName == "Media" ? 1 : 0;
+
+			// Commentaire : Annuler ne change rien, puis le texte saisi est gardé pour la synchronisation
+			ecran.Comment();
+			UserDialogs.Answers.Enqueue("Gestation 35 jours");
+			ecran.Comment();
+			await Attendre(() => changes == 1);
+			var enBase = await medias.GetByFileNameAsync("20240303080000_3512345003.png");
+			Assert.Equal(("Gestation 35 jours", 'M', false), (enBase.Note, enBase.Suppression.Value, enBase.Envoye));
+
+			// Suppression : Non la garde, Oui efface le fichier, marque le média et ferme l'écran
+			UserDialogs.Answers.Enqueue(false);
+			ecran.Delete();
+			Assert.True(File.Exists(ecran.MediaPath));
+			UserDialogs.Answers.Enqueue(true);
+			ecran.Delete();
+			await Attendre(() => !TestApp.Montres.Contains(nameof(GalerieMediaViewModel)));
+			Assert.False(File.Exists(ecran.MediaPath));
+			Assert.Equal('S', (await medias.GetByFileNameAsync("20240303080000_3512345003.png")).Suppression);
+			Assert.Contains("[toast] " + AppResources.MediaSupprime, UserDialogs.Shown);
+		}
+
+		private static MenuViewModel LancerConnecte(params (string, object)[] preferences)
+		{
+			TestApp.NouvelAppareil(new (string, object)[] { ("langue", "fr"), ("infoslegales", true), ("login", "eleveur@telradex.test") }.Concat(preferences).ToArray());
+			TestApp.Lancer();
+			return TestApp.Ecran<MenuViewModel>();
+		}
+
+		[Fact]
+		public async Task ParametresLanguesCompteEtAvancesUneFoisDebloques()
+		{
+			var ecran = await Ouvrir<ParametresViewModel>(LancerConnecte(), AppResources.Parametres_Titre);
+			Assert.True(ecran.Langues.Count > 1 && ecran.Langues.Any(o => o.Code == "fr"));
+
+			var (console, avant) = (new StringWriter(), Console.Out);
+			Console.SetOut(console);
+			await ecran.MajInfosAsync(); // la page du compte
+			Console.SetOut(avant);
+			Assert.Contains("[browser] " + Service<ContextService>().MyTelraDexLoginUrl, console.ToString());
+
+			Assert.False(ecran.ShowAdvancedParameters);
+			Preferences.Set("Show_Param_Avance", true);
+			Assert.True(ecran.ShowAdvancedParameters);
+			await ecran.AdvancedCommand.ExecuteAsync();
+			Assert.IsType<ParametresAvancesViewModel>(MvxAndroidViewPresenter.Current);
+		}
+
+		[Fact]
+		public async Task ParametresAvancesEcritsDansConfigurationEtPortNonNumeriqueRefuse()
+		{
+			var parametres = await Ouvrir<ParametresViewModel>(LancerConnecte(("Show_Param_Avance", true)), AppResources.Parametres_Titre);
+			await parametres.AdvancedCommand.ExecuteAsync();
+			var ecran = TestApp.Ecran<ParametresAvancesViewModel>();
+
+			(ecran.IPAddress, ecran.MJpegPort, ecran.SSIDMask, ecran.TCPPort) = ("192.168.4.1", "8081", "ENDO_", "40001");
+			Assert.Throws<FormatException>(() => ecran.TCPPort = "4OOO2");
+			Assert.Equal("40001", ecran.TCPPort);
+			var ini = File.ReadAllText(Path.Combine(TestApp.Dossier, "files", "configuration.ini"));
+			Assert.Contains("[Endoscope]\nIPAddress = 192.168.4.1\nMJpegPort = 8081\nSSIDMask = ENDO_\nTCPPort = 40001\n", ini.Replace("\r", ""));
+		}
+
+		[Fact]
+		public async Task AProposNomVersionTexteEtSeptAppuisPourLesParametresAvances()
+		{
+			// Une clé à false (ancien blocage) est effacée au premier appui, qui compte
+			var ecran = await Ouvrir<AboutViewModel>(LancerConnecte(("Show_Param_Avance", false)), AppResources.About_Titre);
+			Assert.IsType<TelraDex.Droid.Views.Fragments.AboutFragment>(MvxAndroidViewPresenter.ViewFor(ecran));
+			Assert.Equal(("TelraDex", "1.0", "TelraDex 1.0" + Environment.NewLine + AppResources.Copyright), (ecran.Nom, ecran.Version, ecran.Libelle));
+			string Toasts() => string.Join("|", UserDialogs.Shown.Where(o => o.StartsWith("[toast]")).Select(o => o.Substring(8)));
+			string Encore(int n) => AppResources.Appuyez_Encore + n + AppResources.Appuyez_Encore_Fin;
+
+			for (int i = 0; i < 6; i++)
+				await ecran.ClickTexte.ExecuteAsync();
+			Assert.Equal(string.Join("|", Encore(4), Encore(3), Encore(2), Encore(1)), Toasts());
+			Assert.False(Preferences.ContainsKey("Show_Param_Avance"));
+			await ecran.ClickTexte.ExecuteAsync();
+			Assert.True(Preferences.Get("Show_Param_Avance", false));
+			await ecran.ClickTexte.ExecuteAsync();
+			Assert.EndsWith(AppResources.Params_Avances_Actives + "|" + AppResources.Params_Avances_Deja_Actives, Toasts());
+		}
+	}
+}
