@@ -21,7 +21,6 @@ namespace AndroidX.Fragment.App
 
         internal ActivityState State;
         internal bool Shown;
-        internal bool AddedToBackStack;
         internal int ContainerId;
         internal ViewGroup Container;
 
@@ -29,8 +28,6 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Resources Resources => (Activity ?? Application.Context).Resources;
         public View View { get; private set; }
-        public Bundle Arguments { get; set; }
-        public bool IsAdded => Activity != null && State != ActivityState.Destroyed;
         public bool IsResumed => State == ActivityState.Resumed;
         public bool IsVisible => Shown && IsResumed;
 
@@ -44,9 +41,7 @@ namespace AndroidX.Fragment.App
             }
         }
 
-        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
 
-        public Context RequireContext() => RequireActivity();
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -60,7 +55,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         internal virtual void OnViewLifecycle(ViewLifecycle stage) { }
 
@@ -139,17 +133,12 @@ namespace AndroidX.Fragment.App
 
         // Attached fragments, the ones kept on the back stack included, oldest first.
         public IList<Fragment> Fragments => _activity.Attached.ToList();
-        public int BackStackEntryCount => _activity.Attached.Count(f => f.AddedToBackStack);
     }
 
     public class FragmentActivity : global::Android.App.Activity
     {
         internal readonly List<Fragment> Attached = new List<Fragment>();
 
-        // Set by the MvvmCross presenter: closes the fragment's view model when back pops the fragment.
-        internal static Func<Fragment, bool> BackHandler;
-
-        public FragmentManager SupportFragmentManager => new FragmentManager(this);
 
         private List<Fragment> ShownFragments() => Attached.Where(f => f.Shown && f.State != ActivityState.Destroyed).ToList();
 
@@ -173,7 +162,6 @@ namespace AndroidX.Fragment.App
             }
             fragment.ContainerId = containerId;
             fragment.Container = container;
-            fragment.AddedToBackStack = addToBackStack;
             Attached.Add(fragment);
             fragment.PerformAttach(this);
             fragment.PerformCreate(container);
@@ -230,17 +218,6 @@ namespace AndroidX.Fragment.App
         {
             foreach (var f in ShownFragments().Where(f => f.HasOptionsMenu)) f.OnCreateOptionsMenu(menu, MenuInflater);
         }
-
-        internal override bool ChildOptionsItemSelected(IMenuItem item)
-            => ShownFragments().Where(f => f.HasOptionsMenu).Any(f => f.OnOptionsItemSelected(item));
-
-        internal override bool HandleBackPressed()
-        {
-            var top = Attached.LastOrDefault(f => f.Shown && f.AddedToBackStack);
-            if (top == null) return false;
-            if (BackHandler?.Invoke(top) != true) CloseFragment(top);
-            return true;
-        }
     }
 }
 
@@ -278,12 +255,9 @@ namespace AndroidX.AppCompat.App
 
         public string Subtitle { get; set; }
         public bool IsShowing { get; private set; } = true;
-        public bool DisplayHomeAsUpEnabled { get; private set; }
 
         public void Show() => IsShowing = true;
         public void Hide() => IsShowing = false;
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
-        public void SetHomeButtonEnabled(bool enabled) { }
     }
 }
 
@@ -305,7 +279,6 @@ namespace AndroidX.AppCompat.Widget
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Query { get; private set; } = "";
-        public string QueryHint { get; set; }
 
         public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
         public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
@@ -354,11 +327,6 @@ namespace AndroidX.DrawerLayout.Widget
         public DrawerLayout(Context context) : base(context) { }
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public bool IsDrawerOpen { get; private set; }
-
-        public void OpenDrawer(int gravity) => IsDrawerOpen = true;
-        public void CloseDrawer(int gravity) => IsDrawerOpen = false;
-        public void CloseDrawers() => IsDrawerOpen = false;
     }
 }
 
@@ -369,7 +337,6 @@ namespace AndroidX.ViewPager.Widget
         public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int CurrentItem { get; set; }
     }
 }
 
@@ -389,14 +356,12 @@ namespace AndroidX.RecyclerView.Widget
     public class RecyclerView : ViewGroup
     {
         private Adapter _adapter;
-        private LayoutManager _layoutManager;
         private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int ItemDecorationCount => _decorations.Count;
 
         public Adapter GetAdapter() => _adapter;
 
@@ -408,8 +373,6 @@ namespace AndroidX.RecyclerView.Widget
             Relayout();
         }
 
-        public LayoutManager GetLayoutManager() => _layoutManager;
-        public void SetLayoutManager(LayoutManager layout) => _layoutManager = layout;
         public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
 
         public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.AdapterPosition == position);
@@ -437,14 +400,11 @@ namespace AndroidX.RecyclerView.Widget
 
             public abstract int ItemCount { get; }
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => -1;
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
             public void NotifyDataSetChanged() => Owner?.Relayout();
             public void NotifyItemChanged(int position) => Owner?.Relayout();
-            public void NotifyItemInserted(int position) => Owner?.Relayout();
-            public void NotifyItemRemoved(int position) => Owner?.Relayout();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -455,15 +415,10 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int AdapterPosition { get; internal set; } = NoPosition;
-            public int LayoutPosition => AdapterPosition;
             public int ItemViewType { get; internal set; }
         }
 
         public abstract class ItemDecoration : Java.Lang.Object
-        {
-        }
-
-        public abstract class LayoutManager : Java.Lang.Object
         {
         }
     }
@@ -478,24 +433,6 @@ namespace AndroidX.RecyclerView.Widget
         public int Orientation { get; }
     }
 
-    public class LinearLayoutManager : RecyclerView.LayoutManager
-    {
-        public const int Horizontal = 0;
-        public const int Vertical = 1;
-
-        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
-
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) => Orientation = orientation;
-
-        public int Orientation { get; }
-    }
-
-    public class GridLayoutManager : LinearLayoutManager
-    {
-        public GridLayoutManager(Context context, int spanCount) : base(context) => SpanCount = spanCount;
-
-        public int SpanCount { get; }
-    }
 }
 
 namespace AndroidX.Core.Content

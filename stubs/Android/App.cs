@@ -18,11 +18,9 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public string Theme { get; set; }
         public string Icon { get; set; }
-        public string RoundIcon { get; set; }
         public string Name { get; set; }
         public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
     }
 
@@ -81,7 +79,6 @@ namespace Android.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public MenuInflater MenuInflater => new MenuInflater(this);
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed => State == ActivityState.Destroyed;
         // The options menu as last built (after the first OnResume, then on each InvalidateOptionsMenu).
         public IMenu OptionsMenu { get; private set; }
 
@@ -97,14 +94,6 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-
-        // Pops the top fragment when it was added to the back stack, else finishes the activity.
-        public virtual void OnBackPressed()
-        {
-            if (!HandleBackPressed()) Finish();
-        }
 
         public virtual void SetContentView(int layoutResID)
         {
@@ -160,8 +149,6 @@ namespace Android.App
         // ---- driven by Instrumentation (and the location-settings resolution) ----
 
         internal void DeliverActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
-
-        internal bool DispatchOptionsItemSelected(IMenuItem item) => OnOptionsItemSelected(item) || ChildOptionsItemSelected(item);
 
         internal void PerformCreate(Bundle savedInstanceState)
         {
@@ -227,8 +214,6 @@ namespace Android.App
         internal virtual void StopChildren() { }
         internal virtual void DestroyChildren() { }
         internal virtual void CreateChildOptionsMenus(IMenu menu) { }
-        internal virtual bool ChildOptionsItemSelected(IMenuItem item) => false;
-        internal virtual bool HandleBackPressed() => false;
     }
 
     public class Application : ContextWrapper
@@ -288,9 +273,7 @@ namespace Android.App
             Instrumentation.PostNotification(id, notification);
         }
 
-        public void StopForeground(bool removeNotification) => ForegroundNotification = null;
 
-        public void StopSelf() => Instrumentation.StopService(GetType());
     }
 
     public enum NotificationImportance
@@ -316,7 +299,6 @@ namespace Android.App
         public string Id { get; }
         public string Name { get; set; }
         public NotificationImportance Importance { get; set; }
-        public string Description { get; set; }
     }
 
     // What NotificationCompat.Builder.Build() made.
@@ -350,7 +332,6 @@ namespace Android.App
 
         public void Cancel(int id) { }
 
-        public void CancelAll() { }
     }
 
     [Flags]
@@ -419,7 +400,6 @@ namespace AndroidX.Core.App
             public Builder SetNumber(int number) { _number = number; return this; }
             public Builder SetAutoCancel(bool autoCancel) { _autoCancel = autoCancel; return this; }
             public Builder SetShowWhen(bool show) { _showWhen = show; return this; }
-            public Builder SetOngoing(bool ongoing) { _ongoing = ongoing; return this; }
 
             public Builder SetProgress(int max, int progress, bool indeterminate)
             {

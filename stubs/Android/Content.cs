@@ -23,8 +23,6 @@ namespace Android
         {
             public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
-            public const string ChangeWifiState = "android.permission.CHANGE_WIFI_STATE";
             public const string Internet = "android.permission.INTERNET";
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
@@ -67,12 +65,7 @@ namespace Android.Content
         public virtual Resources Resources => _resources ??= new Resources(this);
         public virtual Resources.Theme Theme => _theme ??= new Resources.Theme();
 
-        public Java.IO.File DataDir => Folder(null);
         public Java.IO.File FilesDir => Folder("files");
-        public Java.IO.File CacheDir => Folder("cache");
-
-        public Java.IO.File GetExternalFilesDir(string type)
-            => Folder(type == null ? System.IO.Path.Combine("external", "files") : System.IO.Path.Combine("external", "files", type));
 
         public string GetString(int resId) => Resources.GetString(resId);
 
@@ -168,7 +161,6 @@ namespace Android.Content
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraText = "android.intent.extra.TEXT";
 
         private readonly Bundle _extras = new Bundle();
 
@@ -193,13 +185,11 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         public string Type { get; set; }
         public Android.Net.Uri Data { get; set; }
-        public Bundle Extras => _extras.Size() == 0 ? null : new Bundle(_extras);
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 
         public Intent PutExtra(string name, string value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, bool value) { _extras.Set(name, value); return this; }
@@ -207,14 +197,9 @@ namespace Android.Content
         public Intent PutExtra(string name, long value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, double value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { _extras.Set(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { _extras.PutAll(extras); return this; }
 
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
-        public string GetStringExtra(string name) => _extras.GetString(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => _extras.GetLong(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => _extras.Get(name) is double d ? d : defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => _extras.Get(name) as Java.Lang.Object;
 
         public override string ToString()
@@ -241,8 +226,6 @@ namespace Android.Content
         }
 
         public bool HasAction(string action) => _actions.Contains(action);
-        public int CountActions() => _actions.Count;
-        public string GetAction(int index) => _actions[index];
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -282,21 +265,6 @@ namespace Android.Content.PM
         Locked = 14
     }
 
-    [Flags]
-    public enum ConfigChanges
-    {
-        Locale = 0x4,
-        Keyboard = 0x10,
-        KeyboardHidden = 0x20,
-        Orientation = 0x80,
-        ScreenLayout = 0x100,
-        UiMode = 0x200,
-        ScreenSize = 0x400,
-        SmallestScreenSize = 0x800,
-        Density = 0x1000,
-        LayoutDirection = 0x2000
-    }
-
     public enum LaunchMode
     {
         Multiple = 0,
@@ -334,7 +302,6 @@ namespace Android.Content.PM
         public string PackageName { get; }
         public string VersionName { get; }
         public int VersionCode { get; }
-        public long LongVersionCode => VersionCode;
     }
 }
 
@@ -370,9 +337,7 @@ namespace Android.Content.Res
         public string GetString(int id, params object[] formatArgs) => string.Format(GetString(id), formatArgs);
 
         // From the app's Resource class (nested class named like defType: "id", "layout", "string"...); 0 if unknown.
-        public int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.GetId(defType, name);
 
-        public string GetResourceEntryName(int resid) => ResourceTable.GetName("Id", resid) ?? throw new NotFoundException($"Resource ID #0x{resid:x}");
 
         // The theme's colorPrimary (Resources/values colors "colorPrimary") and the app's colours give a
         // ColorDrawable; anything else a plain drawable standing for the resource.
@@ -434,7 +399,6 @@ namespace Android.OS
 
         public int Size() => _values.Count;
         public bool IsEmpty => _values.Count == 0;
-        public ICollection<string> KeySet() => _values.Keys.ToList();
         public bool ContainsKey(string key) => _values.ContainsKey(key);
         public void Remove(string key) => _values.Remove(key);
         public void Clear() => _values.Clear();
@@ -445,18 +409,11 @@ namespace Android.OS
             foreach (var pair in bundle._values) _values[pair.Key] = pair.Value;
         }
 
-        public void PutString(string key, string value) => Set(key, value);
-        public void PutBoolean(string key, bool value) => Set(key, value);
-        public void PutInt(string key, int value) => Set(key, value);
-        public void PutLong(string key, long value) => Set(key, value);
-        public void PutParcelable(string key, IParcelable value) => Set(key, value);
 
         public string GetString(string key) => Get(key) as string;
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
-        public long GetLong(string key, long defaultValue = 0) => Get(key) switch { long l => l, int i => i, _ => defaultValue };
-        public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
 
         internal void Set(string key, object value) => _values[key] = value;
         internal object Get(string key) => key != null && _values.TryGetValue(key, out var value) ? value : null;
@@ -514,40 +471,5 @@ namespace Android.OS
         public const string ExtraPlugged = "plugged";
         public const string ExtraScale = "scale";
         public const string ExtraStatus = "status";
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        private Looper() { }
-
-        public static Looper MainLooper { get; } = new Looper();
-
-        public static Looper MyLooper() => MainLooper;
-    }
-
-    // Post runs the action at once (the caller is treated as the main thread); PostDelayed queues it on the
-    // stand-in's main thread after the delay.
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-
-        public Handler(Looper looper) { }
-
-        public bool Post(Action action)
-        {
-            action();
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis)))
-                .ContinueWith(_ =>
-                {
-                    try { Instrumentation.Post(action); }
-                    catch (Exception e) { Instrumentation.ReportCrash(e); }
-                });
-            return true;
-        }
     }
 }

@@ -24,10 +24,6 @@ namespace Android.Graphics
         public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
         public static Color Blue => new Color(0, 0, 255);
-        public static Color Red => new Color(255, 0, 0);
-        public static Color Green => new Color(0, 255, 0);
-        public static Color Gray => new Color(0x88, 0x88, 0x88);
-        public static Color Transparent => new Color(0);
 
         public int ToArgb() => Argb;
 
@@ -68,14 +64,6 @@ namespace Android.Graphics
 
         public void Recycle() => IsRecycled = true;
 
-        // Writes the bytes the bitmap was decoded from (whatever the format asked for).
-        public bool Compress(CompressFormat format, int quality, Stream stream)
-        {
-            stream.Write(_encoded, 0, _encoded.Length);
-            return true;
-        }
-
-        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height, null);
 
         // Same instance when the size does not change, as on Android.
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
@@ -85,17 +73,12 @@ namespace Android.Graphics
         {
             private Config() { }
 
-            public static Config Argb8888 { get; } = new Config();
-            public static Config Rgb565 { get; } = new Config();
         }
 
         public sealed class CompressFormat : Java.Lang.Object
         {
             private CompressFormat() { }
 
-            public static CompressFormat Jpeg { get; } = new CompressFormat();
-            public static CompressFormat Png { get; } = new CompressFormat();
-            public static CompressFormat Webp { get; } = new CompressFormat();
         }
     }
 
@@ -115,15 +98,6 @@ namespace Android.Graphics
         {
             if (string.IsNullOrEmpty(pathName) || !File.Exists(pathName)) return null;
             var bytes = File.ReadAllBytes(pathName);
-            return DecodeByteArray(bytes, 0, bytes.Length);
-        }
-
-        public static Bitmap DecodeStream(Stream stream)
-        {
-            if (stream == null) return null;
-            using var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            var bytes = copy.ToArray();
             return DecodeByteArray(bytes, 0, bytes.Length);
         }
 
@@ -189,12 +163,10 @@ namespace Android.Provider
     public sealed class Settings
     {
         public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
-        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
 
         public static class Panel
         {
             public const string ActionInternetConnectivity = "android.settings.panel.action.INTERNET_CONNECTIVITY";
-            public const string ActionWifi = "android.settings.panel.action.WIFI";
         }
     }
 }

@@ -65,7 +65,6 @@ namespace Android.App
         // Intents that named no activity of the app (system settings panels, share sheets...).
         public static IReadOnlyList<Intent> StartedIntents { get { lock (Gate) return _intents.ToList(); } }
         // What async void code threw since the last Reset (each is also rethrown once to the host).
-        public static IReadOnlyList<Exception> UncaughtExceptions { get { lock (Gate) return _uncaught.ToList(); } }
         public static bool IsInBackground { get; private set; }
 
         // Resets the host, then creates the activity and runs OnCreate(null), OnStart, OnResume, and whatever that
@@ -123,21 +122,6 @@ namespace Android.App
             Current?.BringToFront();
         });
 
-        public static void PressBack() => Execute(() => Current?.OnBackPressed());
-
-        // Taps an item of the current activity's options menu: the activity's OnOptionsItemSelected, then its fragments'.
-        public static bool SelectMenuItem(int itemId)
-        {
-            var handled = false;
-            Execute(() =>
-            {
-                var activity = Current ?? throw new InvalidOperationException("No activity is running");
-                var item = activity.OptionsMenu?.FindItem(itemId)
-                           ?? throw new InvalidOperationException($"The options menu of {activity.GetType().Name} has no item {itemId}");
-                handled = activity.DispatchOptionsItemSelected(item);
-            });
-            return handled;
-        }
 
         // Runs code as the main thread would (for a host driving views): inline when already on it, else queued
         // and waited for. Exceptions reach the caller.
@@ -251,7 +235,6 @@ namespace Android.App
 
             public override void Send(SendOrPostCallback d, object state) => d(state);
 
-            public override SynchronizationContext CreateCopy() => this;
         }
 
         internal static object Create(Type type)

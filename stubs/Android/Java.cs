@@ -31,20 +31,12 @@ namespace Java.IO
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string CanonicalPath => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(Path);
         public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
 
         public bool Exists() => IsFile || IsDirectory;
-
-        public bool Mkdirs()
-        {
-            if (IsDirectory) return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
 
         public bool Delete()
         {
@@ -76,17 +68,12 @@ namespace Java.Util.Concurrent
 
         private TimeUnit(long nanos) => _nanos = nanos;
 
-        public static TimeUnit Nanoseconds { get; } = new TimeUnit(1L);
-        public static TimeUnit Microseconds { get; } = new TimeUnit(1_000L);
         public static TimeUnit Milliseconds { get; } = new TimeUnit(1_000_000L);
         public static TimeUnit Seconds { get; } = new TimeUnit(1_000_000_000L);
         public static TimeUnit Minutes { get; } = new TimeUnit(60_000_000_000L);
-        public static TimeUnit Hours { get; } = new TimeUnit(3_600_000_000_000L);
 
-        public long ToMillis(long duration) => Convert(duration, Milliseconds);
         public long ToSeconds(long duration) => Convert(duration, Seconds);
         public long ToMinutes(long duration) => Convert(duration, Minutes);
-        public long ToHours(long duration) => Convert(duration, Hours);
 
         private long Convert(long duration, TimeUnit to)
             => _nanos >= to._nanos ? duration * (_nanos / to._nanos) : duration / (to._nanos / _nanos);

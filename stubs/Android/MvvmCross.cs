@@ -170,11 +170,6 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
 
 namespace MvvmCross.Platforms.Android.Presenters.Attributes
 {
-    [AttributeUsage(AttributeTargets.Class)]
-    public class MvxActivityPresentationAttribute : Attribute
-    {
-    }
-
     // Shows the fragment in the view named fragmentContentResourceName (an id of the app's Resource.Id) of the
     // activity of activityHostViewModelType.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -187,16 +182,8 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
             AddToBackStack = addToBackStack;
         }
 
-        public MvxFragmentPresentationAttribute(Type activityHostViewModelType, int fragmentContentId, bool addToBackStack = false)
-        {
-            ActivityHostViewModelType = activityHostViewModelType;
-            FragmentContentId = fragmentContentId;
-            AddToBackStack = addToBackStack;
-        }
-
         public Type ActivityHostViewModelType { get; set; }
         public string FragmentContentResourceName { get; set; }
-        public int FragmentContentId { get; set; }
         public bool AddToBackStack { get; set; }
     }
 }
@@ -240,7 +227,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             {
                 lock (Gate) Entries.Clear();
             };
-            FragmentActivity.BackHandler = CloseThroughNavigation;
         }
 
         public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies)
@@ -365,7 +351,7 @@ namespace MvvmCross.Platforms.Android.Presenters
                 return;
             }
             var frameName = attribute.FragmentContentResourceName ?? "contentFrame";
-            var frameId = attribute.FragmentContentId != 0 ? attribute.FragmentContentId : ResourceTable.GetId("Id", frameName);
+            var frameId = ResourceTable.GetId("Id", frameName);
             var container = (frameId == 0 ? null : host.FindViewById(frameId)) as ViewGroup
                             ?? throw new InvalidOperationException($"{host.GetType().Name} has no ViewGroup with id {frameName} to show {viewType.Name} in");
             var fragment = (Fragment)Instrumentation.Create(viewType);
@@ -458,18 +444,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             lock (Gate) Entries.RemoveAll(e => e.Activity == activity);
         }
 
-        private static bool CloseThroughNavigation(Fragment fragment)
-        {
-            Entry entry;
-            lock (Gate) entry = Entries.LastOrDefault(e => e.Fragment == fragment);
-            if (entry == null || Mvx.IoCProvider?.CanResolve<IMvxNavigationService>() != true) return false;
-            Mvx.IoCProvider.Resolve<IMvxNavigationService>().Close(entry.ViewModel).ContinueWith(t =>
-            {
-                if (t.IsFaulted) Instrumentation.ReportCrash(t.Exception.GetBaseException());
-            }, TaskContinuationOptions.ExecuteSynchronously);
-            return true;
-        }
-
         // ---- helpers ----
 
         // As the navigation service does: constructed by the IoC container, Start, Prepare, Initialize awaited
@@ -556,7 +530,7 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public MvxSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class MvxAppCompatAutoCompleteTextView : EditText
+    public class MvxAppCompatAutoCompleteTextView : TextView
     {
         public MvxAppCompatAutoCompleteTextView(Context context) : base(context) { }
         public MvxAppCompatAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -576,7 +550,6 @@ namespace MvvmCross.DroidX
         public MvxSwipeRefreshLayout(Context context) : base(context) { }
         public MvxSwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public bool Refreshing { get; set; }
     }
 }
 

@@ -14,12 +14,10 @@ namespace Android.Net
     {
         public abstract string Scheme { get; }
         public abstract string Path { get; }
-        public string LastPathSegment => Path?.Split('/').LastOrDefault(s => s.Length > 0);
 
         // "scheme://..." is split as a URI; anything else (a file path) is a path with no scheme.
         public static Uri Parse(string uriString) => new StringUri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
 
-        public static Uri FromFile(Java.IO.File file) => Parse("file://" + new System.Uri(file.AbsolutePath).AbsolutePath);
 
         private sealed class StringUri : Uri
         {
@@ -90,9 +88,7 @@ namespace Android.Net
         }
 
         public ConnectivityType Type { get; }
-        public string TypeName => Type == ConnectivityType.Wifi ? "WIFI" : "MOBILE";
         public bool IsConnected { get; }
-        public bool IsConnectedOrConnecting => IsConnected;
         public string ExtraInfo { get; }
     }
 
@@ -102,11 +98,6 @@ namespace Android.Net
 
         internal NetworkCapabilities(Network network) => _network = network;
 
-        public bool HasTransport(TransportType transportType) => _network.Transport == transportType;
-
-        // INTERNET and VALIDATED follow AndroidDevice.InternetConnected; other capabilities are always there.
-        public bool HasCapability(NetCapability capability)
-            => (capability != NetCapability.Internet && capability != NetCapability.Validated) || AndroidDevice.InternetConnected;
     }
 
     public class NetworkRequest : Java.Lang.Object
@@ -131,7 +122,6 @@ namespace Android.Net
                 return this;
             }
 
-            public Builder AddCapability(NetCapability capability) => this;
             public Builder RemoveCapability(NetCapability capability) => this;
 
             public Builder SetNetworkSpecifier(NetworkSpecifier networkSpecifier)
@@ -167,7 +157,6 @@ namespace Android.Net
 
         internal ConnectivityManager() { }
 
-        public Network BoundNetworkForProcess { get { lock (Gate) return _bound; } }
 
         public Network ActiveNetwork
         {
@@ -191,7 +180,6 @@ namespace Android.Net
             }
         }
 
-        public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities(network);
 
         public bool BindProcessToNetwork(Network network)
         {
@@ -205,11 +193,6 @@ namespace Android.Net
             var current = ActiveNetwork;
             if (current != null && Matches(request, current))
                 Instrumentation.Post(() => networkCallback.OnAvailable(current));
-        }
-
-        public void UnregisterNetworkCallback(NetworkCallback networkCallback)
-        {
-            lock (Gate) Registered.RemoveAll(r => r.Callback == networkCallback);
         }
 
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
@@ -381,11 +364,9 @@ namespace Android.Locations
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
 
         internal LocationManager() { }
 
-        public bool IsLocationEnabled => AndroidDevice.GpsEnabled;
 
         public bool IsProviderEnabled(string provider) => AndroidDevice.GpsEnabled;
     }
@@ -398,7 +379,6 @@ namespace Android.Gms.Common
         public const int Success = 0;
         public const int ServiceMissing = 1;
         public const int ServiceUpdateRequired = 2;
-        public const int ServiceVersionUpdateRequired = 2;
         public const int ServiceDisabled = 3;
         public const int ServiceInvalid = 9;
         public const int ServiceUpdating = 18;
@@ -444,8 +424,6 @@ namespace Android.Gms.Common.Apis
     {
         public const int Success = 0;
         public const int ResolutionRequired = 6;
-        public const int NetworkError = 7;
-        public const int InternalError = 8;
     }
 
     public abstract class GoogleApiClient : Java.Lang.Object
@@ -479,7 +457,6 @@ namespace Android.Gms.Common.Apis
         internal Statuses(int statusCode) => StatusCode = statusCode;
 
         public int StatusCode { get; }
-        public bool IsSuccess => StatusCode == CommonStatusCodes.Success;
 
         // The "turn on location" dialog: the activity pauses, the user answers (AndroidDevice.AcceptLocationResolution;
         // yes turns GPS on), OnActivityResult(requestCode, Ok or Canceled, null) is called and the activity resumes.
@@ -501,10 +478,7 @@ namespace Android.Gms.Location
 
     public class LocationRequest : Java.Lang.Object
     {
-        public const int PriorityHighAccuracy = 100;
         public const int PriorityBalancedPowerAccuracy = 102;
-        public const int PriorityLowPower = 104;
-        public const int PriorityNoPower = 105;
 
         private LocationRequest() { }
 

@@ -81,9 +81,6 @@ namespace Android.Views
 
         internal void FinishInflate() => OnFinishInflate();
 
-        public void Invalidate() { }
-        public void PostInvalidate() { }
-        public void RequestLayout() { }
 
         public bool Post(Action action)
         {
@@ -107,9 +104,7 @@ namespace Android.Views
 
         protected ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int ChildCount => _children.Count;
 
-        public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
         public virtual void AddView(View child) => AddView(child, -1);
 
@@ -170,7 +165,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int FillParent = -1;
             public const int MatchParent = -1;
             public const int WrapContent = -2;
 
@@ -466,7 +460,6 @@ namespace Android.Views
         internal Display() { }
 
         public void GetRealMetrics(DisplayMetrics outMetrics) => outMetrics.CopyFrom(DisplayMetrics.Current());
-        public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.CopyFrom(DisplayMetrics.Current());
     }
 }
 

@@ -17,7 +17,6 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Text { get; set; } = "";
-        public string Hint { get; set; }
         // The error shown on the field (null = none).
         public string Error { get; set; }
         public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
@@ -31,20 +30,6 @@ namespace Android.Widget
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class EditText : TextView
-    {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class CheckBox : Button
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public bool Checked { get; set; }
-    }
-
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
@@ -55,17 +40,6 @@ namespace Android.Widget
 
         public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
         public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
-        public void SetImageResource(int resId) => Drawable = Context.GetDrawable(resId);
-    }
-
-    public class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context) { }
-        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public int Max { get; set; } = 100;
-        public int Progress { get; set; }
-        public bool Indeterminate { get; set; }
     }
 
     public class VideoView : View
@@ -80,8 +54,6 @@ namespace Android.Widget
         public void SetVideoURI(Android.Net.Uri uri) => VideoUri = uri;
         public void SetVideoPath(string path) => VideoUri = path == null ? null : Android.Net.Uri.Parse(path);
         public void Start() => IsPlaying = VideoUri != null;
-        public void Pause() => IsPlaying = false;
-        public void StopPlayback() => IsPlaying = false;
     }
 
     public class FrameLayout : ViewGroup
@@ -97,12 +69,6 @@ namespace Android.Widget
         }
     }
 
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
@@ -114,7 +80,6 @@ namespace Android.Widget
         {
             public LayoutParams(int width, int height) : base(width, height) { }
 
-            public float Weight { get; set; }
         }
     }
 
@@ -162,8 +127,6 @@ namespace Android.Widget
             public void AddRule(LayoutRules verb) => _rules[(int)verb] = True;
             public void AddRule(LayoutRules verb, int subject) => _rules[(int)verb] = subject;
             public void RemoveRule(LayoutRules verb) => _rules[(int)verb] = 0;
-            public int GetRule(LayoutRules verb) => _rules[(int)verb];
-            public int[] GetRules() => (int[])_rules.Clone();
         }
     }
 
@@ -172,7 +135,6 @@ namespace Android.Widget
         public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int SelectedItemPosition { get; set; } = -1;
     }
 
     public enum ToastLength
@@ -227,7 +189,6 @@ namespace Google.Android.Material.TextField
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Error { get; set; }
-        public bool ErrorEnabled { get; set; }
     }
 }
 
