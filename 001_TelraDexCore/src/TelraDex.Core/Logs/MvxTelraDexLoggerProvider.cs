@@ -33,7 +33,6 @@ namespace TelraDex.Core.Logs
                 mvxLogLevel = value;
                 lock (loggers)
                 {
-                    loggers.RemoveAll(o => !o.TryGetTarget(out _));
                     foreach (var reference in loggers)
                     {
                         if (reference.TryGetTarget(out MvxTelraDexLogger logger))
@@ -82,6 +81,7 @@ namespace TelraDex.Core.Logs
             var logger = new MvxTelraDexLogger(MvxLogLevel, logFor, basePath + DateTime.Now.ToString(datePattern) + extension);
             lock (loggers)
             {
+                loggers.RemoveAll(o => !o.TryGetTarget(out _));
                 loggers.Add(new WeakReference<MvxTelraDexLogger>(logger));
             }
             return logger;
