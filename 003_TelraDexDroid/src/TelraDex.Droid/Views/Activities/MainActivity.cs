@@ -7,7 +7,6 @@ using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid.BackgroundServices;
 using TelraDex.Droid.Views.Base;
-using Xamarin.Essentials;
 
 namespace TelraDex.Droid.Views.Activities
 {
@@ -42,18 +41,6 @@ namespace TelraDex.Droid.Views.Activities
             ViewModel.ShowViewModel<MenuViewModel>();
             if (ViewModel.Animal != null || ContextService.isVersionLight || gotoParameters)
                 ViewModel.ShowViewModel<EndoscopeViewModel, bool>(gotoParameters);
-        }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            Preferences.Set("IsInBackground", false);
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            Preferences.Set("IsInBackground", true);
         }
 
         protected override void OnDestroy()

@@ -127,6 +127,19 @@ namespace TelraDex.Droid.Views.Base
             colorPrimary = ((Android.Graphics.Drawables.ColorDrawable)colorDrawable).Color;
         }
 
+        // L'application n'est en arrière-plan que si aucune de ses activités n'est au premier plan
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Xamarin.Essentials.Preferences.Set("IsInBackground", false);
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            Xamarin.Essentials.Preferences.Set("IsInBackground", true);
+        }
+
         #endregion
 
         #region Méthodes privées

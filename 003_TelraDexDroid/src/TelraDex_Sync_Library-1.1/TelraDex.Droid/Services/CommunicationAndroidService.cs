@@ -404,7 +404,7 @@ namespace TelraDex.Droid.Services
                         reseau.IsConnected = false;
                     }
                 }
-
+                WifiConnected = false;
 
             }
         }
