@@ -1,10 +1,12 @@
 // Stand-in for MvvmCross 7's Android platform (not served by any registry here): setup, views, presenter, binding inflate.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -18,10 +20,13 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Core;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Binding;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
+using MvvmCross.Platforms.Android.Views.Fragments;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 
@@ -123,18 +128,28 @@ namespace MvvmCross.Platforms.Android.Views
 
     // Shown by the presenter, its ViewModel is set before OnCreate. Started any other way (a plain intent), it makes
     // its own view model (the type of its ViewModel property: constructed by the IoC container, Start, Prepare,
-    // Initialize) and the presenter adds it to its stack.
+    // Initialize) and the presenter adds it to its stack. SetContentView(int) binds the layout to the view model;
+    // the bindings are released when the activity is destroyed.
     public abstract class MvxActivity : AppCompatActivity, IMvxBindingContextOwner
     {
+        internal readonly MvxBindingSet Bindings = new MvxBindingSet();
+
         public IMvxViewModel ViewModel { get; set; }
 
-        public override void SetContentView(int layoutResId) => base.SetContentView(layoutResId);
+        public override void SetContentView(int layoutResId)
+        {
+            Bindings.Release();
+            Window.Content.RemoveAllViews();
+            this.BindingInflate(layoutResId, Window.Content, true);
+        }
 
         internal override void OnViewLifecycle(ViewLifecycle stage)
         {
             if (stage == ViewLifecycle.BeforeCreate && ViewModel == null) MvxAndroidViewPresenter.Adopt(this);
             MvxViewLifecycle.Dispatch(ViewModel, stage);
-            if (stage == ViewLifecycle.Destroyed) MvxAndroidViewPresenter.Forget(this);
+            if (stage != ViewLifecycle.Destroyed) return;
+            Bindings.Release();
+            MvxAndroidViewPresenter.Forget(this);
         }
     }
 
@@ -160,11 +175,18 @@ namespace MvvmCross.Platforms.Android.Views
 
 namespace MvvmCross.Platforms.Android.Views.Fragments
 {
+    // The bindings of its view (BindingInflate) are released when the fragment is destroyed.
     public class MvxFragment : Fragment, IMvxBindingContextOwner
     {
+        internal readonly MvxBindingSet Bindings = new MvxBindingSet();
+
         public virtual IMvxViewModel ViewModel { get; set; }
 
-        internal override void OnViewLifecycle(ViewLifecycle stage) => MvxViewLifecycle.Dispatch(ViewModel, stage);
+        internal override void OnViewLifecycle(ViewLifecycle stage)
+        {
+            MvxViewLifecycle.Dispatch(ViewModel, stage);
+            if (stage == ViewLifecycle.Destroyed) Bindings.Release();
+        }
     }
 }
 
@@ -504,8 +526,8 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
 {
     public static class MvxBindingContextOwnerExtensions
     {
-        // Inflates the layout with the owner's context (a fragment's activity, an activity itself). No bindings:
-        // the MvxBind attributes of the layout are not read.
+        // Inflates the layout with the owner's context (a fragment's activity, an activity itself) and binds it to the
+        // owner's view model (see MvxBinding.cs); the owner keeps the bindings.
         public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup, bool attachToParent)
         {
             var context = owner switch
@@ -514,7 +536,13 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
                 Context ownContext => ownContext,
                 _ => null
             } ?? viewGroup?.Context ?? Application.Context;
-            return LayoutInflater.From(context).Inflate(resourceId, viewGroup, attachToParent);
+            var (viewModel, bindings) = owner switch
+            {
+                MvxFragment fragment => (fragment.ViewModel, fragment.Bindings),
+                MvxActivity activity => (activity.ViewModel, activity.Bindings),
+                _ => (null, new MvxBindingSet())
+            };
+            return MvxAndroidBinder.Inflate(context, resourceId, viewGroup, attachToParent, viewModel, bindings);
         }
 
         public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
@@ -524,10 +552,68 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
 
 namespace MvvmCross.Platforms.Android.Binding.Views
 {
+    // Its items (ItemsSource, through MvxItemTemplate) are its children; tapping one selects it. A selection sets
+    // SelectedItem (raising SelectedItemChanged), then executes HandleItemSelected with the item.
     public class MvxSpinner : Spinner
     {
-        public MvxSpinner(Context context) : base(context) { }
-        public MvxSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        private readonly MvxItemViews _items;
+        private object _selectedItem;
+
+        public MvxSpinner(Context context) : this(context, null) { }
+
+        public MvxSpinner(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            _items = new MvxItemViews(this, attrs, SetSelection);
+            ItemSelected += (sender, e) =>
+            {
+                SelectedItem = e.Position < _items.Items.Count ? _items.Items[e.Position] : null;
+                _items.Execute(HandleItemSelected, e.Position);
+            };
+        }
+
+        public event EventHandler SelectedItemChanged;
+
+        public IEnumerable ItemsSource
+        {
+            get => _items.Source;
+            set => _items.Source = value;
+        }
+
+        public object SelectedItem
+        {
+            get => _selectedItem;
+            set
+            {
+                if (Equals(_selectedItem, value)) return;
+                _selectedItem = value;
+                SelectedItemChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public ICommand HandleItemSelected { get; set; }
+    }
+
+    // Its items (ItemsSource, through MvxItemTemplate) are its children; ItemClick (the AdapterView event, raised
+    // by PerformItemClick or an item view's PerformClick) executes the ItemClick command with the item.
+    public class MvxListView : ListView
+    {
+        private readonly MvxItemViews _items;
+
+        public MvxListView(Context context) : this(context, null) { }
+
+        public MvxListView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            _items = new MvxItemViews(this, attrs, position => PerformItemClick(GetChildAt(position), position, position));
+            base.ItemClick += (sender, e) => _items.Execute(ItemClick, e.Position);
+        }
+
+        public IEnumerable ItemsSource
+        {
+            get => _items.Source;
+            set => _items.Source = value;
+        }
+
+        public new ICommand ItemClick { get; set; }
     }
 
     public class MvxAppCompatAutoCompleteTextView : TextView
@@ -555,10 +641,24 @@ namespace MvvmCross.DroidX
 
 namespace MvvmCross.DroidX.RecyclerView
 {
+    // Its items (ItemsSource, through MvxItemTemplate) are its children, all laid out at once; an item view's
+    // PerformClick executes ItemClick with the item.
     public class MvxRecyclerView : global::AndroidX.RecyclerView.Widget.RecyclerView
     {
-        public MvxRecyclerView(Context context) : base(context) { }
-        public MvxRecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        private readonly MvxItemViews _items;
+
+        public MvxRecyclerView(Context context) : this(context, null) { }
+
+        public MvxRecyclerView(Context context, IAttributeSet attrs) : base(context, attrs)
+            => _items = new MvxItemViews(this, attrs, position => _items.Execute(ItemClick, position));
+
+        public IEnumerable ItemsSource
+        {
+            get => _items.Source;
+            set => _items.Source = value;
+        }
+
+        public ICommand ItemClick { get; set; }
     }
 }
 

@@ -45,7 +45,7 @@ namespace Android.Views
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
 
-        public bool PerformClick()
+        public virtual bool PerformClick()
         {
             var handled = false;
             Instrumentation.Execute(() =>
@@ -105,6 +105,10 @@ namespace Android.Views
         protected ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 
+
+        public int ChildCount => _children.Count;
+
+        public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
         public virtual void AddView(View child) => AddView(child, -1);
 
@@ -212,6 +216,9 @@ namespace Android.Views
 
         public Context Context { get; }
 
+        // Told of each view made from an element, with its attributes (the binding engine reads MvxBind there).
+        internal Action<View, IAttributeSet> ViewCreated;
+
         public static LayoutInflater From(Context context) => new LayoutInflater(context ?? Application.Context);
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
@@ -275,7 +282,8 @@ namespace Android.Views
         {
             var name = element.Name.LocalName == "view" ? (string)element.Attribute("class") ?? "View" : element.Name.LocalName;
             var type = ViewTypes.Resolve(name) ?? (element.HasElements ? typeof(FrameLayout) : typeof(View));
-            var view = Construct(type, Context, new XmlAttributeSet(element));
+            var attrs = new XmlAttributeSet(element);
+            var view = Construct(type, Context, attrs);
             var id = element.Attributes().FirstOrDefault(a => a.Name.LocalName == "id"
                                                               && (a.Name.NamespaceName == ResourceTable.AndroidNs || a.Name.NamespaceName == ""));
             if (id != null) view.Id = ResourceTable.IdFromReference(id.Value);
@@ -283,6 +291,7 @@ namespace Android.Views
             var height = Dimension((string)element.Attribute(XName.Get("layout_height", ResourceTable.AndroidNs)));
             if (width.HasValue || height.HasValue)
                 view.LayoutParameters = new ViewGroup.LayoutParams(width ?? ViewGroup.LayoutParams.WrapContent, height ?? ViewGroup.LayoutParams.WrapContent);
+            ViewCreated?.Invoke(view, attrs);
             return view;
         }
 

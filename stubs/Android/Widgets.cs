@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
@@ -11,10 +12,12 @@ using Android.Widget;
 
 namespace Android.Widget
 {
+    // android:text gives the first text ("@string/name" or the text itself).
     public class TextView : View
     {
         public TextView(Context context) : base(context) { }
-        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
+            => Text = ResourceTable.Text(attrs?.GetAttributeValue(ResourceTable.AndroidNs, "text")) ?? "";
 
         public string Text { get; set; } = "";
         // The error shown on the field (null = none).
@@ -28,6 +31,61 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    // Checked raises CheckedChange when it changes; PerformClick toggles it, then the click listeners run.
+    public abstract class CompoundButton : Button
+    {
+        private bool _checked;
+
+        protected CompoundButton(Context context) : base(context) { }
+        protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public bool Checked
+        {
+            get => _checked;
+            set
+            {
+                if (_checked == value) return;
+                _checked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+
+        public virtual void Toggle() => Checked = !Checked;
+
+        public override bool PerformClick()
+        {
+            Instrumentation.Execute(Toggle);
+            return base.PerformClick();
+        }
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked;
+
+            public bool IsChecked { get; }
+        }
+    }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    // A click checks it; only code unchecks it.
+    public class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public override void Toggle()
+        {
+            if (!Checked) Checked = true;
+        }
     }
 
     public class ImageView : View
@@ -130,11 +188,70 @@ namespace Android.Widget
         }
     }
 
-    public class Spinner : ViewGroup
+    // A list whose item views are its children. PerformItemClick raises ItemClick, SetSelection raises ItemSelected
+    // (on the stand-in's main thread).
+    public abstract class AdapterView : ViewGroup
+    {
+        public const int InvalidPosition = -1;
+
+        protected AdapterView(Context context) : base(context) { }
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+
+        public int SelectedItemPosition { get; private set; } = InvalidPosition;
+
+        public bool PerformItemClick(View view, int position, long id)
+        {
+            var handled = false;
+            Instrumentation.Execute(() =>
+            {
+                var handler = ItemClick;
+                handled = handler != null;
+                handler?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            });
+            return handled;
+        }
+
+        public void SetSelection(int position) => Instrumentation.Execute(() =>
+        {
+            SelectedItemPosition = position;
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, position));
+        });
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public class ItemSelectedEventArgs : ItemClickEventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
+        }
+    }
+
+    public class ListView : AdapterView
+    {
+        public ListView(Context context) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class Spinner : AdapterView
     {
         public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
     }
 
     public enum ToastLength

@@ -296,18 +296,19 @@ namespace TelraDex.Tests
 		{
 			// Une clé à false (ancien blocage) est effacée au premier appui, qui compte
 			var ecran = await Ouvrir<AboutViewModel>(LancerConnecte(("Show_Param_Avance", false)), AppResources.About_Titre);
-			Assert.IsType<TelraDex.Droid.Views.Fragments.AboutFragment>(MvxAndroidViewPresenter.ViewFor(ecran));
-			Assert.Equal(("TelraDex", "1.0", "TelraDex 1.0" + Environment.NewLine + AppResources.Copyright), (ecran.Nom, ecran.Version, ecran.Libelle));
+			var texte = TestApp.Vue(ecran).FindViewById<Android.Widget.TextView>(Resource.Id.About_Texte);
+			Assert.Equal(("TelraDex", "1.0"), (ecran.Nom, ecran.Version));
+			Assert.Equal("TelraDex 1.0" + Environment.NewLine + AppResources.Copyright, texte.Text);
 			string Toasts() => string.Join("|", UserDialogs.Shown.Where(o => o.StartsWith("[toast]")).Select(o => o.Substring(8)));
 			string Encore(int n) => AppResources.Appuyez_Encore + n + AppResources.Appuyez_Encore_Fin;
 
 			for (int i = 0; i < 6; i++)
-				await ecran.ClickTexte.ExecuteAsync();
+				texte.PerformClick();
 			Assert.Equal(string.Join("|", Encore(4), Encore(3), Encore(2), Encore(1)), Toasts());
 			Assert.False(Preferences.ContainsKey("Show_Param_Avance"));
-			await ecran.ClickTexte.ExecuteAsync();
+			texte.PerformClick();
 			Assert.True(Preferences.Get("Show_Param_Avance", false));
-			await ecran.ClickTexte.ExecuteAsync();
+			texte.PerformClick();
 			Assert.EndsWith(AppResources.Params_Avances_Actives + "|" + AppResources.Params_Avances_Deja_Actives, Toasts());
 		}
 	}

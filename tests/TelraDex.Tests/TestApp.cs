@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using Android.OS;
+using Android.Views;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
@@ -100,5 +101,13 @@ namespace TelraDex.Tests
 		}
 
 		public static List<string> Montres => MvxAndroidViewPresenter.Shown.Select(o => o.GetType().Name).ToList();
+
+		/// <summary>La vue qui montre l'écran : celle de son fragment, ou le contenu de son activité.</summary>
+		public static View Vue(IMvxViewModel ecran) => MvxAndroidViewPresenter.ViewFor(ecran) switch
+		{
+			AndroidX.Fragment.App.Fragment fragment => fragment.View,
+			Activity activite => activite.Window.DecorView,
+			_ => throw new InvalidOperationException($"{ecran?.GetType().Name} : aucune vue ne le montre")
+		};
 	}
 }

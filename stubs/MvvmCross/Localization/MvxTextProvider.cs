@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross localization and the ResxLocalization plugin (not served by any registry here):
-// a text provider reading a .resx ResourceManager.
+// a text provider reading a .resx ResourceManager, and the language binder a view model offers as TextSource.
 using System.Globalization;
 using System.Resources;
 using MvvmCross.Localization;
@@ -9,6 +9,26 @@ namespace MvvmCross.Localization
     public interface IMvxTextProvider
     {
         string GetText(string namespaceKey, string typeKey, string name);
+    }
+
+    public interface IMvxLanguageBinder
+    {
+        string GetText(string entryKey);
+    }
+
+    // The texts of one type (namespaceName, typeName) from the IMvxTextProvider registered in the IoC container.
+    public class MvxLanguageBinder : IMvxLanguageBinder
+    {
+        private readonly string _namespaceName;
+        private readonly string _typeName;
+
+        public MvxLanguageBinder(string namespaceName = null, string typeName = null)
+        {
+            _namespaceName = namespaceName;
+            _typeName = typeName;
+        }
+
+        public string GetText(string entryKey) => Mvx.IoCProvider.Resolve<IMvxTextProvider>().GetText(_namespaceName, _typeName, entryKey);
     }
 }
 

@@ -5,6 +5,7 @@ using TelraDex.Core.Services;
 using TelraDex.Core.Validator;
 using TelraDex.Dto;
 using MvvmCross;
+using MvvmCross.Localization;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -42,6 +43,8 @@ namespace TelraDex.Core.ViewModels
                 }
             }
         }
+
+        public IMvxLanguageBinder TextSource => new MvxLanguageBinder("", GetType().Name);
 
         public bool Loading
         {
