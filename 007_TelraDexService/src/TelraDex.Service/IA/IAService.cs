@@ -89,13 +89,14 @@ namespace TelraDex.Service.IA
                 .OrderByDescending(o => o.DateIA)
                 .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
 
+            var excludedTypes = new[] { typeof(RefErreurNotifDto) };
             foreach (var ia in list)
             {
                 if (ia.Erreur != null)
                 {
                     ia.Erreur.RefLibelleErreurNotifs = db.RefLibelleErreurNotif.Where(o =>
                             o.CodeRefErreurNotif == ia.Erreur.Code && o.PaysIdRefErreurNotif == ia.Erreur.PaysId)
-                        .Select(o => RefLibelleErreurNotifServiceMapper.ToRefLibelleErreurNotifDto(o, new[] { typeof(RefErreurNotifDto) }))
+                        .Select(o => RefLibelleErreurNotifServiceMapper.ToRefLibelleErreurNotifDto(o, excludedTypes))
                         .ToList();
                 }
             }

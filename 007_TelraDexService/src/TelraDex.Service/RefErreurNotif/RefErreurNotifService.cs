@@ -19,16 +19,14 @@ namespace TelraDex.Service.RefErreurNotif
 
         public async Task<RefErreurNotifDto> AddAsync(string paysId, string codeErreur, string libelle, string langageCode)
         {
-            if (await db.RefErreurNotif.AnyAsync(o => o.Code == codeErreur && o.PaysId == paysId))
-            {
-                return (await db.RefErreurNotif.FirstAsync(o => o.Code == codeErreur && o.PaysId == paysId)).ToRefErreurNotifDto();
-            }
-            var pays = await db.Pays.FirstOrDefaultAsync(o => String.Equals(o.Id, paysId, StringComparison.CurrentCultureIgnoreCase));
-            var refErreurNotif = new TelraDex.Entity.RefErreurNotif() { Code = codeErreur, DateMaj = DateTime.Now, PaysId = pays.Id };
+            var existante = await db.RefErreurNotif.FirstOrDefaultAsync(o => o.Code == codeErreur && o.PaysId == paysId);
+            var pays = await db.Pays.FirstOrDefaultAsync(o => o.Id.ToLower() == paysId.ToLower());
+            var refErreurNotif = existante ?? new TelraDex.Entity.RefErreurNotif() { Code = codeErreur, DateMaj = DateTime.Now, PaysId = pays.Id };
             TelraDex.Entity.RefLibelleErreurNotif libelleErreur = null;
             try
             {
-                db.RefErreurNotif.Add(refErreurNotif);
+                if (existante == null)
+                    db.RefErreurNotif.Add(refErreurNotif);
                 var langage = await db.Langages.FirstAsync(o => o.Code == langageCode);
                 if (!await db.RefLibelleErreurNotif.AnyAsync(o => o.CodeRefErreurNotif == refErreurNotif.Code && o.LangageId == langage.Id))
                 {
