@@ -134,11 +134,21 @@ namespace TelraDex.Server
 
             app.MapGet("/notificationsIA", async (HttpContext c, IAService s, TelraDexContext db) =>
             {
-                // The registry behind the real server answers after the upload: what came at an earlier call is validated now
-                // (dated now, so that the next sync, which asks from the end of the previous one, gets it).
+                // The registry behind the real server answers after the upload: what came at an earlier call is decided now
+                // (dated now, so that the next sync, which asks from the end of the previous one, gets it). Refused: a bull
+                // the server doesn't know, a cow that isn't in that herd on the server (error codes and labels in seed.json).
                 string login = Me(c).Login;
-                foreach (string id in await db.IAs.Where(o => o.CodeEtat == "EN_Envoye" && o.Cheptel.CheptelUtilisateurs.Any(u => u.Utilisateur.Login == login)).Select(o => o.Id).ToListAsync())
-                    await s.Validate(new IADto { Id = id });
+                foreach (var ia in await db.IAs.Where(o => o.CodeEtat == "EN_Envoye" && o.Cheptel.CheptelUtilisateurs.Any(u => u.Utilisateur.Login == login)).ToListAsync())
+                {
+                    string erreur = !await db.Taureaux.AnyAsync(o => o.Pays.Code == ia.CodePaysTaureau && o.NumeroOfficiel == ia.NumeroOfficielTaureau) ? "TAUREAU_INCONNU"
+                        : !await db.Presences.AnyAsync(o => o.CheptelId == ia.CheptelId && o.Animal.Pays.Code == ia.CodePaysAnimal && o.Animal.NumeroOfficiel == ia.NumeroOfficielAnimal) ? "VACHE_HORS_CHEPTEL"
+                        : null;
+                    if (erreur == null)
+                        await s.Validate(new IADto { Id = ia.Id });
+                    else
+                        (ia.CodeEtat, ia.CodeErreur, ia.PaysErreurId, ia.DateMaj) = ("EN_Erreur", erreur, ServerDb.FR, DateTime.Now);
+                }
+                await db.SaveChangesAsync();
                 return await s.GetAllTraiteesAsync(login, DateMaj(c));
             });
 

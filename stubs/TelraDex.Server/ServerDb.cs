@@ -56,17 +56,19 @@ namespace TelraDex.Server
             seed.Races.ForEach(o => o.DateMaj = now);
             seed.Parametres.ForEach(o => o.DateMaj = now);
             seed.Favoris.ForEach(o => o.DateMaj = now);
+            seed.Erreurs.ForEach(o => { o.DateMaj = now; o.PaysId ??= FR; o.RefLibelleErreurNotifs.ToList().ForEach(l => l.DateMaj = now); });
             db.AddRange(seed.Cheptels);
             db.AddRange(seed.Animaux);
             db.AddRange(seed.Taureaux);
             db.AddRange(seed.Races);
             db.AddRange(seed.Parametres);
             db.AddRange(seed.Favoris);
+            db.AddRange(seed.Erreurs);
             db.SaveChanges();
         }
     }
 
-    /// <summary>Data/seed.json: users (with their passwords and herds), herds, cows, bulls, races, parameters, favourites.</summary>
+    /// <summary>Data/seed.json: users (with their passwords and herds), herds, cows, bulls, races, parameters, favourites, IA errors.</summary>
     public class Seed
     {
         public class User
@@ -85,6 +87,7 @@ namespace TelraDex.Server
         public List<RefRace> Races { get; set; } = new List<RefRace>();
         public List<RefApplication> Parametres { get; set; } = new List<RefApplication>();
         public List<TaureauCheptel> Favoris { get; set; } = new List<TaureauCheptel>();
+        public List<RefErreurNotif> Erreurs { get; set; } = new List<RefErreurNotif>();
 
         public static Seed Load(string file) =>
             JsonSerializer.Deserialize<Seed>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });

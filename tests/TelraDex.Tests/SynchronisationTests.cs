@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Microsoft.EntityFrameworkCore;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
@@ -54,11 +55,11 @@ namespace TelraDex.Tests
 			Assert.True(condition());
 		}
 
-		/// <summary>Une IA en attente pour la première vache du cheptel FR 35123456.</summary>
-		private static async Task<IADto> NouvelleIA()
+		/// <summary>Une IA en attente pour la première vache du cheptel FR 35123456, ou celle qui porte ce numéro.</summary>
+		private static async Task<IADto> NouvelleIA(string numero = null)
 		{
 			var cheptel = Telephone.Cheptels.Single(o => o.Numero == "35123456");
-			var vache = Telephone.Animaux.First(o => o.CheptelId == cheptel.Id);
+			var vache = Telephone.Animaux.First(o => o.CheptelId == cheptel.Id && (numero == null || o.NumeroOfficiel == numero));
 			return await Service<IIAService>().SaveAsync(new IADto { Id = Guid.NewGuid().ToString(), CheptelId = cheptel.Id, CodePaysAnimal = "FR", NumeroOfficielAnimal = vache.NumeroOfficiel,
 				NomAnimal = vache.Nom, CodePaysTaureau = "FR", NumeroOfficielTaureau = "2997001234", NomTaureau = "JOCKO", CodeEtat = "EN_EnAttente", CodeSexage = "NonSexe", DateIA = DateTime.Now, DateMaj = DateTime.Now });
 		}
@@ -121,6 +122,44 @@ namespace TelraDex.Tests
 			await Synchroniser();
 			Telephone.ChangeTracker.Clear();
 			Assert.Equal("EN_Valide", Telephone.IAs.Find(ia.Id).CodeEtat);
+		}
+
+		[Fact]
+		public async Task IARefuseeParLeServeurMontreeEnErreurPuisIgnoree()
+		{
+			var menu = (MenuViewModel)await TestApp.Connecter();
+			var cheptel = await Service<ICheptelService>().GetAsync("FR", "35123456");
+			await Service<IAnimalService>().AddAsync(new AnimalDto { Nom = "VIOLETTE", NumeroOfficiel = "3512345099", NumeroTravail = "5099", PaysId = ServerDb.FR, CheptelId = cheptel.Id }, cheptel.Id, DateTime.Today);
+			var refusee = await NouvelleIA("3512345099"); // vache créée sur le téléphone : le serveur ne la connaît pas
+			var validee = await NouvelleIA();
+
+			await Synchroniser();
+			var ecran = await Synchroniser(); // le serveur a décidé entre les deux
+			Assert.Equal(AppResources.Ok, ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_ValidationIA).Etat);
+			Telephone.ChangeTracker.Clear();
+			Assert.Equal("EN_Valide", Telephone.IAs.Find(validee.Id).CodeEtat);
+			Assert.Equal(4, Telephone.RefLibelleErreurNotif.Count()); // le libellé de l'erreur dans chaque langue
+
+			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems[2]);
+			var liste = TestApp.Ecran<ListeIAViewModel>();
+			liste.CheptelSelectedCommand.Execute(liste.Cheptels.Single(o => o.Id == cheptel.Id));
+			liste.InError = true;
+			await liste.FilterCommand.ExecuteAsync();
+			var ia = Assert.Single(liste.IAs);
+			Assert.Equal(("VIOLETTE", "EN_Erreur"), (ia.NomAnimal, ia.CodeEtat));
+
+			await liste.IASelectedCommand.ExecuteAsync(ia);
+			var saisie = TestApp.Ecran<SaisieIAViewModel>();
+			await Attendre(() => saisie.ErreurLibelle != null);
+			Assert.Equal("Vache absente de ce cheptel", saisie.ErreurLibelle.Libelle);
+			Assert.True(saisie.ShowErreur);
+			saisie.IgnoreError();
+			saisie.SaisieIASaveCommand.Execute();
+			await Attendre(() => liste.IAs.Count == 0);
+			Telephone.ChangeTracker.Clear();
+			Assert.Equal("EN_Ignore", Telephone.IAs.Find(refusee.Id).CodeEtat);
+			using (var serveur = Serveur()) // le serveur est commun aux tests : l'erreur n'y reste pas
+				serveur.IAs.Where(o => o.Id == refusee.Id).ExecuteDelete();
 		}
 
 		[Fact]
