@@ -7,7 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Graphics.Drawables;
 using Android.OS;
+using Android.Views;
+using Android.Widget;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Presenters;
@@ -70,13 +73,18 @@ namespace TelraDex.Tests
 			endoscope.Dispose();
 		}
 
-		/// <summary>Le téléphone déjà sur le Wi-Fi de l'endoscope ; « Réessayer » sur l'écran lance le flux.</summary>
+		private static T Widget<T>(EndoscopeViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
+
+		/// <summary>Le téléphone déjà sur le Wi-Fi de l'endoscope ; « Réessayer » lance le flux, dont les images arrivent à l'écran.</summary>
 		private static void Connecter(EndoscopeViewModel ecran)
 		{
 			AndroidDevice.CurrentSsid = Ssid;
 			ecran.RetryCommand.Execute();
-			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
+			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
+			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
 		}
+
+		private static void Appuyer(EndoscopeViewModel ecran, int id) => Widget<View>(ecran, id).PerformClick();
 
 		private static bool Attendre(Func<bool> condition, int secondes = 10)
 		{
@@ -140,18 +148,18 @@ namespace TelraDex.Tests
 		{
 			var ecran = await AvecVache();
 			// Pas encore d'image : message d'erreur, aucun fichier
-			ecran.TakePhoto.Execute();
+			Appuyer(ecran, Resource.Id.Endoscope_PhotoButton);
 			Assert.True(Attendre(() => Instrumentation.Toasts.Contains(AppResources.Endoscope_ErreurEnregistrementImage)));
 			Assert.Empty(Directory.GetFiles(Medias));
 			Allumer();
 			Connecter(ecran);
 
-			ecran.TakePhoto.Execute();
-			// Un appui seul ne prend pas de photo, un double appui si
-			ecran.ClickOnImage.Execute();
+			Appuyer(ecran, Resource.Id.Endoscope_PhotoButton);
+			// Un appui seul sur l'image ne prend pas de photo, un double appui si
+			Appuyer(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 			Thread.Sleep(300);
-			ecran.ClickOnImage.Execute();
-			ecran.ClickOnImage.Execute();
+			Appuyer(ecran, Resource.Id.Endoscope_CameraSwitchButton);
+			Appuyer(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 
 			Assert.True(Attendre(() => Instrumentation.Toasts.Count(o => o == AppResources.Endoscope_ImageEnregistree) == 2));
 			var photos = Directory.GetFiles(Medias, "*.png");
@@ -173,7 +181,7 @@ namespace TelraDex.Tests
 			Allumer();
 			Connecter(ecran);
 
-			ecran.TakePhoto.Execute();
+			Appuyer(ecran, Resource.Id.Endoscope_PhotoButton);
 
 			Assert.True(Attendre(() => Instrumentation.Toasts.Contains(AppResources.Endoscope_ImageEnregistree)));
 			var nom = Path.GetFileName(Directory.GetFiles(Medias, "*.png").Single());
@@ -189,7 +197,7 @@ namespace TelraDex.Tests
 			Connecter(ecran);
 			var vue = ((EndoscopeFragment)MvxAndroidViewPresenter.ViewFor(ecran)).View;
 
-			Instrumentation.RunOnMainThread(() => vue.FindViewById<IconButton>(Resource.Id.Endoscope_SaveVideoButtonLeft).PerformClick());
+			Instrumentation.RunOnMainThread(() => vue.FindViewById<IconButton>(Resource.Id.Endoscope_SaveVideoButtonRight).PerformClick()); // droitier
 			Assert.True(ecran.IsRecording);
 			// VLC transcode le flux MJPEG : les images arrivent dans le fichier après la mise en tampon
 			Assert.True(Attendre(() => Directory.GetFiles(Medias, "*.mp4").Any(o => new FileInfo(o).Length > 0), 20));
@@ -206,17 +214,19 @@ namespace TelraDex.Tests
 		public async Task NiveauxDeBatterieDuTelephoneEtDeLEndoscope()
 		{
 			var ecran = await VersionLight();
-			Assert.Equal(AndroidDevice.BatteryLevel, ecran.BatteryLevelPhone);
-			Assert.True(ecran.Unknown);
+			var (telephone, endo, niveau) = (Widget<TextView>(ecran, Resource.Id.Endoscope_BatteriePhone),
+				Widget<View>(ecran, Resource.Id.Endoscope_BatterieEndoscope), Widget<TextView>(ecran, Resource.Id.Endoscope_NiveauEndoscope));
+			Assert.Equal(AndroidDevice.BatteryLevel, decimal.Parse(telephone.Text));
+			Assert.Equal(ViewStates.Gone, endo.Visibility); // niveau inconnu
 			Allumer(75);
 			Connecter(ecran);
 
-			Assert.True(Attendre(() => ecran.BatteryLevelEndoscope == 75));
-			Assert.False(ecran.Unknown || ecran.Charging);
+			Assert.True(Attendre(() => niveau.Text == "75" && endo.Visibility == ViewStates.Visible));
+			Assert.Equal(ViewStates.Visible, niveau.Visibility); // pas en charge
 			// L'application en arrière-plan, l'endoscope éteint : niveau inconnu
 			Instrumentation.MoveToBackground();
 			endoscope.Dispose();
-			Assert.True(Attendre(() => ecran.Unknown && ecran.BatteryLevelEndoscope == null));
+			Assert.True(Attendre(() => endo.Visibility == ViewStates.Gone && niveau.Text == ""));
 		}
 
 		[Fact]

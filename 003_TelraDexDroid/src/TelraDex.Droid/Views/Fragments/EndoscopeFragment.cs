@@ -72,6 +72,7 @@ namespace TelraDex.Droid.Views.Fragments
             dynamicImageView.LongClick += OnButtonClicked;
             saveVideoButtonLeft.Click += OnButtonClicked;
             saveVideoButtonRight.Click += OnButtonClicked;
+            view.FindViewById<IconButton>(Resource.Id.Endoscope_MenuButton).Click += async (s, e) => await ViewModel.ShowMenuAsync();
 
             return view;
         }
