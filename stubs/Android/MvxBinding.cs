@@ -271,7 +271,8 @@ namespace MvvmCross.Platforms.Android.Binding
                     throw new InvalidOperationException($"Layout {layout}: {view.GetType().Name} has no property {target} to bind");
                 if (converter == null && source.CanWrite && Edits.TryGetValue(target, out var edit) && (_edited = view.GetType().GetEvent(edit)) != null)
                 {
-                    _onEdited = Delegate.CreateDelegate(_edited.EventHandlerType, this, nameof(OnEdited));
+                    _onEdited = Delegate.CreateDelegate(_edited.EventHandlerType, this,
+                        typeof(MvxViewBinding).GetMethod(nameof(OnEdited), BindingFlags.NonPublic | BindingFlags.Instance));
                     _edited.AddEventHandler(view, _onEdited);
                 }
             }

@@ -6,14 +6,19 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
+using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using MvvmCross;
+using MvvmCross.DroidX.RecyclerView;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using TelraDex.Core.Services;
 using TelraDex.Core.Services.Synchronisation;
 using TelraDex.Core.ViewModels;
+using TelraDex.Droid;
 using TelraDex.Dto;
 using static TelraDex.Resources.AppResources;
 using TelraDex.Service.Cheptel;
@@ -88,6 +93,19 @@ namespace TelraDex.Tests
 		private static string Etats(IEnumerable<IADto> ias) => string.Join(" ", ias.Select(o => o.CodeEtat));
 
 		private static SaisieIAViewModel Saisie => TestApp.Ecran<SaisieIAViewModel>();
+
+		private static T Widget<T>(ListeIAViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
+
+		// La ligne de la liste des IA qui montre cette IA.
+		private static View Ligne(ListeIAViewModel ecran, IADto ia) => Widget<MvxRecyclerView>(ecran, Resource.Id.ListeIA_RecyclerView).GetChildAt(ecran.IAs.IndexOf(ia));
+
+		// Les IA de l'écran ont ces états, et ses lignes les montrent.
+		private static void Listees(ListeIAViewModel ecran, string etats)
+		{
+			var liste = Widget<MvxRecyclerView>(ecran, Resource.Id.ListeIA_RecyclerView);
+			IEnumerable<string> Lignes() => Enumerable.Range(0, liste.ChildCount).Select(i => liste.GetChildAt(i).FindViewById<TextView>(Resource.Id.ListeIAItem_Etat).Text);
+			Attendre(() => ecran.IAs != null && Etats(ecran.IAs) == etats && Lignes().SequenceEqual(ecran.IAs.Select(o => o.Etat.Caption)));
+		}
 
 		[Fact]
 		public void LangueEnregistreeAppliqueeEcranSuivantSelonLesPreferences()
@@ -241,28 +259,29 @@ namespace TelraDex.Tests
 				("MARGUERITE", D(2021, 12, 1), "EN_Erreur"), ("ROSETTE", Jours(5), "EN_EnAttente"));
 			var ecran = await Ouvrir<ListeIAViewModel>(menu, 2); // cheptel choisi ensuite sur l'écran
 			Assert.Contains(UserDialogs.Shown, o => o.Contains(SaisieIA_SynchroQuestion)); // pas de taureau : Non
-			ecran.CheptelSelectedCommand.Execute(ecran.Cheptels[0]);
-			await ecran.FilterCommand.ExecuteAsync();
-			Assert.Equal("EN_EnAttente EN_Envoye EN_Valide EN_Erreur", Etats(ecran.IAs));
-			foreach (var (mois, erreur, nonTransferees, attendu) in new[] { (true, false, false, "EN_EnAttente EN_Envoye"), (false, true, false, "EN_Erreur"), (false, false, true, "EN_EnAttente EN_Erreur") })
+			var cheptel = Widget<MvxSpinner>(ecran, Resource.Id.ListeIA_Cheptel);
+			cheptel.SetSelection(0);
+			Listees(ecran, "EN_EnAttente EN_Envoye EN_Valide EN_Erreur");
+			foreach (var (filtre, attendu) in new[] { (Resource.Id.ListeIA_DernierMois, "EN_EnAttente EN_Envoye"), (Resource.Id.ListeIA_EnErreur, "EN_Erreur"), (Resource.Id.ListeIA_NonTransmise, "EN_EnAttente EN_Erreur") })
 			{
-				(ecran.LastMonth, ecran.InError, ecran.NoTransfered) = (mois, erreur, nonTransferees);
-				await ecran.FilterCommand.ExecuteAsync();
-				Assert.Equal(attendu, Etats(ecran.IAs));
+				var coche = Widget<CheckBox>(ecran, filtre);
+				coche.PerformClick();
+				Listees(ecran, attendu);
+				coche.PerformClick();
 			}
-			ecran.NoTransfered = false;
-			await ecran.FilterCommand.ExecuteAsync();
-			await ecran.SortDateCommand.ExecuteAsync();
-			Assert.Equal("EN_Erreur EN_Valide EN_Envoye EN_EnAttente", Etats(ecran.IAs));
+			Listees(ecran, "EN_EnAttente EN_Envoye EN_Valide EN_Erreur");
+			Widget<View>(ecran, Resource.Id.ListeIA_Tri).PerformClick();
+			Listees(ecran, "EN_Erreur EN_Valide EN_Envoye EN_EnAttente");
 
-			var recherche = (SearchView)Instrumentation.Current.OptionsMenu.FindItem(TelraDex.Droid.Resource.Id.actionsMenu_SearchField).ActionView;
+			var recherche = (SearchView)Instrumentation.Current.OptionsMenu.FindItem(Resource.Id.actionsMenu_SearchField).ActionView;
 			recherche.SetQuery("noi", false);
+			Listees(ecran, "EN_Envoye");
 			Assert.Equal("NOISETTE", Assert.Single(ecran.IAs).NomAnimal);
 			recherche.SetQuery("n", false); // un seul caractère : tout revient
 			Assert.Equal(4, ecran.IAs.Count);
 
-			ecran.CheptelSelectedCommand.Execute(ecran.Cheptels[1]);
-			await ecran.FilterCommand.ExecuteAsync();
+			cheptel.SetSelection(1);
+			Listees(ecran, "EN_EnAttente");
 			Assert.Equal("ROSETTE", Assert.Single(ecran.IAs).NomAnimal);
 		}
 
@@ -274,7 +293,7 @@ namespace TelraDex.Tests
 			await Ias(("MARGUERITE", D(2021, 12, 1), "EN_Erreur"));
 			await Toucher(selection, "MARGUERITE", Selectionner);
 			var liste = await Ouvrir<ListeIAViewModel>(menu, 2);
-			liste.AddCommand.Execute();
+			Widget<View>(liste, Resource.Id.ListeIA_AddButton).PerformClick();
 			var saisie = Saisie;
 			Assert.Equal("MARGUERITE", saisie.Vache.Nom);
 			saisie.SaisieIASaveCommand.Execute();
@@ -301,14 +320,14 @@ namespace TelraDex.Tests
 			var principal = TestApp.Ecran<MainViewModel>();
 			Assert.Equal(2, await principal.getNombreIaToSend());
 
-			await liste.IASelectedCommand.ExecuteAsync(liste.IAs.Single(o => o.CodeEtat == "EN_Erreur"));
+			Ligne(liste, liste.IAs.Single(o => o.CodeEtat == "EN_Erreur")).PerformClick(); // touchée pour la modifier
 			saisie = Saisie;
 			saisie.IgnoreError();
 			saisie.SaisieIASaveCommand.Execute();
 			Assert.Equal("EN_Ignore", liste.IAs.Single(o => o.NomAnimal == "MARGUERITE").CodeEtat);
 			Assert.Equal(1, await principal.getNombreIaToSend());
 
-			await liste.IASelectedCommand.ExecuteAsync(ia);
+			Ligne(liste, liste.IAs.Single(o => o.NomAnimal == "NOISETTE")).PerformClick();
 			saisie = Saisie;
 			saisie.Delete(); // Non
 			Assert.Equal(2, liste.IAs.Count);
