@@ -107,6 +107,8 @@ namespace TelraDex.Tests
 			Assert.Equal("1/1", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
 			Assert.True(Telephone.Taureaux.Count() >= 8);
 			Assert.Equal(4, Telephone.RefRace.Count());
+			var race = Telephone.RefRace.Single(o => o.IdRace == "56");
+			Assert.Equal(("Montbéliarde", "MO"), (race.Libelle, race.LibelleCourt));
 			Assert.True(Telephone.TaureauxCheptelComplement.Count() >= 3);
 			using (var serveur = Serveur())
 			{

@@ -142,7 +142,7 @@ namespace TelraDex.Service.RefRace
             try
             {
                 db.Database.OpenConnection();
-                var query = "select concat(IdRace,\";\",DateMaj,\";\",LibelleCourt,\";\",Libelle) from RefRace";
+                var query = "select concat(IdRace,\";\",DateMaj,\";\",Libelle,\";\",LibelleCourt) from RefRace";
                 StringBuilder rows = new StringBuilder();
                 using (var command = db.Database.GetDbConnection().CreateCommand())
                 {
