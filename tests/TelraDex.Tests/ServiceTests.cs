@@ -113,16 +113,20 @@ namespace TelraDex.Tests
 			var media = await service.AddAsync(new MediaDto("20240501102030_FR3512345678.png", cheptelId, "FR", "FR3512345678"));
 			Assert.Equal(media.Id, Assert.Single(await service.GetAllAsync(Login)).Id);
 
-			await service.UpdateMediaNoteAsync(media.Id, "chaleurs");
+			await service.UpdateMediaNoteAsync(media.Id, "chaleurs"); // pas encore envoyé : il part avec sa note
+			Assert.Equal("chaleurs", Assert.Single(await service.GetMediasAEnvoyerAsync(true)).Note);
+			Assert.Empty(await service.GetAllIdModifiedAsync(Login));
+			await service.SetEnvoyeAsync(media.Id);
+			await service.UpdateMediaNoteAsync(media.Id, "chaleurs 2"); // déjà envoyé : la note suit seule
 			Assert.Equal(new[] { media.Id }, await service.GetAllIdModifiedAsync(Login));
-			Assert.Equal("chaleurs", (await service.GetByIdAsync(media.Id)).Note);
+			Assert.Empty(await service.GetMediasAEnvoyerAsync(true));
 
 			await service.DeleteAsync(media.Id, logical: true, modified: false);
 			db.ChangeTracker.Clear();
 
 			Assert.Equal(new[] { media.Id }, await service.GetAllIdDeletedAsync(Login));
 			Assert.Empty(await service.GetAllAsync(Login));
-			Assert.Equal(1, service.GetNbMedias(db.Animaux.Single().Id));
+			Assert.Equal(0, service.GetNbMedias(db.Animaux.Single().Id)); // l'historique de la vache ne compte plus le média supprimé
 		}
 
 		[Fact]

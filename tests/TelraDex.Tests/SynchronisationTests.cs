@@ -98,7 +98,8 @@ namespace TelraDex.Tests
 			await Service<ITaureauCheptelService>().CreateTaureauFavoris(local.Id, cheptel.Id);
 			string photo = $"{DateTime.Now:yyyyMMddHHmmss}_FR{numero}.png";
 			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, photo), new byte[] { 1, 2, 3 });
-			await Service<IMediaService>().AddAsync(new MediaDto(photo, cheptel.Id, "FR", numero));
+			var media = await Service<IMediaService>().AddAsync(new MediaDto(photo, cheptel.Id, "FR", numero));
+			await Service<IMediaService>().UpdateMediaNoteAsync(media.Id, "chaleurs"); // commentée avant son premier envoi
 
 			var ecran = await Synchroniser();
 
@@ -115,7 +116,8 @@ namespace TelraDex.Tests
 				Assert.Equal("EN_Envoye", serveur.IAs.Find(ia.Id).CodeEtat);
 				Assert.True(serveur.Taureaux.Single(o => o.NumeroOfficiel == numero).Local);
 				Assert.True(serveur.TaureauxCheptelComplement.Single(o => o.IdTaureau == local.Id).IsFavori);
-				Assert.Equal(cheptel.Id, serveur.Medias.Single(o => o.NomFichier == photo).CheptelId);
+				var recu = serveur.Medias.Single(o => o.NomFichier == photo);
+				Assert.Equal((cheptel.Id, "chaleurs"), (recu.CheptelId, recu.Note));
 			}
 			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", photo)));
 			Assert.Contains(Directory.GetFiles(Path.Combine(TestApp.DossierServeur, "logs", "eleveur@telradex.test")), o => o.EndsWith("DeviceInfo.txt"));

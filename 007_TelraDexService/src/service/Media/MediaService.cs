@@ -231,7 +231,7 @@ namespace TelraDex.Service.Media
 
             if (animal != null)
             {
-                nbMedias = db.Medias.Count(o => o.CodePaysAnimal == animal.Pays.Code && o.NumeroOfficielAnimal == animal.NumeroOfficiel);
+                nbMedias = db.Medias.Count(o => o.CodePaysAnimal == animal.Pays.Code && o.NumeroOfficielAnimal == animal.NumeroOfficiel && o.Suppression != 'S');
             }
 
             return nbMedias;
@@ -263,8 +263,8 @@ namespace TelraDex.Service.Media
             }
 
             mediaDb.Note = note;
+            mediaDb.Suppression = mediaDb.Envoye ? 'M' : mediaDb.Suppression;
             mediaDb.Envoye = false;
-            mediaDb.Suppression = 'M';
 
             db.Entry(mediaDb).State = EntityState.Modified;
 
