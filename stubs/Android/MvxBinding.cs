@@ -359,7 +359,7 @@ namespace MvvmCross.Platforms.Android.Binding
                 if (_source is INotifyCollectionChanged old) old.CollectionChanged -= OnCollectionChanged;
                 _source = value;
                 if (value is INotifyCollectionChanged observed) observed.CollectionChanged += OnCollectionChanged;
-                Refresh();
+                Show(Snapshot());
             }
         }
 
@@ -370,15 +370,24 @@ namespace MvvmCross.Platforms.Android.Binding
             if (command?.CanExecute(item) == true) command.Execute(item);
         }
 
-        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => MvxAndroidBinder.OnMainThread(Refresh);
+        // The items as the source holds them when it tells of a change (on the thread that changed it).
+        private List<object> Snapshot() => _source?.Cast<object>().ToList() ?? new List<object>();
 
-        private void Refresh()
+        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var (source, items) = (_source, Snapshot());
+            MvxAndroidBinder.OnMainThread(() =>
+            {
+                if (source == _source) Show(items);
+            });
+        }
+
+        private void Show(List<object> items)
         {
             _bindings.Release();
             _list.RemoveAllViews();
             _items.Clear();
-            if (_source == null) return;
-            _items.AddRange(_source.Cast<object>());
+            _items.AddRange(items);
             for (var i = 0; i < _items.Count; i++)
             {
                 var position = i;

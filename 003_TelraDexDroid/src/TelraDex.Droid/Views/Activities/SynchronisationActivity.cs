@@ -1,5 +1,6 @@
 using Android.App;
 using Android.OS;
+using Android.Widget;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid.Views.Base;
 
@@ -16,6 +17,7 @@ namespace TelraDex.Droid.Views.Activities
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.activity_synchronisation);
+            FindViewById<Button>(Resource.Id.Synchro_Reinit).Click += (sender, e) => ViewModel.ReinitEffectif();
         }
     }
 }
