@@ -3,9 +3,12 @@ using System.IO;
 using System.Linq;
 using Android.App;
 using MvvmCross;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Views.Fragments;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Db;
+using TelraDex.Droid;
 using TelraDex.Droid.Views.Activities;
 using Xunit;
 
@@ -56,6 +59,18 @@ namespace TelraDex.Tests
 
 			Assert.IsType<LangageViewModel>(TestApp.Lancer());
 			Assert.Contains("Url = https://app.service.example/api/v1", File.ReadAllText(config));
+		}
+
+		[Fact]
+		public void ALayoutBindingAPropertyItsViewModelLacksFailsNamingLayoutAndPath()
+		{
+			TestApp.NouvelAppareil();
+			var langage = TestApp.Lancer();
+
+			var error = Assert.Throws<InvalidOperationException>(() => new MvxFragment { ViewModel = langage }.BindingInflate(Resource.Layout.about_fragment, null));
+
+			Assert.Contains("about_fragment", error.Message);
+			Assert.Contains("LangageViewModel has no property Libelle", error.Message);
 		}
 	}
 }
