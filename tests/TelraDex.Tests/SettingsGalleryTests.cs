@@ -237,7 +237,7 @@ namespace TelraDex.Tests
 			ecran.Comment();
 			await Attendre(() => changes == 1);
 			var enBase = await medias.GetByFileNameAsync("20240303080000_3512345003.png");
-			Assert.Equal(("Gestation 35 jours", 'M', false), (enBase.Note, enBase.Suppression.Value, enBase.Envoye));
+			Assert.Equal(("Gestation 35 jours", (char?)null, false), (enBase.Note, enBase.Suppression, enBase.Envoye)); // jamais envoyé : reste à envoyer
 
 			// Suppression : Non la garde, Oui efface le fichier, marque le média et ferme l'écran
 			UserDialogs.Answers.Enqueue(false);
