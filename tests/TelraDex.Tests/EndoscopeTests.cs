@@ -19,6 +19,7 @@ using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid;
 using TelraDex.Droid.Helpers;
+using TelraDex.Droid.Services;
 using TelraDex.Droid.Views.Fragments;
 using TelraDex.Endoscope;
 using TelraDex.Resources;
@@ -97,15 +98,18 @@ namespace TelraDex.Tests
 		private static async Task<EndoscopeViewModel> VersionLight()
 			=> (EndoscopeViewModel)await TestApp.Connecter("light@telradex.test", "light2024");
 
-		/// <summary>Version complète : une vache choisie, puis l'endoscope en accueil comme le montre MainActivity.</summary>
+		/// <summary>Version complète : connecté sans vache, on la choisit (« Sélectionner »), puis l'endoscope en accueil.</summary>
 		private static async Task<EndoscopeViewModel> AvecVache()
 		{
 			await TestApp.Connecter();
-			var contexte = Mvx.IoCProvider.Resolve<ContextService>();
-			contexte.CheptelAnimalSelected = (await Mvx.IoCProvider.Resolve<ICheptelService>().GetAllAsync()).Single(o => o.Numero == "35123456");
-			contexte.AnimalSelected = (await Mvx.IoCProvider.Resolve<IAnimalService>().GetAllForCheptelAsync(contexte.CheptelAnimalSelected.Id)).Single(o => o.NumeroOfficiel == "3512345001");
-			TestApp.Ecran<MainViewModel>().ShowViewModel<EndoscopeViewModel, bool>(false);
-			return TestApp.Ecran<EndoscopeViewModel>();
+			Assert.Null(TestApp.Ecran<EndoscopeViewModel>());
+			var selection = (AnimalSelectionViewModel)MvxAndroidViewPresenter.Current;
+			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels.Single(o => o.Numero == "35123456"));
+			UserDialogs.Answers.Enqueue(AppResources.Selectionner);
+			await selection.AnimalSelectedCommand.ExecuteAsync(selection.Animaux.Single(o => o.NumeroOfficiel == "3512345001"));
+			var ecran = (EndoscopeViewModel)MvxAndroidViewPresenter.Current;
+			Assert.Equal(new[] { "MainViewModel", "MenuViewModel", "EndoscopeViewModel" }, TestApp.Montres.TakeLast(3));
+			return ecran;
 		}
 
 		private static string Medias => Mvx.IoCProvider.Resolve<FileSystemService>().DossierMedias;
@@ -258,6 +262,13 @@ namespace TelraDex.Tests
 			Assert.True(Attendre(() => wifi.WifiConnected && wifi.EndoscopeNetworks[0].IsConnected));
 			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
 			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
+
+			// Déconnecté : la touche suivante relance la recherche, et l'endoscope est rejoint de nouveau
+			wifi.ConnectWifiCommand.Execute();
+			Assert.True(Attendre(() => !wifi.WifiConnected && AndroidDevice.CurrentSsid == null));
+			choix = DateTime.Now;
+			wifi.ConnectWifiCommand.Execute();
+			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && wifi.WifiConnected && AndroidDevice.CurrentSsid == Ssid));
 			await navigation.Close(wifi);
 			// La recherche (toutes les 5 s) fait son dernier tour avant la fin du test
 			Thread.Sleep(choix.AddSeconds(5.5) - DateTime.Now);

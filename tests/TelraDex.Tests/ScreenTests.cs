@@ -43,7 +43,8 @@ namespace TelraDex.Tests
 		// Connecté en version complète, la sélection des vaches ouverte sur le cheptel 35123456.
 		private static async Task<(MenuViewModel, AnimalSelectionViewModel)> Cheptel()
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			var selection = await Ouvrir<AnimalSelectionViewModel>(menu, 0);
 			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels[0]);
 			return (menu, selection);
@@ -142,7 +143,8 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task MenuCompletOuLegerEtActualiseParLeMessageMenu()
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			Assert.False(ContextService.isVersionLight);
 			Assert.Equal(6, menu.MenuItems.Count);
 
@@ -254,7 +256,8 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task IAsParCheptelFiltreesRechercheesTriees()
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			await Ias(("MARGUERITE", Jours(3), "EN_EnAttente"), ("NOISETTE", Jours(10), "EN_Envoye"), ("MARGUERITE", Jours(40), "EN_Valide"),
 				("MARGUERITE", D(2021, 12, 1), "EN_Erreur"), ("ROSETTE", Jours(5), "EN_EnAttente"));
 			var ecran = await Ouvrir<ListeIAViewModel>(menu, 2); // cheptel choisi ensuite sur l'écran

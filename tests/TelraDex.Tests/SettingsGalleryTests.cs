@@ -50,7 +50,8 @@ namespace TelraDex.Tests
 		/// <summary>Races et taureaux par la synchronisation ; les favoris (ceux du serveur partagé varient) ajoutés comme par l'utilisateur.</summary>
 		private static async Task<MenuViewModel> ConnecterAvecTaureaux(params (string taureau, string cheptel)[] favoris)
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			var synchro = Service<SynchronisationService>();
 			Action<long?, long, double?> telechargement = (a, b, c) => { };
 			await synchro.SynchroniseRacesAsync(null, telechargement, (a, b) => { });
@@ -63,7 +64,8 @@ namespace TelraDex.Tests
 		/// <summary>Photos et vidéo enregistrées comme par l'endoscope (fichier daté, ligne Media), puis la galerie.</summary>
 		private static async Task<(GalerieViewModel, RecyclerView, string)> OuvrirGalerie()
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			var dossier = Service<FileSystemService>().DossierMedias;
 			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 			foreach (var (nom, cheptel) in new[] { ("20240301101500_3512345001.png", Cheptel1), ("20240301120000_2265432101.png", Cheptel2),

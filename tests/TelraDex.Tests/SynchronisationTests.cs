@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
+using Android.Widget;
 using Microsoft.EntityFrameworkCore;
 using MvvmCross;
 using MvvmCross.Navigation;
@@ -12,6 +14,7 @@ using Plugin.Connectivity;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Db;
+using TelraDex.Droid;
 using TelraDex.Droid.BackgroundServices;
 using TelraDex.Droid.Views.Activities;
 using TelraDex.Dto;
@@ -39,13 +42,23 @@ namespace TelraDex.Tests
 
 		private static TelraDexContext Serveur() => ServerDb.Open(Path.Combine(TestApp.DossierServeur, "telradex-server.db"));
 
-		/// <summary>L'écran de synchronisation ouvert, puis "Synchroniser".</summary>
+		/// <summary>L'écran de synchronisation ouvert, puis un appui sur "Synchroniser", jusqu'à la fin de la synchronisation.</summary>
 		private static async Task<SynchronisationViewModel> Synchroniser()
 		{
 			await Service<IMvxNavigationService>().Navigate<SynchronisationViewModel>();
 			var ecran = TestApp.Ecran<SynchronisationViewModel>();
-			await ecran.SynchronizeCommand.ExecuteAsync();
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
 			return ecran;
+		}
+
+		private static void Appuyer(SynchronisationViewModel ecran, int id) => TestApp.Vue(ecran).FindViewById(id).PerformClick();
+
+		/// <summary>Le rapport de la dernière étape, tel que la liste des étapes le montre.</summary>
+		private static string Rapport(SynchronisationViewModel ecran)
+		{
+			var etapes = TestApp.Vue(ecran).FindViewById<ViewGroup>(Resource.Id.Synchro_Etapes);
+			return etapes.GetChildAt(etapes.ChildCount - 1).FindViewById<TextView>(Resource.Id.SynchroEtape_Rapport).Text;
 		}
 
 		private static async Task Attendre(Func<bool> condition)
@@ -104,7 +117,7 @@ namespace TelraDex.Tests
 			var ecran = await Synchroniser();
 
 			Assert.DoesNotContain(ecran.SynchroSteps, o => o.Etat == AppResources.Synchro_Erreur);
-			Assert.Equal(AppResources.Synchro_Succes, ecran.SynchroSteps.Last().Rapport);
+			Assert.Equal(AppResources.Synchro_Succes, Rapport(ecran));
 			Assert.Equal("1/1", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
 			Assert.True(Telephone.Taureaux.Count() >= 8);
 			Assert.Equal(4, Telephone.RefRace.Count());
@@ -131,7 +144,8 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task IARefuseeParLeServeurMontreeEnErreurPuisIgnoree()
 		{
-			var menu = (MenuViewModel)await TestApp.Connecter();
+			await TestApp.Connecter();
+			var menu = TestApp.Ecran<MenuViewModel>();
 			var cheptel = await Service<ICheptelService>().GetAsync("FR", "35123456");
 			await Service<IAnimalService>().AddAsync(new AnimalDto { Nom = "VIOLETTE", NumeroOfficiel = "3512345099", NumeroTravail = "5099", PaysId = ServerDb.FR, CheptelId = cheptel.Id }, cheptel.Id, DateTime.Today);
 			var refusee = await NouvelleIA("3512345099"); // vache créée sur le téléphone : le serveur ne la connaît pas
@@ -192,14 +206,17 @@ namespace TelraDex.Tests
 			await Service<IAnimalService>().DeleteAllAsync();
 
 			// Annuler : rien n'est téléchargé
-			ecran.ReinitEffectif();
+			var date = TestApp.Vue(ecran).FindViewById<TextView>(Resource.Id.Synchro_DateDerniereSynchro);
+			string avantTexte = date.Text;
+			Appuyer(ecran, Resource.Id.Synchro_Reinit);
 			Assert.Equal(0, Telephone.Animaux.Count());
-			Assert.Equal(avant, ecran.DateDerniereSynchro);
+			Assert.Equal(avantTexte, date.Text);
 
 			UserDialogs.Answers.Enqueue(true);
-			ecran.ReinitEffectif();
+			Appuyer(ecran, Resource.Id.Synchro_Reinit);
 			await Attendre(() => ecran.DateDerniereSynchro > avant && !ecran.Synchronizing);
-			Assert.Equal(AppResources.Synchro_Succes, ecran.SynchroSteps.Last().Rapport);
+			Assert.NotEqual(avantTexte, date.Text);
+			Assert.Equal(AppResources.Synchro_Succes, Rapport(ecran));
 			Assert.Equal(vaches, Telephone.Animaux.Count());
 			Assert.Equal(taureaux, Telephone.Taureaux.Count());
 		}
@@ -213,7 +230,8 @@ namespace TelraDex.Tests
 			CrossConnectivity.IsConnectedOverride = true;
 			try
 			{
-				// Au premier plan : rien
+				// Au premier plan, même sur l'écran de synchronisation (une autre activité de l'application) : rien
+				await Service<IMvxNavigationService>().Navigate<SynchronisationViewModel>();
 				service.OnStartCommand(null, 0, 2);
 				await Task.Delay(500);
 				Assert.False(Preferences.ContainsKey("showErrorSynchro"));

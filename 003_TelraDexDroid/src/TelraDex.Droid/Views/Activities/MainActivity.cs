@@ -1,5 +1,6 @@
 using Android.App;
 using Android.OS;
+using System.ComponentModel;
 using AndroidX.AppCompat.Widget;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
@@ -36,17 +37,36 @@ namespace TelraDex.Droid.Views.Activities
                 Mvx.IoCProvider.Resolve<NotificationService>().SendNotification(message.nombre, message.typeNotif);
             });
 
-            // Le menu en tiroir, puis l'endoscope en accueil, sauf en version complète sans vache choisie (le menu y mène)
+            // Le menu en tiroir, puis l'endoscope en accueil ; en version complète sans vache choisie, on la choisit d'abord
             bool gotoParameters = Intent.GetBooleanExtra("gotoParameters", false);
             ViewModel.ShowViewModel<MenuViewModel>();
             if (ViewModel.Animal != null || ContextService.isVersionLight || gotoParameters)
                 ViewModel.ShowViewModel<EndoscopeViewModel, bool>(gotoParameters);
+            else
+            {
+                ViewModel.PropertyChanged += afficherEndoscope;
+                ViewModel.ShowViewModel<AnimalSelectionViewModel>();
+            }
         }
 
         protected override void OnDestroy()
         {
             notifToken?.Dispose();
             base.OnDestroy();
+        }
+
+        #endregion
+
+        #region Méthodes privées
+
+        // La vache choisie, l'endoscope devient l'accueil
+        private void afficherEndoscope(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ViewModel.Animal) && ViewModel.Animal != null)
+            {
+                ViewModel.PropertyChanged -= afficherEndoscope;
+                ViewModel.ShowViewModel<EndoscopeViewModel, bool>(false);
+            }
         }
 
         #endregion
