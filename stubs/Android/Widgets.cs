@@ -12,19 +12,40 @@ using Android.Widget;
 
 namespace Android.Widget
 {
-    // android:text gives the first text ("@string/name" or the text itself).
+    // android:text gives the first text ("@string/name" or the text itself); a change of Text raises TextChanged.
     public class TextView : View
     {
+        private string _text = "";
+
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
             => Text = ResourceTable.Text(attrs?.GetAttributeValue(ResourceTable.AndroidNs, "text")) ?? "";
 
-        public string Text { get; set; } = "";
+        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+
+        public string Text
+        {
+            get => _text;
+            set
+            {
+                value ??= "";
+                if (_text == value) return;
+                _text = value;
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(value));
+            }
+        }
         // The error shown on the field (null = none).
         public string Error { get; set; }
         public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
 
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
+    }
+
+    // What the user types: setting Text, as the keyboard does, raises TextChanged.
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
@@ -277,6 +298,16 @@ namespace Android.Widget
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
 
         public void Show() => Instrumentation.ShowToast(Text);
+    }
+}
+
+namespace Android.Text
+{
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string text) => Text = text;
+
+        public string Text { get; }
     }
 }
 
