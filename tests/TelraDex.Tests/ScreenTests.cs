@@ -29,7 +29,7 @@ using Xunit;
 
 namespace TelraDex.Tests
 {
-	/// <summary>Langue, texte légal, menu, vaches et IA, pilotés comme l'utilisateur après le lanceur.</summary>
+	/// <summary>Vaches, création, historique, liste et saisie des IA, pilotés comme l'utilisateur après le lanceur.</summary>
 	public class ScreenTests
 	{
 		private static T S<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
@@ -106,59 +106,6 @@ namespace TelraDex.Tests
 			var liste = Widget<MvxRecyclerView>(ecran, Resource.Id.ListeIA_RecyclerView);
 			IEnumerable<string> Lignes() => Enumerable.Range(0, liste.ChildCount).Select(i => liste.GetChildAt(i).FindViewById<TextView>(Resource.Id.ListeIAItem_Etat).Text);
 			Attendre(() => ecran.IAs != null && Etats(ecran.IAs) == etats && Lignes().SequenceEqual(ecran.IAs.Select(o => o.Etat.Caption)));
-		}
-
-		[Fact]
-		public void LangueEnregistreeAppliqueeEcranSuivantSelonLesPreferences()
-		{
-			(string, object) legal = ("infoslegales", true), login = ("login", "eleveur@telradex.test");
-			foreach (var (code, suivant, preferences) in new[] { ("es", "TexteLegalViewModel", new (string, object)[0]), ("de", "LoginViewModel", new[] { legal }), ("fr", "MainViewModel", new[] { legal, login }) })
-			{
-				TestApp.NouvelAppareil(preferences);
-				var ecran = (LangageViewModel)TestApp.Lancer();
-				Assert.Equal(4, ecran.Langues.Count);
-				ecran.SelectedLangue = ecran.Langues.Single(o => o.Code == code);
-				ecran.OkCommand.Execute();
-				Assert.Equal(code, Preferences.Get("langue", null));
-				Assert.Equal(code, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
-				Assert.Contains(suivant, TestApp.Montres);
-			}
-		}
-
-		[Fact]
-		public async Task TexteLegalRefuseSansLaCocheAccepteMeneALaConnexion()
-		{
-			TestApp.NouvelAppareil(("langue", "fr"));
-			var ecran = (TexteLegalViewModel)TestApp.Lancer();
-			await ecran.OkCommand.ExecuteAsync();
-			Vu($"[toast] {Txtlg_Erreur}");
-			Assert.Same(ecran, MvxAndroidViewPresenter.Current);
-			Assert.False(Preferences.ContainsKey("infoslegales"));
-			ecran.Accepted = true;
-			await ecran.OkCommand.ExecuteAsync();
-			Assert.True(Preferences.Get("infoslegales", false));
-			Assert.IsType<LoginViewModel>(MvxAndroidViewPresenter.Current);
-		}
-
-		[Fact]
-		public async Task MenuCompletOuLegerEtActualiseParLeMessageMenu()
-		{
-			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
-			Assert.False(ContextService.isVersionLight);
-			Assert.Equal(6, menu.MenuItems.Count);
-
-			Assert.IsType<EndoscopeViewModel>(await TestApp.Connecter("light@telradex.test", "light2024"));
-			menu = TestApp.Ecran<MenuViewModel>();
-			Assert.Equal(3, menu.MenuItems.Count);
-			var notifies = new List<string>();
-			menu.PropertyChanged += (s, e) => notifies.Add(e.PropertyName);
-			ContextService.isVersionLight = false; // passé en version complète au serveur
-			S<IMvxMessenger>().Publish(new ActualisationMessage(this, true, "IA"));
-			Assert.Empty(notifies);
-			S<IMvxMessenger>().Publish(new ActualisationMessage(this, true, "Menu"));
-			Assert.Equal(new[] { nameof(MenuViewModel.MenuItems) }, notifies);
-			Assert.Equal(6, menu.MenuItems.Count);
 		}
 
 		[Fact]

@@ -1,21 +1,27 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Globalization;
+using Acr.UserDialogs;
 using Android.App;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Platforms.Android.Views.Fragments;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Db;
 using TelraDex.Droid;
 using TelraDex.Droid.Views.Activities;
+using TelraDex.Resources;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace TelraDex.Tests
 {
 	/// <summary>
-	/// Le démarrage de l'application, du lanceur à son premier écran.
+	/// Le démarrage de l'application, du lanceur à son premier écran, puis la langue et le texte légal.
 	/// </summary>
 	public class StartTests
 	{
@@ -71,6 +77,38 @@ namespace TelraDex.Tests
 
 			Assert.Contains("about_fragment", error.Message);
 			Assert.Contains("LangageViewModel has no property Libelle", error.Message);
+		}
+
+		[Fact]
+		public void LangueEnregistreeAppliqueeEcranSuivantSelonLesPreferences()
+		{
+			(string, object) legal = ("infoslegales", true), login = ("login", "eleveur@telradex.test");
+			foreach (var (code, suivant, preferences) in new[] { ("es", "TexteLegalViewModel", new (string, object)[0]), ("de", "LoginViewModel", new[] { legal }), ("fr", "MainViewModel", new[] { legal, login }) })
+			{
+				TestApp.NouvelAppareil(preferences);
+				var ecran = (LangageViewModel)TestApp.Lancer();
+				Assert.Equal(4, ecran.Langues.Count);
+				ecran.SelectedLangue = ecran.Langues.Single(o => o.Code == code);
+				ecran.OkCommand.Execute();
+				Assert.Equal(code, Preferences.Get("langue", null));
+				Assert.Equal(code, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+				Assert.Contains(suivant, TestApp.Montres);
+			}
+		}
+
+		[Fact]
+		public async Task TexteLegalRefuseSansLaCocheAccepteMeneALaConnexion()
+		{
+			TestApp.NouvelAppareil(("langue", "fr"));
+			var ecran = (TexteLegalViewModel)TestApp.Lancer();
+			await ecran.OkCommand.ExecuteAsync();
+			Assert.Contains($"[toast] {AppResources.Txtlg_Erreur}", UserDialogs.Shown);
+			Assert.Same(ecran, MvxAndroidViewPresenter.Current);
+			Assert.False(Preferences.ContainsKey("infoslegales"));
+			ecran.Accepted = true;
+			await ecran.OkCommand.ExecuteAsync();
+			Assert.True(Preferences.Get("infoslegales", false));
+			Assert.IsType<LoginViewModel>(MvxAndroidViewPresenter.Current);
 		}
 	}
 }

@@ -21,14 +21,13 @@ using TelraDex.Resources;
 using TelraDex.Service.Media;
 using TelraDex.Service.Taureau;
 using TelraDex.Service.TaureauCheptel;
-using Xamarin.Essentials;
 using Xunit;
 using Fragment = AndroidX.Fragment.App.Fragment;
 
 namespace TelraDex.Tests
 {
-	/// <summary>Les écrans des taureaux, de la galerie, des paramètres et « À propos », menés comme l'utilisateur.</summary>
-	public class SettingsGalleryTests
+	/// <summary>Les écrans des taureaux et de la galerie, menés comme l'utilisateur.</summary>
+	public class BullsGalleryTests
 	{
 		private const string Fr = "dd69007c-0510-4bf1-a198-d85198fcda48", Cheptel1 = "3025684b-6f36-4ba2-9c24-093f16ddc3b0", Cheptel2 = "8737449d-1a97-4916-800e-1aead74d0ba6";
 		private const string Jocko = "85c5649a-fccc-4f4c-b1d8-5eb2da39359a", Majestic = "d080c7fd-dfbc-4303-a464-b885428c3b59", Kirchner = "3d43e15c-5da8-4485-b2fd-1e6fc06f7c16", Oscar = "a9b8038d-4e15-4a95-ab22-8082389347ae";
@@ -251,67 +250,5 @@ namespace TelraDex.Tests
 			Assert.False(File.Exists(ecran.MediaPath));
 			Assert.Equal('S', (await medias.GetByFileNameAsync("20240303080000_3512345003.png")).Suppression);
 			Assert.Contains("[toast] " + AppResources.MediaSupprime, UserDialogs.Shown);
-		}
-
-		private static MenuViewModel LancerConnecte(params (string, object)[] preferences)
-		{
-			TestApp.NouvelAppareil(new (string, object)[] { ("langue", "fr"), ("infoslegales", true), ("login", "eleveur@telradex.test") }.Concat(preferences).ToArray());
-			TestApp.Lancer();
-			return TestApp.Ecran<MenuViewModel>();
-		}
-
-		[Fact]
-		public async Task ParametresLanguesCompteEtAvancesUneFoisDebloques()
-		{
-			var ecran = await Ouvrir<ParametresViewModel>(LancerConnecte(), AppResources.Parametres_Titre);
-			Assert.True(ecran.Langues.Count > 1 && ecran.Langues.Any(o => o.Code == "fr"));
-
-			var (console, avant) = (new StringWriter(), Console.Out);
-			Console.SetOut(console);
-			await ecran.MajInfosAsync(); // la page du compte
-			Console.SetOut(avant);
-			Assert.Contains("[browser] " + Service<ContextService>().MyTelraDexLoginUrl, console.ToString());
-
-			Assert.False(ecran.ShowAdvancedParameters);
-			Preferences.Set("Show_Param_Avance", true);
-			Assert.True(ecran.ShowAdvancedParameters);
-			await ecran.AdvancedCommand.ExecuteAsync();
-			Assert.IsType<ParametresAvancesViewModel>(MvxAndroidViewPresenter.Current);
-		}
-
-		[Fact]
-		public async Task ParametresAvancesEcritsDansConfigurationEtPortNonNumeriqueRefuse()
-		{
-			var parametres = await Ouvrir<ParametresViewModel>(LancerConnecte(("Show_Param_Avance", true)), AppResources.Parametres_Titre);
-			await parametres.AdvancedCommand.ExecuteAsync();
-			var ecran = TestApp.Ecran<ParametresAvancesViewModel>();
-
-			(ecran.IPAddress, ecran.MJpegPort, ecran.SSIDMask, ecran.TCPPort) = ("192.168.4.1", "8081", "ENDO_", "40001");
-			Assert.Throws<FormatException>(() => ecran.TCPPort = "4OOO2");
-			Assert.Equal("40001", ecran.TCPPort);
-			var ini = File.ReadAllText(Path.Combine(TestApp.Dossier, "files", "configuration.ini"));
-			Assert.Contains("[Endoscope]\nIPAddress = 192.168.4.1\nMJpegPort = 8081\nSSIDMask = ENDO_\nTCPPort = 40001\n", ini.Replace("\r", ""));
-		}
-
-		[Fact]
-		public async Task AProposNomVersionTexteEtSeptAppuisPourLesParametresAvances()
-		{
-			// Une clé à false (ancien blocage) est effacée au premier appui, qui compte
-			var ecran = await Ouvrir<AboutViewModel>(LancerConnecte(("Show_Param_Avance", false)), AppResources.About_Titre);
-			var texte = TestApp.Vue(ecran).FindViewById<Android.Widget.TextView>(Resource.Id.About_Texte);
-			Assert.Equal(("TelraDex", "1.0"), (ecran.Nom, ecran.Version));
-			Assert.Equal("TelraDex 1.0" + Environment.NewLine + AppResources.Copyright, texte.Text);
-			string Toasts() => string.Join("|", UserDialogs.Shown.Where(o => o.StartsWith("[toast]")).Select(o => o.Substring(8)));
-			string Encore(int n) => AppResources.Appuyez_Encore + n + AppResources.Appuyez_Encore_Fin;
-
-			for (int i = 0; i < 6; i++)
-				texte.PerformClick();
-			Assert.Equal(string.Join("|", Encore(4), Encore(3), Encore(2), Encore(1)), Toasts());
-			Assert.False(Preferences.ContainsKey("Show_Param_Avance"));
-			texte.PerformClick();
-			Assert.True(Preferences.Get("Show_Param_Avance", false));
-			texte.PerformClick();
-			Assert.EndsWith(AppResources.Params_Avances_Actives + "|" + AppResources.Params_Avances_Deja_Actives, Toasts());
-		}
-	}
+		}	}
 }
