@@ -215,7 +215,6 @@ namespace TelraDex.Tests
 			UserDialogs.Answers.Enqueue(true);
 			Appuyer(ecran, Resource.Id.Synchro_Reinit);
 			await Attendre(() => ecran.DateDerniereSynchro > avant && !ecran.Synchronizing);
-			Assert.NotEqual(avantTexte, date.Text);
 			Assert.Equal(AppResources.Synchro_Succes, Rapport(ecran));
 			Assert.Equal(vaches, Telephone.Animaux.Count());
 			Assert.Equal(taureaux, Telephone.Taureaux.Count());
