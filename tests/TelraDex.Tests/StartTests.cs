@@ -5,8 +5,10 @@ using System.Threading.Tasks;
 using System.Globalization;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Widget;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Platforms.Android.Views.Fragments;
 using TelraDex.Core.Services;
@@ -79,36 +81,56 @@ namespace TelraDex.Tests
 			Assert.Contains("LangageViewModel has no property Libelle", error.Message);
 		}
 
-		[Fact]
-		public void LangueEnregistreeAppliqueeEcranSuivantSelonLesPreferences()
+		/// <summary>Sur l'écran de langue, la langue touchée dans la liste, puis OK.</summary>
+		private static void ChoisirLangue(string libelle)
 		{
-			(string, object) legal = ("infoslegales", true), login = ("login", "eleveur@telradex.test");
-			foreach (var (code, suivant, preferences) in new[] { ("es", "TexteLegalViewModel", new (string, object)[0]), ("de", "LoginViewModel", new[] { legal }), ("fr", "MainViewModel", new[] { legal, login }) })
-			{
-				TestApp.NouvelAppareil(preferences);
-				var ecran = (LangageViewModel)TestApp.Lancer();
-				Assert.Equal(4, ecran.Langues.Count);
-				ecran.SelectedLangue = ecran.Langues.Single(o => o.Code == code);
-				ecran.OkCommand.Execute();
-				Assert.Equal(code, Preferences.Get("langue", null));
-				Assert.Equal(code, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
-				Assert.Contains(suivant, TestApp.Montres);
-			}
+			var vue = TestApp.Vue(TestApp.Ecran<LangageViewModel>());
+			var langues = vue.FindViewById<MvxSpinner>(Resource.Id.Langage_Langues);
+			Assert.Equal(4, langues.ChildCount);
+			langues.SetSelection(Enumerable.Range(0, langues.ChildCount).Single(i => ((TextView)langues.GetChildAt(i)).Text == libelle));
+			vue.FindViewById(Resource.Id.Langage_Ok).PerformClick();
 		}
 
 		[Fact]
-		public async Task TexteLegalRefuseSansLaCocheAccepteMeneALaConnexion()
+		public async Task NouvelleInstallationDuPremierEcranALEcranPrincipalParSesVues()
 		{
-			TestApp.NouvelAppareil(("langue", "fr"));
-			var ecran = (TexteLegalViewModel)TestApp.Lancer();
-			await ecran.OkCommand.ExecuteAsync();
+			TestApp.NouvelAppareil();
+			TestApp.Lancer();
+			Assert.IsType<LangageActivity>(Instrumentation.Current);
+			ChoisirLangue("Español");
+			Assert.Equal("es", Preferences.Get("langue", null));
+			Assert.Equal("es", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+
+			var legal = TestApp.Vue(TestApp.Ecran<TexteLegalViewModel>());
+			Assert.IsType<TexteLegalActivity>(Instrumentation.Current);
+			legal.FindViewById(Resource.Id.TexteLegal_Ok).PerformClick();
 			Assert.Contains($"[toast] {AppResources.Txtlg_Erreur}", UserDialogs.Shown);
-			Assert.Same(ecran, MvxAndroidViewPresenter.Current);
+			Assert.IsType<TexteLegalViewModel>(MvxAndroidViewPresenter.Current);
 			Assert.False(Preferences.ContainsKey("infoslegales"));
-			ecran.Accepted = true;
-			await ecran.OkCommand.ExecuteAsync();
+			legal.FindViewById<CheckBox>(Resource.Id.TexteLegal_Accepte).PerformClick();
+			legal.FindViewById(Resource.Id.TexteLegal_Ok).PerformClick();
 			Assert.True(Preferences.Get("infoslegales", false));
-			Assert.IsType<LoginViewModel>(MvxAndroidViewPresenter.Current);
+
+			Assert.IsType<LoginActivity>(Instrumentation.Current);
+			await TestApp.Identifier("light@telradex.test", "light2024");
+			Assert.Equal("light@telradex.test", Preferences.Get("login", null));
+			Assert.IsType<MainActivity>(Instrumentation.Current);
+			Assert.IsType<EndoscopeViewModel>(MvxAndroidViewPresenter.Current);
+		}
+
+		[Fact]
+		public void LangueChoisieMeneALaConnexionOuALEcranPrincipalSelonLesPreferences()
+		{
+			(string, object) legal = ("infoslegales", true), login = ("login", "eleveur@telradex.test");
+			foreach (var (libelle, code, suivant, preferences) in new[] { ("Deutsch", "de", typeof(LoginActivity), new[] { legal }), ("Français", "fr", typeof(MainActivity), new[] { legal, login }) })
+			{
+				TestApp.NouvelAppareil(preferences);
+				TestApp.Lancer();
+				ChoisirLangue(libelle);
+				Assert.Equal(code, Preferences.Get("langue", null));
+				Assert.Equal(code, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+				Assert.IsType(suivant, Instrumentation.Current);
+			}
 		}
 	}
 }

@@ -84,12 +84,11 @@ namespace TelraDex.Tests
 			Assert.Contains($"[alert] {AppResources.LoginMdPIncorrect}", UserDialogs.Shown);
 
 			UserDialogs.Reset();
-			ecran.Password = " ";
-			await ecran.LoginCommand.ExecuteAsync();
+			TestApp.Vue(ecran).FindViewById<EditText>(Resource.Id.Login_MotDePasse).Text = " ";
+			TestApp.Vue(ecran).FindViewById(Resource.Id.Login_Connexion).PerformClick();
 			Assert.Equal(new[] { $"[alert] {AppResources.LoginMdPIncorrect}" }, UserDialogs.Shown);
 
-			ecran.Password = "vache2024";
-			await ecran.LoginCommand.ExecuteAsync();
+			await TestApp.Identifier("eleveur@telradex.test", "vache2024");
 			Assert.IsType<MainViewModel>(TestApp.Ecran<MainViewModel>());
 			Assert.Equal("eleveur@telradex.test", Preferences.Get("login", null));
 			Assert.False(Preferences.Get("isVersionLight", true));

@@ -8,6 +8,7 @@ using Acr.UserDialogs;
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
@@ -77,21 +78,33 @@ namespace TelraDex.Tests
 		}
 
 		/// <summary>
-		/// Un nouvel utilisateur : langue choisie, texte légal accepté, configuration.ini pointée sur le serveur, puis
-		/// connexion par l'écran de login (utilisateur, paramètres, cheptels et vaches téléchargés).
+		/// Un nouvel utilisateur : langue choisie, texte légal accepté, puis connexion par l'écran de login
+		/// (utilisateur, paramètres, cheptels et vaches téléchargés).
 		/// </summary>
 		public static async Task<IMvxViewModel> Connecter(string login = "eleveur@telradex.test", string motDePasse = "vache2024")
 		{
-			DemarrerServeur();
 			NouvelAppareil(("langue", "fr"), ("infoslegales", true));
-			var ecran = (LoginViewModel)Lancer();
+			Lancer();
+			return await Identifier(login, motDePasse);
+		}
+
+		/// <summary>
+		/// Sur l'écran de login, configuration.ini pointée sur le serveur : l'identifiant et le mot de passe tapés, un appui
+		/// sur "Se connecter", jusqu'à la fin de la connexion (écran principal, ou message d'erreur).
+		/// </summary>
+		public static async Task<IMvxViewModel> Identifier(string login, string motDePasse)
+		{
+			DemarrerServeur();
 			var configuration = Mvx.IoCProvider.Resolve<ContextService>().Configuration;
 			configuration.Synchronisation.Url = UrlServeur;
 			configuration.Save();
 
-			ecran.Identifiant = login;
-			ecran.Password = motDePasse;
-			await ecran.LoginCommand.ExecuteAsync();
+			var vue = Vue(Ecran<LoginViewModel>());
+			vue.FindViewById<EditText>(Resource.Id.Login_Identifiant).Text = login;
+			vue.FindViewById<EditText>(Resource.Id.Login_MotDePasse).Text = motDePasse;
+			vue.FindViewById(Resource.Id.Login_Connexion).PerformClick();
+			for (int i = 0; i < 300 && !(UserDialogs.Shown.Contains("[loading] hide") && (Ecran<MainViewModel>() != null || UserDialogs.Shown.Any(o => o.StartsWith("[alert]")))); i++)
+				await Task.Delay(100);
 			return MvxAndroidViewPresenter.Current;
 		}
 
