@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using Android.Content;
+using Android.Views;
+using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using MvvmCross;
 using MvvmCross.Navigation;
@@ -14,7 +16,6 @@ using TelraDex.Core.Services;
 using TelraDex.Core.Services.Synchronisation;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid;
-using TelraDex.Droid.Views.Adapters;
 using TelraDex.Droid.Views.Base;
 using TelraDex.Dto;
 using TelraDex.Resources;
@@ -22,7 +23,6 @@ using TelraDex.Service.Media;
 using TelraDex.Service.Taureau;
 using TelraDex.Service.TaureauCheptel;
 using Xunit;
-using Fragment = AndroidX.Fragment.App.Fragment;
 
 namespace TelraDex.Tests
 {
@@ -74,8 +74,14 @@ namespace TelraDex.Tests
 				File.WriteAllBytes(Path.Combine(dossier, nom), png);
 			}
 			var ecran = await Ouvrir<GalerieViewModel>(menu, AppResources.Galerie_Titre);
-			return (ecran, ((Fragment)MvxAndroidViewPresenter.ViewFor(ecran)).View.FindViewById<RecyclerView>(Resource.Id.Galerie_RecyclerView), dossier);
+			return (ecran, Widget<RecyclerView>(ecran, Resource.Id.Galerie_RecyclerView), dossier);
 		}
+
+		private static T Widget<T>(MvvmCross.ViewModels.IMvxViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
+
+		/// <summary>Ce que montre la galerie : "# " et la date ou la vache des en-têtes, le libellé des médias.</summary>
+		private static string Textes(RecyclerView liste) => string.Join("|", Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt)
+			.Select(o => o.FindViewById<TextView>(Resource.Id.tvDate) is TextView entete ? "# " + entete.Text : o.FindViewById<TextView>(Resource.Id.galleryItem_caption).Text));
 
 		[Fact]
 		public async Task FavorisParCheptelFiltresTriesEtRetires()
@@ -174,41 +180,40 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
-		public async Task GalerieParDateParVacheFiltreeSelectionSupprimeeEtPartage()
+		public async Task GalerieTrieeParVacheSelectionSupprimeeFiltreeEtPartage()
 		{
 			var (ecran, liste, dossier) = await OuvrirGalerie();
-			RecyclerView.ViewHolder Case(int i) => liste.FindViewHolderForAdapterPosition(i);
-			string Textes() => string.Join("|", Enumerable.Range(0, liste.GetAdapter().ItemCount)
-				.Select(i => Case(i) is HeaderMediaAdapterViewHolder e ? "# " + e.Caption.Text : ((MediaAdapterViewHolder)Case(i)).Caption.Text));
-			void Relire() => Instrumentation.RunOnMainThread(() => { ecran.RecupererMedias(); liste.GetAdapter().NotifyDataSetChanged(); });
-
-			Assert.Equal("# 03/03/2024|08:00:00 - 3512345003|# 02/03/2024|09:30:00 - 2265432101|09:00:00 - 3512345001|# 01/03/2024|12:00:00 - 2265432101|10:15:00 - 3512345001", Textes());
-			Assert.Equal("0:00 {md-play-circle-filled}", ((MediaAdapterViewHolder)Case(3)).ImageType.Text);
-			ecran.TriParAnimal = true;
-			Relire();
-			Assert.Equal("# 2265432101|09:30:00|12:00:00|# 3512345001|09:00:00|10:15:00|# 3512345003|08:00:00", Textes());
+			Assert.Equal("# 03/03/2024|08:00:00 - 3512345003|# 02/03/2024|09:30:00 - 2265432101|09:00:00 - 3512345001|# 01/03/2024|12:00:00 - 2265432101|10:15:00 - 3512345001", Textes(liste));
+			Assert.Equal("0:00 {md-play-circle-filled}", liste.GetChildAt(3).FindViewById<TextView>(Resource.Id.galleryItem_imageType).Text);
+			Widget<CheckBox>(ecran, Resource.Id.Galerie_TriParAnimal).PerformClick();
+			Assert.Equal("# 2265432101|09:30:00|12:00:00|# 3512345001|09:00:00|10:15:00|# 3512345003|08:00:00", Textes(liste));
 
 			// Sélection multiple (appui long) des deux médias de 3512345001 ; Non, puis Oui les supprime
-			Instrumentation.RunOnMainThread(() => { Case(4).ItemView.PerformLongClick(); Case(4).ItemView.PerformClick(); Case(5).ItemView.PerformClick(); });
-			Assert.Equal("{md-check-circle}", ((MediaAdapterViewHolder)Case(5)).SelectedBox.Text);
+			var selection = Widget<View>(ecran, Resource.Id.Galerie_Selection);
+			Assert.Equal(ViewStates.Gone, selection.Visibility);
+			liste.GetChildAt(4).PerformLongClick();
+			liste.GetChildAt(4).PerformClick();
+			liste.GetChildAt(5).PerformClick();
+			Assert.Equal("{md-check-circle}", liste.GetChildAt(5).FindViewById<TextView>(Resource.Id.galleryItem_Checkbox).Text);
+			Assert.Equal((ViewStates.Visible, "2"), (selection.Visibility, Widget<TextView>(ecran, Resource.Id.Galerie_NbSelection).Text));
+			var supprimer = Widget<Button>(ecran, Resource.Id.Galerie_Supprimer);
 			UserDialogs.Answers.Enqueue(false);
-			ecran.DeleteSelectedCommand.Execute();
-			Assert.Equal(8, ecran.Medias.Count);
+			supprimer.PerformClick();
+			Assert.Equal(8, liste.ChildCount);
 			UserDialogs.Answers.Enqueue(true);
-			ecran.DeleteSelectedCommand.Execute();
-			await Attendre(() => ecran.Medias.Count == 5);
-			Assert.Equal("# 2265432101|09:30:00|12:00:00|# 3512345003|08:00:00", Textes());
+			supprimer.PerformClick();
+			await Attendre(() => Textes(liste) == "# 2265432101|09:30:00|12:00:00|# 3512345003|08:00:00");
 			Assert.False(File.Exists(Path.Combine(dossier, "20240301101500_3512345001.png")));
 			Assert.Equal('S', (await Service<IMediaService>().GetByFileNameAsync("20240301101500_3512345001.png")).Suppression);
 
-			// Filtre par vache choisie dans la sélection
-			ecran.SelectAnimalCommand.Execute();
-			var selection = TestApp.Ecran<AnimalSelectionViewModel>();
-			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels.Single(o => o.Id == Cheptel2));
-			await selection.AnimalSelectedCommand.ExecuteAsync(selection.Animaux.Single(o => o.Nom == "ROSETTE"));
-			await Attendre(() => ecran.FiltreNumeroOfficiel == "2265432101");
-			Relire();
-			Assert.Equal("# 2265432101|09:30:00|12:00:00", Textes());
+			// Une vache choisie dans la sélection (recherche seule) filtre la galerie
+			Widget<Button>(ecran, Resource.Id.Galerie_Animal).PerformClick();
+			var choix = TestApp.Ecran<AnimalSelectionViewModel>();
+			Assert.True(choix.SearchOnly);
+			await choix.CheptelSelectedCommand.ExecuteAsync(choix.Cheptels.Single(o => o.Id == Cheptel2));
+			await choix.AnimalSelectedCommand.ExecuteAsync(choix.Animaux.Single(o => o.Nom == "ROSETTE"));
+			await Attendre(() => Textes(liste) == "# 2265432101|09:30:00|12:00:00");
+			Assert.Equal("2265432101", Widget<TextView>(ecran, Resource.Id.Galerie_Filtre).Text);
 
 			// Partage d'un fichier, par le FileProvider de l'application
 			var chemin = ecran.Medias[2].FullPath;
@@ -221,34 +226,39 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
-		public async Task UnMediaVuCommenteEtSupprime()
+		public async Task UnePhotoVueCommenteeEtSupprimeeHorsDeLaGalerie()
 		{
-			var (_, liste, dossier) = await OuvrirGalerie();
-			Instrumentation.RunOnMainThread(() => liste.FindViewHolderForAdapterPosition(1).ItemView.PerformClick());
+			var (galerie, liste, dossier) = await OuvrirGalerie();
+			liste.GetChildAt(1).PerformClick();
 			var ecran = TestApp.Ecran<GalerieMediaViewModel>();
 			await Attendre(() => ecran.Media != null);
-			Assert.Equal((true, Path.Combine(dossier, "20240303080000_3512345003.png")), (ecran.IsImage, ecran.MediaPath));
-			var medias = Service<IMediaService>();
-			int changes = 0;
-			ecran.PropertyChanged += (s, e) => changes += e.PropertyName == "Media" ? 1 : 0;
+			var chemin = Path.Combine(dossier, "20240303080000_3512345003.png");
+			Assert.Equal(chemin, ecran.MediaPath);
+			Assert.NotNull(Widget<ImageView>(ecran, Resource.Id.GalerieMedia_Image).Drawable);
+			Assert.Equal(ViewStates.Gone, Widget<View>(ecran, Resource.Id.GalerieMedia_Video).Visibility);
 
-			// Commentaire : Annuler ne change rien, puis le texte saisi est gardé pour la synchronisation
-			ecran.Comment();
+			// Commentaire : Annuler ne change rien, puis le texte saisi est montré et gardé pour la synchronisation
+			var commenter = Widget<Button>(ecran, Resource.Id.GalerieMedia_Commenter);
+			var note = Widget<TextView>(ecran, Resource.Id.GalerieMedia_Note);
+			commenter.PerformClick();
 			UserDialogs.Answers.Enqueue("Gestation 35 jours");
-			ecran.Comment();
-			await Attendre(() => changes == 1);
-			var enBase = await medias.GetByFileNameAsync("20240303080000_3512345003.png");
+			commenter.PerformClick();
+			await Attendre(() => note.Text == "Gestation 35 jours");
+			var enBase = await Service<IMediaService>().GetByFileNameAsync("20240303080000_3512345003.png");
 			Assert.Equal(("Gestation 35 jours", (char?)null, false), (enBase.Note, enBase.Suppression, enBase.Envoye)); // jamais envoyé : reste à envoyer
 
-			// Suppression : Non la garde, Oui efface le fichier, marque le média et ferme l'écran
+			// Suppression : Non la garde, Oui efface le fichier, marque le média et revient à la galerie, qui ne le montre plus
+			var supprimer = Widget<Button>(ecran, Resource.Id.GalerieMedia_Supprimer);
 			UserDialogs.Answers.Enqueue(false);
-			ecran.Delete();
-			Assert.True(File.Exists(ecran.MediaPath));
+			supprimer.PerformClick();
+			Assert.True(File.Exists(chemin));
 			UserDialogs.Answers.Enqueue(true);
-			ecran.Delete();
-			await Attendre(() => !TestApp.Montres.Contains(nameof(GalerieMediaViewModel)));
-			Assert.False(File.Exists(ecran.MediaPath));
-			Assert.Equal('S', (await medias.GetByFileNameAsync("20240303080000_3512345003.png")).Suppression);
+			supprimer.PerformClick();
+			await Attendre(() => Textes(liste) == "# 02/03/2024|09:30:00 - 2265432101|09:00:00 - 3512345001|# 01/03/2024|12:00:00 - 2265432101|10:15:00 - 3512345001");
+			Assert.Equal(galerie, MvxAndroidViewPresenter.Current);
+			Assert.False(File.Exists(chemin));
+			Assert.Equal('S', (await Service<IMediaService>().GetByFileNameAsync("20240303080000_3512345003.png")).Suppression);
 			Assert.Contains("[toast] " + AppResources.MediaSupprime, UserDialogs.Shown);
-		}	}
+		}
+	}
 }

@@ -30,6 +30,7 @@ namespace TelraDex.Core.ViewModels
         private readonly IMvxNavigationService navigationService;
 
         private IMvxCommand deleteSelectedCommand;
+        private string filtreNumeroOfficiel;
         private IMvxAsyncCommand<MediaDto> mediaSelectedCommand;
         private string mediasSelectedCount;
         private MvxCommand selectAnimalCommand;
@@ -63,7 +64,12 @@ namespace TelraDex.Core.ViewModels
         public IMvxCommand DeleteSelectedCommand =>
             deleteSelectedCommand ?? (deleteSelectedCommand = new MvxCommand(onDeleteSelectedCommand));
 
-        public string FiltreNumeroOfficiel { get; set; }
+        public string FiltreNumeroOfficiel
+        {
+            get => filtreNumeroOfficiel;
+            set => SetProperty(ref filtreNumeroOfficiel, value);
+        }
+
         public ObservableCollection<MediaDto> Medias { get; set; }
         public IMvxAsyncCommand<MediaDto> MediaSelectedCommand =>
             mediaSelectedCommand ?? (mediaSelectedCommand = new MvxAsyncCommand<MediaDto>(onMediaSelectedCommand));
@@ -159,7 +165,7 @@ namespace TelraDex.Core.ViewModels
             }
             else
             {
-                var param = new GalerieMediaViewModelParameters{ MediaPath = media.FullPath, IsImage = media.Type == TelraDex.Common.Enums.MediaType.Image};
+                var param = new GalerieMediaViewModelParameters{ MediaPath = media.FullPath, IsImage = media.Type == TelraDex.Common.Enums.MediaType.Image, Image = media.Type == TelraDex.Common.Enums.MediaType.Image ? File.ReadAllBytes(media.FullPath) : null};
                 await NavigationService.Navigate<GalerieMediaViewModel, GalerieMediaViewModelParameters>(param);
             }
         }

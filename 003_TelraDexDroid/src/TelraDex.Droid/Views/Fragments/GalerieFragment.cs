@@ -1,3 +1,4 @@
+using System.Linq;
 using Android.OS;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
@@ -17,6 +18,7 @@ namespace TelraDex.Droid.Views.Fragments
         #region champs privés
 
         private MediaAdapter mediaAdapter;
+        private View selection;
 
         #endregion
 
@@ -36,19 +38,28 @@ namespace TelraDex.Droid.Views.Fragments
         {
             View view = base.OnCreateView(inflater, container, savedInstanceState);
 
-            ViewModel.RecupererMedias();
             mediaAdapter = new MediaAdapter(Activity, ViewModel, Resources.DisplayMetrics.WidthPixels, false);
             mediaAdapter.ItemClick += onItemClick;
             mediaAdapter.ItemLongClick += onItemLongClick;
             view.FindViewById<RecyclerView>(Resource.Id.Galerie_RecyclerView).SetAdapter(mediaAdapter);
+            selection = view.FindViewById(Resource.Id.Galerie_Selection);
+            selection.Visibility = ViewStates.Gone;
 
-            // Après une suppression, on relit les médias
-            ViewModel.NeedRefresh += () => Activity.RunOnUiThread(() =>
+            // Après une suppression, le tri ou le choix d'une vache, on relit les médias
+            ViewModel.NeedRefresh += relireMedias;
+            ViewModel.PropertyChanged += (sender, e) =>
             {
-                ViewModel.RecupererMedias();
-                mediaAdapter.NotifyDataSetChanged();
-            });
+                if (e.PropertyName == nameof(ViewModel.TriParAnimal) || e.PropertyName == nameof(ViewModel.FiltreNumeroOfficiel))
+                    relireMedias();
+            };
             return view;
+        }
+
+        // À l'affichage, et au retour d'un média (qui a pu être supprimé), on relit les médias
+        public override void OnResume()
+        {
+            base.OnResume();
+            relireMedias();
         }
 
         #endregion
@@ -63,6 +74,7 @@ namespace TelraDex.Droid.Views.Fragments
             {
                 media.Selected = !media.Selected;
                 mediaAdapter.NotifyItemChanged(e.Position);
+                compterSelection();
             }
             else
             {
@@ -74,9 +86,19 @@ namespace TelraDex.Droid.Views.Fragments
         private void onItemLongClick(object sender, MediaAdapterClickEventArgs e)
         {
             ViewModel.MultiSelectionMode = true;
+            selection.Visibility = ViewStates.Visible;
             mediaAdapter.SetSelectionMode(true);
             mediaAdapter.NotifyDataSetChanged();
         }
+
+        private void relireMedias() => Activity.RunOnUiThread(() =>
+        {
+            ViewModel.RecupererMedias();
+            mediaAdapter.NotifyDataSetChanged();
+            compterSelection();
+        });
+
+        private void compterSelection() => ViewModel.MediasSelectedCount = ViewModel.Medias.Count(o => o.Selected).ToString();
 
         #endregion
     }
