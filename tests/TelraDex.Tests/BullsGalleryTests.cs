@@ -10,7 +10,9 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using MvvmCross;
+using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
 using TelraDex.Core.Services;
 using TelraDex.Core.Services.Synchronisation;
@@ -83,41 +85,54 @@ namespace TelraDex.Tests
 		private static string Textes(RecyclerView liste) => string.Join("|", Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt)
 			.Select(o => o.FindViewById<TextView>(Resource.Id.tvDate) is TextView entete ? "# " + entete.Text : o.FindViewById<TextView>(Resource.Id.galleryItem_caption).Text));
 
+		/// <summary>Les lignes d'une liste ; le texte d'un de leurs champs.</summary>
+		private static List<View> Lignes(ViewGroup liste) => Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt).ToList();
+
+		private static string Noms(ViewGroup liste, int champ) => string.Join(",", Lignes(liste).Select(o => o.FindViewById<TextView>(champ).Text));
+
+		/// <summary>Choisit le cheptel dans la liste déroulante par son numéro.</summary>
+		private static void Choisir(MvxSpinner cheptels, string numero) => cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == numero));
+
 		[Fact]
-		public async Task FavorisParCheptelFiltresTriesEtRetires()
+		public async Task FavorisParCheptelRecherchesTriesEtRetires()
 		{
 			var menu = await ConnecterAvecTaureaux((Jocko, Cheptel1), (Kirchner, Cheptel1), (Oscar, Cheptel1), (Majestic, Cheptel2));
 			var ecran = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
-			string Noms() => string.Join(",", ecran.TaureauxFavoris.Select(o => o.Taureau.Nom));
+			var liste = Widget<MvxRecyclerView>(ecran, Resource.Id.ListeTaureaux_RecyclerView);
+			string Noms() => BullsGalleryTests.Noms(liste, Resource.Id.ListeTaureauxItem_Nom);
 
-			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel2));
+			var cheptels = Widget<MvxSpinner>(ecran, Resource.Id.ListeTaureaux_Cheptel);
+			Choisir(cheptels, "22654321");
 			Assert.Equal("MAJESTIC", Noms());
-			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel1));
+			Choisir(cheptels, "35123456");
 			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
 
 			// Moins de trois caractères : pas de filtre ; le filtre se resserre puis s'élargit
-			ecran.Filter = "29";
+			var recherche = Widget<EditText>(ecran, Resource.Id.ListeTaureaux_Recherche);
+			recherche.Text = "29";
 			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
-			ecran.Filter = "2997001";
+			recherche.Text = "2997001";
 			Assert.Equal("JOCKO", Noms());
-			ecran.Filter = "29970";
+			recherche.Text = "29970";
 			Assert.Equal("JOCKO,KIRCHNER", Noms());
-			ecran.Filter = "";
+			recherche.Text = "";
 
 			// Tri par race, croissant puis décroissant
-			await ecran.SortNumericCommand.ExecuteAsync();
-			Assert.Equal(("OSCAR,JOCKO,KIRCHNER", "{fa-sort-numeric-desc}"), (Noms(), ecran.TriIcone));
-			await ecran.SortNumericCommand.ExecuteAsync();
-			Assert.Equal(("JOCKO,KIRCHNER,OSCAR", "{fa-sort-numeric-asc}"), (Noms(), ecran.TriIcone));
+			var tri = Widget<Button>(ecran, Resource.Id.ListeTaureaux_Tri);
+			tri.PerformClick();
+			Assert.Equal(("OSCAR,JOCKO,KIRCHNER", "{fa-sort-numeric-desc}"), (Noms(), tri.Text));
+			tri.PerformClick();
+			Assert.Equal(("JOCKO,KIRCHNER,OSCAR", "{fa-sort-numeric-asc}"), (Noms(), tri.Text));
 
-			// Retirer un favori : Non ne change rien, OK le retire, même après un filtre
+			// Retirer un favori d'un appui : Non ne change rien, OK le retire, même après un filtre
 			UserDialogs.Answers.Enqueue(false);
-			await ecran.TaureauFavoriCommand.ExecuteAsync(ecran.TaureauxFavoris[0]);
+			liste.GetChildAt(0).PerformClick();
 			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
 			UserDialogs.Answers.Enqueue(true);
-			await ecran.TaureauFavoriCommand.ExecuteAsync(ecran.TaureauxFavoris[0]);
-			ecran.Filter = "KIRCH";
-			ecran.Filter = null;
+			liste.GetChildAt(0).PerformClick();
+			await Attendre(() => Noms() == "KIRCHNER,OSCAR");
+			recherche.Text = "KIRCH";
+			recherche.Text = "";
 			Assert.Equal("KIRCHNER,OSCAR", Noms());
 			Assert.False((await Service<ITaureauCheptelService>().GetTaureauxFav(Cheptel1)).Single(o => o.Taureau.Nom == "JOCKO").IsFavori);
 		}
@@ -131,52 +146,55 @@ namespace TelraDex.Tests
 			await taureaux.ImportSqlCsv(string.Join(Environment.NewLine, Enumerable.Range(0, 1001 - await taureaux.CountTaureauxAsync())
 				.Select(i => $"{Guid.NewGuid()};2024-01-01T00:00:00;T{i:000};99000{i:00000};{i:0000};{Fr};{Fr};66;0")), (a, b) => { });
 			var favoris = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
-			await favoris.CheptelSelectedCommand.ExecuteAsync(favoris.Cheptels.Single(o => o.Id == Cheptel1));
-			await favoris.AddCommand.ExecuteAsync();
+			Choisir(Widget<MvxSpinner>(favoris, Resource.Id.ListeTaureaux_Cheptel), "35123456");
+			Widget<Button>(favoris, Resource.Id.ListeTaureaux_AddButton).PerformClick();
 			var ecran = TestApp.Ecran<ListeTaureauxExternesViewModel>();
-			var notifies = new List<string>();
-			ecran.PropertyChanged += (s, e) => notifies.Add(e.PropertyName);
-			bool Favori(string nom) => ecran.Taureaux.Single(o => o.Nom == nom).IsFromFavoris == true;
+			var liste = Widget<MvxRecyclerView>(ecran, Resource.Id.ListeTaureauxExternes_RecyclerView);
+			View Ligne(string nom) => Lignes(liste).Single(o => o.FindViewById<TextView>(Resource.Id.ListeTaureauxExternesItem_Nom).Text == nom);
+			bool Favori(string nom) => Ligne(nom).FindViewById<View>(Resource.Id.ListeTaureauxExternesItem_Favori).Visibility == ViewStates.Visible;
 
-			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel2));
+			var cheptels = Widget<MvxSpinner>(ecran, Resource.Id.ListeTaureauxExternes_Cheptel);
+			Choisir(cheptels, "22654321");
 			Assert.True(Favori("MAJESTIC") && !Favori("JOCKO"));
-			await ecran.CheptelSelectedCommand.ExecuteAsync(ecran.Cheptels.Single(o => o.Id == Cheptel1));
+			Choisir(cheptels, "35123456");
 			Assert.True(Favori("JOCKO") && !Favori("MAJESTIC"));
-			Assert.Equal((1000, false, true), (ecran.Taureaux.Count, ecran.EnablePagePrecedente, ecran.EnablePageSuivante));
-			await ecran.PageSuivanteCommand.ExecuteAsync();
-			Assert.Equal((2, 1, true, false), (ecran.Page, ecran.Taureaux.Count, ecran.EnablePagePrecedente, ecran.EnablePageSuivante));
-			Assert.Contains("Page", notifies);
-			await ecran.PagePrecedenteCommand.ExecuteAsync();
-			Assert.Equal((1, 1000), (ecran.Page, ecran.Taureaux.Count));
+			var (precedente, page, suivante) = (Widget<Button>(ecran, Resource.Id.ListeTaureauxExternes_PagePrecedente),
+				Widget<TextView>(ecran, Resource.Id.ListeTaureauxExternes_Page), Widget<Button>(ecran, Resource.Id.ListeTaureauxExternes_PageSuivante));
+			Assert.Equal((1000, "1", false, true), (liste.ChildCount, page.Text, precedente.Enabled, suivante.Enabled));
+			suivante.PerformClick();
+			await Attendre(() => liste.ChildCount == 1);
+			Assert.Equal(("2", true, false), (page.Text, precedente.Enabled, suivante.Enabled));
+			precedente.PerformClick();
+			await Attendre(() => liste.ChildCount == 1000);
+			Assert.Equal("1", page.Text);
 
-			// Recherche, puis ajout aux favoris : Non, OK, puis un taureau déjà favori ne demande rien
-			ecran.Filter = "kirch";
-			await Attendre(() => ecran.Taureaux.Count == 1);
-			var kirchner = ecran.Taureaux[0];
+			// Recherche, puis ajout aux favoris d'un appui : Non, OK, puis un taureau déjà favori ne demande rien
+			var recherche = Widget<EditText>(ecran, Resource.Id.ListeTaureauxExternes_Recherche);
+			recherche.Text = "kirch";
+			await Attendre(() => liste.ChildCount == 1);
 			UserDialogs.Answers.Enqueue(false);
-			await ecran.TaureauCommand.ExecuteAsync(kirchner);
-			Assert.Null(kirchner.IsFromFavoris);
-			notifies.Clear();
+			Ligne("KIRCHNER").PerformClick();
+			Assert.False(Favori("KIRCHNER"));
 			UserDialogs.Answers.Enqueue(true);
-			await ecran.TaureauCommand.ExecuteAsync(kirchner);
-			Assert.True(kirchner.IsFromFavoris == true && notifies.Contains("Taureaux"));
-			ecran.Filter = "";
-			await Attendre(() => ecran.Taureaux.Count == 1000);
+			Ligne("KIRCHNER").PerformClick();
+			await Attendre(() => Favori("KIRCHNER"));
+			recherche.Text = "";
+			await Attendre(() => liste.ChildCount == 1000);
 			var questions = UserDialogs.Shown.Count;
-			await ecran.TaureauCommand.ExecuteAsync(ecran.Taureaux.Single(o => o.Nom == "KIRCHNER"));
+			Ligne("KIRCHNER").PerformClick();
 			Assert.Equal(questions, UserDialogs.Shown.Count);
 
 			// Un taureau local, favori du cheptel
-			var creation = ecran.AddCommand.ExecuteAsync();
+			Widget<Button>(ecran, Resource.Id.ListeTaureauxExternes_AddButton).PerformClick();
 			var local = TestApp.Ecran<AnimalCreationViewModel>();
+			Assert.True(local.IsTaureau);
 			await Attendre(() => local.Races?.Count > 1);
 			(local.NumeroAnimal, local.NumeroTravail, local.Nom) = ("3599000123", "0123", "VAILLANT");
 			local.SelectedRace = local.Races.First(o => o.StartsWith("66"));
 			local.AnimalCreationCommand.Execute();
-			await creation;
-			await Service<IMvxNavigationService>().Close(ecran);
-			await Attendre(() => favoris.TaureauxFavoris.Count == 3);
-			Assert.Equal("JOCKO,KIRCHNER,VAILLANT", string.Join(",", favoris.TaureauxFavoris.Select(o => o.Taureau.Nom)));
+			await Attendre(() => !TestApp.Montres.Contains(nameof(AnimalCreationViewModel)));
+			await Service<IMvxNavigationService>().Close(ecran); // retour
+			await Attendre(() => Noms(Widget<MvxRecyclerView>(favoris, Resource.Id.ListeTaureaux_RecyclerView), Resource.Id.ListeTaureauxItem_Nom) == "JOCKO,KIRCHNER,VAILLANT");
 		}
 
 		[Fact]
