@@ -322,11 +322,25 @@ namespace AndroidX.AppCompat.Widget
 
 namespace AndroidX.DrawerLayout.Widget
 {
+    // Its drawers open and close by their gravity (GravityCompat.Start...), as the user's swipe from that edge does.
     public class DrawerLayout : ViewGroup
     {
+        private readonly HashSet<int> _open = new HashSet<int>();
+
         public DrawerLayout(Context context) : base(context) { }
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        public void OpenDrawer(int gravity) => Instrumentation.Execute(() => _open.Add(gravity));
+        public void CloseDrawer(int gravity) => Instrumentation.Execute(() => _open.Remove(gravity));
+        public bool IsDrawerOpen(int gravity) => _open.Contains(gravity);
+    }
+}
+
+namespace AndroidX.Core.View
+{
+    public static class GravityCompat
+    {
+        public const int Start = 0x800003;
     }
 }
 

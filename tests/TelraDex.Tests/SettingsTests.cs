@@ -4,6 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.Views;
+using Android.Widget;
+using AndroidX.Core.View;
+using AndroidX.DrawerLayout.Widget;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Platforms.Android.Presenters;
@@ -19,10 +23,15 @@ namespace TelraDex.Tests
 	/// <summary>Le menu, les paramètres, les paramètres avancés et « À propos », menés comme l'utilisateur.</summary>
 	public class SettingsTests
 	{
-		private static async Task<T> Ouvrir<T>(MenuViewModel menu, string titre) where T : class, MvvmCross.ViewModels.IMvxViewModel
+		private static DrawerLayout Tiroir => TestApp.Vue(TestApp.Ecran<MainViewModel>()).FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
+
+		/// <summary>Les libellés des lignes du menu, et son en-tête.</summary>
+		private static string Menu()
 		{
-			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems.Single(o => o.Label == titre));
-			return TestApp.Ecran<T>();
+			var vue = TestApp.Vue(TestApp.Ecran<MenuViewModel>());
+			var items = vue.FindViewById<ViewGroup>(Resource.Id.Menu_Items);
+			return string.Join("|", Enumerable.Range(0, items.ChildCount).Select(i => items.GetChildAt(i).FindViewById<TextView>(Resource.Id.MenuItem_Libelle).Text)
+				.Prepend(vue.FindViewById<TextView>(Resource.Id.Menu_Entete).Text));
 		}
 
 		private static T Service<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
@@ -31,34 +40,36 @@ namespace TelraDex.Tests
 		public async Task MenuCompletOuLegerEtActualiseParLeMessageMenu()
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
-			Assert.False(ContextService.isVersionLight);
-			Assert.Equal(6, menu.MenuItems.Count);
+			Assert.False(Tiroir.IsDrawerOpen(GravityCompat.Start));
+			Assert.Equal(string.Join("|", "", AppResources.Selvache_Titre, AppResources.Galerie_Titre, AppResources.ListeIA_Titre, AppResources.Synchro_Taureaux,
+				AppResources.Parametres_Titre, AppResources.About_Titre), Menu());
+			TestApp.Vue(await TestApp.OuvrirMenu<AboutViewModel>(AppResources.About_Titre)); // l'item choisi montre son écran et ferme le tiroir
+			Assert.False(Tiroir.IsDrawerOpen(GravityCompat.Start));
 
-			Assert.IsType<EndoscopeViewModel>(await TestApp.Connecter("light@telradex.test", "light2024"));
-			menu = TestApp.Ecran<MenuViewModel>();
-			Assert.Equal(3, menu.MenuItems.Count);
-			var notifies = new List<string>();
-			menu.PropertyChanged += (s, e) => notifies.Add(e.PropertyName);
+			// Version légère : le bouton menu de l'endoscope ouvre le tiroir
+			var endoscope = await TestApp.Connecter("light@telradex.test", "light2024");
+			TestApp.Vue(endoscope).FindViewById(Resource.Id.Endoscope_MenuButton).PerformClick();
+			Assert.True(Tiroir.IsDrawerOpen(GravityCompat.Start));
+			var leger = string.Join("|", AppResources.VersionLight, AppResources.Galerie_Titre, AppResources.Parametres_Titre, AppResources.About_Titre);
+			Assert.Equal(leger, Menu());
 			ContextService.isVersionLight = false; // passé en version complète au serveur
 			Service<IMvxMessenger>().Publish(new ActualisationMessage(this, true, "IA"));
-			Assert.Empty(notifies);
+			Assert.Equal(leger, Menu());
 			Service<IMvxMessenger>().Publish(new ActualisationMessage(this, true, "Menu"));
-			Assert.Equal(new[] { nameof(MenuViewModel.MenuItems) }, notifies);
-			Assert.Equal(6, menu.MenuItems.Count);
+			Assert.Equal(7, Menu().Split('|').Length);
 		}
 
-		private static MenuViewModel LancerConnecte(params (string, object)[] preferences)
+		private static void LancerConnecte(params (string, object)[] preferences)
 		{
 			TestApp.NouvelAppareil(new (string, object)[] { ("langue", "fr"), ("infoslegales", true), ("login", "eleveur@telradex.test") }.Concat(preferences).ToArray());
 			TestApp.Lancer();
-			return TestApp.Ecran<MenuViewModel>();
 		}
 
 		[Fact]
 		public async Task ParametresLanguesCompteEtAvancesUneFoisDebloques()
 		{
-			var ecran = await Ouvrir<ParametresViewModel>(LancerConnecte(), AppResources.Parametres_Titre);
+			LancerConnecte();
+			var ecran = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
 			Assert.True(ecran.Langues.Count > 1 && ecran.Langues.Any(o => o.Code == "fr"));
 
 			var (console, avant) = (new StringWriter(), Console.Out);
@@ -77,7 +88,8 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task ParametresAvancesEcritsDansConfigurationEtPortNonNumeriqueRefuse()
 		{
-			var parametres = await Ouvrir<ParametresViewModel>(LancerConnecte(("Show_Param_Avance", true)), AppResources.Parametres_Titre);
+			LancerConnecte(("Show_Param_Avance", true));
+			var parametres = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
 			await parametres.AdvancedCommand.ExecuteAsync();
 			var ecran = TestApp.Ecran<ParametresAvancesViewModel>();
 
@@ -92,7 +104,8 @@ namespace TelraDex.Tests
 		public async Task AProposNomVersionTexteEtSeptAppuisPourLesParametresAvances()
 		{
 			// Une clé à false (ancien blocage) est effacée au premier appui, qui compte
-			var ecran = await Ouvrir<AboutViewModel>(LancerConnecte(("Show_Param_Avance", false)), AppResources.About_Titre);
+			LancerConnecte(("Show_Param_Avance", false));
+			var ecran = await TestApp.OuvrirMenu<AboutViewModel>(AppResources.About_Titre);
 			var texte = TestApp.Vue(ecran).FindViewById<Android.Widget.TextView>(Resource.Id.About_Texte);
 			Assert.Equal(("TelraDex", "1.0"), (ecran.Nom, ecran.Version));
 			Assert.Equal("TelraDex 1.0" + Environment.NewLine + AppResources.Copyright, texte.Text);

@@ -113,6 +113,21 @@ namespace TelraDex.Tests
 			return MvxAndroidViewPresenter.Shown.OfType<T>().LastOrDefault();
 		}
 
+		/// <summary>
+		/// Le tiroir de l'écran principal ouvert (glissement depuis le bord), un appui sur l'item du menu de ce libellé,
+		/// jusqu'à ce que l'écran qu'il lance soit montré.
+		/// </summary>
+		public static async Task<T> OuvrirMenu<T>(string libelle) where T : class, IMvxViewModel
+		{
+			var avant = Ecran<T>();
+			Vue(Ecran<MainViewModel>()).FindViewById<AndroidX.DrawerLayout.Widget.DrawerLayout>(Resource.Id.drawer_layout).OpenDrawer(AndroidX.Core.View.GravityCompat.Start);
+			var items = Vue(Ecran<MenuViewModel>()).FindViewById<ViewGroup>(Resource.Id.Menu_Items);
+			Enumerable.Range(0, items.ChildCount).Select(items.GetChildAt).Single(o => o.FindViewById<TextView>(Resource.Id.MenuItem_Libelle).Text == libelle).PerformClick();
+			for (int i = 0; i < 200 && Ecran<T>() == avant; i++)
+				await Task.Delay(50);
+			return Ecran<T>();
+		}
+
 		public static List<string> Montres => MvxAndroidViewPresenter.Shown.Select(o => o.GetType().Name).ToList();
 
 		/// <summary>La vue qui montre l'écran : celle de son fragment, ou le contenu de son activité.</summary>
