@@ -34,12 +34,6 @@ namespace TelraDex.Tests
 		private const string Fr = "dd69007c-0510-4bf1-a198-d85198fcda48", Cheptel1 = "3025684b-6f36-4ba2-9c24-093f16ddc3b0", Cheptel2 = "8737449d-1a97-4916-800e-1aead74d0ba6";
 		private const string Jocko = "85c5649a-fccc-4f4c-b1d8-5eb2da39359a", Majestic = "d080c7fd-dfbc-4303-a464-b885428c3b59", Kirchner = "3d43e15c-5da8-4485-b2fd-1e6fc06f7c16", Oscar = "a9b8038d-4e15-4a95-ab22-8082389347ae";
 
-		private static async Task<T> Ouvrir<T>(MenuViewModel menu, string titre) where T : class, MvvmCross.ViewModels.IMvxViewModel
-		{
-			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems.Single(o => o.Label == titre));
-			return TestApp.Ecran<T>();
-		}
-
 		private static T Service<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
 		private static async Task Attendre(Func<bool> condition)
@@ -49,24 +43,21 @@ namespace TelraDex.Tests
 		}
 
 		/// <summary>Races et taureaux par la synchronisation ; les favoris (ceux du serveur partagé varient) ajoutés comme par l'utilisateur.</summary>
-		private static async Task<MenuViewModel> ConnecterAvecTaureaux(params (string taureau, string cheptel)[] favoris)
+		private static async Task ConnecterAvecTaureaux(params (string taureau, string cheptel)[] favoris)
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
 			var synchro = Service<SynchronisationService>();
 			Action<long?, long, double?> telechargement = (a, b, c) => { };
 			await synchro.SynchroniseRacesAsync(null, telechargement, (a, b) => { });
 			await synchro.SynchroniseTaureauxAsync(null, telechargement, (a, b) => { });
 			foreach (var (taureau, cheptel) in favoris)
 				await Service<ITaureauCheptelService>().CreateTaureauFavoris(taureau, cheptel);
-			return menu;
 		}
 
 		/// <summary>Photos et vidéo enregistrées comme par l'endoscope (fichier daté, ligne Media), puis la galerie.</summary>
 		private static async Task<(GalerieViewModel, RecyclerView, string)> OuvrirGalerie()
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
 			var dossier = Service<FileSystemService>().DossierMedias;
 			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 			foreach (var (nom, cheptel) in new[] { ("20240301101500_3512345001.png", Cheptel1), ("20240301120000_2265432101.png", Cheptel2),
@@ -75,7 +66,7 @@ namespace TelraDex.Tests
 				await Service<IMediaService>().AddAsync(new MediaDto(nom, cheptel, "FR", nom.Substring(15, 10)));
 				File.WriteAllBytes(Path.Combine(dossier, nom), png);
 			}
-			var ecran = await Ouvrir<GalerieViewModel>(menu, AppResources.Galerie_Titre);
+			var ecran = await TestApp.OuvrirMenu<GalerieViewModel>(AppResources.Galerie_Titre);
 			return (ecran, Widget<RecyclerView>(ecran, Resource.Id.Galerie_RecyclerView), dossier);
 		}
 
@@ -96,8 +87,8 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task FavorisParCheptelRecherchesTriesEtRetires()
 		{
-			var menu = await ConnecterAvecTaureaux((Jocko, Cheptel1), (Kirchner, Cheptel1), (Oscar, Cheptel1), (Majestic, Cheptel2));
-			var ecran = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
+			await ConnecterAvecTaureaux((Jocko, Cheptel1), (Kirchner, Cheptel1), (Oscar, Cheptel1), (Majestic, Cheptel2));
+			var ecran = await TestApp.OuvrirMenu<ListeTaureauxViewModel>(AppResources.Synchro_Taureaux);
 			var liste = Widget<MvxRecyclerView>(ecran, Resource.Id.ListeTaureaux_RecyclerView);
 			string Noms() => BullsGalleryTests.Noms(liste, Resource.Id.ListeTaureauxItem_Nom);
 
@@ -140,12 +131,12 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task TousLesTaureauxParPagesRechercheAjoutFavoriEtTaureauLocal()
 		{
-			var menu = await ConnecterAvecTaureaux((Jocko, Cheptel1), (Majestic, Cheptel2));
+			await ConnecterAvecTaureaux((Jocko, Cheptel1), (Majestic, Cheptel2));
 			// 1001 taureaux (deux pages) par l'import de la synchronisation
 			var taureaux = Service<ITaureauService>();
 			await taureaux.ImportSqlCsv(string.Join(Environment.NewLine, Enumerable.Range(0, 1001 - await taureaux.CountTaureauxAsync())
 				.Select(i => $"{Guid.NewGuid()};2024-01-01T00:00:00;T{i:000};99000{i:00000};{i:0000};{Fr};{Fr};66;0")), (a, b) => { });
-			var favoris = await Ouvrir<ListeTaureauxViewModel>(menu, AppResources.Synchro_Taureaux);
+			var favoris = await TestApp.OuvrirMenu<ListeTaureauxViewModel>(AppResources.Synchro_Taureaux);
 			Choisir(Widget<MvxSpinner>(favoris, Resource.Id.ListeTaureaux_Cheptel), "35123456");
 			Widget<Button>(favoris, Resource.Id.ListeTaureaux_AddButton).PerformClick();
 			var ecran = TestApp.Ecran<ListeTaureauxExternesViewModel>();
