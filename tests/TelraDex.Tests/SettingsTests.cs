@@ -1,19 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.App;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.View;
 using AndroidX.DrawerLayout.Widget;
 using MvvmCross;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Platforms.Android.Presenters;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Droid;
+using TelraDex.Droid.Views.Activities;
 using TelraDex.Resources;
 using Xamarin.Essentials;
 using Xunit;
@@ -65,35 +69,94 @@ namespace TelraDex.Tests
 			TestApp.Lancer();
 		}
 
+		private static T Widget<T>(MvvmCross.ViewModels.IMvxViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
+
 		[Fact]
-		public async Task ParametresLanguesCompteEtAvancesUneFoisDebloques()
+		public async Task LangueChoisieRedemarreSurLesParametresDansCetteLangueCompteEtAvancesUneFoisDebloques()
 		{
 			LancerConnecte();
 			var ecran = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
-			Assert.True(ecran.Langues.Count > 1 && ecran.Langues.Any(o => o.Code == "fr"));
+			var langues = Widget<MvxSpinner>(ecran, Resource.Id.Parametres_Langues);
+			Assert.Equal("Français", langues.SelectedItem.ToString());
+			Assert.Equal(ViewStates.Gone, Widget<View>(ecran, Resource.Id.Parametres_Avances).Visibility);
 
 			var (console, avant) = (new StringWriter(), Console.Out);
 			Console.SetOut(console);
-			await ecran.MajInfosAsync(); // la page du compte
+			Widget<View>(ecran, Resource.Id.Parametres_MajInfos).PerformClick(); // la page du compte
 			Console.SetOut(avant);
 			Assert.Contains("[browser] " + Service<ContextService>().MyTelraDexLoginUrl, console.ToString());
 
-			Assert.False(ecran.ShowAdvancedParameters);
-			Preferences.Set("Show_Param_Avance", true);
-			Assert.True(ecran.ShowAdvancedParameters);
-			await ecran.AdvancedCommand.ExecuteAsync();
+			Preferences.Set("Show_Param_Avance", true); // débloqués depuis « À propos »
+			var principale = Instrumentation.Current;
+			langues.SetSelection(Enumerable.Range(0, langues.ChildCount).Single(i => ((TextView)langues.GetChildAt(i)).Text == "English"));
+
+			// L'application redémarre sur les paramètres, en anglais
+			ecran = TestApp.Ecran<ParametresViewModel>();
+			Assert.NotSame(principale, Instrumentation.Current);
+			Assert.Same(Instrumentation.Current, ((AndroidX.Fragment.App.Fragment)MvxAndroidViewPresenter.ViewFor(ecran)).Activity);
+			Assert.Equal(("en", "en"), (Preferences.Get("langue", null), CultureInfo.CurrentUICulture.TwoLetterISOLanguageName));
+			Assert.Equal("English", Widget<MvxSpinner>(ecran, Resource.Id.Parametres_Langues).SelectedItem.ToString());
+			var avances = Widget<View>(ecran, Resource.Id.Parametres_Avances);
+			Assert.Equal(ViewStates.Visible, avances.Visibility);
+			avances.PerformClick();
 			Assert.IsType<ParametresAvancesViewModel>(MvxAndroidViewPresenter.Current);
 		}
 
 		[Fact]
-		public async Task ParametresAvancesEcritsDansConfigurationEtPortNonNumeriqueRefuse()
+		public async Task GaucherChoisiDansLesParametresPasseLeBoutonVideoAGauche()
+		{
+			LancerConnecte();
+			var endoscope = TestApp.Ecran<EndoscopeViewModel>();
+			(ViewStates, ViewStates) Video() => (Widget<View>(endoscope, Resource.Id.Endoscope_SaveVideoButtonLeft).Visibility,
+				Widget<View>(endoscope, Resource.Id.Endoscope_SaveVideoButtonRight).Visibility);
+			Assert.Equal((ViewStates.Gone, ViewStates.Visible), Video());
+			var ecran = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
+			var (droitier, gaucher) = (Widget<RadioButton>(ecran, Resource.Id.Parametres_Droitier), Widget<RadioButton>(ecran, Resource.Id.Parametres_Gaucher));
+			Assert.True(droitier.Checked && !gaucher.Checked);
+
+			gaucher.PerformClick();
+
+			Assert.True(!droitier.Checked && gaucher.Checked);
+			Assert.Equal("false", Preferences.Get("droitier", null));
+			await ecran.CloseAsync(); // retour à l'endoscope
+			Assert.Equal((ViewStates.Visible, ViewStates.Gone), Video());
+		}
+
+		[Fact]
+		public async Task EnvoiDesIADecocheSuiviParLaSynchronisationOuverteDepuisLesParametres()
+		{
+			await TestApp.Connecter();
+			var ecran = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
+			var envoiIA = Widget<CheckBox>(ecran, Resource.Id.Parametres_AuthSendNotifs);
+			Assert.True(envoiIA.Checked && Widget<CheckBox>(ecran, Resource.Id.Parametres_AuthSaveMedias).Checked);
+
+			envoiIA.PerformClick();
+			Widget<View>(ecran, Resource.Id.Parametres_Synchroniser).PerformClick();
+
+			Assert.False(Preferences.Get("auth_send_notifs", true));
+			var synchro = TestApp.Ecran<SynchronisationViewModel>();
+			Assert.IsType<SynchronisationActivity>(Instrumentation.Current);
+			Widget<View>(synchro, Resource.Id.Synchro_Synchroniser).PerformClick();
+			for (int i = 0; i < 300 && synchro.Synchronizing; i++)
+				await Task.Delay(100);
+			var etapes = Widget<ViewGroup>(synchro, Resource.Id.Synchro_Etapes);
+			var titres = Enumerable.Range(0, etapes.ChildCount).Select(i => etapes.GetChildAt(i).FindViewById<TextView>(Resource.Id.SynchroEtape_Titre).Text).ToList();
+			Assert.Contains(AppResources.Synchro_EnvoiMedias, titres);
+			Assert.DoesNotContain(AppResources.Synchro_EnvoiIAs, titres);
+		}
+
+		[Fact]
+		public async Task ParametresAvancesSaisisEcritsDansConfigurationEtPortNonNumeriqueRefuse()
 		{
 			LancerConnecte(("Show_Param_Avance", true));
 			var parametres = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
-			await parametres.AdvancedCommand.ExecuteAsync();
+			Widget<View>(parametres, Resource.Id.Parametres_Avances).PerformClick();
 			var ecran = TestApp.Ecran<ParametresAvancesViewModel>();
 
-			(ecran.IPAddress, ecran.MJpegPort, ecran.SSIDMask, ecran.TCPPort) = ("192.168.4.1", "8081", "ENDO_", "40001");
+			foreach (var (champ, texte) in new[] { (Resource.Id.ParametresAvances_IPAdresse, "192.168.4.1"), (Resource.Id.ParametresAvances_PortMJPEG, "8081"),
+				(Resource.Id.ParametresAvances_MasqueSSID, "ENDO_"), (Resource.Id.ParametresAvances_PortTCP, "40001") })
+				Widget<EditText>(ecran, champ).Text = texte;
+
 			Assert.Throws<FormatException>(() => ecran.TCPPort = "4OOO2");
 			Assert.Equal("40001", ecran.TCPPort);
 			var ini = File.ReadAllText(Path.Combine(TestApp.Dossier, "files", "configuration.ini"));
@@ -106,7 +169,7 @@ namespace TelraDex.Tests
 			// Une clé à false (ancien blocage) est effacée au premier appui, qui compte
 			LancerConnecte(("Show_Param_Avance", false));
 			var ecran = await TestApp.OuvrirMenu<AboutViewModel>(AppResources.About_Titre);
-			var texte = TestApp.Vue(ecran).FindViewById<Android.Widget.TextView>(Resource.Id.About_Texte);
+			var texte = TestApp.Vue(ecran).FindViewById<TextView>(Resource.Id.About_Texte);
 			Assert.Equal(("TelraDex", "1.0"), (ecran.Nom, ecran.Version));
 			Assert.Equal("TelraDex 1.0" + Environment.NewLine + AppResources.Copyright, texte.Text);
 			string Toasts() => string.Join("|", UserDialogs.Shown.Where(o => o.StartsWith("[toast]")).Select(o => o.Substring(8)));
