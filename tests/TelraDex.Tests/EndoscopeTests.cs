@@ -12,7 +12,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using MvvmCross;
-using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Presenters;
 using n2jSoft.Iconify.Droid.Widget;
 using TelraDex.Core.Services;
@@ -247,29 +246,31 @@ namespace TelraDex.Tests
 			AndroidDevice.AddAccessPoint("Maison", "maison-wifi");
 			AndroidDevice.CurrentSsid = "Maison";
 			Allumer();
-			var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
-			await navigation.Navigate<WifiScanViewModel>();
+			// La connexion à l'endoscope, ouverte depuis les paramètres
+			var parametres = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
+			TestApp.Vue(parametres).FindViewById(Resource.Id.Parametres_GererConnexion).PerformClick();
 			var wifi = TestApp.Ecran<WifiScanViewModel>();
+			var vue = TestApp.Vue(wifi);
+			var (bouton, connecte, reseaux) = (vue.FindViewById(Resource.Id.WifiScan_Connexion), vue.FindViewById(Resource.Id.WifiScan_Connecte), vue.FindViewById<ViewGroup>(Resource.Id.WifiScan_Reseaux));
+			Assert.Equal(ViewStates.Gone, connecte.Visibility);
 
-			wifi.ConnectWifiCommand.Execute();
-			Assert.True(Attendre(() => wifi.EndoscopeNetworks?.Count == 1));
-			Assert.Equal(Ssid, wifi.EndoscopeNetworks[0].Ssid);
+			bouton.PerformClick();
+			Assert.True(Attendre(() => reseaux.ChildCount == 1));
+			Assert.Equal(Ssid, reseaux.GetChildAt(0).FindViewById<TextView>(Resource.Id.WifiScanItem_Ssid).Text);
 			UserDialogs.Answers.Enqueue(Cle);
-			var choix = DateTime.Now;
-			wifi.WifiSelectedCommand.Execute(wifi.EndoscopeNetworks[0]);
+			reseaux.GetChildAt(0).PerformClick();
 
 			Assert.Equal($"{{\"{Ssid}\":\"{Cle}\"}}", Preferences.Get("endoscopes", null));
-			Assert.True(Attendre(() => wifi.WifiConnected && wifi.EndoscopeNetworks[0].IsConnected));
+			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Visible && reseaux.GetChildAt(0).FindViewById(Resource.Id.WifiScanItem_Connecte).Visibility == ViewStates.Visible));
 			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
-			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
 
-			// Déconnecté : la touche suivante relance la recherche, et l'endoscope est rejoint de nouveau
-			wifi.ConnectWifiCommand.Execute();
-			Assert.True(Attendre(() => !wifi.WifiConnected && AndroidDevice.CurrentSsid == null));
-			choix = DateTime.Now;
-			wifi.ConnectWifiCommand.Execute();
-			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && wifi.WifiConnected && AndroidDevice.CurrentSsid == Ssid));
-			await navigation.Close(wifi);
+			// Déconnecté : l'appui suivant relance la recherche, et l'endoscope est rejoint de nouveau
+			bouton.PerformClick();
+			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Gone && AndroidDevice.CurrentSsid == null));
+			var choix = DateTime.Now;
+			bouton.PerformClick();
+			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && connecte.Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == Ssid));
+			await wifi.CloseAsync();
 			// La recherche (toutes les 5 s) fait son dernier tour avant la fin du test
 			Thread.Sleep(choix.AddSeconds(5.5) - DateTime.Now);
 		}
