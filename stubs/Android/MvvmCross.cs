@@ -616,10 +616,70 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public new ICommand ItemClick { get; set; }
     }
 
-    public class MvxAppCompatAutoCompleteTextView : TextView
+    // What the user types is its PartialText (PartialTextChanged); the suggestions (ItemsSource, through
+    // MvxItemTemplate) are the rows of its drop-down, read once the filter has run; tapping a row puts the item's
+    // text in the field and makes the item its SelectedObject (SelectedObjectChanged).
+    public class MvxAppCompatAutoCompleteTextView : EditText
     {
-        public MvxAppCompatAutoCompleteTextView(Context context) : base(context) { }
-        public MvxAppCompatAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        private readonly MvxItemViews _items;
+        private string _partialText;
+        private object _selectedObject;
+        private bool _completing;
+
+        public MvxAppCompatAutoCompleteTextView(Context context) : this(context, null) { }
+
+        public MvxAppCompatAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            DropDown = new ListView(context);
+            _items = new MvxItemViews(DropDown, attrs, position =>
+            {
+                _completing = true;
+                Text = _items.Items[position]?.ToString();
+                _completing = false;
+                SelectedObject = _items.Items[position];
+            });
+            // The filter: the text typed becomes PartialText, then the rows are read again from the suggestions.
+            TextChanged += (sender, e) =>
+            {
+                if (_completing) return;
+                PartialText = e.Text;
+                _items.Source = _items.Source;
+            };
+        }
+
+        public event EventHandler PartialTextChanged;
+        public event EventHandler SelectedObjectChanged;
+
+        // The list of the drop-down, its rows the suggestions.
+        public ListView DropDown { get; }
+
+        public IEnumerable ItemsSource
+        {
+            get => _items.Source;
+            set => _items.Source = value;
+        }
+
+        public string PartialText
+        {
+            get => _partialText;
+            set
+            {
+                if (_partialText == value) return;
+                _partialText = value;
+                PartialTextChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public object SelectedObject
+        {
+            get => _selectedObject;
+            set
+            {
+                if (Equals(_selectedObject, value)) return;
+                _selectedObject = value;
+                SelectedObjectChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
     }
 
     public class MvxAppCompatRadioGroup : LinearLayout

@@ -6,8 +6,8 @@
 // - local:MvxLang="Text Key": Text bound to the context's TextSource through the Language converter, Key as parameter.
 // - Target: a binding of the IMvxTargetBindingFactoryRegistry filled by the setup; else Click / LongClick, which
 //   execute the source command; else a public property of the widget (string: the value's ToString(); ViewStates:
-//   from a bool; the Mvx lists' ItemsSource, SelectedItem, ItemClick...). Text, Checked and SelectedItem go back to
-//   the source when the widget raises TextChanged, CheckedChange or SelectedItemChanged (what the user edits).
+//   from a bool; the Mvx lists' ItemsSource, SelectedItem, ItemClick...). Text, Checked, SelectedItem, PartialText,
+//   SelectedObject and Rating go back to the source when the widget raises their change event (what the user edits).
 // - Values follow INotifyPropertyChanged along the path, raised on any thread; the widgets are set on the stand-in's
 //   main thread.
 // - A path the context lacks, a target the widget lacks, an unknown converter, MvxLang key or item template is an
@@ -233,7 +233,10 @@ namespace MvvmCross.Platforms.Android.Binding
         {
             ["Text"] = "TextChanged",
             ["Checked"] = "CheckedChange",
-            ["SelectedItem"] = "SelectedItemChanged"
+            ["SelectedItem"] = "SelectedItemChanged",
+            ["PartialText"] = "PartialTextChanged",
+            ["SelectedObject"] = "SelectedObjectChanged",
+            ["Rating"] = "RatingBarChange"
         };
 
         private readonly View _view;

@@ -275,6 +275,28 @@ namespace Android.Widget
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
+    // Stars; a change of Rating (the user's tap) raises RatingBarChange.
+    public class RatingBar : View
+    {
+        private float _rating;
+
+        public RatingBar(Context context) : base(context) { }
+        public RatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public event EventHandler RatingBarChange;
+
+        public float Rating
+        {
+            get => _rating;
+            set
+            {
+                if (_rating == value) return;
+                _rating = value;
+                RatingBarChange?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+
     public enum ToastLength
     {
         Short = 0,
