@@ -24,6 +24,7 @@ using static TelraDex.Resources.AppResources;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.IA;
 using TelraDex.Service.Media;
+using TelraDex.Service.RefErreurNotif;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -34,27 +35,62 @@ namespace TelraDex.Tests
 	{
 		private static T S<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
-		private static async Task<T> Ouvrir<T>(MenuViewModel menu, int item) where T : class, IMvxViewModel
-		{
-			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems[item]);
-			return TestApp.Ecran<T>();
-		}
-
-		// Connecté en version complète, la sélection des vaches ouverte sur le cheptel 35123456.
-		private static async Task<(MenuViewModel, AnimalSelectionViewModel)> Cheptel()
+		// Connecté en version complète, sans vache choisie : la sélection des vaches montrée, le cheptel 35123456 choisi sur l'écran.
+		private static async Task<AnimalSelectionViewModel> Cheptel()
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
-			var selection = await Ouvrir<AnimalSelectionViewModel>(menu, 0);
-			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels[0]);
-			return (menu, selection);
+			var selection = TestApp.Ecran<AnimalSelectionViewModel>();
+			Widget<MvxSpinner>(selection, Resource.Id.AnimalSelection_Cheptel).SetSelection(0);
+			return selection;
 		}
 
-		// Touche une vache ; réponses à la feuille d'actions puis à la confirmation.
-		private static async Task Toucher(AnimalSelectionViewModel ecran, string nom, params object[] reponses)
+		private static Task<ListeIAViewModel> ListeIA() => TestApp.OuvrirMenu<ListeIAViewModel>(ListeIA_Titre);
+
+		private static T Widget<T>(IMvxViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
+
+		private static void Cliquer(IMvxViewModel ecran, int id) => Widget<View>(ecran, id).PerformClick();
+
+		private static List<View> Lignes(ViewGroup liste) => Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt).ToList();
+
+		// Le texte d'un champ de chaque ligne d'une liste (la ligne elle-même sans modèle de ligne).
+		private static string Textes(ViewGroup liste, int id = 0) => string.Join(" ", Lignes(liste).Select(o => (id == 0 ? (TextView)o : o.FindViewById<TextView>(id)).Text));
+
+		private static MvxRecyclerView ListeVaches(AnimalSelectionViewModel ecran) => Widget<MvxRecyclerView>(ecran, Resource.Id.AnimalSelection_Liste);
+
+		private static string Noms(AnimalSelectionViewModel ecran) => Textes(ListeVaches(ecran), Resource.Id.AnimalSelectionItem_Nom);
+
+		// Touche une vache de la liste ; réponses à la feuille d'actions puis à la confirmation.
+		private static void Toucher(AnimalSelectionViewModel ecran, string nom, params object[] reponses)
 		{
 			foreach (var reponse in reponses) UserDialogs.Answers.Enqueue(reponse);
-			await ecran.AnimalSelectedCommand.ExecuteAsync(ecran.Animaux.Single(o => o.Nom == nom));
+			Lignes(ListeVaches(ecran)).Single(o => o.FindViewById<TextView>(Resource.Id.AnimalSelectionItem_Nom).Text == nom).PerformClick();
+		}
+
+		// Choisit la ligne d'une liste déroulante par son texte.
+		private static void Choisir(MvxSpinner liste, Func<string, bool> texte) => liste.SetSelection(Lignes(liste).FindIndex(o => texte(((TextView)o).Text)));
+
+		// Remplit les premiers champs du formulaire de création (numéro, numéro de travail, nom) et touche le bouton.
+		private static void Creer(AnimalCreationViewModel ecran, params string[] champs)
+		{
+			var ids = new[] { Resource.Id.AnimalCreation_NumeroAnimal, Resource.Id.AnimalCreation_NumeroTravail, Resource.Id.AnimalCreation_Nom };
+			for (var i = 0; i < champs.Length; i++) Widget<EditText>(ecran, ids[i]).Text = champs[i];
+			Cliquer(ecran, Resource.Id.AnimalCreation_Creer);
+		}
+
+		// Ouvre la recherche du taureau et tape ce texte : les taureaux proposés.
+		private static ListView Proposes(SaisieIAViewModel ecran, string texte)
+		{
+			Cliquer(ecran, Resource.Id.SaisieIA_TaureauRecherche);
+			var saisie = Widget<MvxAppCompatAutoCompleteTextView>(ecran, Resource.Id.SaisieIA_TaureauSaisie);
+			saisie.Text = texte;
+			return saisie.DropDown;
+		}
+
+		// Répond au calendrier ouvert par la date de l'IA.
+		private static void Dater(SaisieIAViewModel ecran, DateTime date)
+		{
+			UserDialogs.Answers.Enqueue(date);
+			Cliquer(ecran, Resource.Id.SaisieIA_Date);
 		}
 
 		private static readonly Dictionary<string, string> Vaches = new Dictionary<string, string> { ["MARGUERITE"] = "3512345001", ["NOISETTE"] = "3512345002", ["PERLE"] = "3512345003", ["ROSETTE"] = "2265432101" };
@@ -95,8 +131,6 @@ namespace TelraDex.Tests
 
 		private static SaisieIAViewModel Saisie => TestApp.Ecran<SaisieIAViewModel>();
 
-		private static T Widget<T>(ListeIAViewModel ecran, int id) where T : View => TestApp.Vue(ecran).FindViewById<T>(id);
-
 		// La ligne de la liste des IA qui montre cette IA.
 		private static View Ligne(ListeIAViewModel ecran, IADto ia) => Widget<MvxRecyclerView>(ecran, Resource.Id.ListeIA_RecyclerView).GetChildAt(ecran.IAs.IndexOf(ia));
 
@@ -111,27 +145,29 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task VacheChoisieDansSonCheptelFiltreeTrieeSupprimee()
 		{
-			var (_, ecran) = await Cheptel();
-			Assert.Equal(new[] { "35123456", "22654321" }, ecran.Cheptels.Select(o => o.Numero));
-			Assert.Equal(new[] { "MARGUERITE", "NOISETTE", "PERLE" }, ecran.Animaux.Select(o => o.Nom));
-			ecran.Filter = "N"; // un seul caractère : ignoré
-			Assert.Equal(3, ecran.Animaux.Count);
-			ecran.Filter = "noi";
-			Assert.Equal("NOISETTE", Assert.Single(ecran.Animaux).Nom);
-			ecran.Filter = "";
+			var ecran = await Cheptel();
+			Assert.Equal("35123456 22654321", Textes(Widget<MvxSpinner>(ecran, Resource.Id.AnimalSelection_Cheptel)));
+			Assert.Equal("MARGUERITE NOISETTE PERLE", Noms(ecran));
+			Assert.Equal(ViewStates.Visible, Widget<View>(ecran, Resource.Id.AnimalSelection_AucunAnimal).Visibility);
+			var recherche = Widget<EditText>(ecran, Resource.Id.AnimalSelection_Recherche);
+			recherche.Text = "N"; // un seul caractère : ignoré
+			Assert.Equal("MARGUERITE NOISETTE PERLE", Noms(ecran));
+			recherche.Text = "noi";
+			Assert.Equal("NOISETTE", Noms(ecran));
+			recherche.Text = "";
 			foreach (var attendu in new[] { "5001 5002 5003", "5003 5002 5001" })
 			{
-				await ecran.SortNumericCommand.ExecuteAsync();
-				Assert.Equal(attendu, string.Join(" ", ecran.Animaux.Select(o => o.NumeroTravail)));
+				Cliquer(ecran, Resource.Id.AnimalSelection_TriNumero);
+				Assert.Equal(attendu, Textes(ListeVaches(ecran), Resource.Id.AnimalSelectionItem_NumeroTravail));
 			}
 
-			await Toucher(ecran, "PERLE", Supprimer, false);
-			Assert.Equal(3, ecran.Animaux.Count);
-			await Toucher(ecran, "PERLE", Supprimer, true);
-			Assert.Equal(new[] { "NOISETTE", "MARGUERITE" }, ecran.Animaux.Select(o => o.Nom)); // le tri choisi est gardé
+			Toucher(ecran, "PERLE", Supprimer, false);
+			Assert.Equal(3, ListeVaches(ecran).ChildCount);
+			Toucher(ecran, "PERLE", Supprimer, true);
+			Assert.Equal("NOISETTE MARGUERITE", Noms(ecran)); // le tri choisi est gardé
 			Vu($"[toast] {Animal_SuppressionOK}");
 
-			await Toucher(ecran, "NOISETTE", Selectionner);
+			Toucher(ecran, "NOISETTE", Selectionner);
 			Assert.Equal("NOISETTE", S<ContextService>().AnimalSelected.Nom);
 			Assert.DoesNotContain(ecran, MvxAndroidViewPresenter.Shown);
 		}
@@ -139,75 +175,72 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task VacheEtTaureauCreesSelonLePaysNumeroDejaPrisRefuse()
 		{
-			var (menu, selection) = await Cheptel();
+			var selection = await Cheptel();
 			await Taureaux();
-			var ajout = selection.AddCommand.ExecuteAsync();
+			Cliquer(selection, Resource.Id.AnimalSelection_AddButton);
 			var vache = TestApp.Ecran<AnimalCreationViewModel>();
-			Assert.Equal("FR", vache.SelectedPays.Code);
-			(vache.NumeroAnimal, vache.NumeroTravail, vache.Nom) = ("351234", "50", "VIOLETTE");
-			vache.AnimalCreationCommand.Execute();
+			var pays = Widget<MvxSpinner>(vache, Resource.Id.AnimalCreation_Pays);
+			Assert.Equal("FR", pays.SelectedItem.ToString());
+			Assert.Equal(ViewStates.Gone, Widget<View>(vache, Resource.Id.AnimalCreation_Race).Visibility);
+			Creer(vache, "351234", "50", "VIOLETTE");
 			Alerte(AnimalCreation_CorrigerErreurs);
-			Assert.Equal(string.Format(AnimalCreation_MessageLongueur, 4, 4), Assert.Single(vache.NumeroTravailErrors).Message);
-			(vache.NumeroAnimal, vache.NumeroTravail) = ("3512345001", "5009"); // le numéro de MARGUERITE
-			vache.AnimalCreationCommand.Execute();
+			var travail = Widget<EditText>(vache, Resource.Id.AnimalCreation_NumeroTravail);
+			Assert.Equal(string.Format(AnimalCreation_MessageLongueur, 4, 4), travail.Error);
+			Creer(vache, "3512345001", "5009"); // le numéro de MARGUERITE
+			Assert.Null(travail.Error);
 			Alerte(NumeroAnimalDejaAttribue);
-			vache.SelectedPays = vache.Pays.Single(o => o.Code == "BE"); // ailleurs : 1 à 15 et 1 à 5 chiffres
-			(vache.NumeroAnimal, vache.NumeroTravail) = ("351234", "50");
-			vache.AnimalCreationCommand.Execute();
-			await ajout;
-			Assert.Equal("VIOLETTE", selection.Animaux.Single(o => o.IsSelected).Nom);
-			Assert.Equal(4, selection.Animaux.Count);
+			Choisir(pays, o => o == "BE"); // ailleurs : 1 à 15 et 1 à 5 chiffres
+			Creer(vache, "351234", "50");
+			Assert.Equal("MARGUERITE NOISETTE PERLE VIOLETTE", Noms(selection));
+			Assert.Equal("VIOLETTE", S<ContextService>().AnimalSelected.Nom);
 
-			(await Ouvrir<ListeIAViewModel>(menu, 2)).AddCommand.Execute();
+			Cliquer(await ListeIA(), Resource.Id.ListeIA_AddButton);
 			var saisie = Saisie;
-			var creation = saisie.TaureauAddCommand.ExecuteAsync();
+			Cliquer(saisie, Resource.Id.SaisieIA_CreerTaureau);
 			var taureau = TestApp.Ecran<AnimalCreationViewModel>();
-			(taureau.NumeroAnimal, taureau.NumeroTravail, taureau.Nom) = ("2997001234", "1234", "JOCKO"); // déjà au catalogue
-			taureau.AnimalCreationCommand.Execute();
+			Creer(taureau, "2997001234", "1234", "JOCKO"); // déjà au catalogue
 			Assert.Equal(2, UserDialogs.Shown.Count(o => o == $"[alert] {NumeroAnimalDejaAttribue}"));
-			(taureau.NumeroAnimal, taureau.NumeroTravail, taureau.Nom) = ("2997009999", "9999", "TONNERRE");
-			taureau.SelectedRace = taureau.Races.Single(o => o.StartsWith("56 "));
-			taureau.AnimalCreationCommand.Execute();
-			await creation;
-			var cree = Assert.IsType<TaureauDto>(saisie.TaureauSelected);
-			Assert.True(cree.Local);
-			Assert.Equal("56", cree.Race);
-			saisie.CurrentTaureauTextHint = "tonn";
-			Assert.True(Assert.Single(saisie.TaureauxSuggestions).IsFromFavoris); // favori du cheptel
+			Choisir(Widget<MvxSpinner>(taureau, Resource.Id.AnimalCreation_Race), o => o.StartsWith("56 "));
+			Creer(taureau, "2997009999", "9999", "TONNERRE");
+			Assert.Equal("56 - TONNERRE / 2997009999", Widget<TextView>(saisie, Resource.Id.SaisieIA_Taureau).Text);
+			Assert.True(Assert.IsType<TaureauDto>(saisie.TaureauSelected).Local);
+			var favori = Assert.Single(Lignes(Proposes(saisie, "tonn"))).FindViewById<View>(Resource.Id.SaisieIATaureau_Favori);
+			Assert.Equal(ViewStates.Visible, favori.Visibility); // favori du cheptel
 		}
 
 		[Fact]
 		public async Task HistoriqueIAsDepuisLeDernierVelageEtMedias()
 		{
-			var (_, ecran) = await Cheptel();
+			var ecran = await Cheptel();
 			await Ias(("MARGUERITE", D(2021, 5, 3), "EN_Valide"), ("MARGUERITE", D(2021, 12, 1), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"),
 				("PERLE", D(2022, 3, 1), "EN_Valide"), ("PERLE", D(2022, 4, 2), "EN_Envoye"));
 			foreach (var nom in new[] { "20220210101010_3512345001.png", "20220210101011_3512345001.mp4" })
 				await S<IMediaService>().AddAsync(new MediaDto(nom, ecran.Cheptels[0].Id, "FR", "3512345001"));
-			await Toucher(ecran, "MARGUERITE", Historique);
+			Toucher(ecran, "PERLE", Historique); // jamais vêlé
 			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
-			Assert.Equal(new[] { 2022, 2021, 2021 }, historique.IAs.Select(o => o.DateIA.Year));
-			Assert.Equal(new[] { D(2021, 12, 1), D(2022, 2, 10) }, historique.IaSinceVelage.Select(o => o.DateIA)); // vêlage du 02/10/2021
-			Assert.True(historique.ShowLastIA);
-			Assert.Equal($"{D(2022, 2, 10).ToShortDateString()}  IA 2  131{Nb_jours_abrev}  JOCKO", historique.InfoDerniereIA);
-			Assert.StartsWith(string.Format(FicVache_Media, 2), historique.MediasConnus);
+			Assert.Equal(2, Widget<ListView>(historique, Resource.Id.AnimalHistorique_DepuisVelage).ChildCount);
+			Assert.Equal(ViewStates.Gone, Widget<View>(historique, Resource.Id.AnimalHistorique_DerniereIA).Visibility);
+			Assert.StartsWith(string.Format(FicVache_Media, 0), Widget<TextView>(historique, Resource.Id.AnimalHistorique_Medias).Text);
 			await historique.Close();
 
-			await Toucher(ecran, "PERLE", Historique); // jamais vêlé
+			Toucher(ecran, "MARGUERITE", Historique);
 			historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
-			Assert.Equal(2, historique.IaSinceVelage.Count);
-			Assert.False(historique.ShowLastIA);
-			Assert.StartsWith(string.Format(FicVache_Media, 0), historique.MediasConnus);
+			Assert.Equal($"{EtatNotif_Envoye} {EtatNotif_Valide} {EtatNotif_Valide}", Textes(Widget<MvxRecyclerView>(historique, Resource.Id.AnimalHistorique_IAs), Resource.Id.ListeIAItem_Etat));
+			Assert.Equal($"{EtatNotif_Valide} {EtatNotif_Envoye}", Textes(Widget<ListView>(historique, Resource.Id.AnimalHistorique_DepuisVelage), Resource.Id.ListeIAItem_Etat)); // vêlage du 02/10/2021
+			Assert.Equal($"{D(2022, 2, 10).ToShortDateString()}  IA 2  131{Nb_jours_abrev}  JOCKO", Widget<TextView>(historique, Resource.Id.AnimalHistorique_DerniereIA).Text);
+			var medias = Widget<TextView>(historique, Resource.Id.AnimalHistorique_Medias);
+			Assert.StartsWith(string.Format(FicVache_Media, 2), medias.Text);
+			medias.PerformClick();
+			Assert.Equal("3512345001", Assert.IsType<GalerieViewModel>(MvxAndroidViewPresenter.Current).FiltreNumeroOfficiel);
 		}
 
 		[Fact]
 		public async Task IAsParCheptelFiltreesRechercheesTriees()
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
 			await Ias(("MARGUERITE", Jours(3), "EN_EnAttente"), ("NOISETTE", Jours(10), "EN_Envoye"), ("MARGUERITE", Jours(40), "EN_Valide"),
 				("MARGUERITE", D(2021, 12, 1), "EN_Erreur"), ("ROSETTE", Jours(5), "EN_EnAttente"));
-			var ecran = await Ouvrir<ListeIAViewModel>(menu, 2); // cheptel choisi ensuite sur l'écran
+			var ecran = await ListeIA(); // cheptel choisi ensuite sur l'écran
 			Assert.Contains(UserDialogs.Shown, o => o.Contains(SaisieIA_SynchroQuestion)); // pas de taureau : Non
 			var cheptel = Widget<MvxSpinner>(ecran, Resource.Id.ListeIA_Cheptel);
 			cheptel.SetSelection(0);
@@ -238,33 +271,36 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task IAEnregistreeErreurIgnoreeSupprimeeSansTaureauRefusee()
 		{
-			var (menu, selection) = await Cheptel();
+			var selection = await Cheptel();
 			await Taureaux();
 			await Ias(("MARGUERITE", D(2021, 12, 1), "EN_Erreur"));
-			await Toucher(selection, "MARGUERITE", Selectionner);
-			var liste = await Ouvrir<ListeIAViewModel>(menu, 2);
-			Widget<View>(liste, Resource.Id.ListeIA_AddButton).PerformClick();
+			var erreur = await S<IRefErreurNotifService>().AddAsync(selection.Cheptels[0].PaysId, "VACHE_HORS_CHEPTEL", "Vache absente de ce cheptel", "fr");
+			var enErreur = (await S<IIAService>().GetIAsVacheAsync("FR", Vaches["MARGUERITE"])).Single();
+			(enErreur.CodeErreur, enErreur.PaysErreurId) = (erreur.Code, erreur.PaysId);
+			await S<IIAService>().SaveAsync(enErreur);
+			Toucher(selection, "MARGUERITE", Selectionner);
+			var liste = await ListeIA();
+			Cliquer(liste, Resource.Id.ListeIA_AddButton);
 			var saisie = Saisie;
-			Assert.Equal("MARGUERITE", saisie.Vache.Nom);
-			saisie.SaisieIASaveCommand.Execute();
+			Assert.Contains("MARGUERITE", Widget<TextView>(saisie, Resource.Id.SaisieIA_Vache).Text);
+			Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
 			Alerte(AnimalCreation_CorrigerErreurs);
+			Assert.Equal(Validator_Required, Widget<TextView>(saisie, Resource.Id.SaisieIA_Taureau).Error);
 
-			var recherche = saisie.VacheSearchCommand.ExecuteAsync();
+			Cliquer(saisie, Resource.Id.SaisieIA_VacheRecherche);
 			var choix = TestApp.Ecran<AnimalSelectionViewModel>();
-			Assert.True(choix.SearchOnly);
-			await choix.CheptelSelectedCommand.ExecuteAsync(choix.Cheptels[0]);
-			await Toucher(choix, "NOISETTE");
-			await recherche;
-			Assert.Equal("NOISETTE", saisie.Vache.Nom);
-			saisie.CurrentTaureauTextHint = "29";
-			Assert.Empty(saisie.TaureauxSuggestions);
-			saisie.CurrentTaureauTextHint = "2997";
-			Assert.Equal(new[] { "JOCKO", "KIRCHNER", "LINDO" }, saisie.TaureauxSuggestions.Select(o => o.Nom)); // le favori d'abord
-			saisie.TaureauSelected = saisie.TaureauxSuggestions[1];
-			UserDialogs.Answers.Enqueue(Jours(1));
-			saisie.ShowDatePicker.Execute();
-			saisie.Note = 3;
-			saisie.SaisieIASaveCommand.Execute();
+			Widget<MvxSpinner>(choix, Resource.Id.AnimalSelection_Cheptel).SetSelection(0);
+			Toucher(choix, "NOISETTE"); // recherche seule : choisie sans feuille d'actions
+			Assert.Contains("NOISETTE", Widget<TextView>(saisie, Resource.Id.SaisieIA_Vache).Text);
+			Assert.Equal(0, Proposes(saisie, "29").ChildCount);
+			var proposes = Proposes(saisie, "2997");
+			Assert.Equal("JOCKO KIRCHNER LINDO", Textes(proposes, Resource.Id.SaisieIATaureau_Nom)); // le favori d'abord
+			proposes.GetChildAt(1).PerformClick();
+			Assert.Contains("KIRCHNER", Widget<TextView>(saisie, Resource.Id.SaisieIA_Taureau).Text);
+			Assert.Equal(ViewStates.Gone, Widget<View>(saisie, Resource.Id.SaisieIA_TaureauSaisie).Visibility);
+			Dater(saisie, Jours(1));
+			Widget<RatingBar>(saisie, Resource.Id.SaisieIA_Note).Rating = 3;
+			Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
 			var ia = liste.IAs.Single(o => o.NomAnimal == "NOISETTE");
 			Assert.Equal(("EN_EnAttente", "KIRCHNER", Jours(1), 3), (ia.CodeEtat, ia.NomTaureau, ia.DateIA, ia.Note));
 			var principal = TestApp.Ecran<MainViewModel>();
@@ -272,17 +308,20 @@ namespace TelraDex.Tests
 
 			Ligne(liste, liste.IAs.Single(o => o.CodeEtat == "EN_Erreur")).PerformClick(); // touchée pour la modifier
 			saisie = Saisie;
-			saisie.IgnoreError();
-			saisie.SaisieIASaveCommand.Execute();
+			Assert.Equal("Vache absente de ce cheptel", Widget<TextView>(saisie, Resource.Id.SaisieIA_Erreur).Text);
+			Cliquer(saisie, Resource.Id.SaisieIA_IgnorerErreur);
+			Assert.Equal(EtatNotif_Ignore, Widget<TextView>(saisie, Resource.Id.SaisieIA_Etat).Text);
+			Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
 			Assert.Equal("EN_Ignore", liste.IAs.Single(o => o.NomAnimal == "MARGUERITE").CodeEtat);
 			Assert.Equal(1, await principal.getNombreIaToSend());
 
 			Ligne(liste, liste.IAs.Single(o => o.NomAnimal == "NOISETTE")).PerformClick();
 			saisie = Saisie;
-			saisie.Delete(); // Non
+			Assert.Equal(ViewStates.Gone, Widget<View>(saisie, Resource.Id.SaisieIA_Erreur).Visibility);
+			Cliquer(saisie, Resource.Id.SaisieIA_Supprimer); // Non
 			Assert.Equal(2, liste.IAs.Count);
 			UserDialogs.Answers.Enqueue(true);
-			saisie.Delete();
+			Cliquer(saisie, Resource.Id.SaisieIA_Supprimer);
 			Attendre(() => liste.IAs.Count == 1);
 			Vu($"[toast] {SaisieIA_Supprime}");
 		}
@@ -291,20 +330,20 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task IAModifieeRenvoyeeSaufValideeOuInchangeeDoublonRefuseSansBloquer()
 		{
-			var (menu, selection) = await Cheptel();
+			var selection = await Cheptel();
 			await Taureaux();
 			await Ias(("MARGUERITE", D(2021, 12, 1), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"));
-			await Toucher(selection, "MARGUERITE", Historique);
+			Toucher(selection, "MARGUERITE", Historique);
 			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
 			var service = S<IIAService>();
 
 			foreach (var (annee, attendu, gardee) in new[] { (2022, "EN_Renvoyer", false), (2021, "EN_Valide", true), (2022, "EN_Renvoyer", true) }) // modifiée, validée, inchangée
 			{
 				var avant = historique.IAs.Single(o => o.DateIA.Year == annee);
-				await historique.IASelectedCommand.ExecuteAsync(avant);
+				Widget<MvxRecyclerView>(historique, Resource.Id.AnimalHistorique_IAs).GetChildAt(historique.IAs.IndexOf(avant)).PerformClick();
 				var saisie = Saisie;
-				saisie.Note = 4;
-				saisie.SaisieIASaveCommand.Execute();
+				Widget<RatingBar>(saisie, Resource.Id.SaisieIA_Note).Rating = 4;
+				Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
 				Assert.DoesNotContain(saisie, MvxAndroidViewPresenter.Shown);
 				var apres = historique.IAs.Single(o => o.DateIA.Year == annee); // l'historique s'est rechargé
 				Assert.Equal(attendu, apres.CodeEtat);
@@ -313,16 +352,15 @@ namespace TelraDex.Tests
 			}
 
 			await historique.Close();
-			await Toucher(selection, "MARGUERITE", Selectionner);
-			(await Ouvrir<ListeIAViewModel>(menu, 2)).AddCommand.Execute();
+			Toucher(selection, "MARGUERITE", Selectionner);
+			Cliquer(await ListeIA(), Resource.Id.ListeIA_AddButton);
 			var nouvelle = Saisie;
-			nouvelle.CurrentTaureauTextHint = "LINDO";
-			nouvelle.TaureauSelected = nouvelle.TaureauxSuggestions[0];
-			nouvelle.Date = D(2022, 2, 10); // déjà une IA ce jour-là
-			nouvelle.SaisieIASaveCommand.Execute();
+			Lignes(Proposes(nouvelle, "LINDO"))[0].PerformClick();
+			Dater(nouvelle, D(2022, 2, 10)); // déjà une IA ce jour-là
+			Cliquer(nouvelle, Resource.Id.SaisieIA_Enregistrer);
 			Assert.Contains(UserDialogs.Shown, o => o.StartsWith($"[alert] {ErreurSQL}"));
-			nouvelle.Date = D(2022, 2, 11);
-			nouvelle.SaisieIASaveCommand.Execute();
+			Dater(nouvelle, D(2022, 2, 11));
+			Cliquer(nouvelle, Resource.Id.SaisieIA_Enregistrer);
 			Assert.Single(UserDialogs.Shown, o => o.StartsWith($"[alert] {ErreurSQL}"));
 			Assert.Equal(3, (await service.GetIAsVacheAsync("FR", "3512345001")).Count);
 		}
