@@ -81,8 +81,8 @@ namespace TelraDex.Tests
 
 		private static string Noms(ViewGroup liste, int champ) => string.Join(",", Lignes(liste).Select(o => o.FindViewById<TextView>(champ).Text));
 
-		/// <summary>Choisit le cheptel dans la liste déroulante par son numéro.</summary>
-		private static void Choisir(MvxSpinner cheptels, string numero) => cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == numero));
+		/// <summary>Choisit dans la liste déroulante la ligne qui commence par ce texte (un numéro de cheptel, de race).</summary>
+		private static void Choisir(MvxSpinner liste, string debut) => liste.SetSelection(Lignes(liste).FindIndex(o => ((TextView)o).Text.StartsWith(debut)));
 
 		[Fact]
 		public async Task FavorisParCheptelRecherchesTriesEtRetires()
@@ -178,11 +178,12 @@ namespace TelraDex.Tests
 			// Un taureau local, favori du cheptel
 			Widget<Button>(ecran, Resource.Id.ListeTaureauxExternes_AddButton).PerformClick();
 			var local = TestApp.Ecran<AnimalCreationViewModel>();
-			Assert.True(local.IsTaureau);
-			await Attendre(() => local.Races?.Count > 1);
-			(local.NumeroAnimal, local.NumeroTravail, local.Nom) = ("3599000123", "0123", "VAILLANT");
-			local.SelectedRace = local.Races.First(o => o.StartsWith("66"));
-			local.AnimalCreationCommand.Execute();
+			var races = Widget<MvxSpinner>(local, Resource.Id.AnimalCreation_Race);
+			await Attendre(() => races.ChildCount > 1);
+			foreach (var (champ, texte) in new[] { (Resource.Id.AnimalCreation_NumeroAnimal, "3599000123"), (Resource.Id.AnimalCreation_NumeroTravail, "0123"), (Resource.Id.AnimalCreation_Nom, "VAILLANT") })
+				Widget<EditText>(local, champ).Text = texte;
+			Choisir(races, "66");
+			Widget<View>(local, Resource.Id.AnimalCreation_Creer).PerformClick();
 			await Attendre(() => !TestApp.Montres.Contains(nameof(AnimalCreationViewModel)));
 			await Service<IMvxNavigationService>().Close(ecran); // retour
 			await Attendre(() => Noms(Widget<MvxRecyclerView>(favoris, Resource.Id.ListeTaureaux_RecyclerView), Resource.Id.ListeTaureauxItem_Nom) == "JOCKO,KIRCHNER,VAILLANT");
@@ -219,8 +220,8 @@ namespace TelraDex.Tests
 			Widget<Button>(ecran, Resource.Id.Galerie_Animal).PerformClick();
 			var choix = TestApp.Ecran<AnimalSelectionViewModel>();
 			Assert.True(choix.SearchOnly);
-			await choix.CheptelSelectedCommand.ExecuteAsync(choix.Cheptels.Single(o => o.Id == Cheptel2));
-			await choix.AnimalSelectedCommand.ExecuteAsync(choix.Animaux.Single(o => o.Nom == "ROSETTE"));
+			Choisir(Widget<MvxSpinner>(choix, Resource.Id.AnimalSelection_Cheptel), "22654321");
+			Lignes(Widget<MvxRecyclerView>(choix, Resource.Id.AnimalSelection_Liste)).Single(o => o.FindViewById<TextView>(Resource.Id.AnimalSelectionItem_Nom).Text == "ROSETTE").PerformClick();
 			await Attendre(() => Textes(liste) == "# 2265432101|09:30:00|12:00:00");
 			Assert.Equal("2265432101", Widget<TextView>(ecran, Resource.Id.Galerie_Filtre).Text);
 
