@@ -217,16 +217,15 @@ namespace MvvmCross.Platforms.Android.Presenters
     }
 
     // The view of a view model is the Activity or Fragment subclass (in the view assemblies) whose public ViewModel
-    // property is declared with exactly that view-model type; a view model with none is a plain view (only its View*
-    // calls are made). Show prints "[presenter] Show <ViewModel>"; the work is done on the stand-in's main thread,
+    // property is declared with exactly that view-model type; a view model with none can't be shown (an error naming it,
+    // as MvvmCross's views container). Show prints "[presenter] Show <ViewModel>"; the work is done on the stand-in's main thread,
     // after the lifecycle step in progress, if any. Shown / Current expose the stack, bottom to top.
     public class MvxAndroidViewPresenter : IMvxAndroidViewPresenter
     {
         private enum Kind
         {
             Activity,
-            Fragment,
-            Plain
+            Fragment
         }
 
         private sealed class Entry
@@ -235,7 +234,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             public Kind Kind;
             public Activity Activity;
             public Fragment Fragment;
-            public bool Covered;
         }
 
         private static readonly object Gate = new object();
@@ -266,7 +264,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             get { lock (Gate) return Entries.LastOrDefault()?.ViewModel; }
         }
 
-        // The Activity or Fragment showing the view model (null for a plain view or one not shown).
+        // The Activity or Fragment showing the view model (null for one not shown).
         public static object ViewFor(IMvxViewModel viewModel)
         {
             lock (Gate)
@@ -282,11 +280,10 @@ namespace MvvmCross.Platforms.Android.Presenters
             var viewModelType = request.ViewModelType ?? request.ViewModelInstance?.GetType()
                                 ?? throw new ArgumentException("The request names no view model", nameof(request));
             Console.WriteLine($"[presenter] Show {viewModelType.Name}");
+            var viewType = GetViewType(viewModelType)
+                           ?? throw new KeyNotFoundException($"Could not find view for {viewModelType.FullName}");
             var viewModel = request.ViewModelInstance ?? LoadViewModel(viewModelType);
-            var viewType = GetViewType(viewModelType);
-            if (viewType == null)
-                Instrumentation.Post(() => ShowPlain(viewModel));
-            else if (typeof(Activity).IsAssignableFrom(viewType))
+            if (typeof(Activity).IsAssignableFrom(viewType))
                 Instrumentation.Post(() => ShowActivity(viewType, viewModel));
             else
             {
@@ -327,14 +324,6 @@ namespace MvvmCross.Platforms.Android.Presenters
         }
 
         // ---- the work, on the main thread ----
-
-        private static void ShowPlain(IMvxViewModel viewModel)
-        {
-            Push(new Entry { ViewModel = viewModel, Kind = Kind.Plain });
-            viewModel.ViewCreated();
-            viewModel.ViewAppearing();
-            viewModel.ViewAppeared();
-        }
 
         private static void ShowActivity(Type viewType, IMvxViewModel viewModel)
         {
@@ -401,14 +390,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             Remove(entry);
             switch (entry.Kind)
             {
-                case Kind.Plain:
-                    if (!entry.Covered)
-                    {
-                        entry.ViewModel.ViewDisappearing();
-                        entry.ViewModel.ViewDisappeared();
-                    }
-                    entry.ViewModel.ViewDestroy(true);
-                    break;
                 case Kind.Fragment:
                     ((FragmentActivity)entry.Activity).CloseFragment(entry.Fragment);
                     break;
@@ -416,38 +397,16 @@ namespace MvvmCross.Platforms.Android.Presenters
                     entry.Activity?.Finish();
                     break;
             }
-            UncoverTop();
         }
 
-        // A plain view covered by another view gets ViewDisappearing / ViewDisappeared, and the Appearing pair back
-        // when it is on top again.
         private static void Push(Entry entry)
         {
-            Entry top;
-            lock (Gate)
-            {
-                top = Entries.LastOrDefault();
-                Entries.Add(entry);
-            }
-            if (top == null || top.Kind != Kind.Plain || top.Covered) return;
-            top.Covered = true;
-            top.ViewModel.ViewDisappearing();
-            top.ViewModel.ViewDisappeared();
+            lock (Gate) Entries.Add(entry);
         }
 
         private static void Remove(Entry entry)
         {
             lock (Gate) Entries.Remove(entry);
-        }
-
-        private static void UncoverTop()
-        {
-            Entry top;
-            lock (Gate) top = Entries.LastOrDefault();
-            if (top == null || top.Kind != Kind.Plain || !top.Covered) return;
-            top.Covered = false;
-            top.ViewModel.ViewAppearing();
-            top.ViewModel.ViewAppeared();
         }
 
         // ---- activities started without the presenter ----
@@ -553,7 +512,8 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
 namespace MvvmCross.Platforms.Android.Binding.Views
 {
     // Its items (ItemsSource, through MvxItemTemplate) are its children; tapping one selects it. A selection sets
-    // SelectedItem (raising SelectedItemChanged), then executes HandleItemSelected with the item.
+    // SelectedItem (raising SelectedItemChanged), then executes HandleItemSelected with the item. As on Android, a
+    // spinner given items with nothing selected selects the first one once the current step is over.
     public class MvxSpinner : Spinner
     {
         private readonly MvxItemViews _items;
@@ -576,7 +536,14 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public IEnumerable ItemsSource
         {
             get => _items.Source;
-            set => _items.Source = value;
+            set
+            {
+                _items.Source = value;
+                Instrumentation.Post(() =>
+                {
+                    if (SelectedItem == null && _items.Items.Count > 0) SetSelection(0);
+                });
+            }
         }
 
         public object SelectedItem
