@@ -138,6 +138,8 @@ namespace AndroidX.Fragment.App
     public class FragmentActivity : global::Android.App.Activity
     {
         internal readonly List<Fragment> Attached = new List<Fragment>();
+        // The fragments shown with addToBackStack, last on top, with who to tell when the back button pops one.
+        private readonly List<(Fragment Fragment, Action<Fragment> Dropped)> _backStack = new List<(Fragment, Action<Fragment>)>();
 
 
         private List<Fragment> ShownFragments() => Attached.Where(f => f.Shown && f.State != ActivityState.Destroyed).ToList();
@@ -163,6 +165,7 @@ namespace AndroidX.Fragment.App
             fragment.ContainerId = containerId;
             fragment.Container = container;
             Attached.Add(fragment);
+            if (addToBackStack) _backStack.Add((fragment, dropped));
             fragment.PerformAttach(this);
             fragment.PerformCreate(container);
             if (State == ActivityState.Resumed) fragment.BringToFront();
@@ -180,6 +183,7 @@ namespace AndroidX.Fragment.App
             fragment.Shown = false;
             fragment.PerformDestroy();
             Attached.Remove(fragment);
+            _backStack.RemoveAll(b => b.Fragment == fragment);
             if (wasShown)
             {
                 var back = Attached.LastOrDefault(f => !f.Shown && f.ContainerId == fragment.ContainerId);
@@ -191,6 +195,19 @@ namespace AndroidX.Fragment.App
                 }
             }
             InvalidateOptionsMenu();
+        }
+
+        // The back button pops the last fragment put on the back stack, else finishes the activity.
+        public override void OnBackPressed()
+        {
+            if (_backStack.Count == 0)
+            {
+                base.OnBackPressed();
+                return;
+            }
+            var (fragment, dropped) = _backStack[^1];
+            CloseFragment(fragment);
+            dropped?.Invoke(fragment);
         }
 
         internal override void PauseChildren()

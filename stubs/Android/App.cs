@@ -120,6 +120,8 @@ namespace Android.App
             Instrumentation.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
 
+        public virtual void OnBackPressed() => Finish();
+
         public void Finish()
         {
             IsFinishing = true;

@@ -114,6 +114,9 @@ namespace Android.App
             if (current.State == ActivityState.Paused) current.PerformStop();
         });
 
+        // Back button: the current activity's OnBackPressed.
+        public static void PressBack() => Execute(() => Current?.OnBackPressed());
+
         // Back to the app: the current activity gets OnRestart, OnStart and OnResume.
         public static void MoveToForeground() => Execute(() =>
         {

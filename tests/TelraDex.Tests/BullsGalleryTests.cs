@@ -185,7 +185,7 @@ namespace TelraDex.Tests
 			Choisir(races, "66");
 			Widget<View>(local, Resource.Id.AnimalCreation_Creer).PerformClick();
 			await Attendre(() => !TestApp.Montres.Contains(nameof(AnimalCreationViewModel)));
-			await Service<IMvxNavigationService>().Close(ecran); // retour
+			Instrumentation.PressBack(); // retour
 			await Attendre(() => Noms(Widget<MvxRecyclerView>(favoris, Resource.Id.ListeTaureaux_RecyclerView), Resource.Id.ListeTaureauxItem_Nom) == "JOCKO,KIRCHNER,VAILLANT");
 		}
 

@@ -270,7 +270,7 @@ namespace TelraDex.Tests
 			var choix = DateTime.Now;
 			bouton.PerformClick();
 			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && connecte.Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == Ssid, 20));
-			await wifi.CloseAsync();
+			Instrumentation.PressBack();
 			// La recherche (toutes les 5 s) fait son dernier tour avant la fin du test
 			Thread.Sleep(choix.AddSeconds(5.5) - DateTime.Now);
 		}

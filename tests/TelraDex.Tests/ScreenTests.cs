@@ -221,7 +221,7 @@ namespace TelraDex.Tests
 			Assert.Equal(2, Widget<ListView>(historique, Resource.Id.AnimalHistorique_DepuisVelage).ChildCount);
 			Assert.Equal(ViewStates.Gone, Widget<View>(historique, Resource.Id.AnimalHistorique_DerniereIA).Visibility);
 			Assert.StartsWith(string.Format(FicVache_Media, 0), Widget<TextView>(historique, Resource.Id.AnimalHistorique_Medias).Text);
-			await historique.Close();
+			Instrumentation.PressBack();
 
 			Toucher(ecran, "MARGUERITE", Historique);
 			historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
@@ -351,7 +351,7 @@ namespace TelraDex.Tests
 				Assert.Equal(gardee, avant.DateMaj == (await service.GetAsync(avant.Id)).DateMaj);
 			}
 
-			await historique.Close();
+			Instrumentation.PressBack();
 			Toucher(selection, "MARGUERITE", Selectionner);
 			Cliquer(await ListeIA(), Resource.Id.ListeIA_AddButton);
 			var nouvelle = Saisie;

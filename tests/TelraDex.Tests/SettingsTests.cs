@@ -117,7 +117,7 @@ namespace TelraDex.Tests
 
 			Assert.True(!droitier.Checked && gaucher.Checked);
 			Assert.Equal("false", Preferences.Get("droitier", null));
-			await ecran.CloseAsync(); // retour à l'endoscope
+			Instrumentation.PressBack(); // retour à l'endoscope
 			Assert.Equal((ViewStates.Visible, ViewStates.Gone), Video());
 		}
 
