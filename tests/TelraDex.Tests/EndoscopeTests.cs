@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -12,6 +13,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using MvvmCross;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
 using n2jSoft.Iconify.Droid.Widget;
 using TelraDex.Core.Services;
@@ -79,12 +81,20 @@ namespace TelraDex.Tests
 		private static void Connecter(EndoscopeViewModel ecran)
 		{
 			AndroidDevice.CurrentSsid = Ssid;
-			ecran.RetryCommand.Execute();
+			Relancer(ecran);
 			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
 		}
 
 		private static void Appuyer(EndoscopeViewModel ecran, int id) => Widget<View>(ecran, id).PerformClick();
+
+		/// <summary>Après 15 s d'attente du réseau, l'écran propose « Réessayer » : l'utilisateur le touche.</summary>
+		private static void Relancer(EndoscopeViewModel ecran)
+		{
+			var relance = Widget<View>(ecran, Resource.Id.Endoscope_RetryButton);
+			Assert.True(Attendre(() => relance.Visibility == ViewStates.Visible, 20));
+			relance.PerformClick();
+		}
 
 		private static bool Attendre(Func<bool> condition, int secondes = 10)
 		{
@@ -102,14 +112,18 @@ namespace TelraDex.Tests
 		{
 			await TestApp.Connecter();
 			Assert.Null(TestApp.Ecran<EndoscopeViewModel>());
-			var selection = (AnimalSelectionViewModel)MvxAndroidViewPresenter.Current;
-			await selection.CheptelSelectedCommand.ExecuteAsync(selection.Cheptels.Single(o => o.Numero == "35123456"));
+			var selection = TestApp.Vue(MvxAndroidViewPresenter.Current);
+			var cheptels = selection.FindViewById<MvxSpinner>(Resource.Id.AnimalSelection_Cheptel);
+			cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == "35123456"));
 			UserDialogs.Answers.Enqueue(AppResources.Selectionner);
-			await selection.AnimalSelectedCommand.ExecuteAsync(selection.Animaux.Single(o => o.NumeroOfficiel == "3512345001"));
+			Lignes(selection.FindViewById<ViewGroup>(Resource.Id.AnimalSelection_Liste))
+				.Single(o => o.FindViewById<TextView>(Resource.Id.AnimalSelectionItem_Nom).Text == "MARGUERITE").PerformClick(); // 3512345001
 			var ecran = (EndoscopeViewModel)MvxAndroidViewPresenter.Current;
 			Assert.Equal(new[] { "MainViewModel", "MenuViewModel", "EndoscopeViewModel" }, TestApp.Montres.TakeLast(3));
 			return ecran;
 		}
+
+		private static List<View> Lignes(ViewGroup liste) => Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt).ToList();
 
 		private static string Medias => Mvx.IoCProvider.Resolve<FileSystemService>().DossierMedias;
 
@@ -140,7 +154,7 @@ namespace TelraDex.Tests
 			Preferences.Set("previousSsid", Ssid);
 			Preferences.Set("endoscopes", $"{{\"{Ssid}\":\"{Cle}\"}}");
 
-			ecran.RetryCommand.Execute();
+			Relancer(ecran);
 
 			Assert.True(Attendre(() => ecran.ImageToDisplay != null));
 			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
@@ -237,7 +251,7 @@ namespace TelraDex.Tests
 		{
 			var ecran = await VersionLight();
 			AndroidDevice.GpsEnabled = false;
-			ecran.RetryCommand.Execute();
+			Relancer(ecran);
 			Assert.Contains("[alert] " + AppResources.LocalisationNonActive, UserDialogs.Shown);
 
 			// Android 9 : le téléphone sur le Wi-Fi de la maison, l'endoscope à portée
