@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,8 +9,9 @@ using Android.Views;
 using Android.Widget;
 using Microsoft.EntityFrameworkCore;
 using MvvmCross;
-using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
 using Plugin.Connectivity;
 using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
@@ -42,17 +44,26 @@ namespace TelraDex.Tests
 
 		private static TelraDexContext Serveur() => ServerDb.Open(Path.Combine(TestApp.DossierServeur, "telradex-server.db"));
 
-		/// <summary>L'écran de synchronisation ouvert, puis un appui sur "Synchroniser", jusqu'à la fin de la synchronisation.</summary>
+		/// <summary>L'écran de synchronisation ouvert depuis les paramètres, puis un appui sur "Synchroniser", jusqu'à la fin de la synchronisation.</summary>
 		private static async Task<SynchronisationViewModel> Synchroniser()
 		{
-			await Service<IMvxNavigationService>().Navigate<SynchronisationViewModel>();
-			var ecran = TestApp.Ecran<SynchronisationViewModel>();
+			var ecran = await OuvrirSynchronisation();
 			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
 			await Attendre(() => !ecran.Synchronizing);
 			return ecran;
 		}
 
-		private static void Appuyer(SynchronisationViewModel ecran, int id) => TestApp.Vue(ecran).FindViewById(id).PerformClick();
+		private static async Task<SynchronisationViewModel> OuvrirSynchronisation()
+		{
+			if (Instrumentation.Current is SynchronisationActivity)
+				Instrumentation.PressBack(); // retour à l'écran principal
+			Appuyer(await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre), Resource.Id.Parametres_Synchroniser);
+			return TestApp.Ecran<SynchronisationViewModel>();
+		}
+
+		private static void Appuyer(IMvxViewModel ecran, int id) => TestApp.Vue(ecran).FindViewById(id).PerformClick();
+
+		private static List<View> Lignes(ViewGroup liste) => Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt).ToList();
 
 		/// <summary>Le rapport de la dernière étape, tel que la liste des étapes le montre.</summary>
 		private static string Rapport(SynchronisationViewModel ecran)
@@ -157,22 +168,25 @@ namespace TelraDex.Tests
 			Assert.Equal("EN_Valide", Telephone.IAs.Find(validee.Id).CodeEtat);
 			Assert.Equal(4, Telephone.RefLibelleErreurNotif.Count()); // le libellé de l'erreur dans chaque langue
 
-			await menu.ItemMenuSelectedCommand.ExecuteAsync(menu.MenuItems[2]);
-			var liste = TestApp.Ecran<ListeIAViewModel>();
-			liste.CheptelSelectedCommand.Execute(liste.Cheptels.Single(o => o.Id == cheptel.Id));
-			liste.InError = true;
-			await liste.FilterCommand.ExecuteAsync();
-			var ia = Assert.Single(liste.IAs);
-			Assert.Equal(("VIOLETTE", "EN_Erreur"), (ia.NomAnimal, ia.CodeEtat));
+			// De retour sur l'écran principal, la liste des IA du cheptel, filtrée sur celles en erreur
+			Instrumentation.PressBack();
+			var liste = await TestApp.OuvrirMenu<ListeIAViewModel>(AppResources.ListeIA_Titre);
+			var vue = TestApp.Vue(liste);
+			var cheptels = vue.FindViewById<MvxSpinner>(Resource.Id.ListeIA_Cheptel);
+			cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == "35123456"));
+			Appuyer(liste, Resource.Id.ListeIA_EnErreur);
+			var lignes = vue.FindViewById<ViewGroup>(Resource.Id.ListeIA_RecyclerView);
+			await Attendre(() => lignes.ChildCount == 1 && liste.IAs.Single().NomAnimal == "VIOLETTE");
+			Assert.Equal(AppResources.EtatNotif_EnErreur, lignes.GetChildAt(0).FindViewById<TextView>(Resource.Id.ListeIAItem_Etat).Text);
 
-			await liste.IASelectedCommand.ExecuteAsync(ia);
+			// Ouverte : le libellé de l'erreur, puis « Ignorer l'erreur » et l'enregistrement
+			lignes.GetChildAt(0).PerformClick();
 			var saisie = TestApp.Ecran<SaisieIAViewModel>();
-			await Attendre(() => saisie.ErreurLibelle != null);
-			Assert.Equal("Vache absente de ce cheptel", saisie.ErreurLibelle.Libelle);
-			Assert.True(saisie.ShowErreur);
-			saisie.IgnoreError();
-			saisie.SaisieIASaveCommand.Execute();
-			await Attendre(() => liste.IAs.Count == 0);
+			var erreur = TestApp.Vue(saisie).FindViewById<TextView>(Resource.Id.SaisieIA_Erreur);
+			await Attendre(() => erreur.Text == "Vache absente de ce cheptel" && erreur.Visibility == ViewStates.Visible);
+			Appuyer(saisie, Resource.Id.SaisieIA_IgnorerErreur);
+			Appuyer(saisie, Resource.Id.SaisieIA_Enregistrer);
+			await Attendre(() => lignes.ChildCount == 0);
 			Telephone.ChangeTracker.Clear();
 			Assert.Equal("EN_Ignore", Telephone.IAs.Find(refusee.Id).CodeEtat);
 			using (var serveur = Serveur()) // le serveur est commun aux tests : l'erreur n'y reste pas
@@ -190,7 +204,8 @@ namespace TelraDex.Tests
 			var date = ecran.DateDerniereSynchro;
 			var configuration = Service<ContextService>().Configuration;
 			configuration.Synchronisation.Url = "http://127.0.0.1:9";
-			await ecran.SynchronizeCommand.ExecuteAsync();
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
 			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single().Etat);
 			Assert.Equal(date, ecran.DateDerniereSynchro);
 		}
@@ -229,7 +244,7 @@ namespace TelraDex.Tests
 			try
 			{
 				// Au premier plan, même sur l'écran de synchronisation (une autre activité de l'application) : rien
-				await Service<IMvxNavigationService>().Navigate<SynchronisationViewModel>();
+				await OuvrirSynchronisation();
 				service.OnStartCommand(null, 0, 2);
 				await Task.Delay(500);
 				Assert.False(Preferences.ContainsKey("showErrorSynchro"));
@@ -262,12 +277,20 @@ namespace TelraDex.Tests
 		{
 			await TestApp.Connecter();
 			await Synchroniser();
-			var cheptel = await Service<ICheptelService>().GetAsync("FR", "35123456");
-			Service<ContextService>().AnimalSelected = await Service<IAnimalService>().GetAsync("FR", Telephone.Animaux.First(o => o.CheptelId == cheptel.Id).NumeroOfficiel);
-			await Service<IMvxNavigationService>().Navigate<SaisieIAViewModel, SaisieIAViewModelParameters>(new SaisieIAViewModelParameters { Cheptel = cheptel });
+			Instrumentation.PressBack();
+			// Une vache choisie, puis une IA ajoutée depuis la liste des IA : le taureau trouvé en tapant son numéro, « Enregistrer »
+			var selection = TestApp.Ecran<AnimalSelectionViewModel>();
+			var cheptels = TestApp.Vue(selection).FindViewById<MvxSpinner>(Resource.Id.AnimalSelection_Cheptel);
+			cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == "35123456"));
+			UserDialogs.Answers.Enqueue(AppResources.Selectionner);
+			TestApp.Vue(selection).FindViewById<ViewGroup>(Resource.Id.AnimalSelection_Liste).GetChildAt(0).PerformClick();
+			Appuyer(await TestApp.OuvrirMenu<ListeIAViewModel>(AppResources.ListeIA_Titre), Resource.Id.ListeIA_AddButton);
 			var saisie = TestApp.Ecran<SaisieIAViewModel>();
-			saisie.TaureauSelected = await Service<ITaureauService>().GetTaureauByCodePaysAndNumeroAsync("FR", "2997001234");
-			saisie.SaisieIASaveCommand.Execute();
+			Appuyer(saisie, Resource.Id.SaisieIA_TaureauRecherche);
+			var taureau = TestApp.Vue(saisie).FindViewById<MvxAppCompatAutoCompleteTextView>(Resource.Id.SaisieIA_TaureauSaisie);
+			taureau.Text = "2997001234";
+			taureau.DropDown.GetChildAt(0).PerformClick();
+			Appuyer(saisie, Resource.Id.SaisieIA_Enregistrer);
 			await Attendre(() => Instrumentation.Notifications.Any(o => o.Title == AppResources.Notif_IA_Titre));
 
 			var ia = Instrumentation.Notifications.Last();
