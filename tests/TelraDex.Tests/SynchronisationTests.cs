@@ -155,7 +155,6 @@ namespace TelraDex.Tests
 		public async Task IARefuseeParLeServeurMontreeEnErreurPuisIgnoree()
 		{
 			await TestApp.Connecter();
-			var menu = TestApp.Ecran<MenuViewModel>();
 			var cheptel = await Service<ICheptelService>().GetAsync("FR", "35123456");
 			await Service<IAnimalService>().AddAsync(new AnimalDto { Nom = "VIOLETTE", NumeroOfficiel = "3512345099", NumeroTravail = "5099", PaysId = ServerDb.FR, CheptelId = cheptel.Id }, cheptel.Id, DateTime.Today);
 			var refusee = await NouvelleIA("3512345099"); // vache créée sur le téléphone : le serveur ne la connaît pas
