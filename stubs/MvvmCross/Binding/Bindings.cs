@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross binding (core part; not served by any registry here): target bindings, the registry of
-// custom binding factories, and the fluent binding-set holder. No binding engine: a platform asks the registry
-// for a binding (target object, property name) and pushes values with SetValue.
+// custom binding factories, and the fluent binding-set holder. The engine is the Android platform's (the layouts'
+// MvxBind): it asks the registry for a binding (target object, property name) and pushes values with SetValue.
 using System;
 using System.Collections.Generic;
 using MvvmCross.Binding.Bindings.Target;
@@ -9,7 +9,6 @@ namespace MvvmCross.Binding.Bindings.Target
 {
     public interface IMvxTargetBinding : IDisposable
     {
-        Type TargetValueType { get; }
         void SetValue(object value);
     }
 }
@@ -111,23 +110,16 @@ namespace MvvmCross.Binding.BindingContext
     {
     }
 
-    // A plain holder: there is no binding engine; Apply does nothing.
-    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource> : IDisposable
+    // An empty holder: the views bind through their layouts (MvxBind), no view describes a fluent binding.
+    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource>
         where TOwningTarget : class, IMvxBindingContextOwner
     {
-        public MvxFluentBindingDescriptionSet(TOwningTarget bindingContextOwner) => BindingContextOwner = bindingContextOwner;
-
-        public TOwningTarget BindingContextOwner { get; }
-
-        public void Apply() { }
-
-        public void Dispose() => Apply();
     }
 
     public static class MvxBindingContextOwnerExtensions
     {
         public static MvxFluentBindingDescriptionSet<TOwningTarget, TSource> CreateBindingSet<TOwningTarget, TSource>(this TOwningTarget target)
             where TOwningTarget : class, IMvxBindingContextOwner
-            => new MvxFluentBindingDescriptionSet<TOwningTarget, TSource>(target);
+            => new MvxFluentBindingDescriptionSet<TOwningTarget, TSource>();
     }
 }

@@ -9,13 +9,11 @@ namespace MvvmCross.Commands
     public interface IMvxCommand : ICommand
     {
         void Execute();
-        bool CanExecute();
     }
 
     public interface IMvxCommand<T> : ICommand
     {
         void Execute(T parameter);
-        bool CanExecute(T parameter);
     }
 
     public interface IMvxAsyncCommand : IMvxCommand
@@ -49,7 +47,6 @@ namespace MvvmCross.Commands
 
         public MvxCommand(Action execute) => _execute = execute ?? throw new ArgumentNullException(nameof(execute));
 
-        public bool CanExecute() => true;
         public void Execute() => _execute();
         public void Execute(object parameter) => _execute();
     }
@@ -60,7 +57,6 @@ namespace MvvmCross.Commands
 
         public MvxCommand(Action<T> execute) => _execute = execute ?? throw new ArgumentNullException(nameof(execute));
 
-        public bool CanExecute(T parameter) => true;
         public void Execute(T parameter) => _execute(parameter);
         public void Execute(object parameter) => _execute(Cast<T>(parameter));
     }
@@ -71,7 +67,6 @@ namespace MvvmCross.Commands
 
         public MvxAsyncCommand(Func<Task> execute) => _execute = execute ?? throw new ArgumentNullException(nameof(execute));
 
-        public bool CanExecute() => true;
         public Task ExecuteAsync(object parameter = null) => _execute() ?? Task.CompletedTask;
         public void Execute() => Observe(ExecuteAsync(), GetType().Name);
         public void Execute(object parameter) => Execute();
@@ -83,7 +78,6 @@ namespace MvvmCross.Commands
 
         public MvxAsyncCommand(Func<T, Task> execute) => _execute = execute ?? throw new ArgumentNullException(nameof(execute));
 
-        public bool CanExecute(T parameter) => true;
         public Task ExecuteAsync(T parameter) => _execute(parameter) ?? Task.CompletedTask;
         public void Execute(T parameter) => Observe(ExecuteAsync(parameter), GetType().Name);
         public void Execute(object parameter) => Execute(Cast<T>(parameter));

@@ -37,29 +37,20 @@ namespace MvvmCross.Core
             app.Initialize();
         }
 
-        // Starts the IMvxAppStart the app registered (or a default one that navigates nowhere).
-        protected virtual Task StartApp(object hint = null)
-        {
-            var ioc = Mvx.IoCProvider;
-            var appStart = ioc.CanResolve<IMvxAppStart>()
-                ? ioc.Resolve<IMvxAppStart>()
-                : new MvxEmptyAppStart(ioc.Resolve<IMvxApplication>(), ioc.Resolve<IMvxNavigationService>());
-            return appStart.StartAsync(hint);
-        }
+        // Starts the IMvxAppStart the app registered.
+        protected virtual Task StartApp(object hint = null) => Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(hint);
 
         protected virtual void RegisterDefaultSetupDependencies(IMvxIoCProvider iocProvider)
         {
             iocProvider.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             iocProvider.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService());
-            // Placeholder until CreateLogProvider's result is registered.
-            iocProvider.RegisterSingleton<IMvxLogProvider>(new MvxConsoleLogProvider());
         }
 
-        protected virtual IMvxLogProvider CreateLogProvider() => new MvxConsoleLogProvider();
+        protected abstract IMvxLogProvider CreateLogProvider();
 
         // Platform hook: create the views container and register the presenter as
-        // MvvmCross.Presenters.IMvxViewPresenter. Default: no presenter (navigation only writes to the console).
-        protected virtual void InitializeViewsContainer() { }
+        // MvvmCross.Presenters.IMvxViewPresenter.
+        protected abstract void InitializeViewsContainer();
 
         protected virtual IMvxTargetBindingFactoryRegistry CreateBindingRegistry() => new MvxTargetBindingFactoryRegistry();
 
@@ -67,13 +58,5 @@ namespace MvvmCross.Core
 
         protected virtual IMvxApplication CreateApp()
             => throw new InvalidOperationException($"{GetType().Name} must override CreateApp()");
-
-        private sealed class MvxEmptyAppStart : MvxAppStart
-        {
-            public MvxEmptyAppStart(IMvxApplication application, IMvxNavigationService navigationService)
-                : base(application, navigationService) { }
-
-            protected override Task NavigateToFirstViewModel(object hint = null) => Task.CompletedTask;
-        }
     }
 }

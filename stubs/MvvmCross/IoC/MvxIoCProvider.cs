@@ -11,10 +11,7 @@ namespace MvvmCross.IoC
     public interface IMvxIoCProvider
     {
         bool CanResolve<T>() where T : class;
-        bool CanResolve(Type type);
         T Resolve<T>() where T : class;
-        object Resolve(Type type);
-        T IoCConstruct<T>() where T : class;
         object IoCConstruct(Type type);
         void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class;
         void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class;
@@ -90,8 +87,6 @@ namespace MvvmCross.IoC
                 }
             }
         }
-
-        public T IoCConstruct<T>() where T : class => (T)IoCConstruct(typeof(T));
 
         // Constructor injection: the public constructor with the most parameters that can all be resolved
         // (a parameter with a default value may be left unresolved).

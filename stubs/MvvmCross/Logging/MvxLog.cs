@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross (not served by any registry here): logging abstractions and a console log provider.
+// Stand-in for MvvmCross (not served by any registry here): logging abstractions (the app's setup gives the provider).
 using System;
 
 namespace MvvmCross.Logging
@@ -20,7 +20,6 @@ namespace MvvmCross.Logging
     public interface IMvxLog
     {
         bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters);
-        bool IsLogLevelEnabled(MvxLogLevel logLevel);
 
         void Debug(string message) => Log(MvxLogLevel.Debug, () => message, null, null);
         void Debug(Exception exception, string message, params object[] args) => Log(MvxLogLevel.Debug, () => message, exception, Args(args));
@@ -35,43 +34,5 @@ namespace MvvmCross.Logging
     {
         IMvxLog GetLogFor<T>();
         IMvxLog GetLogFor(Type type);
-    }
-
-    // Default provider of the setup: writes "[Level] Name: message" lines to the console.
-    public class MvxConsoleLogProvider : IMvxLogProvider
-    {
-        public MvxLogLevel MinimumLevel { get; set; } = MvxLogLevel.Trace;
-
-        public IMvxLog GetLogFor<T>() => GetLogFor(typeof(T));
-
-        public IMvxLog GetLogFor(Type type) => new ConsoleLog(this, type?.Name ?? "Log");
-
-        private sealed class ConsoleLog : IMvxLog
-        {
-            private readonly MvxConsoleLogProvider _provider;
-            private readonly string _name;
-
-            public ConsoleLog(MvxConsoleLogProvider provider, string name)
-            {
-                _provider = provider;
-                _name = name;
-            }
-
-            public bool IsLogLevelEnabled(MvxLogLevel logLevel) => logLevel >= _provider.MinimumLevel;
-
-            public bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters)
-            {
-                if (messageFunc == null) return IsLogLevelEnabled(logLevel);
-                if (!IsLogLevelEnabled(logLevel)) return false;
-                var message = messageFunc();
-                if (formatParameters != null && formatParameters.Length > 0)
-                {
-                    try { message = string.Format(message, formatParameters); }
-                    catch (FormatException) { }
-                }
-                Console.WriteLine($"[{logLevel}] {_name}: {message}" + (exception != null ? Environment.NewLine + exception : ""));
-                return true;
-            }
-        }
     }
 }

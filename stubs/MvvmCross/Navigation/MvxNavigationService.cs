@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross (not served by any registry here): view-model navigation.
 // Navigate builds the view model (constructor injection), runs Start, Prepare, Prepare(param) and awaits Initialize,
-// then hands it to the IMvxViewPresenter registered in the IoC container (or only writes it to the console).
+// then hands it to the IMvxViewPresenter registered in the IoC container.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -56,7 +56,7 @@ namespace MvvmCross.Navigation
         public async Task<bool> Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>
         {
             var viewModel = await Load(typeof(TViewModel), vm => ((IMvxViewModel<TParameter>)vm).Prepare(param));
-            return await Show(new MvxViewModelRequest(typeof(TViewModel), viewModel, param));
+            return await Show(new MvxViewModelRequest(typeof(TViewModel), viewModel));
         }
 
         // Completes when the child closes: with the value given to Close<TResult>, else default(TResult).
@@ -70,7 +70,7 @@ namespace MvvmCross.Navigation
                 _pending.AddOrUpdate(vm, tcs);
                 resultViewModel.Prepare(param);
             });
-            if (!await Show(new MvxViewModelRequest(typeof(TViewModel), viewModel, param)))
+            if (!await Show(new MvxViewModelRequest(typeof(TViewModel), viewModel)))
             {
                 _pending.Remove(viewModel);
                 return default;
@@ -138,36 +138,16 @@ namespace MvvmCross.Navigation
             return viewModel;
         }
 
-        private static Task<bool> Show(MvxViewModelRequest request)
-        {
-            var presenter = Presenter();
-            if (presenter != null) return presenter.Show(request);
-            Console.WriteLine($"[navigation] Show {request.ViewModelType.Name}");
-            return Task.FromResult(true);
-        }
+        private static Task<bool> Show(MvxViewModelRequest request) => Presenter().Show(request);
 
         private async Task<bool> CloseView(IMvxViewModel viewModel)
         {
-            var presenter = Presenter();
-            bool closed;
-            if (presenter != null)
-            {
-                closed = await presenter.Close(viewModel);
-            }
-            else
-            {
-                Console.WriteLine($"[navigation] Close {viewModel.GetType().Name}");
-                closed = true;
-            }
+            var closed = await Presenter().Close(viewModel);
             if (closed) AfterClose?.Invoke(this, new MvxNavigateEventArgs(viewModel));
             return closed;
         }
 
-        private static IMvxViewPresenter Presenter()
-        {
-            var ioc = Mvx.IoCProvider;
-            return ioc != null && ioc.CanResolve<IMvxViewPresenter>() ? ioc.Resolve<IMvxViewPresenter>() : null;
-        }
+        private static IMvxViewPresenter Presenter() => Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
 
         private static void Report(string message, Exception e)
         {

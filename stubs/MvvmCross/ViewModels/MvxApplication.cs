@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
@@ -29,8 +28,6 @@ namespace MvvmCross.ViewModels
 
     public interface IMvxAppStart
     {
-        bool IsStarted { get; }
-        void Start(object hint = null);
         Task StartAsync(object hint = null);
     }
 
@@ -38,7 +35,6 @@ namespace MvvmCross.ViewModels
     {
         protected readonly IMvxApplication Application;
         protected readonly IMvxNavigationService NavigationService;
-        private int _started;
 
         protected MvxAppStart(IMvxApplication application, IMvxNavigationService navigationService)
         {
@@ -46,15 +42,9 @@ namespace MvvmCross.ViewModels
             NavigationService = navigationService;
         }
 
-        public bool IsStarted => Volatile.Read(ref _started) == 1;
-
-        // Blocking form of StartAsync; a failure is rethrown to the caller.
-        public void Start(object hint = null) => StartAsync(hint).GetAwaiter().GetResult();
-
-        // Runs ApplicationStartup then NavigateToFirstViewModel, once; a faulted task surfaces as an exception.
+        // Runs ApplicationStartup then NavigateToFirstViewModel; a faulted task surfaces as an exception.
         public async Task StartAsync(object hint = null)
         {
-            if (Interlocked.CompareExchange(ref _started, 1, 0) == 1) return;
             var applicationHint = await ApplicationStartup(hint);
             await NavigateToFirstViewModel(applicationHint);
         }

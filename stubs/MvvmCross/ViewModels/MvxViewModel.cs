@@ -44,21 +44,17 @@ namespace MvvmCross.ViewModels
         public virtual Task Initialize() => Task.CompletedTask;
     }
 
-    // What the navigation service hands to the presenter: the view-model type, the ready instance
-    // (constructed, prepared and initialized) and the navigation parameter (null when navigated without one).
+    // What the navigation service hands to the presenter: the view-model type and the ready instance
+    // (constructed, prepared and initialized).
     public class MvxViewModelRequest
     {
-        public MvxViewModelRequest() { }
-
-        public MvxViewModelRequest(Type viewModelType, IMvxViewModel viewModelInstance = null, object parameter = null)
+        public MvxViewModelRequest(Type viewModelType, IMvxViewModel viewModelInstance)
         {
             ViewModelType = viewModelType;
             ViewModelInstance = viewModelInstance;
-            Parameter = parameter;
         }
 
-        public Type ViewModelType { get; set; }
-        public IMvxViewModel ViewModelInstance { get; set; }
-        public object Parameter { get; set; }
+        public Type ViewModelType { get; }
+        public IMvxViewModel ViewModelInstance { get; }
     }
 }

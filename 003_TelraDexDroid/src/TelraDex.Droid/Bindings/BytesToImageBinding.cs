@@ -1,4 +1,3 @@
-using System;
 using Android.Graphics;
 using Android.Widget;
 using MvvmCross.Binding.Bindings.Target;
@@ -16,8 +15,6 @@ namespace TelraDex.Droid.Bindings
         {
             this.imageView = imageView;
         }
-
-        public Type TargetValueType => typeof(byte[]);
 
         public void SetValue(object value)
         {

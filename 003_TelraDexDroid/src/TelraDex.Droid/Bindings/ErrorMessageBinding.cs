@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Android.Views;
 using Android.Widget;
@@ -19,8 +18,6 @@ namespace TelraDex.Droid.Bindings
         {
             this.view = view;
         }
-
-        public Type TargetValueType => typeof(IValidationErrors);
 
         public void SetValue(object value)
         {

@@ -1,4 +1,3 @@
-using System;
 using Android.Widget;
 using MvvmCross.Binding.Bindings.Target;
 
@@ -15,8 +14,6 @@ namespace TelraDex.Droid.Bindings
         {
             this.videoView = videoView;
         }
-
-        public Type TargetValueType => typeof(string);
 
         public void SetValue(object value)
         {
