@@ -36,8 +36,7 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        Ok = -1,
-        FirstUser = 1
+        Ok = -1
     }
 
     internal enum ActivityState
@@ -239,17 +238,11 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        StickyCompatibility = 0,
-        Sticky = 1,
-        NotSticky = 2,
-        RedeliverIntent = 3
+        Sticky = 1
     }
 
-    [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
     }
 
     // Started by Context.StartService / StartForegroundService: created once (OnCreate), then OnStartCommand per start.
@@ -280,13 +273,8 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        Unspecified = -1000,
-        None = 0,
-        Min = 1,
-        Low = 2,
         Default = 3,
-        High = 4,
-        Max = 5
+        High = 4
     }
 
     public class NotificationChannel : Java.Lang.Object
@@ -336,15 +324,8 @@ namespace Android.App
 
     }
 
-    [Flags]
     public enum PendingIntentFlags
     {
-        Mutable = 0x2000000,
-        Immutable = 0x4000000,
-        UpdateCurrent = 0x8000000,
-        CancelCurrent = 0x10000000,
-        NoCreate = 0x20000000,
-        OneShot = 0x40000000
     }
 
     public sealed class PendingIntent : Java.Lang.Object

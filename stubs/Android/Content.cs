@@ -144,14 +144,9 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
-        GrantWriteUriPermission = 0x2,
         ClearTask = 0x8000,
-        NoAnimation = 0x10000,
-        ReorderToFront = 0x20000,
         ClearTop = 0x4000000,
-        NewTask = 0x10000000,
-        SingleTop = 0x20000000,
-        NoHistory = 0x40000000
+        NewTask = 0x10000000
     }
 
     public class Intent : Java.Lang.Object, IParcelable
@@ -242,13 +237,8 @@ namespace Android.Content.PM
         Granted = 0
     }
 
-    [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 0x1,
-        Receivers = 0x2,
-        Services = 0x4,
-        MetaData = 0x80
     }
 
     public enum ScreenOrientation
@@ -421,23 +411,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Base = 1,
-        Kitkat = 19,
-        Lollipop = 21,
-        LollipopMr1 = 22,
-        M = 23,
-        N = 24,
-        NMr1 = 25,
-        O = 26,
-        OMr1 = 27,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
-        SV2 = 32,
-        Tiramisu = 33,
-        UpsideDownCake = 34,
-        VanillaIceCream = 35
+        O = 26
     }
 
     public static class Build

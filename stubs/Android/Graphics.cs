@@ -155,8 +155,6 @@ namespace Android.Provider
 {
     public enum ThumbnailKind
     {
-        MiniKind = 1,
-        FullScreenKind = 2,
         MicroKind = 3
     }
 
@@ -188,9 +186,7 @@ namespace Android.Media
 
     public enum MetadataKey
     {
-        Duration = 9,
-        VideoWidth = 18,
-        VideoHeight = 19
+        Duration = 9
     }
 
     // Duration (milliseconds, as a string) read from the MP4 movie header; "0" when the file has none.

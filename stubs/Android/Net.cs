@@ -39,17 +39,12 @@ namespace Android.Net
     public enum TransportType
     {
         Cellular = 0,
-        Wifi = 1,
-        Bluetooth = 2,
-        Ethernet = 3,
-        Vpn = 4
+        Wifi = 1
     }
 
     public enum NetCapability
     {
-        NotMetered = 11,
-        Internet = 12,
-        Validated = 16
+        Internet = 12
     }
 
     public enum ConnectivityType

@@ -18,7 +18,6 @@ namespace Android.Views
     public enum ViewStates
     {
         Visible = 0,
-        Invisible = 4,
         Gone = 8
     }
 
@@ -353,14 +352,9 @@ namespace Android.Views
         }
     }
 
-    [Flags]
     public enum ShowAsAction
     {
-        Never = 0,
-        IfRoom = 1,
-        Always = 2,
-        WithText = 4,
-        CollapseActionView = 8
+        Always = 2
     }
 
     public interface IMenu : Android.Runtime.IJavaObject
@@ -430,11 +424,7 @@ namespace Android.Views
     public enum WindowManagerFlags
     {
         KeepScreenOn = 0x80,
-        LayoutNoLimits = 0x200,
-        Fullscreen = 0x400,
-        ForceNotFullscreen = 0x800,
-        Secure = 0x2000,
-        TranslucentStatus = 0x4000000
+        Fullscreen = 0x400
     }
 
     // The activity's window: its flags and the root view the content view goes in.
