@@ -282,7 +282,6 @@ namespace AndroidX.AppCompat.Widget
 {
     public class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Title { get; set; }
@@ -292,7 +291,6 @@ namespace AndroidX.AppCompat.Widget
     // SetQuery raises QueryTextChange (when the text changes) and, with submit, QueryTextSubmit.
     public class SearchView : LinearLayout
     {
-        public SearchView(Context context) : base(context) { }
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Query { get; private set; } = "";
@@ -344,7 +342,6 @@ namespace AndroidX.DrawerLayout.Widget
     {
         private readonly HashSet<int> _open = new HashSet<int>();
 
-        public DrawerLayout(Context context) : base(context) { }
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void OpenDrawer(int gravity) => Instrumentation.Execute(() => _open.Add(gravity));
@@ -363,11 +360,8 @@ namespace AndroidX.Core.View
 
 namespace AndroidX.ViewPager.Widget
 {
-    public class ViewPager : ViewGroup
+    public class ViewPager
     {
-        public ViewPager(Context context) : base(context) { }
-        public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
     }
 }
 
@@ -375,7 +369,6 @@ namespace AndroidX.CoordinatorLayout.Widget
 {
     public class CoordinatorLayout : ViewGroup
     {
-        public CoordinatorLayout(Context context) : base(context) { }
         public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -390,7 +383,6 @@ namespace AndroidX.RecyclerView.Widget
         private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
 
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 

@@ -519,8 +519,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         private readonly MvxItemViews _items;
         private object _selectedItem;
 
-        public MvxSpinner(Context context) : this(context, null) { }
-
         public MvxSpinner(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             _items = new MvxItemViews(this, attrs, SetSelection);
@@ -566,8 +564,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
     {
         private readonly MvxItemViews _items;
 
-        public MvxListView(Context context) : this(context, null) { }
-
         public MvxListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             _items = new MvxItemViews(this, attrs, position => PerformItemClick(GetChildAt(position), position, position));
@@ -592,8 +588,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         private string _partialText;
         private object _selectedObject;
         private bool _completing;
-
-        public MvxAppCompatAutoCompleteTextView(Context context) : this(context, null) { }
 
         public MvxAppCompatAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -649,20 +643,15 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         }
     }
 
-    public class MvxAppCompatRadioGroup : LinearLayout
+    public class MvxAppCompatRadioGroup
     {
-        public MvxAppCompatRadioGroup(Context context) : base(context) { }
-        public MvxAppCompatRadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace MvvmCross.DroidX
 {
-    public class MvxSwipeRefreshLayout : ViewGroup
+    public class MvxSwipeRefreshLayout
     {
-        public MvxSwipeRefreshLayout(Context context) : base(context) { }
-        public MvxSwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
     }
 }
 
@@ -673,8 +662,6 @@ namespace MvvmCross.DroidX.RecyclerView
     public class MvxRecyclerView : global::AndroidX.RecyclerView.Widget.RecyclerView
     {
         private readonly MvxItemViews _items;
-
-        public MvxRecyclerView(Context context) : this(context, null) { }
 
         public MvxRecyclerView(Context context, IAttributeSet attrs) : base(context, attrs)
             => _items = new MvxItemViews(this, attrs, position => _items.Execute(ItemClick, position));

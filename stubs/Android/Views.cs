@@ -205,7 +205,7 @@ namespace Android.Views
     }
 
     // Builds views from Resources/layout/<name>.xml (see Resources.cs for where files are found). Each element
-    // becomes an instance of the class it names, made with its (Context, IAttributeSet) or (Context) constructor;
+    // becomes an instance of the class it names, made with its (Context, IAttributeSet) constructor;
     // android:id gives the view's Id (the Resource.Id value of the name); children go into ViewGroups; <include> and
     // <merge> work as on Android. Other attributes are left to the views (they get them as the IAttributeSet).
     // An element naming no known view class becomes a FrameLayout (with children) or a plain View.
@@ -313,15 +313,12 @@ namespace Android.Views
                 var withAttrs = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null,
                     new[] { typeof(Context), typeof(IAttributeSet) }, null);
                 if (withAttrs != null) return (View)withAttrs.Invoke(new object[] { context, attrs });
-                var plain = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null,
-                    new[] { typeof(Context) }, null);
-                if (plain != null) return (View)plain.Invoke(new object[] { context });
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
                 ExceptionDispatchInfo.Throw(e.InnerException);
             }
-            throw new InvalidOperationException($"{type.FullName} needs a (Context) or (Context, IAttributeSet) constructor to be inflated");
+            throw new InvalidOperationException($"{type.FullName} needs a (Context, IAttributeSet) constructor to be inflated");
         }
     }
 

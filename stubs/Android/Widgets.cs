@@ -44,13 +44,11 @@ namespace Android.Widget
     // What the user types: setting Text, as the keyboard does, raises TextChanged.
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -59,7 +57,6 @@ namespace Android.Widget
     {
         private bool _checked;
 
-        protected CompoundButton(Context context) : base(context) { }
         protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
@@ -93,14 +90,12 @@ namespace Android.Widget
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     // A click checks it; only code unchecks it.
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public override void Toggle()
@@ -111,7 +106,6 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         // A bitmap set with SetImageBitmap is kept as a BitmapDrawable.
@@ -123,7 +117,6 @@ namespace Android.Widget
 
     public class VideoView : View
     {
-        public VideoView(Context context) : base(context) { }
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         // The video given with SetVideoURI / SetVideoPath.
@@ -150,7 +143,6 @@ namespace Android.Widget
 
     public class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -171,7 +163,6 @@ namespace Android.Widget
     {
         public const int True = -1;
 
-        public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -250,7 +241,6 @@ namespace Android.Widget
 
     public class Spinner : AdapterView
     {
-        public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -259,7 +249,6 @@ namespace Android.Widget
     {
         private float _rating;
 
-        public RatingBar(Context context) : base(context) { }
         public RatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler RatingBarChange;
@@ -315,27 +304,21 @@ namespace Google.Android.Material.FloatingActionButton
 {
     public class FloatingActionButton : ImageView
     {
-        public FloatingActionButton(Context context) : base(context) { }
         public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace Google.Android.Material.Internal
 {
-    public class ScrimInsetsFrameLayout : FrameLayout
+    public class ScrimInsetsFrameLayout
     {
-        public ScrimInsetsFrameLayout(Context context) : base(context) { }
-        public ScrimInsetsFrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace Google.Android.Material.TextField
 {
-    public class TextInputLayout : LinearLayout
+    public class TextInputLayout
     {
-        public TextInputLayout(Context context) : base(context) { }
-        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
         public string Error { get; set; }
     }
 }
@@ -344,7 +327,6 @@ namespace Google.Android.Material.AppBar
 {
     public class AppBarLayout : LinearLayout
     {
-        public AppBarLayout(Context context) : base(context) { }
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -409,13 +391,11 @@ namespace n2jSoft.Iconify.Droid.Widget
     // Text holding {md-...} / {fa-...} tokens; kept as written.
     public class IconTextView : TextView
     {
-        public IconTextView(Context context) : base(context) { }
         public IconTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class IconButton : Button
     {
-        public IconButton(Context context) : base(context) { }
         public IconButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
