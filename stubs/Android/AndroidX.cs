@@ -365,14 +365,6 @@ namespace AndroidX.ViewPager.Widget
     }
 }
 
-namespace AndroidX.CoordinatorLayout.Widget
-{
-    public class CoordinatorLayout : ViewGroup
-    {
-        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-}
-
 namespace AndroidX.RecyclerView.Widget
 {
     // Lays out every item at once: when an adapter is set, and on each Notify*, all view holders are created

@@ -676,11 +676,3 @@ namespace MvvmCross.DroidX.RecyclerView
     }
 }
 
-namespace MvvmCross.DroidX.RecyclerView.ItemTemplates
-{
-    public interface IMvxTemplateSelector
-    {
-        int GetItemViewType(object forItemObject);
-        int GetItemLayoutId(int fromViewType);
-    }
-}

@@ -1,84 +1,85 @@
-// Stand-in for Android, AndroidX, Material and MvvmCross namespaces the Droid code imports but uses nothing from.
+// Stand-in for Android, AndroidX, Material and MvvmCross namespaces the Droid code imports but uses nothing from;
+// a type must exist for the namespace to exist.
 namespace Android.Accounts
 {
-    public sealed class AccountManager
+    internal static class NamespaceMarker
     {
-        private AccountManager() { }
     }
 }
 
 namespace Android.OS.Storage
 {
-    public sealed class StorageManager
+    internal static class NamespaceMarker
     {
-        private StorageManager() { }
     }
 }
 
 namespace Android.Service.Autofill
 {
-    public abstract class AutofillService
+    internal static class NamespaceMarker
     {
-    }
-}
-
-namespace Android.Text
-{
-    public static class TextUtils
-    {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
     }
 }
 
 namespace Android.Webkit
 {
-    public sealed class MimeTypeMap
+    internal static class NamespaceMarker
     {
-        private MimeTypeMap() { }
     }
 }
 
 namespace AndroidX.Activity.Result.Contract
 {
-    public sealed class ActivityResultContracts
+    internal static class NamespaceMarker
     {
-        private ActivityResultContracts() { }
+    }
+}
+
+namespace AndroidX.CoordinatorLayout.Widget
+{
+    internal static class NamespaceMarker
+    {
     }
 }
 
 namespace AndroidX.Core.Graphics.Drawable
 {
-    public static class DrawableCompat
+    internal static class NamespaceMarker
     {
     }
 }
 
 namespace AndroidX.Preference
 {
-    public static class PreferenceManager
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Google.Android.Material.AppBar
+{
+    internal static class NamespaceMarker
     {
     }
 }
 
 namespace Google.Android.Material.Dialog
 {
-    public sealed class MaterialAlertDialogBuilder
+    internal static class NamespaceMarker
     {
-        private MaterialAlertDialogBuilder() { }
     }
 }
 
 namespace Google.Android.Material.Snackbar
 {
-    public sealed class Snackbar
+    internal static class NamespaceMarker
     {
-        private Snackbar() { }
     }
 }
 
-namespace MvvmCross.Platforms.Android.Binding
+namespace MvvmCross.DroidX.RecyclerView.ItemTemplates
 {
-    public static class MvxAndroidPropertyBinding
+    internal static class NamespaceMarker
     {
     }
 }

@@ -323,14 +323,6 @@ namespace Google.Android.Material.TextField
     }
 }
 
-namespace Google.Android.Material.AppBar
-{
-    public class AppBarLayout : LinearLayout
-    {
-        public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-}
-
 namespace n2jSoft.Iconify.Droid
 {
     // Registers icon fonts: Iconify.With<FontAwesomeIcons>("...ttf").With<MaterialIcons>("...ttf"). T is an enum of
