@@ -10,8 +10,7 @@ namespace Xamarin.Essentials
 {
     public enum BrowserLaunchMode
     {
-        SystemPreferred,
-        External
+        SystemPreferred
     }
 
     public static class Browser
@@ -21,8 +20,6 @@ namespace Xamarin.Essentials
             Console.WriteLine($"[browser] {uri}");
             return Task.CompletedTask;
         }
-
-        public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode) => OpenAsync(uri?.ToString(), launchMode);
     }
 
     public readonly struct DevicePlatform
