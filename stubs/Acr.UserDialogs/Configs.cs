@@ -88,16 +88,14 @@ namespace Acr.UserDialogs
 
     public class ActionSheetOption
     {
-        public ActionSheetOption(string text, Action action = null, string icon = null)
+        public ActionSheetOption(string text, Action action)
         {
             Text = text;
             Action = action;
-            ItemIcon = icon;
         }
 
         public string Text { get; }
         public Action Action { get; }
-        public string ItemIcon { get; }
     }
 
     public class ActionSheetConfig
@@ -108,19 +106,19 @@ namespace Acr.UserDialogs
 
         public ActionSheetConfig Add(string text, Action action = null, string icon = null)
         {
-            Options.Add(new ActionSheetOption(text, action, icon));
+            Options.Add(new ActionSheetOption(text, action));
             return this;
         }
 
         public ActionSheetConfig SetDestructive(string text = null, Action action = null, string icon = null)
         {
-            Destructive = new ActionSheetOption(text ?? "Remove", action, icon);
+            Destructive = new ActionSheetOption(text ?? "Remove", action);
             return this;
         }
 
         public ActionSheetConfig SetCancel(string text = null, Action action = null, string icon = null)
         {
-            Cancel = new ActionSheetOption(text ?? "Cancel", action, icon);
+            Cancel = new ActionSheetOption(text ?? "Cancel", action);
             return this;
         }
     }

@@ -14,22 +14,20 @@ namespace Acr.UserDialogs
     public interface IProgressDialog : IDisposable
     {
         string Title { get; set; }
-        bool IsShowing { get; }
-        void Show();
         void Hide();
     }
 
     public interface IUserDialogs
     {
         IDisposable Alert(string message, string title = null, string okText = null);
-        Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null);
+        Task AlertAsync(string message, string title = null, string okText = null);
         IDisposable Confirm(ConfirmConfig config);
-        Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null);
-        IDisposable Toast(string title, TimeSpan? dismissTimer = null);
+        Task<bool> ConfirmAsync(ConfirmConfig config);
+        IDisposable Toast(string title);
         IDisposable Toast(ToastConfig cfg);
         void ShowLoading(string title = null, MaskType? maskType = null);
         void HideLoading();
-        IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
+        IProgressDialog Loading(string title = null);
         IDisposable Prompt(PromptConfig config);
         IDisposable DatePrompt(DatePromptConfig config);
         IDisposable ActionSheet(ActionSheetConfig config);
@@ -37,16 +35,14 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        public static IUserDialogs Instance { get; set; } = new UserDialogsImpl();
-
-        // The Android activity given at start (kept only for reference).
-        public static object CurrentActivity { get; private set; }
+        public static IUserDialogs Instance { get; } = new UserDialogsImpl();
 
         public static ConcurrentQueue<object> Answers { get; } = new ConcurrentQueue<object>();
 
         public static ConcurrentQueue<string> Shown { get; } = new ConcurrentQueue<string>();
 
-        public static void Init(object activity) => CurrentActivity = activity;
+        // The Android activity given at start: the dialogs here need none.
+        public static void Init(object activity) { }
 
         public static void Reset()
         {
@@ -105,13 +101,13 @@ namespace Acr.UserDialogs
 
         private ProgressDialog _loading;
 
-        protected virtual void Record(string line)
+        private void Record(string line)
         {
             UserDialogs.Shown.Enqueue(line);
             Console.WriteLine(line);
         }
 
-        protected virtual object NextAnswer() => UserDialogs.Answers.TryDequeue(out var answer) ? answer : null;
+        private static object NextAnswer() => UserDialogs.Answers.TryDequeue(out var answer) ? answer : null;
 
         private static string Text(string title, string message)
             => string.Join(" - ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s)));
@@ -122,7 +118,7 @@ namespace Acr.UserDialogs
             return Nothing.Instance;
         }
 
-        public Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null)
+        public Task AlertAsync(string message, string title = null, string okText = null)
         {
             Alert(message, title, okText);
             return Task.CompletedTask;
@@ -135,7 +131,7 @@ namespace Acr.UserDialogs
             return Nothing.Instance;
         }
 
-        public Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null)
+        public Task<bool> ConfirmAsync(ConfirmConfig config)
         {
             var answer = Ask(config);
             config.OnAction?.Invoke(answer);
@@ -148,7 +144,7 @@ namespace Acr.UserDialogs
             return NextAnswer() is bool b && b;
         }
 
-        public IDisposable Toast(string title, TimeSpan? dismissTimer = null)
+        public IDisposable Toast(string title)
         {
             Record($"[toast] {title}");
             return Nothing.Instance;
@@ -169,10 +165,10 @@ namespace Acr.UserDialogs
             loading?.Hide();
         }
 
-        public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
+        public IProgressDialog Loading(string title = null)
         {
             var dialog = new ProgressDialog(this, title);
-            if (show) dialog.Show();
+            dialog.Show();
             return dialog;
         }
 
