@@ -6,8 +6,6 @@ namespace TinyCsvParser.TypeConverter
 {
 	public interface ITypeConverter<TTargetType>
 	{
-		Type TargetType { get; }
-
 		bool TryConvert(string value, out TTargetType result);
 	}
 
@@ -47,8 +45,6 @@ namespace TinyCsvParser.TypeConverter
 			{
 				this.tryParse = tryParse;
 			}
-
-			public Type TargetType => typeof(T);
 
 			public bool TryConvert(string value, out T result) => tryParse(value, out result);
 		}
