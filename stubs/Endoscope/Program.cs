@@ -90,18 +90,12 @@ namespace TelraDex.Endoscope
             }
         }
 
-        // Any GET: 200 and an endless multipart/x-mixed-replace stream, ~10 frames a second.
+        // The request (the app's GET) read: 200 and an endless multipart/x-mixed-replace stream, ~10 frames a second.
         private async Task ServeMjpeg(NetworkStream stream)
         {
             var reader = new StreamReader(stream, Encoding.ASCII);
-            string request = await reader.ReadLineAsync();
             while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
             {
-            }
-            if (request == null || !request.StartsWith("GET "))
-            {
-                await Write(stream, "HTTP/1.0 405 Method Not Allowed\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                return;
             }
             await Write(stream, "HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n");
             for (int i = 0; ; i = (i + 1) % frames.Length)
