@@ -1,21 +1,12 @@
 // Stand-in for the Java bindings (Mono.Android; the .NET Android workload can't be had here): Java.Lang, IO, Util types.
 using System;
-using System.IO;
 
 namespace Java.Lang
 {
-    // Base of every bound Android type. Dispose is a no-op unless a subclass gives it meaning.
+    // Base of every bound Android type. Dispose is a no-op (no Java peer here).
     public class Object : Android.Runtime.IJavaObject, IDisposable
     {
-        public IntPtr Handle => IntPtr.Zero;
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing) { }
+        public void Dispose() { }
     }
 }
 
@@ -23,30 +14,9 @@ namespace Java.IO
 {
     public class File : Java.Lang.Object
     {
-        public File(string pathname) => Path = pathname ?? throw new ArgumentNullException(nameof(pathname));
+        public File(string pathname) => AbsolutePath = System.IO.Path.GetFullPath(pathname);
 
-        public File(File parent, string child) : this(System.IO.Path.Combine(parent.Path, child)) { }
-
-        public File(string parent, string child) : this(System.IO.Path.Combine(parent, child)) { }
-
-        public string Path { get; }
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
-        public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath);
-        public bool IsDirectory => Directory.Exists(Path);
-        public bool IsFile => System.IO.File.Exists(Path);
-
-        public bool Exists() => IsFile || IsDirectory;
-
-        public bool Delete()
-        {
-            if (IsFile) System.IO.File.Delete(Path);
-            else if (IsDirectory) Directory.Delete(Path);
-            else return false;
-            return true;
-        }
-
-        public override string ToString() => Path;
+        public string AbsolutePath { get; }
     }
 }
 
@@ -54,9 +24,7 @@ namespace Java.Util
 {
     public sealed class Locale : Java.Lang.Object
     {
-        public Locale(string language) => Language = language;
-
-        public string Language { get; }
+        public Locale(string language) { }
     }
 }
 
@@ -84,7 +52,6 @@ namespace Android.Runtime
 {
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
     public static class Extensions
