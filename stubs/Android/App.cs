@@ -90,12 +90,6 @@ namespace Android.App
             LayoutInflater.Inflate(layoutResID, Window.Content, true);
         }
 
-        public virtual void SetContentView(View view)
-        {
-            Window.Content.RemoveAllViews();
-            Window.Content.AddView(view);
-        }
-
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -214,8 +208,6 @@ namespace Android.App
         // The application context. Its data folder is $ANDROID_DATA, else <AppContext.BaseDirectory>/data.
         public static global::Android.Content.Context Context => Instance;
 
-        public override global::Android.Content.Context ApplicationContext => this;
-
         internal static string DataDirectory
         {
             get
@@ -247,18 +239,7 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
             => StartCommandResult.Sticky;
 
-        public virtual void OnDestroy() { }
-
-        // The notification given to StartForeground (null when not in the foreground).
-        public Notification ForegroundNotification { get; private set; }
-
-        public void StartForeground(int id, Notification notification)
-        {
-            ForegroundNotification = notification;
-            Instrumentation.PostNotification(id, notification);
-        }
-
-
+        public void StartForeground(int id, Notification notification) => Instrumentation.PostNotification(id, notification);
     }
 
     public enum NotificationImportance
@@ -269,16 +250,7 @@ namespace Android.App
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance)
-        {
-            Id = id;
-            Name = name;
-            Importance = importance;
-        }
-
-        public string Id { get; }
-        public string Name { get; set; }
-        public NotificationImportance Importance { get; set; }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { }
     }
 
     // What NotificationCompat.Builder.Build() made.
@@ -286,32 +258,21 @@ namespace Android.App
     {
         internal Notification() { }
 
-        public string ChannelId { get; internal set; }
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
-        public int SmallIcon { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
         public int Number { get; internal set; }
-        public bool AutoCancel { get; internal set; }
-        public bool ShowWhen { get; internal set; }
-        public bool Ongoing { get; internal set; }
-        public int ProgressMax { get; internal set; }
-        public int Progress { get; internal set; }
-        public bool ProgressIndeterminate { get; internal set; }
     }
 
-    // Notify and channels are recorded in Instrumentation.Notifications / NotificationChannels; Notify prints
-    // "[notification] title: text" when the title or text differs from the last one posted with that id.
+    // Notify is recorded in Instrumentation.Notifications and prints "[notification] title: text" when the title or
+    // text differs from the last one posted with that id.
     public class NotificationManager : Java.Lang.Object
     {
         internal NotificationManager() { }
 
-        public void CreateNotificationChannel(NotificationChannel channel) => Instrumentation.AddChannel(channel);
+        public void CreateNotificationChannel(NotificationChannel channel) { }
 
         public void Notify(int id, Notification notification) => Instrumentation.PostNotification(id, notification);
-
-        public void Cancel(int id) { }
-
     }
 
     public enum PendingIntentFlags
@@ -322,20 +283,16 @@ namespace Android.App
     {
         private readonly Context _context;
 
-        private PendingIntent(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        private PendingIntent(Context context, Intent intent)
         {
             _context = context;
-            RequestCode = requestCode;
             Intent = intent;
-            Flags = flags;
         }
 
-        public int RequestCode { get; }
         public Intent Intent { get; }
-        public PendingIntentFlags Flags { get; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent(context, requestCode, intent, flags);
+            => new PendingIntent(context, intent);
 
         // As when the user taps the notification: starts the intent's activity.
         public void Send() => _context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
@@ -350,52 +307,29 @@ namespace AndroidX.Core.App
     {
         public class Builder : Java.Lang.Object
         {
-            private string _channelId;
             private string _title;
             private string _text;
-            private int _smallIcon;
             private PendingIntent _contentIntent;
             private int _number;
-            private bool _autoCancel;
-            private bool _showWhen = true;
-            private bool _ongoing;
-            private int _progressMax;
-            private int _progress;
-            private bool _indeterminate;
 
-            public Builder(Context context, string channelId) => _channelId = channelId;
+            public Builder(Context context, string channelId) { }
 
-            public Builder SetChannelId(string channelId) { _channelId = channelId; return this; }
+            public Builder SetChannelId(string channelId) => this;
             public Builder SetContentTitle(string title) { _title = title; return this; }
             public Builder SetContentText(string text) { _text = text; return this; }
-            public Builder SetSmallIcon(int icon) { _smallIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentIntent(PendingIntent intent) { _contentIntent = intent; return this; }
             public Builder SetNumber(int number) { _number = number; return this; }
-            public Builder SetAutoCancel(bool autoCancel) { _autoCancel = autoCancel; return this; }
-            public Builder SetShowWhen(bool show) { _showWhen = show; return this; }
-
-            public Builder SetProgress(int max, int progress, bool indeterminate)
-            {
-                _progressMax = max;
-                _progress = progress;
-                _indeterminate = indeterminate;
-                return this;
-            }
+            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetShowWhen(bool show) => this;
+            public Builder SetProgress(int max, int progress, bool indeterminate) => this;
 
             public Notification Build() => new Notification
             {
-                ChannelId = _channelId,
                 ContentTitle = _title,
                 ContentText = _text,
-                SmallIcon = _smallIcon,
                 ContentIntent = _contentIntent,
-                Number = _number,
-                AutoCancel = _autoCancel,
-                ShowWhen = _showWhen,
-                Ongoing = _ongoing,
-                ProgressMax = _progressMax,
-                Progress = _progress,
-                ProgressIndeterminate = _indeterminate
+                Number = _number
             };
         }
     }

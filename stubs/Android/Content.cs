@@ -86,8 +86,6 @@ namespace Android.Content
 
         public ComponentName StartForegroundService(Intent service) => Instrumentation.StartService(service);
 
-        public bool StopService(Intent service) => service?.Component?.Type != null && Instrumentation.StopService(service.Component.Type);
-
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
         // A filter for ACTION_BATTERY_CHANGED returns the sticky battery intent (the receiver may be null).

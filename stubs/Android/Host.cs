@@ -28,7 +28,6 @@ namespace Android.App
         private static readonly List<Service> _services = new List<Service>();
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
         private static readonly List<PostedNotification> _notifications = new List<PostedNotification>();
-        private static readonly List<NotificationChannel> _channels = new List<NotificationChannel>();
         private static readonly List<string> _toasts = new List<string>();
         private static readonly List<Intent> _intents = new List<Intent>();
         private static readonly List<Exception> _uncaught = new List<Exception>();
@@ -49,8 +48,6 @@ namespace Android.App
             public Notification Notification { get; }
             public string Title => Notification.ContentTitle;
             public string Text => Notification.ContentText;
-            public int Progress => Notification.Progress;
-            public int ProgressMax => Notification.ProgressMax;
         }
 
         // Activities alive, bottom to top; Current is the top one.
@@ -60,7 +57,6 @@ namespace Android.App
         public static IReadOnlyList<BroadcastReceiver> Receivers { get { lock (Gate) return _receivers.Select(r => r.Receiver).ToList(); } }
         // Every Notify / StartForeground, in order (a progress update is one more entry).
         public static IReadOnlyList<PostedNotification> Notifications { get { lock (Gate) return _notifications.ToList(); } }
-        public static IReadOnlyList<NotificationChannel> NotificationChannels { get { lock (Gate) return _channels.ToList(); } }
         public static IReadOnlyList<string> Toasts { get { lock (Gate) return _toasts.ToList(); } }
         // Intents that named no activity of the app (system settings panels, share sheets...).
         public static IReadOnlyList<Intent> StartedIntents { get { lock (Gate) return _intents.ToList(); } }
@@ -93,7 +89,6 @@ namespace Android.App
                 _services.Clear();
                 _receivers.Clear();
                 _notifications.Clear();
-                _channels.Clear();
                 _toasts.Clear();
                 _intents.Clear();
                 _uncaught.Clear();
@@ -353,22 +348,6 @@ namespace Android.App
             return intent.Component;
         }
 
-        internal static bool StopService(Type type)
-        {
-            Service service;
-            lock (Gate) service = _services.FirstOrDefault(s => s.GetType() == type);
-            if (service == null) return false;
-            Post(() =>
-            {
-                lock (Gate)
-                {
-                    if (!_services.Remove(service)) return;
-                }
-                service.OnDestroy();
-            });
-            return true;
-        }
-
         // ---- receivers ----
 
         internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
@@ -413,15 +392,6 @@ namespace Android.App
             }
             if (last == null || last.Title != notification.ContentTitle || last.Text != notification.ContentText)
                 Console.WriteLine($"[notification] {notification.ContentTitle}: {notification.ContentText}");
-        }
-
-        internal static void AddChannel(NotificationChannel channel)
-        {
-            lock (Gate)
-            {
-                _channels.RemoveAll(c => c.Id == channel.Id);
-                _channels.Add(channel);
-            }
         }
 
         internal static void ShowToast(string text)
