@@ -1,9 +1,6 @@
-using System;
-
 namespace TelraDex.Dto
 {
 	public interface IEntityDto
 	{
-		DateTime DateMaj { get; set; }
 	}
 }

@@ -1,12 +1,9 @@
 namespace TelraDex.Core.Enums
 {
     /// <summary>
-    /// Icônes de la police TelraDex (iconify/telradex.ttf), écrites "eb-..." dans les textes.
+    /// Police d'icônes TelraDex (iconify/telradex.ttf), enregistrée au démarrage.
     /// </summary>
     public enum TelraDexIcons
     {
-        eb_ia,
-        eb_pistolet,
-        eb_vache
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using System.Reflection;
 using MvvmCross.ViewModels;
 
 namespace TelraDex.Core.Validator
@@ -12,22 +11,14 @@ namespace TelraDex.Core.Validator
 
 		IValidationEntry For<T>(Expression<Func<T>> property);
 
-		IValidationEntry For(String propertyName);
-
-		IValidationEntry For(PropertyInfo pInfo);
-
 		IValidationEntry For<TViewModel, T>(TViewModel viewModel, Expression<Func<TViewModel, T>> property)
 			where TViewModel : MvxNotifyPropertyChanged;
-
-		IValidationEntry For(MvxNotifyPropertyChanged viewModel, PropertyInfo pInfo);
 
 		void ClearAll();
 
 		void ClearErrors();
 
 		void ClearSavedState();
-
-		IValidationErrors ErrorsFor(String fullName);
 
 		bool Enabled { get; set; }
 

@@ -13,7 +13,6 @@ namespace TelraDex.Core.Validator
 		List<String> LinkedTo { get; }
 		String FullName { get; }
 		MvxNotifyPropertyChanged ViewModel { get; }
-		String PropertyName { get; }
 		PropertyInfo Property { get; }
 		Func<object> Selector { get; }
 		PropertyInfo ErrorProperty { get; }
@@ -23,12 +22,6 @@ namespace TelraDex.Core.Validator
 
 		IValidationEntry LinkTo<T>(Expression<Func<T>> property);
 
-		IValidationEntry LinkTo<TViewModel, T>(TViewModel viewModel, Expression<Func<TViewModel, T>> property)
-			where TViewModel : MvxNotifyPropertyChanged;
-
 		IValidationEntry WithErrorProperty(Expression<Func<IValidationErrors>> errorProperty);
-
-		IValidationEntry WithErrorProperty<T>(T viewModel, Expression<Func<T, IValidationErrors>> errorProperty)
-			where T : MvxNotifyPropertyChanged;
 	}
 }
