@@ -6,7 +6,6 @@ using System.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Locations;
 using Android.Net;
@@ -40,7 +39,6 @@ namespace Android
         public static class Id
         {
             public const int Content = 16908290;
-            public const int Home = 16908332;
         }
     }
 }
@@ -62,12 +60,10 @@ namespace Android.Content
         public virtual string PackageName => ResourceTable.PackageName;
         public PackageManager PackageManager => new PackageManager();
         private Resources _resources;
-        public virtual Resources Resources => _resources ??= new Resources(this);
+        public virtual Resources Resources => _resources ??= new Resources();
         public virtual Resources.Theme Theme => _theme ??= new Resources.Theme();
 
         public Java.IO.File FilesDir => Folder("files");
-
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
@@ -152,12 +148,9 @@ namespace Android.Content
         public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionView = "android.intent.action.VIEW";
         public const string ExtraStream = "android.intent.extra.STREAM";
 
         private readonly Bundle _extras = new Bundle();
-
-        public Intent() { }
 
         public Intent(string action) => Action = action;
 
@@ -169,7 +162,6 @@ namespace Android.Content
             Component = o.Component;
             Flags = o.Flags;
             Type = o.Type;
-            Data = o.Data;
             _extras.PutAll(o._extras);
         }
 
@@ -177,18 +169,14 @@ namespace Android.Content
         public ComponentName Component { get; set; }
         public ActivityFlags Flags { get; set; }
         public string Type { get; set; }
-        public Android.Net.Uri Data { get; set; }
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetType(string type) { Type = type; return this; }
 
-        public Intent PutExtra(string name, string value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, bool value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, int value) { _extras.Set(name, value); return this; }
-        public Intent PutExtra(string name, long value) { _extras.Set(name, value); return this; }
-        public Intent PutExtra(string name, double value) { _extras.Set(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { _extras.Set(name, value); return this; }
 
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
@@ -247,7 +235,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != ResourceTable.PackageName) throw new NameNotFoundException(packageName);
-            return new PackageInfo(packageName, ResourceTable.VersionName, ResourceTable.VersionCode);
+            return new PackageInfo(ResourceTable.VersionName);
         }
 
         public class NameNotFoundException : Exception
@@ -258,40 +246,27 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        internal PackageInfo(string packageName, string versionName, int versionCode)
-        {
-            PackageName = packageName;
-            VersionName = versionName;
-            VersionCode = versionCode;
-        }
+        internal PackageInfo(string versionName) => VersionName = versionName;
 
-        public string PackageName { get; }
         public string VersionName { get; }
-        public int VersionCode { get; }
     }
 }
 
 namespace Android.Content.Res
 {
+    // The locale the app gives its resources (Localize) is not kept: nothing here reads it.
     public class Configuration : Java.Lang.Object
     {
-        public Java.Util.Locale Locale { get; private set; }
-
-        public void SetLocale(Java.Util.Locale locale) => Locale = locale;
+        public void SetLocale(Java.Util.Locale locale) { }
     }
 
     public class Resources : Java.Lang.Object
     {
-        private readonly Context _context;
-
-        internal Resources(Context context) => _context = context;
-
         public DisplayMetrics DisplayMetrics => DisplayMetrics.Current();
 
-        // The locale the app gives its resources (Localize).
-        public Configuration Configuration { get; private set; } = new Configuration();
+        public Configuration Configuration { get; } = new Configuration();
 
-        public void UpdateConfiguration(Configuration config, DisplayMetrics metrics) => Configuration = config;
+        public void UpdateConfiguration(Configuration config, DisplayMetrics metrics) { }
 
         // From Resources/values/*.xml of the app's output folder, by the name the app's Resource.String gives the id.
         public string GetString(int id)
@@ -300,20 +275,9 @@ namespace Android.Content.Res
             return ResourceTable.GetString(name) ?? throw new NotFoundException($"No <string name=\"{name}\"> in Resources/values");
         }
 
-        public string GetString(int id, params object[] formatArgs) => string.Format(GetString(id), formatArgs);
-
-        // From the app's Resource class (nested class named like defType: "id", "layout", "string"...); 0 if unknown.
-
-
-        // The theme's colorPrimary (Resources/values colors "colorPrimary") and the app's colours give a
-        // ColorDrawable; anything else a plain drawable standing for the resource.
+        // The theme's colorPrimary (the id Theme.ResolveAttribute gives) as a ColorDrawable.
         public Drawable GetDrawable(int id)
-        {
-            if (id == ResourceTable.ColorPrimaryId) return new ColorDrawable(ResourceTable.PrimaryColor);
-            var colorName = ResourceTable.GetName("Color", id);
-            if (colorName != null && ResourceTable.GetColor(colorName) is Color color) return new ColorDrawable(color);
-            return new ResourceDrawable(id);
-        }
+            => id == ResourceTable.ColorPrimaryId ? new ColorDrawable(ResourceTable.PrimaryColor) : throw new NotFoundException($"Drawable resource ID #0x{id:x}");
 
         public sealed class Theme : Java.Lang.Object
         {
@@ -331,12 +295,6 @@ namespace Android.Content.Res
         public class NotFoundException : Exception
         {
             public NotFoundException(string message) : base(message) { }
-        }
-
-        private sealed class ResourceDrawable : Drawable
-        {
-            internal ResourceDrawable(int id) => ResourceId = id;
-            internal int ResourceId { get; }
         }
     }
 }
@@ -359,25 +317,13 @@ namespace Android.OS
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public Bundle() { }
-
-        public Bundle(Bundle b) => PutAll(b);
-
         public int Size() => _values.Count;
-        public bool IsEmpty => _values.Count == 0;
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
-        public void Remove(string key) => _values.Remove(key);
-        public void Clear() => _values.Clear();
 
         public void PutAll(Bundle bundle)
         {
-            if (bundle == null) return;
             foreach (var pair in bundle._values) _values[pair.Key] = pair.Value;
         }
 
-
-        public string GetString(string key) => Get(key) as string;
-        public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
 

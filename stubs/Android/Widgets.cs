@@ -284,8 +284,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
 
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
-
         public void Show() => Instrumentation.ShowToast(Text);
     }
 }
