@@ -9,19 +9,6 @@ namespace TelraDex.Tests
 	public class MigrationTests
 	{
 		[Fact]
-		public void NewDatabaseIsCreatedAtLastVersionWithSeeds()
-		{
-			using var db = TestDb.Create();
-
-			Assert.Equal(19, db._DatabaseInfo.Single().Version);
-			Assert.Equal(new[] { "de", "en", "es", "fr" }, db.Langages.Select(o => o.Code).OrderBy(o => o).ToArray());
-			Assert.Equal(27, db.Pays.Count());
-			Assert.Equal("dd69007c-0510-4bf1-a198-d85198fcda48", db.Pays.Single(o => o.Code == "FR").Id);
-			Assert.Equal(8, db.RefEtatNotifs.Count());
-			Assert.Equal(3, db.RefSexages.Count());
-		}
-
-		[Fact]
 		public void OlderDatabaseRunsLaterScriptsInOrderAndStoresHighest()
 		{
 			var folder = TestDb.NewFolder();

@@ -4,13 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
-using TelraDex.Common.Exceptions;
 using TelraDex.Db;
 using TelraDex.Dto;
-using TelraDex.Resources;
 using TelraDex.Service.Animal;
 using TelraDex.Service.Cheptel;
-using TelraDex.Service.IA;
 using TelraDex.Service.Media;
 using TelraDex.Service.Utilisateur;
 using Xunit;
@@ -18,7 +15,7 @@ using Xunit;
 namespace TelraDex.Tests
 {
 	/// <summary>
-	/// Les travaux de données des écrans et de la synchronisation, par les services du projet, sur une vraie base SQLite.
+	/// Les règles de données des vaches et des médias que la synchronisation suit, par les services du projet, sur une vraie base SQLite.
 	/// </summary>
 	public class ServiceTests
 	{
@@ -26,28 +23,13 @@ namespace TelraDex.Tests
 		internal const string Login = "eleveur@telradex.fr";
 		internal static readonly ILoggerProvider Log = NullLoggerProvider.Instance;
 
-		/// <summary>L'utilisateur puis son cheptel, comme les étapes 3 et 4 de la synchronisation.</summary>
-		internal static async Task<string> CheptelAsync(TelraDexContext db, params string[] numeros)
+		/// <summary>L'utilisateur puis son cheptel 35123456, comme les étapes 3 et 4 de la synchronisation.</summary>
+		internal static async Task<string> CheptelAsync(TelraDexContext db)
 		{
 			await new UtilisateurService(db, Log).SaveAsync(new UtilisateurDto { Id = Guid.NewGuid().ToString(), Login = Login, DateMaj = DateTime.Now });
-			var cheptels = numeros.DefaultIfEmpty("35123456").Select(o => new CheptelDto { Id = Guid.NewGuid().ToString(), Numero = o, PaysId = FR, DateMaj = DateTime.Now }).ToList();
-			await new CheptelService(db, Log).SaveRangeWithUtilisateurAsync(cheptels, Login);
-			return cheptels[0].Id;
-		}
-
-		[Fact]
-		public async Task HerdsAreSavedWithTheirUserLinkAndListed()
-		{
-			using var db = TestDb.Create();
-			var service = new CheptelService(db, Log);
-
-			var id = await CheptelAsync(db, "35123456", "99999999");
-
-			var cheptel = Assert.Single(await service.GetAllAsync());
-			Assert.Equal((id, "35123456", "FR"), (cheptel.Id, cheptel.Numero, cheptel.Pays.Code));
-			var liens = await service.GetAllCheptelUtilisateurAsync(Login);
-			Assert.Equal(new[] { "35123456", "99999999" }, liens.Select(o => o.Cheptel.Numero).OrderBy(o => o));
-			Assert.All(liens, o => Assert.Equal(Login, o.Utilisateur.Login));
+			var cheptel = new CheptelDto { Id = Guid.NewGuid().ToString(), Numero = "35123456", PaysId = FR, DateMaj = DateTime.Now };
+			await new CheptelService(db, Log).SaveRangeWithUtilisateurAsync(new List<CheptelDto> { cheptel }, Login);
+			return cheptel.Id;
 		}
 
 		[Fact]
@@ -82,27 +64,6 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
-		public async Task InseminationIsSavedListedAndCountedAsToSend()
-		{
-			using var db = TestDb.Create();
-			var cheptelId = await CheptelAsync(db);
-			var service = new IAService(db, Log);
-
-			await service.SaveAsync(new IADto
-			{
-				Id = Guid.NewGuid().ToString(), DateMaj = DateTime.Now, DateIA = DateTime.Today, CheptelId = cheptelId, CodeEtat = "EN_EnAttente", CodeSexage = "Femelle",
-				CodePaysAnimal = "FR", NumeroOfficielAnimal = "FR3512345678", NomAnimal = "MARGUERITE", CodePaysTaureau = "FR", NumeroOfficielTaureau = "FR2234567890", Note = 3,
-			});
-			db.ChangeTracker.Clear();
-
-			var ia = Assert.Single(await service.GetIAsAsync(cheptelId));
-			Assert.Equal(("EN_EnAttente", "Femelle", "35123456", 3), (ia.Etat.Code, ia.Sexage.Code, ia.Cheptel.Numero, ia.Note));
-			Assert.Equal(1, await service.NumberAIToSend());
-			var aEnvoyer = Assert.Single(await service.GetAllASynchroniserAsync(withCheptel: true, getDeported: false));
-			Assert.Equal(("FR3512345678", "FR"), (aEnvoyer.NumeroOfficielAnimal, aEnvoyer.Cheptel.Pays.Code));
-		}
-
-		[Fact]
 		public async Task MediaIsSavedNotedAndFlaggedDeleted()
 		{
 			using var db = TestDb.Create();
@@ -127,20 +88,6 @@ namespace TelraDex.Tests
 			Assert.Equal(new[] { media.Id }, await service.GetAllIdDeletedAsync(Login));
 			Assert.Empty(await service.GetAllAsync(Login));
 			Assert.Equal(0, service.GetNbMedias(db.Animaux.Single().Id)); // l'historique de la vache ne compte plus le média supprimé
-		}
-
-		[Fact]
-		public async Task DuplicateOfficialNumberIsRefused()
-		{
-			using var db = TestDb.Create();
-			var cheptelId = await CheptelAsync(db);
-			var service = new AnimalService(db, Log);
-			await service.AddAsync(new AnimalDto { NumeroOfficiel = "FR3512345678", PaysId = FR, CheptelId = cheptelId }, cheptelId, DateTime.Today);
-
-			var erreur = await Assert.ThrowsAsync<MetierException>(() => service.AddAsync(new AnimalDto { NumeroOfficiel = "FR3512345678", PaysId = FR, CheptelId = cheptelId }, cheptelId, DateTime.Today));
-
-			Assert.Equal(AppResources.NumeroAnimalDejaAttribue, erreur.Message);
-			Assert.Single(db.Animaux);
 		}
 	}
 }

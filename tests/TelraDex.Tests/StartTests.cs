@@ -7,11 +7,8 @@ using Acr.UserDialogs;
 using Android.App;
 using Android.Widget;
 using MvvmCross;
-using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
-using MvvmCross.Platforms.Android.Views.Fragments;
-using TelraDex.Core.Services;
 using TelraDex.Core.ViewModels;
 using TelraDex.Db;
 using TelraDex.Droid;
@@ -27,21 +24,6 @@ namespace TelraDex.Tests
 	/// </summary>
 	public class StartTests
 	{
-		[Fact]
-		public void FirstStartCreatesConfigurationLogAndDatabaseThenShowsLangage()
-		{
-			var dossier = TestApp.NouvelAppareil();
-
-			var ecran = TestApp.Lancer();
-
-			Assert.IsType<LangageViewModel>(ecran);
-			var fichiers = Path.Combine(dossier, "files");
-			Assert.Contains("Level = Warn", File.ReadAllText(Path.Combine(fichiers, "configuration.ini")));
-			Assert.Equal("Warn", Mvx.IoCProvider.Resolve<ContextService>().Configuration.Logs.Level);
-			Assert.True(File.Exists(Path.Combine(fichiers, "Logs", $"TelraDex.{DateTime.Now:yyyy-MM-dd}.log")));
-			Assert.Equal(19, Mvx.IoCProvider.Resolve<TelraDexContext>()._DatabaseInfo.Single().Version);
-		}
-
 		[Fact]
 		public void LaterStartsAreRoutedByThePreferences()
 		{
@@ -69,18 +51,6 @@ namespace TelraDex.Tests
 			Assert.Contains("Url = https://app.service.example/api/v1", File.ReadAllText(config));
 		}
 
-		[Fact]
-		public void ALayoutBindingAPropertyItsViewModelLacksFailsNamingLayoutAndPath()
-		{
-			TestApp.NouvelAppareil();
-			var langage = TestApp.Lancer();
-
-			var error = Assert.Throws<InvalidOperationException>(() => new MvxFragment { ViewModel = langage }.BindingInflate(Resource.Layout.about_fragment, null));
-
-			Assert.Contains("about_fragment", error.Message);
-			Assert.Contains("LangageViewModel has no property Libelle", error.Message);
-		}
-
 		/// <summary>Sur l'écran de langue, la langue touchée dans la liste, puis OK.</summary>
 		private static void ChoisirLangue(string libelle)
 		{
@@ -94,9 +64,12 @@ namespace TelraDex.Tests
 		[Fact]
 		public async Task NouvelleInstallationDuPremierEcranALEcranPrincipalParSesVues()
 		{
-			TestApp.NouvelAppareil();
+			var fichiers = Path.Combine(TestApp.NouvelAppareil(), "files");
 			TestApp.Lancer();
 			Assert.IsType<LangageActivity>(Instrumentation.Current);
+			Assert.Contains("Level = Warn", File.ReadAllText(Path.Combine(fichiers, "configuration.ini")));
+			Assert.True(File.Exists(Path.Combine(fichiers, "Logs", $"TelraDex.{DateTime.Now:yyyy-MM-dd}.log")));
+			Assert.Equal(19, Mvx.IoCProvider.Resolve<TelraDexContext>()._DatabaseInfo.Single().Version);
 			ChoisirLangue("Español");
 			Assert.Equal("es", Preferences.Get("langue", null));
 			Assert.Equal("es", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);

@@ -45,13 +45,11 @@ namespace TelraDex.Tests
 			return Dossier;
 		}
 
-		/// <summary>Lance l'application sur l'appareil courant ; les réponses de l'utilisateur aux dialogues sont données d'avance.</summary>
-		public static IMvxViewModel Lancer(params object[] reponses)
+		/// <summary>Lance l'application sur l'appareil courant.</summary>
+		public static IMvxViewModel Lancer()
 		{
 			AndroidDevice.Reset();
 			UserDialogs.Reset();
-			foreach (var reponse in reponses)
-				UserDialogs.Answers.Enqueue(reponse);
 			Instrumentation.Launch(typeof(SplashScreen));
 			return MvxAndroidViewPresenter.Current;
 		}
