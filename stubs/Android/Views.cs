@@ -206,9 +206,8 @@ namespace Android.Views
 
     // Builds views from Resources/layout/<name>.xml (see Resources.cs for where files are found). Each element
     // becomes an instance of the class it names, made with its (Context, IAttributeSet) constructor;
-    // android:id gives the view's Id (the Resource.Id value of the name); children go into ViewGroups; <include> and
-    // <merge> work as on Android. Other attributes are left to the views (they get them as the IAttributeSet).
-    // An element naming no known view class becomes a FrameLayout (with children) or a plain View.
+    // android:id gives the view's Id (the Resource.Id value of the name); children go into ViewGroups. Other
+    // attributes are left to the views (they get them as the IAttributeSet).
     public class LayoutInflater : Java.Lang.Object
     {
         private LayoutInflater(Context context) => Context = context;
@@ -224,15 +223,7 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var element = ResourceTable.LoadXml("layout", "Layout", resource).Root;
-            if (element.Name.LocalName == "merge")
-            {
-                if (root == null || !attachToRoot)
-                    throw new InvalidOperationException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                AddChildren(element, root);
-                return root;
-            }
-            var view = CreateTree(element);
+            var view = CreateTree(ResourceTable.LoadXml("layout", "Layout", resource).Root);
             if (root == null) return view;
             view.LayoutParameters = root.AdaptLayoutParams(view.LayoutParameters);
             if (!attachToRoot) return view;
@@ -243,44 +234,16 @@ namespace Android.Views
         private View CreateTree(XElement element)
         {
             var view = CreateView(element);
-            if (view is ViewGroup group) AddChildren(element, group);
+            if (view is ViewGroup group)
+                foreach (var child in element.Elements()) group.AddView(CreateTree(child));
             view.FinishInflate();
             return view;
         }
 
-        private void AddChildren(XElement element, ViewGroup group)
-        {
-            foreach (var child in element.Elements())
-            {
-                switch (child.Name.LocalName)
-                {
-                    case "requestFocus":
-                    case "tag":
-                        continue;
-                    case "include":
-                        var layout = (string)child.Attribute("layout") ?? throw new InvalidOperationException("<include> needs a layout attribute");
-                        var included = ResourceTable.LoadXml("layout", layout.Substring(layout.IndexOf('/') + 1)).Root;
-                        if (included.Name.LocalName == "merge")
-                        {
-                            AddChildren(included, group);
-                            continue;
-                        }
-                        var view = CreateTree(included);
-                        var id = child.Attribute(XName.Get("id", ResourceTable.AndroidNs));
-                        if (id != null) view.Id = ResourceTable.IdFromReference(id.Value);
-                        group.AddView(view);
-                        continue;
-                    default:
-                        group.AddView(CreateTree(child));
-                        continue;
-                }
-            }
-        }
-
         private View CreateView(XElement element)
         {
-            var name = element.Name.LocalName == "view" ? (string)element.Attribute("class") ?? "View" : element.Name.LocalName;
-            var type = ViewTypes.Resolve(name) ?? (element.HasElements ? typeof(FrameLayout) : typeof(View));
+            var name = element.Name.LocalName;
+            var type = ViewTypes.Resolve(name) ?? throw new InvalidOperationException($"Layout element {name}: no view class");
             var attrs = new XmlAttributeSet(element);
             var view = Construct(type, Context, attrs);
             var id = element.Attributes().FirstOrDefault(a => a.Name.LocalName == "id"
@@ -322,7 +285,7 @@ namespace Android.Views
         }
     }
 
-    // Reads Resources/menu/<name>.xml: <item android:id android:title app:actionViewClass> (inside <group> too).
+    // Reads Resources/menu/<name>.xml: <item android:id android:title android:actionViewClass>.
     public class MenuInflater : Java.Lang.Object
     {
         private readonly Context _context;
@@ -334,17 +297,16 @@ namespace Android.Views
             var root = ResourceTable.LoadXml("menu", "Menu", menuRes).Root;
             foreach (var item in root.Descendants().Where(e => e.Name.LocalName == "item"))
             {
-                var id = item.Attribute(XName.Get("id", ResourceTable.AndroidNs));
-                var title = ResourceTable.Text((string)item.Attribute(XName.Get("title", ResourceTable.AndroidNs)));
-                var menuItem = menu.Add(0, id == null ? View.NoId : ResourceTable.IdFromReference(id.Value), menu.Size(), title);
+                var id = (string)item.Attribute(XName.Get("id", ResourceTable.AndroidNs));
+                var title = (string)item.Attribute(XName.Get("title", ResourceTable.AndroidNs));
+                var menuItem = menu.Add(0, ResourceTable.IdFromReference(id), menu.Size(), title);
                 var actionViewClass = item.Attributes().FirstOrDefault(a => a.Name.LocalName == "actionViewClass")?.Value;
                 if (actionViewClass != null)
                 {
                     var type = ViewTypes.Resolve(actionViewClass)
-                               ?? throw new InvalidOperationException($"Menu item {id?.Value}: no view class {actionViewClass}");
+                               ?? throw new InvalidOperationException($"Menu item {id}: no view class {actionViewClass}");
                     menuItem.SetActionView(LayoutInflater.Construct(type, _context, null));
                 }
-                if ((string)item.Attribute(XName.Get("visible", ResourceTable.AndroidNs)) == "false") menuItem.SetVisible(false);
             }
         }
     }
@@ -463,9 +425,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceUri, string attribute);
     }
 

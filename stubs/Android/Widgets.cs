@@ -12,14 +12,14 @@ using Android.Widget;
 
 namespace Android.Widget
 {
-    // android:text gives the first text ("@string/name" or the text itself); a change of Text raises TextChanged.
+    // android:text gives the first text; a change of Text raises TextChanged.
     public class TextView : View
     {
         private string _text = "";
 
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
-            => Text = ResourceTable.Text(attrs?.GetAttributeValue(ResourceTable.AndroidNs, "text")) ?? "";
+            => Text = attrs.GetAttributeValue(ResourceTable.AndroidNs, "text") ?? "";
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
