@@ -287,7 +287,6 @@ namespace Android.Content.Res
             {
                 if (resid != Android.Resource.Attribute.ColorPrimary) return false;
                 outValue.ResourceId = ResourceTable.ColorPrimaryId;
-                outValue.Data = ResourceTable.PrimaryColor.ToArgb();
                 return true;
             }
         }

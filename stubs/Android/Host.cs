@@ -440,9 +440,6 @@ namespace Android.OS
         public static int BatteryLevel { get; set; } = 80;
         public static int BatteryScale { get; set; } = 100;
         public static bool BatteryCharging { get; set; }
-        public static int ScreenWidthPixels { get; set; } = 1080;
-        public static int ScreenHeightPixels { get; set; } = 1920;
-        public static float Density { get; set; } = 3f;
         // Whether the device reaches the internet (ConnectivityManager.ActiveNetworkInfo, NET_CAPABILITY_INTERNET).
         public static bool InternetConnected { get; set; } = true;
 
@@ -508,9 +505,6 @@ namespace Android.OS
             BatteryLevel = 80;
             BatteryScale = 100;
             BatteryCharging = false;
-            ScreenWidthPixels = 1080;
-            ScreenHeightPixels = 1920;
-            Density = 3f;
             InternetConnected = true;
         }
 

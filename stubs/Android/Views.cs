@@ -9,7 +9,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
-using Android.OS;
 using Android.Util;
 using Android.Widget;
 
@@ -76,17 +75,6 @@ namespace Android.Views
 
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
 
-        protected virtual void OnFinishInflate() { }
-
-        internal void FinishInflate() => OnFinishInflate();
-
-
-        public bool Post(Action action)
-        {
-            action();
-            return true;
-        }
-
         public class LongClickEventArgs : EventArgs
         {
             public LongClickEventArgs(bool handled) => Handled = handled;
@@ -103,29 +91,18 @@ namespace Android.Views
 
         protected ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-
-
         public int ChildCount => _children.Count;
 
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public virtual void AddView(View child) => AddView(child, -1);
-
-        public virtual void AddView(View child, int index)
+        public virtual void AddView(View child)
         {
             if (child == null) throw new ArgumentNullException(nameof(child));
             if (child.Parent != null)
                 throw new InvalidOperationException("The specified child already has a parent. You must call RemoveView() on the child's parent first.");
             child.LayoutParameters = AdaptLayoutParams(child.LayoutParameters);
             child.Parent = this;
-            if (index < 0 || index > _children.Count) _children.Add(child);
-            else _children.Insert(index, child);
-        }
-
-        public virtual void AddView(View child, LayoutParams @params)
-        {
-            child.LayoutParameters = @params;
-            AddView(child);
+            _children.Add(child);
         }
 
         public virtual void RemoveView(View view)
@@ -139,20 +116,15 @@ namespace Android.Views
             _children.Clear();
         }
 
-        // The layout params a child of this group gets (a RelativeLayout child gets RelativeLayout.LayoutParams...).
-        protected virtual LayoutParams GenerateDefaultLayoutParams() => new MarginLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+        // The kind of layout params a child of this group gets (a RelativeLayout child gets RelativeLayout.LayoutParams).
+        // Nothing reads sizes, margins or rules here: the params only have their kind.
+        protected virtual LayoutParams GenerateDefaultLayoutParams() => new MarginLayoutParams();
 
-        // Keeps params of the kind this group makes; others are converted (sizes and margins kept).
+        // Keeps params of the kind this group makes; others are replaced.
         internal LayoutParams AdaptLayoutParams(LayoutParams given)
         {
             var made = GenerateDefaultLayoutParams();
-            if (given == null) return made;
-            if (made.GetType().IsInstanceOfType(given)) return given;
-            made.Width = given.Width;
-            made.Height = given.Height;
-            if (given is MarginLayoutParams from && made is MarginLayoutParams to)
-                to.SetMargins(from.LeftMargin, from.TopMargin, from.RightMargin, from.BottomMargin);
-            return made;
+            return made.GetType().IsInstanceOfType(given) ? given : made;
         }
 
         internal override View FindViewTraversal(int id)
@@ -168,39 +140,11 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
-            public const int WrapContent = -2;
-
-            public LayoutParams(int width, int height)
-            {
-                Width = width;
-                Height = height;
-            }
-
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
-
-            public int Width { get; set; }
-            public int Height { get; set; }
         }
 
         public class MarginLayoutParams : LayoutParams
         {
-            public MarginLayoutParams(int width, int height) : base(width, height) { }
-
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
-
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
-            }
+            public void SetMargins(int left, int top, int right, int bottom) { }
         }
     }
 
@@ -217,9 +161,7 @@ namespace Android.Views
         // Told of each view made from an element, with its attributes (the binding engine reads MvxBind there).
         internal Action<View, IAttributeSet> ViewCreated;
 
-        public static LayoutInflater From(Context context) => new LayoutInflater(context ?? Application.Context);
-
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
@@ -236,7 +178,6 @@ namespace Android.Views
             var view = CreateView(element);
             if (view is ViewGroup group)
                 foreach (var child in element.Elements()) group.AddView(CreateTree(child));
-            view.FinishInflate();
             return view;
         }
 
@@ -246,27 +187,10 @@ namespace Android.Views
             var type = ViewTypes.Resolve(name) ?? throw new InvalidOperationException($"Layout element {name}: no view class");
             var attrs = new XmlAttributeSet(element);
             var view = Construct(type, Context, attrs);
-            var id = element.Attributes().FirstOrDefault(a => a.Name.LocalName == "id"
-                                                              && (a.Name.NamespaceName == ResourceTable.AndroidNs || a.Name.NamespaceName == ""));
-            if (id != null) view.Id = ResourceTable.IdFromReference(id.Value);
-            var width = Dimension((string)element.Attribute(XName.Get("layout_width", ResourceTable.AndroidNs)));
-            var height = Dimension((string)element.Attribute(XName.Get("layout_height", ResourceTable.AndroidNs)));
-            if (width.HasValue || height.HasValue)
-                view.LayoutParameters = new ViewGroup.LayoutParams(width ?? ViewGroup.LayoutParams.WrapContent, height ?? ViewGroup.LayoutParams.WrapContent);
+            var id = (string)element.Attribute(XName.Get("id", ResourceTable.AndroidNs));
+            if (id != null) view.Id = ResourceTable.IdFromReference(id);
             ViewCreated?.Invoke(view, attrs);
             return view;
-        }
-
-        // Parent-specific params are made when the view is added; keep the sizes read from the file.
-        private static int? Dimension(string value)
-        {
-            if (string.IsNullOrEmpty(value)) return null;
-            if (value == "match_parent" || value == "fill_parent") return ViewGroup.LayoutParams.MatchParent;
-            if (value == "wrap_content") return ViewGroup.LayoutParams.WrapContent;
-            var digits = new string(value.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
-            return float.TryParse(digits, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number)
-                ? (int)number
-                : null;
         }
 
         internal static View Construct(Type type, Context context, IAttributeSet attrs)
@@ -320,23 +244,16 @@ namespace Android.Views
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
         IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
         void RemoveItem(int id);
-        void Clear();
         int Size();
     }
 
     public interface IMenuItem : Android.Runtime.IJavaObject
     {
         int ItemId { get; }
-        string Title { get; }
-        bool IsVisible { get; }
-        Drawable Icon { get; }
         View ActionView { get; }
-        ShowAsAction ShowAsAction { get; }
         void SetShowAsAction(ShowAsAction actionEnum);
         IMenuItem SetIcon(Drawable icon);
-        IMenuItem SetVisible(bool visible);
         IMenuItem SetActionView(View view);
     }
 
@@ -346,36 +263,25 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var item = new MenuItemImpl(itemId, title);
+            var item = new MenuItemImpl(itemId);
             _items.Add(item);
             return item;
         }
 
         public IMenuItem FindItem(int id) => _items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => _items[index];
         public void RemoveItem(int id) => _items.RemoveAll(i => i.ItemId == id);
-        public void Clear() => _items.Clear();
         public int Size() => _items.Count;
     }
 
     internal sealed class MenuItemImpl : Java.Lang.Object, IMenuItem
     {
-        internal MenuItemImpl(int id, string title)
-        {
-            ItemId = id;
-            Title = title;
-        }
+        internal MenuItemImpl(int id) => ItemId = id;
 
         public int ItemId { get; }
-        public string Title { get; }
-        public bool IsVisible { get; private set; } = true;
-        public Drawable Icon { get; private set; }
         public View ActionView { get; private set; }
-        public ShowAsAction ShowAsAction { get; private set; }
 
-        public void SetShowAsAction(ShowAsAction actionEnum) => ShowAsAction = actionEnum;
-        public IMenuItem SetIcon(Drawable icon) { Icon = icon; return this; }
-        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+        public void SetShowAsAction(ShowAsAction actionEnum) { }
+        public IMenuItem SetIcon(Drawable icon) => this;
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
     }
 
@@ -386,18 +292,16 @@ namespace Android.Views
         Fullscreen = 0x400
     }
 
-    // The activity's window: its flags and the root view the content view goes in.
+    // The activity's window: the root view the content view goes in (nothing reads its flags).
     public class Window : Java.Lang.Object
     {
         internal Window(Context context) => DecorView = new FrameLayout(context) { Id = Android.Resource.Id.Content };
 
-        public WindowManagerFlags Flags { get; private set; }
         public View DecorView { get; }
         internal FrameLayout Content => (FrameLayout)DecorView;
 
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
     }
 
     public interface IWindowManager : Android.Runtime.IJavaObject
@@ -412,12 +316,12 @@ namespace Android.Views
         public Display DefaultDisplay { get; } = new Display();
     }
 
-    // The screen of AndroidDevice (ScreenWidthPixels, ScreenHeightPixels, Density).
+    // The device's screen.
     public class Display : Java.Lang.Object
     {
         internal Display() { }
 
-        public void GetRealMetrics(DisplayMetrics outMetrics) => outMetrics.CopyFrom(DisplayMetrics.Current());
+        public void GetRealMetrics(DisplayMetrics outMetrics) => outMetrics.WidthPixels = DisplayMetrics.Current().WidthPixels;
     }
 }
 
@@ -428,61 +332,16 @@ namespace Android.Util
         string GetAttributeValue(string namespaceUri, string attribute);
     }
 
+    // A screen 1080 pixels wide.
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; }
-        public int HeightPixels { get; set; }
-        public float Density { get; set; }
-        public float ScaledDensity { get; set; }
-        public int DensityDpi { get; set; }
-        public float Xdpi { get; set; }
-        public float Ydpi { get; set; }
 
-        internal static DisplayMetrics Current()
-        {
-            var density = AndroidDevice.Density;
-            return new DisplayMetrics
-            {
-                WidthPixels = AndroidDevice.ScreenWidthPixels,
-                HeightPixels = AndroidDevice.ScreenHeightPixels,
-                Density = density,
-                ScaledDensity = density,
-                DensityDpi = (int)(160 * density),
-                Xdpi = 160 * density,
-                Ydpi = 160 * density
-            };
-        }
-
-        internal void CopyFrom(DisplayMetrics other)
-        {
-            WidthPixels = other.WidthPixels;
-            HeightPixels = other.HeightPixels;
-            Density = other.Density;
-            ScaledDensity = other.ScaledDensity;
-            DensityDpi = other.DensityDpi;
-            Xdpi = other.Xdpi;
-            Ydpi = other.Ydpi;
-        }
+        internal static DisplayMetrics Current() => new DisplayMetrics { WidthPixels = 1080 };
     }
 
     public class TypedValue : Java.Lang.Object
     {
         public int ResourceId { get; set; }
-        public int Data { get; set; }
-    }
-
-    // Writes "[log] D/tag: message" lines to the console.
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) => Write('D', tag, msg);
-        public static int Info(string tag, string msg) => Write('I', tag, msg);
-        public static int Warn(string tag, string msg) => Write('W', tag, msg);
-        public static int Error(string tag, string msg) => Write('E', tag, msg);
-
-        private static int Write(char level, string tag, string msg)
-        {
-            Console.WriteLine($"[log] {level}/{tag}: {msg}");
-            return 0;
-        }
     }
 }

@@ -132,26 +132,11 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-        }
     }
 
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-
-        }
     }
 
     public enum LayoutRules
@@ -161,21 +146,14 @@ namespace Android.Widget
 
     public class RelativeLayout : ViewGroup
     {
-        public const int True = -1;
-
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams();
 
         public new class LayoutParams : MarginLayoutParams
         {
-            private readonly int[] _rules = new int[22];
-
-            public LayoutParams(int width, int height) : base(width, height) { }
-
-            public void AddRule(LayoutRules verb) => _rules[(int)verb] = True;
-            public void AddRule(LayoutRules verb, int subject) => _rules[(int)verb] = subject;
-            public void RemoveRule(LayoutRules verb) => _rules[(int)verb] = 0;
+            public void AddRule(LayoutRules verb, int subject) { }
+            public void RemoveRule(LayoutRules verb) { }
         }
     }
 
