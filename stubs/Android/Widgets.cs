@@ -1,6 +1,5 @@
 // Stand-in for Android, Material and Iconify widgets and LibVLCSharp's Android VideoView (no .NET Android workload here).
 using System;
-using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -36,9 +35,8 @@ namespace Android.Widget
         }
         // The error shown on the field (null = none).
         public string Error { get; set; }
-        public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
 
-        public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
+        public void SetTextColor(Color color) { }
     }
 
     // What the user types: setting Text, as the keyboard does, raises TextChanged.
@@ -59,7 +57,7 @@ namespace Android.Widget
 
         protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        public event EventHandler CheckedChange;
 
         public bool Checked
         {
@@ -68,7 +66,7 @@ namespace Android.Widget
             {
                 if (_checked == value) return;
                 _checked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                CheckedChange?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -78,13 +76,6 @@ namespace Android.Widget
         {
             Instrumentation.Execute(Toggle);
             return base.PerformClick();
-        }
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked;
-
-            public bool IsChecked { get; }
         }
     }
 
@@ -119,13 +110,11 @@ namespace Android.Widget
     {
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        // The video given with SetVideoURI / SetVideoPath.
+        // The video given with SetVideoURI.
         public Android.Net.Uri VideoUri { get; private set; }
-        public bool IsPlaying { get; private set; }
 
         public void SetVideoURI(Android.Net.Uri uri) => VideoUri = uri;
-        public void SetVideoPath(string path) => VideoUri = path == null ? null : Android.Net.Uri.Parse(path);
-        public void Start() => IsPlaying = VideoUri != null;
+        public void Start() { }
     }
 
     public class FrameLayout : ViewGroup
@@ -161,15 +150,11 @@ namespace Android.Widget
     // (on the stand-in's main thread).
     public abstract class AdapterView : ViewGroup
     {
-        public const int InvalidPosition = -1;
-
         protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-
-        public int SelectedItemPosition { get; private set; } = InvalidPosition;
 
         public bool PerformItemClick(View view, int position, long id)
         {
@@ -178,36 +163,23 @@ namespace Android.Widget
             {
                 var handler = ItemClick;
                 handled = handler != null;
-                handler?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+                handler?.Invoke(this, new ItemClickEventArgs(position));
             });
             return handled;
         }
 
-        public void SetSelection(int position) => Instrumentation.Execute(() =>
-        {
-            SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, position));
-        });
+        public void SetSelection(int position) => Instrumentation.Execute(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position)));
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
+            public ItemClickEventArgs(int position) => Position = position;
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemSelectedEventArgs : ItemClickEventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
+            public ItemSelectedEventArgs(int position) : base(position) { }
         }
     }
 
@@ -251,16 +223,11 @@ namespace Android.Widget
     // Show() prints "[toast] text" and adds the text to Instrumentation.Toasts.
     public class Toast : Java.Lang.Object
     {
-        private Toast(string text, ToastLength duration)
-        {
-            Text = text;
-            Duration = duration;
-        }
+        private Toast(string text) => Text = text;
 
         public string Text { get; }
-        public ToastLength Duration { get; }
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
 
         public void Show() => Instrumentation.ShowToast(Text);
     }
@@ -302,24 +269,10 @@ namespace Google.Android.Material.TextField
 namespace n2jSoft.Iconify.Droid
 {
     // Registers icon fonts: Iconify.With<FontAwesomeIcons>("...ttf").With<MaterialIcons>("...ttf"). T is an enum of
-    // icon names. Nothing is drawn here; the registrations are kept.
+    // icon names. Nothing is drawn here.
     public static class Iconify
     {
-        private static readonly List<(Type Icons, string FontPath)> Modules = new List<(Type, string)>();
-
-        public static IReadOnlyList<(Type Icons, string FontPath)> Registered
-        {
-            get { lock (Modules) return Modules.ToArray(); }
-        }
-
-        public static IconifyInitializer With<T>(string fontPath) where T : struct, Enum
-        {
-            lock (Modules)
-            {
-                if (!Modules.Contains((typeof(T), fontPath))) Modules.Add((typeof(T), fontPath));
-            }
-            return IconifyInitializer.Instance;
-        }
+        public static IconifyInitializer With<T>(string fontPath) where T : struct, Enum => IconifyInitializer.Instance;
 
         public sealed class IconifyInitializer
         {
@@ -331,26 +284,14 @@ namespace n2jSoft.Iconify.Droid
         }
     }
 
-    // An icon ("md-add", "fa-bolt"...) as a drawable.
+    // An icon ("md-add", "fa-bolt"...) as a drawable; nothing is drawn here.
     public class IconDrawable : Drawable
     {
-        public IconDrawable(Context context, string iconKey) => Key = iconKey;
+        public IconDrawable(Context context, string iconKey) { }
 
-        public string Key { get; }
-        public int SizeInDp { get; private set; }
-        public global::Android.Graphics.Color IconColor { get; private set; } = global::Android.Graphics.Color.Black;
+        public IconDrawable SizeDp(int size) => this;
 
-        public IconDrawable SizeDp(int size)
-        {
-            SizeInDp = size;
-            return this;
-        }
-
-        public IconDrawable Color(global::Android.Graphics.Color color)
-        {
-            IconColor = color;
-            return this;
-        }
+        public IconDrawable Color(global::Android.Graphics.Color color) => this;
     }
 }
 
