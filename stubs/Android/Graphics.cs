@@ -6,83 +6,38 @@ using Android.Content;
 
 namespace Android.Graphics
 {
-    public readonly struct Color : IEquatable<Color>
+    // An opaque colour (ARGB).
+    public readonly struct Color
     {
-        public Color(int argb) => Argb = argb;
-
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
-
-        public Color(int r, int g, int b, int a) => Argb = ((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff);
+        public Color(int r, int g, int b) => Argb = unchecked((int)0xff000000) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff);
 
         private int Argb { get; }
-
-        public byte A => (byte)(Argb >> 24);
-        public byte R => (byte)(Argb >> 16);
-        public byte G => (byte)(Argb >> 8);
-        public byte B => (byte)Argb;
 
         public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
         public static Color Blue => new Color(0, 0, 255);
-
-        public int ToArgb() => Argb;
-
-        // "#RRGGBB" or "#AARRGGBB".
-        public static Color ParseColor(string colorString)
-        {
-            var hex = colorString?.Trim().TrimStart('#');
-            if (hex == null || (hex.Length != 6 && hex.Length != 8)
-                || !int.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out var value))
-                throw new ArgumentException($"Unknown color: {colorString}", nameof(colorString));
-            return new Color(hex.Length == 6 ? unchecked((int)0xff000000) | value : value);
-        }
-
-        public static implicit operator int(Color color) => color.Argb;
-
-        public bool Equals(Color other) => Argb == other.Argb;
-        public override bool Equals(object obj) => obj is Color other && Equals(other);
-        public override int GetHashCode() => Argb;
-        public static bool operator ==(Color left, Color right) => left.Equals(right);
-        public static bool operator !=(Color left, Color right) => !left.Equals(right);
-        public override string ToString() => $"#{(uint)Argb:X8}";
     }
 
+    // Its size only (nothing reads the pixels here).
     public sealed class Bitmap : Java.Lang.Object
     {
-        private readonly byte[] _encoded;
-
-        internal Bitmap(int width, int height, byte[] encoded)
+        internal Bitmap(int width, int height)
         {
             Width = width;
             Height = height;
-            _encoded = encoded ?? Array.Empty<byte>();
         }
 
         public int Width { get; }
         public int Height { get; }
-        public bool IsRecycled { get; private set; }
 
-        public void Recycle() => IsRecycled = true;
-
+        public void Recycle() { }
 
         // Same instance when the size does not change, as on Android.
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-            => src.Width == dstWidth && src.Height == dstHeight ? src : new Bitmap(dstWidth, dstHeight, src._encoded);
-
-        public sealed class Config : Java.Lang.Object
-        {
-            private Config() { }
-
-        }
-
-        public sealed class CompressFormat : Java.Lang.Object
-        {
-            private CompressFormat() { }
-
-        }
+            => src.Width == dstWidth && src.Height == dstHeight ? src : new Bitmap(dstWidth, dstHeight);
     }
 
-    // Keeps the bytes; the size comes from the image header (0 x 0 when not a PNG, JPEG, GIF or BMP).
+    // The size comes from the image header (0 x 0 when not a PNG or JPEG).
     public static class BitmapFactory
     {
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
@@ -91,7 +46,7 @@ namespace Android.Graphics
             var bytes = new byte[length];
             Array.Copy(data, offset, bytes, 0, length);
             var (width, height) = ImageSize(bytes);
-            return new Bitmap(width, height, bytes);
+            return new Bitmap(width, height);
         }
 
         public static Bitmap DecodeFile(string pathName)
@@ -105,12 +60,8 @@ namespace Android.Graphics
         {
             int Be16(int i) => (b[i] << 8) | b[i + 1];
             int Be32(int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
-            int Le16(int i) => b[i] | (b[i + 1] << 8);
-            int Le32(int i) => b[i] | (b[i + 1] << 8) | (b[i + 2] << 16) | (b[i + 3] << 24);
 
             if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G') return (Be32(16), Be32(20));
-            if (b.Length >= 10 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F') return (Le16(6), Le16(8));
-            if (b.Length >= 26 && b[0] == 'B' && b[1] == 'M') return (Le32(18), Math.Abs(Le32(22)));
             if (b.Length >= 4 && b[0] == 0xFF && b[1] == 0xD8)
             {
                 var i = 2;
@@ -176,12 +127,9 @@ namespace Android.Media
 
     public static class ThumbnailUtils
     {
-        // A blank bitmap of the thumbnail size (96 x 96 micro, 512 x 384 mini) when the file exists, else null.
+        // A blank bitmap of the micro thumbnail size (96 x 96) when the file exists, else null.
         public static Bitmap CreateVideoThumbnail(string filePath, ThumbnailKind kind)
-        {
-            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath)) return null;
-            return kind == ThumbnailKind.MicroKind ? new Bitmap(96, 96, null) : new Bitmap(512, 384, null);
-        }
+            => File.Exists(filePath) ? new Bitmap(96, 96) : null;
     }
 
     public enum MetadataKey
@@ -194,18 +142,15 @@ namespace Android.Media
     {
         private string _path;
 
-        public void SetDataSource(string path) => _path = path;
+        public void SetDataSource(Context context, Android.Net.Uri uri) => _path = uri.Path;
 
-        public void SetDataSource(Context context, Android.Net.Uri uri) => _path = uri?.Path ?? uri?.ToString();
-
+        // Only Duration is asked for.
         public string ExtractMetadata(MetadataKey keyCode)
         {
             if (_path == null) throw new InvalidOperationException("SetDataSource was not called");
             if (!File.Exists(_path)) throw new ArgumentException($"No file at {_path}");
-            return keyCode == MetadataKey.Duration ? (Mp4DurationMs(_path) ?? 0).ToString() : null;
+            return (Mp4DurationMs(_path) ?? 0).ToString();
         }
-
-        public void Release() { }
 
         private static long? Mp4DurationMs(string path)
         {
