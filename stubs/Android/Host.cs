@@ -455,7 +455,6 @@ namespace Android.OS
                 }
                 Console.WriteLine($"[wifi] {(value ? "on" : "off")}");
                 if (!value) SetConnected(null);
-                Broadcast(new Intent(WifiManager.WifiStateChangedAction).PutExtra(WifiManager.ExtraWifiState, value ? 3 : 1));
                 if (value) Reconnect();
             }
         }
@@ -600,9 +599,8 @@ namespace Android.OS
                 _currentSsid = ssid;
             }
             Console.WriteLine(ssid == null ? "[wifi] disconnected" : $"[wifi] connected to \"{ssid}\"");
-            var info = new NetworkInfo(ConnectivityType.Wifi, ssid != null, ssid == null ? null : Quote(ssid));
-            Broadcast(new Intent(WifiManager.NetworkStateChangedAction).PutExtra(WifiManager.ExtraNetworkInfo, info));
-            ConnectivityManager.OnWifiChanged(previous, ssid);
+            Broadcast(new Intent(WifiManager.NetworkStateChangedAction));
+            if (ssid != null) ConnectivityManager.OnWifiConnected();
         }
 
         private static void Broadcast(Intent intent) => Android.App.Application.Context.SendBroadcast(intent);

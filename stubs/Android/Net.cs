@@ -12,7 +12,6 @@ namespace Android.Net
 {
     public abstract class Uri : Java.Lang.Object, IParcelable
     {
-        public abstract string Scheme { get; }
         public abstract string Path { get; }
 
         // "scheme://..." is split as a URI; anything else (a file path) is a path with no scheme.
@@ -30,7 +29,6 @@ namespace Android.Net
                 if (text.Contains("://") && System.Uri.TryCreate(text, UriKind.Absolute, out var parsed)) _parsed = parsed;
             }
 
-            public override string Scheme => _parsed?.Scheme;
             public override string Path => _parsed == null ? _text : System.Uri.UnescapeDataString(_parsed.AbsolutePath);
             public override string ToString() => _text;
         }
@@ -47,52 +45,15 @@ namespace Android.Net
         Internet = 12
     }
 
-    public enum ConnectivityType
-    {
-        Mobile = 0,
-        Wifi = 1
-    }
-
     public abstract class NetworkSpecifier : Java.Lang.Object
     {
     }
 
     public sealed class Network : Java.Lang.Object
     {
-        internal Network(TransportType transport, string ssid)
-        {
-            Transport = transport;
-            Ssid = ssid;
-        }
+        internal Network(TransportType transport) => Transport = transport;
 
         internal TransportType Transport { get; }
-        internal string Ssid { get; }
-
-        public override bool Equals(object obj) => obj is Network other && other.Transport == Transport && other.Ssid == Ssid;
-        public override int GetHashCode() => HashCode.Combine(Transport, Ssid);
-        public override string ToString() => Transport == TransportType.Wifi ? $"wifi \"{Ssid}\"" : Transport.ToString().ToLowerInvariant();
-    }
-
-    public class NetworkInfo : Java.Lang.Object, IParcelable
-    {
-        internal NetworkInfo(ConnectivityType type, bool connected, string extraInfo)
-        {
-            Type = type;
-            IsConnected = connected;
-            ExtraInfo = extraInfo;
-        }
-
-        public ConnectivityType Type { get; }
-        public bool IsConnected { get; }
-        public string ExtraInfo { get; }
-    }
-
-    public class NetworkCapabilities : Java.Lang.Object
-    {
-        private readonly Network _network;
-
-        internal NetworkCapabilities(Network network) => _network = network;
-
     }
 
     public class NetworkRequest : Java.Lang.Object
@@ -131,56 +92,33 @@ namespace Android.Net
 
     // Over AndroidDevice's Wi-Fi state. RequestNetwork with a WifiNetworkSpecifier connects when an access point
     // with that SSID is in range and the passphrase is its key (OnAvailable), else calls OnUnavailable. Callbacks
-    // registered with RegisterNetworkCallback hear OnAvailable / OnLost as Wi-Fi connects and disconnects.
+    // registered with RegisterNetworkCallback hear OnAvailable as Wi-Fi connects.
     public class ConnectivityManager : Java.Lang.Object
     {
         private static readonly object Gate = new object();
         private static readonly List<(NetworkRequest Request, NetworkCallback Callback)> Registered = new List<(NetworkRequest, NetworkCallback)>();
-        private static Network _bound;
 
         static ConnectivityManager()
         {
             Instrumentation.Resetting += () =>
             {
-                lock (Gate)
-                {
-                    Registered.Clear();
-                    _bound = null;
-                }
+                lock (Gate) Registered.Clear();
             };
         }
 
         internal ConnectivityManager() { }
-
 
         public Network ActiveNetwork
         {
             get
             {
                 var ssid = AndroidDevice.WifiEnabled ? AndroidDevice.CurrentSsid : null;
-                if (ssid != null) return new Network(TransportType.Wifi, ssid);
-                return AndroidDevice.InternetConnected ? new Network(TransportType.Cellular, null) : null;
+                if (ssid != null) return new Network(TransportType.Wifi);
+                return AndroidDevice.InternetConnected ? new Network(TransportType.Cellular) : null;
             }
         }
 
-        public NetworkInfo ActiveNetworkInfo
-        {
-            get
-            {
-                var network = ActiveNetwork;
-                if (network == null) return null;
-                return network.Transport == TransportType.Wifi
-                    ? new NetworkInfo(ConnectivityType.Wifi, true, AndroidDevice.Quote(network.Ssid))
-                    : new NetworkInfo(ConnectivityType.Mobile, true, null);
-            }
-        }
-
-
-        public bool BindProcessToNetwork(Network network)
-        {
-            lock (Gate) _bound = network;
-            return true;
-        }
+        public bool BindProcessToNetwork(Network network) => true;
 
         public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback)
         {
@@ -200,7 +138,7 @@ namespace Android.Net
                     if (AndroidDevice.WifiEnabled && AndroidDevice.KeyMatches(wifi.Ssid, wifi.Passphrase))
                     {
                         AndroidDevice.SetConnected(wifi.Ssid);
-                        network = new Network(TransportType.Wifi, wifi.Ssid);
+                        network = new Network(TransportType.Wifi);
                     }
                 }
                 else
@@ -216,29 +154,21 @@ namespace Android.Net
         private static bool Matches(NetworkRequest request, Network network)
             => request.Transports.Count == 0 || request.Transports.Contains(network.Transport);
 
-        internal static void OnWifiChanged(string previousSsid, string ssid)
+        internal static void OnWifiConnected()
         {
-            List<(NetworkRequest Request, NetworkCallback Callback)> wifiCallbacks;
-            lock (Gate)
-            {
-                wifiCallbacks = Registered.Where(r => r.Request.Transports.Count == 0 || r.Request.Transports.Contains(TransportType.Wifi)).ToList();
-                if (previousSsid != null && _bound?.Ssid == previousSsid) _bound = null;
-            }
-            if (wifiCallbacks.Count == 0) return;
+            var wifi = new Network(TransportType.Wifi);
+            List<NetworkCallback> callbacks;
+            lock (Gate) callbacks = Registered.Where(r => Matches(r.Request, wifi)).Select(r => r.Callback).ToList();
+            if (callbacks.Count == 0) return;
             Instrumentation.Post(() =>
             {
-                foreach (var (_, callback) in wifiCallbacks)
-                {
-                    if (previousSsid != null) callback.OnLost(new Network(TransportType.Wifi, previousSsid));
-                    if (ssid != null) callback.OnAvailable(new Network(TransportType.Wifi, ssid));
-                }
+                foreach (var callback in callbacks) callback.OnAvailable(wifi);
             });
         }
 
         public class NetworkCallback : Java.Lang.Object
         {
             public virtual void OnAvailable(Network network) { }
-            public virtual void OnLost(Network network) { }
             public virtual void OnUnavailable() { }
         }
     }
@@ -314,13 +244,9 @@ namespace Android.Net.Wifi
     // StartScan broadcasts SCAN_RESULTS to the registered receivers; ScanResults are the access points in range.
     public class WifiManager : Java.Lang.Object
     {
-        public const string ExtraNetworkInfo = "networkInfo";
-        public const string ExtraResultsUpdated = "resultsUpdated";
-        public const string ExtraWifiState = "wifi_state";
         public const string NetworkStateChangedAction = "android.net.wifi.STATE_CHANGE";
         public const string ScanResultsAvailableAction = "android.net.wifi.SCAN_RESULTS";
         public const string SupplicantConnectionChangeAction = "android.net.wifi.supplicant.CONNECTION_CHANGE";
-        public const string WifiStateChangedAction = "android.net.wifi.WIFI_STATE_CHANGED";
 
         internal WifiManager() { }
 
@@ -342,7 +268,7 @@ namespace Android.Net.Wifi
         public bool StartScan()
         {
             if (!AndroidDevice.WifiEnabled) return false;
-            Application.Context.SendBroadcast(new Intent(ScanResultsAvailableAction).PutExtra(ExtraResultsUpdated, true));
+            Application.Context.SendBroadcast(new Intent(ScanResultsAvailableAction));
             return true;
         }
 
@@ -410,9 +336,7 @@ namespace Android.Gms.Common.Apis
 {
     public sealed class Api : Java.Lang.Object
     {
-        internal Api(string name) => Name = name;
-
-        internal string Name { get; }
+        internal Api() { }
     }
 
     public class CommonStatusCodes : Java.Lang.Object
@@ -421,11 +345,11 @@ namespace Android.Gms.Common.Apis
         public const int ResolutionRequired = 6;
     }
 
-    public abstract class GoogleApiClient : Java.Lang.Object
+    public class GoogleApiClient : Java.Lang.Object
     {
-        public abstract bool IsConnected { get; }
-        public abstract void Connect();
-        public abstract void Disconnect();
+        private GoogleApiClient() { }
+
+        public void Connect() { }
 
         public class Builder : Java.Lang.Object
         {
@@ -433,16 +357,7 @@ namespace Android.Gms.Common.Apis
 
             public Builder AddApi(Api api) => this;
 
-            public GoogleApiClient Build() => new Client();
-        }
-
-        private sealed class Client : GoogleApiClient
-        {
-            private bool _connected;
-
-            public override bool IsConnected => _connected;
-            public override void Connect() => _connected = true;
-            public override void Disconnect() => _connected = false;
+            public GoogleApiClient Build() => new GoogleApiClient();
         }
     }
 
@@ -477,15 +392,11 @@ namespace Android.Gms.Location
 
         private LocationRequest() { }
 
-        public int Priority { get; private set; } = PriorityBalancedPowerAccuracy;
-        public long Interval { get; private set; }
-        public long FastestInterval { get; private set; }
-
         public static LocationRequest Create() => new LocationRequest();
 
-        public LocationRequest SetPriority(int priority) { Priority = priority; return this; }
-        public LocationRequest SetInterval(long millis) { Interval = millis; return this; }
-        public LocationRequest SetFastestInterval(long millis) { FastestInterval = millis; return this; }
+        public LocationRequest SetPriority(int priority) => this;
+        public LocationRequest SetInterval(long millis) => this;
+        public LocationRequest SetFastestInterval(long millis) => this;
     }
 
     public class LocationSettingsRequest : Java.Lang.Object
@@ -515,7 +426,7 @@ namespace Android.Gms.Location
 
     public static class LocationServices
     {
-        public static Api API { get; } = new Api("LocationServices.API");
+        public static Api API { get; } = new Api();
         public static ISettingsApi SettingsApi { get; } = new SettingsApiImpl();
 
         private sealed class SettingsApiImpl : Java.Lang.Object, ISettingsApi
