@@ -25,7 +25,6 @@ namespace Android.App
 
     public enum Result
     {
-        Canceled = 0,
         Ok = -1
     }
 

@@ -101,9 +101,7 @@ namespace Android.Content
         private static Intent BatteryIntent()
             => new Intent(Intent.ActionBatteryChanged)
                 .PutExtra(BatteryManager.ExtraLevel, AndroidDevice.BatteryLevel)
-                .PutExtra(BatteryManager.ExtraScale, AndroidDevice.BatteryScale)
-                .PutExtra(BatteryManager.ExtraStatus, (int)(AndroidDevice.BatteryCharging ? BatteryStatus.Charging : BatteryStatus.Discharging))
-                .PutExtra(BatteryManager.ExtraPlugged, AndroidDevice.BatteryCharging ? (int)BatteryPlugged.Usb : 0);
+                .PutExtra(BatteryManager.ExtraScale, 100);
 
         private static Java.IO.File Folder(string relative)
         {
@@ -344,27 +342,9 @@ namespace Android.OS
         }
     }
 
-    public enum BatteryStatus
-    {
-        Unknown = 1,
-        Charging = 2,
-        Discharging = 3,
-        NotCharging = 4,
-        Full = 5
-    }
-
-    public enum BatteryPlugged
-    {
-        Ac = 1,
-        Usb = 2,
-        Wireless = 4
-    }
-
     public class BatteryManager : Java.Lang.Object
     {
         public const string ExtraLevel = "level";
-        public const string ExtraPlugged = "plugged";
         public const string ExtraScale = "scale";
-        public const string ExtraStatus = "status";
     }
 }

@@ -432,16 +432,8 @@ namespace Android.OS
         public static int SdkInt { get; set; } = 29;
         // Location services (LocationManager.IsProviderEnabled, the Play Services location settings check).
         public static bool GpsEnabled { get; set; } = true;
-        // What the user answers when the app asks to turn location on (Statuses.StartResolutionForResult).
-        public static bool AcceptLocationResolution { get; set; } = true;
-        // GoogleApiAvailability.IsGooglePlayServicesAvailable (ConnectionResult.Success = 0).
-        public static int PlayServicesStatus { get; set; }
-        // The sticky ACTION_BATTERY_CHANGED intent: level/scale, status and plugged.
+        // The sticky ACTION_BATTERY_CHANGED intent's level, out of 100.
         public static int BatteryLevel { get; set; } = 80;
-        public static int BatteryScale { get; set; } = 100;
-        public static bool BatteryCharging { get; set; }
-        // Whether the device reaches the internet (ConnectivityManager.ActiveNetworkInfo, NET_CAPABILITY_INTERNET).
-        public static bool InternetConnected { get; set; } = true;
 
         public static bool WifiEnabled
         {
@@ -499,12 +491,7 @@ namespace Android.OS
             }
             SdkInt = 29;
             GpsEnabled = true;
-            AcceptLocationResolution = true;
-            PlayServicesStatus = 0;
             BatteryLevel = 80;
-            BatteryScale = 100;
-            BatteryCharging = false;
-            InternetConnected = true;
         }
 
         // ---- used by WifiManager and ConnectivityManager ----

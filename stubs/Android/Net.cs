@@ -108,15 +108,8 @@ namespace Android.Net
 
         internal ConnectivityManager() { }
 
-        public Network ActiveNetwork
-        {
-            get
-            {
-                var ssid = AndroidDevice.WifiEnabled ? AndroidDevice.CurrentSsid : null;
-                if (ssid != null) return new Network(TransportType.Wifi);
-                return AndroidDevice.InternetConnected ? new Network(TransportType.Cellular) : null;
-            }
-        }
+        // Wi-Fi when connected, else the mobile network.
+        public Network ActiveNetwork => new Network(AndroidDevice.CurrentSsid != null ? TransportType.Wifi : TransportType.Cellular);
 
         public bool BindProcessToNetwork(Network network) => true;
 
@@ -124,7 +117,7 @@ namespace Android.Net
         {
             lock (Gate) Registered.Add((request, networkCallback));
             var current = ActiveNetwork;
-            if (current != null && Matches(request, current))
+            if (Matches(request, current))
                 Instrumentation.Post(() => networkCallback.OnAvailable(current));
         }
 
@@ -144,7 +137,7 @@ namespace Android.Net
                 else
                 {
                     var current = ActiveNetwork;
-                    if (current != null && Matches(request, current)) network = current;
+                    if (Matches(request, current)) network = current;
                 }
                 if (network != null) networkCallback.OnAvailable(network);
                 else networkCallback.OnUnavailable();
@@ -305,14 +298,14 @@ namespace Android.Gms.Common
         public const int ServiceUpdating = 18;
     }
 
-    // Answers AndroidDevice.PlayServicesStatus (ConnectionResult.Success by default).
+    // Play Services are there (ConnectionResult.Success).
     public class GoogleApiAvailability : Java.Lang.Object
     {
         private GoogleApiAvailability() { }
 
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
-        public int IsGooglePlayServicesAvailable(Context context) => AndroidDevice.PlayServicesStatus;
+        public int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.Success;
 
         public bool IsUserResolvableError(int errorCode)
             => errorCode == ConnectionResult.ServiceMissing || errorCode == ConnectionResult.ServiceUpdateRequired
@@ -368,15 +361,14 @@ namespace Android.Gms.Common.Apis
 
         public int StatusCode { get; }
 
-        // The "turn on location" dialog: the activity pauses, the user answers (AndroidDevice.AcceptLocationResolution;
-        // yes turns GPS on), OnActivityResult(requestCode, Ok or Canceled, null) is called and the activity resumes.
+        // The "turn on location" dialog: the activity pauses, the user accepts (GPS turns on), OnActivityResult(requestCode,
+        // Ok, null) is called and the activity resumes.
         public void StartResolutionForResult(Activity activity, int requestCode) => Instrumentation.Post(() =>
         {
             var wasResumed = activity.State == ActivityState.Resumed;
             if (wasResumed) activity.PerformPause();
-            var accepted = AndroidDevice.AcceptLocationResolution;
-            if (accepted) AndroidDevice.GpsEnabled = true;
-            activity.DeliverActivityResult(requestCode, accepted ? Result.Ok : Result.Canceled, null);
+            AndroidDevice.GpsEnabled = true;
+            activity.DeliverActivityResult(requestCode, Result.Ok, null);
             if (wasResumed && !activity.IsFinishing) activity.PerformResume();
         });
     }
