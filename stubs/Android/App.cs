@@ -294,7 +294,7 @@ namespace Android.App
             => new PendingIntent(context, intent);
 
         // As when the user taps the notification: starts the intent's activity.
-        public void Send() => _context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
+        public void Send() => _context.StartActivity(new Intent(Intent));
     }
 }
 

@@ -84,14 +84,12 @@ namespace Android.Content
 
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
-        // A filter for ACTION_BATTERY_CHANGED returns the sticky battery intent (the receiver may be null).
+        // With no receiver, a filter for ACTION_BATTERY_CHANGED returns the sticky battery intent.
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
-            Intent sticky = filter != null && filter.HasAction(Intent.ActionBatteryChanged) ? BatteryIntent() : null;
-            if (receiver == null) return sticky;
+            if (receiver == null) return filter.HasAction(Intent.ActionBatteryChanged) ? BatteryIntent() : null;
             Instrumentation.RegisterReceiver(receiver, filter);
-            if (sticky != null) Instrumentation.Post(() => receiver.OnReceive(this, sticky));
-            return sticky;
+            return null;
         }
 
         public void UnregisterReceiver(BroadcastReceiver receiver) => Instrumentation.UnregisterReceiver(receiver);
@@ -136,8 +134,6 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
-        ClearTask = 0x8000,
-        ClearTop = 0x4000000,
         NewTask = 0x10000000
     }
 
@@ -158,19 +154,18 @@ namespace Android.Content
         {
             Action = o.Action;
             Component = o.Component;
-            Flags = o.Flags;
             Type = o.Type;
             _extras.PutAll(o._extras);
         }
 
         public string Action { get; set; }
         public ComponentName Component { get; set; }
-        public ActivityFlags Flags { get; set; }
         public string Type { get; set; }
 
         public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        // Nothing here reads the flags.
+        public Intent SetFlags(ActivityFlags flags) => this;
+        public Intent AddFlags(ActivityFlags flags) => this;
         public Intent SetType(string type) { Type = type; return this; }
 
         public Intent PutExtra(string name, bool value) { _extras.Set(name, value); return this; }

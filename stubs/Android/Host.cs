@@ -9,8 +9,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Net;
 using Android.Net.Wifi;
-using Android.OS;
-using Android.Views;
 
 namespace Android.App
 {
@@ -30,7 +28,6 @@ namespace Android.App
         private static readonly List<PostedNotification> _notifications = new List<PostedNotification>();
         private static readonly List<string> _toasts = new List<string>();
         private static readonly List<Intent> _intents = new List<Intent>();
-        private static readonly List<Exception> _uncaught = new List<Exception>();
         private static readonly Queue<Exception> _pendingCrashes = new Queue<Exception>();
 
         // Raised by Reset (the presenter and the connectivity manager clear their state).
@@ -60,24 +57,19 @@ namespace Android.App
         public static IReadOnlyList<string> Toasts { get { lock (Gate) return _toasts.ToList(); } }
         // Intents that named no activity of the app (system settings panels, share sheets...).
         public static IReadOnlyList<Intent> StartedIntents { get { lock (Gate) return _intents.ToList(); } }
-        // What async void code threw since the last Reset (each is also rethrown once to the host).
         public static bool IsInBackground { get; private set; }
 
         // Resets the host, then creates the activity and runs OnCreate(null), OnStart, OnResume, and whatever that
-        // queued (for a splash screen: the MvvmCross setup and the first navigation). Returns the launched activity.
-        public static Activity Launch(Type activityType)
+        // queued (for a splash screen: the MvvmCross setup and the first navigation).
+        public static void Launch(Type activityType)
         {
             if (activityType == null || !typeof(Activity).IsAssignableFrom(activityType))
                 throw new ArgumentException($"{activityType} is not an Android.App.Activity", nameof(activityType));
             Reset();
             ResourceTable.SetAppAssembly(activityType.Assembly);
-            Activity launched = null;
-            var intent = new Intent(Application.Context, activityType).SetAction(Intent.ActionMain).AddFlags(ActivityFlags.NewTask);
-            Execute(() => launched = StartActivityNow(intent, null));
-            return launched;
+            var intent = new Intent(Application.Context, activityType).SetAction(Intent.ActionMain);
+            Execute(() => StartActivityNow(intent, null));
         }
-
-        public static TActivity Launch<TActivity>() where TActivity : Activity => (TActivity)Launch(typeof(TActivity));
 
         // Forgets every activity, service, receiver, notification, toast and crash (no callbacks are run).
         public static void Reset()
@@ -91,7 +83,6 @@ namespace Android.App
                 _notifications.Clear();
                 _toasts.Clear();
                 _intents.Clear();
-                _uncaught.Clear();
                 _pendingCrashes.Clear();
                 IsInBackground = false;
             }
@@ -119,7 +110,6 @@ namespace Android.App
             IsInBackground = false;
             Current?.BringToFront();
         });
-
 
         // Runs code as the main thread would (for a host driving views): inline when already on it, else queued
         // and waited for. Exceptions reach the caller.
@@ -214,11 +204,7 @@ namespace Android.App
         internal static void ReportCrash(Exception e)
         {
             Console.Error.WriteLine($"[crash] {e}");
-            lock (Gate)
-            {
-                _uncaught.Add(e);
-                _pendingCrashes.Enqueue(e);
-            }
+            lock (Gate) _pendingCrashes.Enqueue(e);
         }
 
         private sealed class MainThreadContext : SynchronizationContext
@@ -250,7 +236,7 @@ namespace Android.App
 
         // ---- activities ----
 
-        internal static void StartActivity(Intent intent, Action<Activity> beforeCreate = null)
+        internal static void StartActivity(Intent intent)
         {
             if (intent == null) throw new ArgumentNullException(nameof(intent));
             var type = intent.Component?.Type;
@@ -260,26 +246,15 @@ namespace Android.App
                 Console.WriteLine($"[intent] {intent.Action ?? intent.Component?.ClassName}");
                 return;
             }
-            Post(() => StartActivityNow(intent, beforeCreate));
+            Post(() => StartActivityNow(intent, null));
         }
 
         // Android order: the previous activity pauses, the new one is created, started and resumed, then the
         // previous one stops (and is finished if it is marked NoHistory).
-        internal static Activity StartActivityNow(Intent intent, Action<Activity> beforeCreate)
+        internal static void StartActivityNow(Intent intent, Action<Activity> beforeCreate)
         {
-            var type = intent.Component.Type;
-            if ((intent.Flags & ActivityFlags.ClearTask) != 0)
-            {
-                foreach (var old in Activities.Reverse()) FinishNow(old, false);
-            }
-            else if ((intent.Flags & ActivityFlags.ClearTop) != 0)
-            {
-                var existing = Activities.LastOrDefault(a => a.GetType() == type);
-                if (existing != null)
-                    foreach (var old in Activities.Reverse().TakeWhile(a => a != existing).Append(existing)) FinishNow(old, false);
-            }
             var previous = Current;
-            var activity = (Activity)Create(type);
+            var activity = (Activity)Create(intent.Component.Type);
             activity.Intent = intent;
             beforeCreate?.Invoke(activity);
             lock (Gate) _activities.Add(activity);
@@ -300,7 +275,6 @@ namespace Android.App
             }
             if (previous != null && previous.State == ActivityState.Paused) previous.PerformStop();
             if (previous != null && previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) FinishNow(previous, false);
-            return activity;
         }
 
         internal static void Finish(Activity activity) => Post(() => FinishNow(activity, true));
@@ -367,7 +341,7 @@ namespace Android.App
         internal static void SendBroadcast(Context context, Intent intent)
         {
             List<BroadcastReceiver> targets;
-            lock (Gate) targets = _receivers.Where(r => r.Filter == null || r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
+            lock (Gate) targets = _receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
             if (targets.Count == 0) return;
             Post(() =>
             {
