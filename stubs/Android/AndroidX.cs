@@ -28,8 +28,6 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Resources Resources => (Activity ?? Application.Context).Resources;
         public View View { get; private set; }
-        public bool IsResumed => State == ActivityState.Resumed;
-        public bool IsVisible => Shown && IsResumed;
 
         public bool HasOptionsMenu
         {
@@ -40,8 +38,6 @@ namespace AndroidX.Fragment.App
                 if (Shown && Activity != null) Activity.InvalidateOptionsMenu();
             }
         }
-
-
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -123,16 +119,6 @@ namespace AndroidX.Fragment.App
             OnViewLifecycle(ViewLifecycle.Destroyed);
             OnDetach();
         }
-    }
-
-    public class FragmentManager : Java.Lang.Object
-    {
-        private readonly FragmentActivity _activity;
-
-        internal FragmentManager(FragmentActivity activity) => _activity = activity;
-
-        // Attached fragments, the ones kept on the back stack included, oldest first.
-        public IList<Fragment> Fragments => _activity.Attached.ToList();
     }
 
     public class FragmentActivity : global::Android.App.Activity
@@ -243,38 +229,19 @@ namespace AndroidX.AppCompat.App
     using AndroidX.Fragment.App;
     using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
+    // Nothing here reads the action bar's title back: the toolbar given to SetSupportActionBar is not kept.
     public class AppCompatActivity : FragmentActivity
     {
-        private ActionBar _actionBar;
+        public ActionBar SupportActionBar { get; } = new ActionBar();
 
-        // Never null: a plain action bar until SetSupportActionBar gives it a toolbar.
-        public ActionBar SupportActionBar => _actionBar ??= new ActionBar(null);
-
-        public void SetSupportActionBar(Toolbar toolbar) => _actionBar = new ActionBar(toolbar);
+        public void SetSupportActionBar(Toolbar toolbar) { }
     }
 
     public class ActionBar : Java.Lang.Object
     {
-        private readonly Toolbar _toolbar;
-        private string _title;
+        internal ActionBar() { }
 
-        internal ActionBar(Toolbar toolbar) => _toolbar = toolbar;
-
-        public string Title
-        {
-            get => _toolbar != null ? _toolbar.Title : _title;
-            set
-            {
-                if (_toolbar != null) _toolbar.Title = value;
-                else _title = value;
-            }
-        }
-
-        public string Subtitle { get; set; }
-        public bool IsShowing { get; private set; } = true;
-
-        public void Show() => IsShowing = true;
-        public void Hide() => IsShowing = false;
+        public string Title { get; set; }
     }
 }
 
@@ -283,12 +250,9 @@ namespace AndroidX.AppCompat.Widget
     public class Toolbar : ViewGroup
     {
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
     }
 
-    // SetQuery raises QueryTextChange (when the text changes) and, with submit, QueryTextSubmit.
+    // SetQuery raises QueryTextChange when the text changes (nothing submits a query here).
     public class SearchView : LinearLayout
     {
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -296,41 +260,20 @@ namespace AndroidX.AppCompat.Widget
         public string Query { get; private set; } = "";
 
         public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
 
         public void SetQuery(string query, bool submit) => Instrumentation.Execute(() =>
         {
             query ??= "";
-            if (query != Query)
-            {
-                Query = query;
-                QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, query));
-            }
-            if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, query));
+            if (query == Query) return;
+            Query = query;
+            QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(query));
         });
 
         public class QueryTextChangeEventArgs : EventArgs
         {
-            public QueryTextChangeEventArgs(bool handled, string newText)
-            {
-                Handled = handled;
-                NewText = newText;
-            }
+            public QueryTextChangeEventArgs(string newText) => NewText = newText;
 
-            public bool Handled { get; set; }
             public string NewText { get; }
-        }
-
-        public class QueryTextSubmitEventArgs : EventArgs
-        {
-            public QueryTextSubmitEventArgs(bool handled, string query)
-            {
-                Handled = handled;
-                Query = query;
-            }
-
-            public bool Handled { get; set; }
-            public string Query { get; }
         }
     }
 }
@@ -372,13 +315,8 @@ namespace AndroidX.RecyclerView.Widget
     public class RecyclerView : ViewGroup
     {
         private Adapter _adapter;
-        private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
-        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-
-        public Adapter GetAdapter() => _adapter;
 
         public void SetAdapter(Adapter adapter)
         {
@@ -388,23 +326,18 @@ namespace AndroidX.RecyclerView.Widget
             Relayout();
         }
 
-        public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
-
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.AdapterPosition == position);
+        // Nothing draws decorations here.
+        public void AddItemDecoration(ItemDecoration decor) { }
 
         internal void Relayout()
         {
             RemoveAllViews();
-            _holders.Clear();
             if (_adapter == null) return;
             for (var position = 0; position < _adapter.ItemCount; position++)
             {
-                var viewType = _adapter.GetItemViewType(position);
-                var holder = _adapter.OnCreateViewHolder(this, viewType);
-                holder.ItemViewType = viewType;
+                var holder = _adapter.OnCreateViewHolder(this, _adapter.GetItemViewType(position));
                 holder.AdapterPosition = position;
                 _adapter.OnBindViewHolder(holder, position);
-                _holders.Add(holder);
                 if (holder.ItemView.Parent == null) AddView(holder.ItemView);
             }
         }
@@ -430,7 +363,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int AdapterPosition { get; internal set; } = NoPosition;
-            public int ItemViewType { get; internal set; }
         }
 
         public abstract class ItemDecoration : Java.Lang.Object
@@ -440,14 +372,8 @@ namespace AndroidX.RecyclerView.Widget
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
-        public const int Vertical = 1;
-
-        public DividerItemDecoration(Context context, int orientation) => Orientation = orientation;
-
-        public int Orientation { get; }
+        public DividerItemDecoration(Context context, int orientation) { }
     }
-
 }
 
 namespace AndroidX.Core.Content
