@@ -35,21 +35,13 @@ namespace MvvmCross.Platforms.Android
     public interface IMvxAndroidGlobals
     {
         Context ApplicationContext { get; }
-        string ExecutableNamespace { get; }
-        Assembly ExecutableAssembly { get; }
     }
 
     internal sealed class MvxAndroidGlobals : IMvxAndroidGlobals
     {
-        internal MvxAndroidGlobals(Context applicationContext, Assembly executableAssembly)
-        {
-            ApplicationContext = applicationContext;
-            ExecutableAssembly = executableAssembly;
-        }
+        internal MvxAndroidGlobals(Context applicationContext) => ApplicationContext = applicationContext;
 
         public Context ApplicationContext { get; }
-        public Assembly ExecutableAssembly { get; }
-        public string ExecutableNamespace => ExecutableAssembly.GetName().Name;
     }
 }
 
@@ -71,7 +63,7 @@ namespace MvvmCross.Platforms.Android.Core
         protected override void RegisterDefaultSetupDependencies(IMvxIoCProvider iocProvider)
         {
             base.RegisterDefaultSetupDependencies(iocProvider);
-            iocProvider.RegisterSingleton<IMvxAndroidGlobals>(new MvxAndroidGlobals(Application.Context, GetType().Assembly));
+            iocProvider.RegisterSingleton<IMvxAndroidGlobals>(new MvxAndroidGlobals(Application.Context));
         }
 
         protected override void InitializeViewsContainer()
@@ -81,17 +73,10 @@ namespace MvvmCross.Platforms.Android.Core
             Mvx.IoCProvider.RegisterSingleton<IMvxViewPresenter>(presenter);
         }
 
-        // The concrete MvxAndroidSetup subclass of the assembly (else of any loaded assembly).
-        internal static Type FindSetupType(Assembly preferred)
-        {
-            bool IsSetup(Type t) => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && typeof(MvxAndroidSetup).IsAssignableFrom(t);
-            return ResourceTable.SafeTypes(preferred).FirstOrDefault(IsSetup)
-                   ?? AppDomain.CurrentDomain.GetAssemblies()
-                       .Where(a => !a.IsDynamic && !ResourceTable.IsFramework(a))
-                       .SelectMany(ResourceTable.SafeTypes)
-                       .FirstOrDefault(IsSetup)
-                   ?? throw new InvalidOperationException($"No class deriving from MvxAndroidSetup<TApplication> in {preferred.GetName().Name}");
-        }
+        // The concrete MvxAndroidSetup subclass of the assembly.
+        internal static Type FindSetupType(Assembly assembly)
+            => ResourceTable.SafeTypes(assembly).FirstOrDefault(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && typeof(MvxAndroidSetup).IsAssignableFrom(t))
+               ?? throw new InvalidOperationException($"No class deriving from MvxAndroidSetup<TApplication> in {assembly.GetName().Name}");
     }
 
     public abstract class MvxAndroidSetup<TApplication> : MvxAndroidSetup where TApplication : class, IMvxApplication, new()
@@ -157,16 +142,14 @@ namespace MvvmCross.Platforms.Android.Views
     // and runs it; the app start then navigates to the first view model. A failure propagates to the host.
     public abstract class MvxSplashScreenActivity : MvxActivity
     {
-        protected const int NoContent = 0;
-
         private readonly int _resourceId;
 
-        protected MvxSplashScreenActivity(int resourceId = NoContent) => _resourceId = resourceId;
+        protected MvxSplashScreenActivity(int resourceId) => _resourceId = resourceId;
 
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            if (_resourceId != NoContent) SetContentView(_resourceId);
+            SetContentView(_resourceId);
             var setup = (MvxAndroidSetup)Instrumentation.Create(MvxAndroidSetup.FindSetupType(GetType().Assembly));
             setup.Initialize();
         }
@@ -197,16 +180,16 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class MvxFragmentPresentationAttribute : Attribute
     {
-        public MvxFragmentPresentationAttribute(Type activityHostViewModelType = null, string fragmentContentResourceName = null, bool addToBackStack = false)
+        public MvxFragmentPresentationAttribute(Type activityHostViewModelType, string fragmentContentResourceName, bool addToBackStack)
         {
             ActivityHostViewModelType = activityHostViewModelType;
             FragmentContentResourceName = fragmentContentResourceName;
             AddToBackStack = addToBackStack;
         }
 
-        public Type ActivityHostViewModelType { get; set; }
-        public string FragmentContentResourceName { get; set; }
-        public bool AddToBackStack { get; set; }
+        public Type ActivityHostViewModelType { get; }
+        public string FragmentContentResourceName { get; }
+        public bool AddToBackStack { get; }
     }
 }
 
@@ -249,10 +232,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             };
         }
 
-        public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies)
-            => _assemblies = (androidViewAssemblies ?? Enumerable.Empty<Assembly>()).Where(a => a != null).Distinct().ToList();
-
-        protected IEnumerable<Assembly> AndroidViewAssemblies => _assemblies;
+        public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies) => _assemblies = androidViewAssemblies.Distinct().ToList();
 
         public static IReadOnlyList<IMvxViewModel> Shown
         {
@@ -287,7 +267,8 @@ namespace MvvmCross.Platforms.Android.Presenters
                 Instrumentation.Post(() => ShowActivity(viewType, viewModel));
             else
             {
-                var attribute = viewType.GetCustomAttribute<MvxFragmentPresentationAttribute>(true) ?? new MvxFragmentPresentationAttribute();
+                var attribute = viewType.GetCustomAttribute<MvxFragmentPresentationAttribute>(true)
+                                ?? throw new InvalidOperationException($"{viewType.Name} has no MvxFragmentPresentation attribute");
                 Instrumentation.Post(() => ShowFragment(viewType, viewModel, attribute, false));
             }
             return Task.FromResult(true);
@@ -347,12 +328,10 @@ namespace MvvmCross.Platforms.Android.Presenters
         private static void ShowFragment(Type viewType, IMvxViewModel viewModel, MvxFragmentPresentationAttribute attribute, bool hostRequested)
         {
             var hostType = attribute.ActivityHostViewModelType;
-            var current = Instrumentation.Current as FragmentActivity;
-            var host = hostType == null || (current is MvxActivity mvx && hostType.IsInstanceOfType(mvx.ViewModel)) ? current : null;
+            var host = Instrumentation.Current is MvxActivity current && hostType.IsInstanceOfType(current.ViewModel) ? current : null;
             if (host == null)
             {
-                if (hostType == null || hostRequested)
-                    throw new InvalidOperationException($"No activity{(hostType == null ? "" : " of " + hostType.Name)} is there to host {viewType.Name}");
+                if (hostRequested) throw new InvalidOperationException($"No activity of {hostType.Name} is there to host {viewType.Name}");
                 // Show the host first (its own navigation and lifecycle), then come back.
                 NavigateTo(hostType).ContinueWith(t =>
                 {
@@ -361,9 +340,9 @@ namespace MvvmCross.Platforms.Android.Presenters
                 }, TaskContinuationOptions.ExecuteSynchronously);
                 return;
             }
-            var frameName = attribute.FragmentContentResourceName ?? "contentFrame";
+            var frameName = attribute.FragmentContentResourceName;
             var frameId = ResourceTable.GetId("Id", frameName);
-            var container = (frameId == 0 ? null : host.FindViewById(frameId)) as ViewGroup
+            var container = host.FindViewById(frameId) as ViewGroup
                             ?? throw new InvalidOperationException($"{host.GetType().Name} has no ViewGroup with id {frameName} to show {viewType.Name} in");
             var fragment = (Fragment)Instrumentation.Create(viewType);
             SetViewModel(fragment, viewModel);
@@ -489,23 +468,14 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
         // owner's view model (see MvxBinding.cs); the owner keeps the bindings.
         public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup, bool attachToParent)
         {
-            var context = owner switch
+            var (context, viewModel, bindings) = owner switch
             {
-                Fragment fragment => fragment.Context,
-                Context ownContext => ownContext,
-                _ => null
-            } ?? viewGroup?.Context ?? Application.Context;
-            var (viewModel, bindings) = owner switch
-            {
-                MvxFragment fragment => (fragment.ViewModel, fragment.Bindings),
-                MvxActivity activity => (activity.ViewModel, activity.Bindings),
-                _ => (null, new MvxBindingSet())
+                MvxFragment fragment => (fragment.Context, fragment.ViewModel, fragment.Bindings),
+                MvxActivity activity => ((Context)activity, activity.ViewModel, activity.Bindings),
+                _ => throw new ArgumentException($"{owner.GetType().Name} is not an MvxActivity or MvxFragment", nameof(owner))
             };
             return MvxAndroidBinder.Inflate(context, resourceId, viewGroup, attachToParent, viewModel, bindings);
         }
-
-        public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
-            => owner.BindingInflate(resourceId, viewGroup, viewGroup != null);
     }
 }
 
@@ -675,4 +645,3 @@ namespace MvvmCross.DroidX.RecyclerView
         public ICommand ItemClick { get; set; }
     }
 }
-

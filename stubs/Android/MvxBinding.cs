@@ -111,7 +111,7 @@ namespace MvvmCross.Platforms.Android.Binding
                 var property = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 if (property != null && property.GetIndexParameters().Length == 0) return property;
             }
-            return type.IsInterface ? type.GetProperty(name) : null;
+            return null;
         }
     }
 
