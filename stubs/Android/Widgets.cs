@@ -110,10 +110,8 @@ namespace Android.Widget
     {
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        // The video given with SetVideoURI.
-        public Android.Net.Uri VideoUri { get; private set; }
-
-        public void SetVideoURI(Android.Net.Uri uri) => VideoUri = uri;
+        // Plays nothing here: nothing reads the video back.
+        public void SetVideoURI(Android.Net.Uri uri) { }
         public void Start() { }
     }
 
