@@ -12,9 +12,8 @@ using Android.Widget;
 
 namespace AndroidX.Fragment.App
 {
-    // Lifecycle driven by its activity: shown -> OnAttach, OnCreate, OnCreateView (the view goes into the container),
-    // OnViewCreated, OnStart, OnResume; covered or activity paused -> OnPause, OnStop; removed -> OnDestroyView,
-    // OnDestroy, OnDetach.
+    // Lifecycle driven by its activity: shown -> attached, OnCreate, OnCreateView (the view goes into the container),
+    // OnViewCreated, started, OnResume; covered or activity paused -> OnPause, stopped; removed -> destroyed.
     public class Fragment : Java.Lang.Object
     {
         private bool _hasOptionsMenu;
@@ -26,7 +25,7 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity Activity { get; private set; }
         public Context Context => Activity;
-        public Resources Resources => (Activity ?? Application.Context).Resources;
+        public Resources Resources => Activity.Resources;
         public View View { get; private set; }
 
         public bool HasOptionsMenu
@@ -35,42 +34,28 @@ namespace AndroidX.Fragment.App
             set
             {
                 _hasOptionsMenu = value;
-                if (Shown && Activity != null) Activity.InvalidateOptionsMenu();
+                if (Shown) Activity.InvalidateOptionsMenu();
             }
         }
 
-        public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
-        public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
-        public virtual void OnStop() { }
-        public virtual void OnDestroyView() { }
-        public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
 
         internal virtual void OnViewLifecycle(ViewLifecycle stage) { }
 
-        internal void PerformAttach(FragmentActivity activity)
+        internal void PerformCreate(FragmentActivity activity, ViewGroup container)
         {
             Activity = activity;
-            OnAttach(activity);
-        }
-
-        internal void PerformCreate(ViewGroup container)
-        {
             OnViewLifecycle(ViewLifecycle.BeforeCreate);
             OnCreate(null);
             State = ActivityState.Created;
             View = OnCreateView(Activity.LayoutInflater, container, null);
-            if (View != null)
-            {
-                container.AddView(View);
-                OnViewCreated(View, null);
-            }
+            container.AddView(View);
+            OnViewCreated(View, null);
             Shown = true;
             OnViewLifecycle(ViewLifecycle.Created);
         }
@@ -91,20 +76,11 @@ namespace AndroidX.Fragment.App
             OnViewLifecycle(ViewLifecycle.Disappeared);
         }
 
-        internal void PerformStop()
-        {
-            OnStop();
-            State = ActivityState.Stopped;
-        }
+        internal void PerformStop() => State = ActivityState.Stopped;
 
         internal void BringToFront()
         {
             if (State == ActivityState.Resumed || State == ActivityState.Destroyed) return;
-            if (State != ActivityState.Paused && State != ActivityState.Started)
-            {
-                OnStart();
-                State = ActivityState.Started;
-            }
             PerformResume();
         }
 
@@ -112,12 +88,9 @@ namespace AndroidX.Fragment.App
         {
             if (State == ActivityState.Destroyed) return;
             if (State == ActivityState.Resumed) PerformPause();
-            if (State == ActivityState.Paused || State == ActivityState.Started) PerformStop();
-            if (View != null) OnDestroyView();
-            OnDestroy();
+            if (State == ActivityState.Paused) PerformStop();
             State = ActivityState.Destroyed;
             OnViewLifecycle(ViewLifecycle.Destroyed);
-            OnDetach();
         }
     }
 
@@ -138,8 +111,8 @@ namespace AndroidX.Fragment.App
             if (previous != null)
             {
                 if (previous.State == ActivityState.Resumed) previous.PerformPause();
-                if (previous.State == ActivityState.Paused || previous.State == ActivityState.Started) previous.PerformStop();
-                if (previous.View != null) container.RemoveView(previous.View);
+                if (previous.State == ActivityState.Paused) previous.PerformStop();
+                container.RemoveView(previous.View);
                 previous.Shown = false;
                 if (!addToBackStack)
                 {
@@ -152,8 +125,7 @@ namespace AndroidX.Fragment.App
             fragment.Container = container;
             Attached.Add(fragment);
             if (addToBackStack) _backStack.Add((fragment, dropped));
-            fragment.PerformAttach(this);
-            fragment.PerformCreate(container);
+            fragment.PerformCreate(this, container);
             if (State == ActivityState.Resumed) fragment.BringToFront();
             InvalidateOptionsMenu();
         }
@@ -164,8 +136,8 @@ namespace AndroidX.Fragment.App
             if (!Attached.Contains(fragment)) return;
             var wasShown = fragment.Shown;
             if (fragment.State == ActivityState.Resumed) fragment.PerformPause();
-            if (fragment.State == ActivityState.Paused || fragment.State == ActivityState.Started) fragment.PerformStop();
-            if (wasShown && fragment.View != null) fragment.Container.RemoveView(fragment.View);
+            if (fragment.State == ActivityState.Paused) fragment.PerformStop();
+            if (wasShown) fragment.Container.RemoveView(fragment.View);
             fragment.Shown = false;
             fragment.PerformDestroy();
             Attached.Remove(fragment);
@@ -175,7 +147,7 @@ namespace AndroidX.Fragment.App
                 var back = Attached.LastOrDefault(f => !f.Shown && f.ContainerId == fragment.ContainerId);
                 if (back != null)
                 {
-                    if (back.View != null) back.Container.AddView(back.View);
+                    back.Container.AddView(back.View);
                     back.Shown = true;
                     if (State == ActivityState.Resumed) back.BringToFront();
                 }
@@ -208,7 +180,7 @@ namespace AndroidX.Fragment.App
 
         internal override void StopChildren()
         {
-            foreach (var f in ShownFragments().Where(f => f.State == ActivityState.Paused || f.State == ActivityState.Started)) f.PerformStop();
+            foreach (var f in ShownFragments().Where(f => f.State == ActivityState.Paused)) f.PerformStop();
         }
 
         internal override void DestroyChildren()

@@ -51,8 +51,8 @@ namespace Android.App
         Destroyed
     }
 
-    // Run by Instrumentation: created -> OnCreate, OnStart, OnResume; covered or sent to the background ->
-    // OnPause, OnStop; back on top -> OnRestart, OnStart, OnResume; finished -> OnPause, OnStop, OnDestroy.
+    // Run by Instrumentation: created -> OnCreate, started, OnResume; covered or sent to the background -> OnPause,
+    // stopped; back on top -> started, OnResume; finished -> OnPause, stopped, OnDestroy.
     public class Activity : ContextWrapper
     {
         private Window _window;
@@ -71,23 +71,12 @@ namespace Android.App
         public IMenu OptionsMenu { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
-        protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
-
-        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-
-        public virtual void SetContentView(int layoutResID)
-        {
-            Window.Content.RemoveAllViews();
-            LayoutInflater.Inflate(layoutResID, Window.Content, true);
-        }
 
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
@@ -126,8 +115,8 @@ namespace Android.App
             _menuBuilt = true;
             _menuInvalid = false;
             var menu = new MenuImpl();
-            OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
-            if (OptionsMenu != null) CreateChildOptionsMenus(menu);
+            OptionsMenu = menu;
+            CreateChildOptionsMenus(menu);
         }
 
         // ---- driven by Instrumentation (and the location-settings resolution) ----
@@ -142,12 +131,7 @@ namespace Android.App
             OnViewLifecycle(ViewLifecycle.Created);
         }
 
-        internal void PerformStart()
-        {
-            if (State == ActivityState.Stopped) OnRestart();
-            OnStart();
-            State = ActivityState.Started;
-        }
+        internal void PerformStart() => State = ActivityState.Started;
 
         internal void PerformResume()
         {
@@ -171,7 +155,6 @@ namespace Android.App
         internal void PerformStop()
         {
             StopChildren();
-            OnStop();
             State = ActivityState.Stopped;
         }
 

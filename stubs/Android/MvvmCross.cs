@@ -121,7 +121,7 @@ namespace MvvmCross.Platforms.Android.Views
 
         public IMvxViewModel ViewModel { get; set; }
 
-        public override void SetContentView(int layoutResId)
+        public void SetContentView(int layoutResId)
         {
             Bindings.Release();
             Window.Content.RemoveAllViews();
