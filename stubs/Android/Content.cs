@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -63,7 +62,15 @@ namespace Android.Content
         public virtual Resources Resources => _resources ??= new Resources();
         public virtual Resources.Theme Theme => _theme ??= new Resources.Theme();
 
-        public Java.IO.File FilesDir => Folder("files");
+        public Java.IO.File FilesDir
+        {
+            get
+            {
+                var path = System.IO.Path.Combine(Application.DataDirectory, "files");
+                Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
 
         public Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
@@ -100,34 +107,18 @@ namespace Android.Content
             => new Intent(Intent.ActionBatteryChanged)
                 .PutExtra(BatteryManager.ExtraLevel, AndroidDevice.BatteryLevel)
                 .PutExtra(BatteryManager.ExtraScale, 100);
-
-        private static Java.IO.File Folder(string relative)
-        {
-            var path = relative == null ? Application.DataDirectory : System.IO.Path.Combine(Application.DataDirectory, relative);
-            Directory.CreateDirectory(path);
-            return new Java.IO.File(path);
-        }
     }
 
     public class ContextWrapper : Context
     {
     }
 
+    // The class an intent names.
     public sealed class ComponentName : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls)
-        {
-            PackageName = pkg;
-            ClassName = cls;
-        }
+        internal ComponentName(Type cls) => Type = cls;
 
-        public ComponentName(Context pkg, Type cls) : this(pkg?.PackageName ?? ResourceTable.PackageName, cls.FullName) => Type = cls;
-
-        public string PackageName { get; }
-        public string ClassName { get; }
         internal Type Type { get; }
-
-        public override string ToString() => $"{PackageName}/{ClassName}";
     }
 
     [Flags]
@@ -148,7 +139,7 @@ namespace Android.Content
 
         public Intent(string action) => Action = action;
 
-        public Intent(Context packageContext, Type type) => Component = new ComponentName(packageContext, type);
+        public Intent(Context packageContext, Type type) => Component = new ComponentName(type);
 
         public Intent(Intent o)
         {
@@ -175,15 +166,6 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => _extras.Get(name) as Java.Lang.Object;
-
-        public override string ToString()
-            => "Intent { " + string.Join(" ", new[]
-            {
-                Action == null ? null : "act=" + Action,
-                Type == null ? null : "typ=" + Type,
-                Component == null ? null : "cmp=" + Component,
-                _extras.Size() == 0 ? null : "(has extras)"
-            }.Where(s => s != null)) + " }";
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -194,10 +176,7 @@ namespace Android.Content
 
         public IntentFilter(string action) => AddAction(action);
 
-        public void AddAction(string action)
-        {
-            if (!_actions.Contains(action)) _actions.Add(action);
-        }
+        public void AddAction(string action) => _actions.Add(action);
 
         public bool HasAction(string action) => _actions.Contains(action);
     }
@@ -309,18 +288,16 @@ namespace Android.OS
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public int Size() => _values.Count;
-
         public void PutAll(Bundle bundle)
         {
             foreach (var pair in bundle._values) _values[pair.Key] = pair.Value;
         }
 
-        public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
-        public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
+        public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool b ? b : defaultValue;
+        public int GetInt(string key, int defaultValue) => Get(key) is int i ? i : defaultValue;
 
         internal void Set(string key, object value) => _values[key] = value;
-        internal object Get(string key) => key != null && _values.TryGetValue(key, out var value) ? value : null;
+        internal object Get(string key) => _values.TryGetValue(key, out var value) ? value : null;
     }
 
     public enum BuildVersionCodes

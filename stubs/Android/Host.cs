@@ -243,7 +243,7 @@ namespace Android.App
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
                 lock (Gate) _intents.Add(intent);
-                Console.WriteLine($"[intent] {intent.Action ?? intent.Component?.ClassName}");
+                Console.WriteLine($"[intent] {intent.Action}");
                 return;
             }
             Post(() => StartActivityNow(intent, null));
@@ -304,9 +304,9 @@ namespace Android.App
 
         internal static ComponentName StartService(Intent intent)
         {
-            var type = intent?.Component?.Type;
+            var type = intent.Component?.Type;
             if (type == null || !typeof(Service).IsAssignableFrom(type))
-                throw new ArgumentException($"The intent names no Android.App.Service: {intent}", nameof(intent));
+                throw new ArgumentException("The intent names no Android.App.Service", nameof(intent));
             Post(() =>
             {
                 Service service;
