@@ -32,7 +32,6 @@ namespace Android.App
     {
         Initialized,
         Created,
-        Started,
         Resumed,
         Paused,
         Stopped,
@@ -51,8 +50,8 @@ namespace Android.App
         Destroyed
     }
 
-    // Run by Instrumentation: created -> OnCreate, started, OnResume; covered or sent to the background -> OnPause,
-    // stopped; back on top -> started, OnResume; finished -> OnPause, stopped, OnDestroy.
+    // Run by Instrumentation: created -> OnCreate, OnResume; covered or sent to the background -> OnPause, stopped;
+    // back on top -> OnResume; finished -> OnPause, stopped, OnDestroy.
     public class Activity : ContextWrapper
     {
         private Window _window;
@@ -131,8 +130,6 @@ namespace Android.App
             OnViewLifecycle(ViewLifecycle.Created);
         }
 
-        internal void PerformStart() => State = ActivityState.Started;
-
         internal void PerformResume()
         {
             OnViewLifecycle(ViewLifecycle.Appearing);
@@ -167,11 +164,10 @@ namespace Android.App
             OnViewLifecycle(ViewLifecycle.Destroyed);
         }
 
-        // Back on top: start if stopped (or never started), then resume.
+        // Back on top: resumed, unless already resumed or destroyed.
         internal void BringToFront()
         {
             if (State == ActivityState.Resumed || State == ActivityState.Destroyed) return;
-            if (State != ActivityState.Paused && State != ActivityState.Started) PerformStart();
             PerformResume();
         }
 

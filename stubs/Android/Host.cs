@@ -59,7 +59,7 @@ namespace Android.App
         public static IReadOnlyList<Intent> StartedIntents { get { lock (Gate) return _intents.ToList(); } }
         public static bool IsInBackground { get; private set; }
 
-        // Resets the host, then creates the activity and runs OnCreate(null), OnStart, OnResume, and whatever that
+        // Resets the host, then creates the activity and runs OnCreate(null), OnResume, and whatever that
         // queued (for a splash screen: the MvvmCross setup and the first navigation).
         public static void Launch(Type activityType)
         {
@@ -249,7 +249,7 @@ namespace Android.App
             Post(() => StartActivityNow(intent, null));
         }
 
-        // Android order: the previous activity pauses, the new one is created, started and resumed, then the
+        // Android order: the previous activity pauses, the new one is created and resumed, then the
         // previous one stops (and is finished if it is marked NoHistory).
         internal static void StartActivityNow(Intent intent, Action<Activity> beforeCreate)
         {
@@ -262,11 +262,7 @@ namespace Android.App
             try
             {
                 activity.PerformCreate(null);
-                if (!IsInBackground && !activity.IsFinishing && activity.State == ActivityState.Created)
-                {
-                    activity.PerformStart();
-                    activity.PerformResume();
-                }
+                if (!IsInBackground && !activity.IsFinishing && activity.State == ActivityState.Created) activity.PerformResume();
             }
             catch
             {
@@ -296,7 +292,7 @@ namespace Android.App
             lock (Gate) _activities.Remove(activity);
             var next = Current;
             if (resumeNext && wasCurrent && next != null && !IsInBackground) next.BringToFront();
-            if (activity.State == ActivityState.Paused || activity.State == ActivityState.Started) activity.PerformStop();
+            if (activity.State == ActivityState.Paused) activity.PerformStop();
             activity.PerformDestroy();
         }
 
@@ -392,7 +388,7 @@ namespace Android.OS
 
         public sealed class AccessPoint
         {
-            public AccessPoint(string ssid, string key = null)
+            public AccessPoint(string ssid, string key)
             {
                 Ssid = ssid ?? throw new ArgumentNullException(nameof(ssid));
                 Key = key;
@@ -407,7 +403,7 @@ namespace Android.OS
         // Location services (LocationManager.IsProviderEnabled, the Play Services location settings check).
         public static bool GpsEnabled { get; set; } = true;
         // The sticky ACTION_BATTERY_CHANGED intent's level, out of 100.
-        public static int BatteryLevel { get; set; } = 80;
+        public static int BatteryLevel => 80;
 
         public static bool WifiEnabled
         {
@@ -428,13 +424,13 @@ namespace Android.OS
         public static string CurrentSsid
         {
             get { lock (Gate) return _currentSsid; }
-            set => SetConnected(string.IsNullOrEmpty(value) ? null : value);
+            set => SetConnected(value);
         }
 
         public static IReadOnlyList<AccessPoint> AccessPoints { get { lock (Gate) return _accessPoints.ToList(); } }
         public static IReadOnlyList<WifiConfiguration> SavedNetworks { get { lock (Gate) return _saved.ToList(); } }
 
-        public static void AddAccessPoint(string ssid, string key = null)
+        public static void AddAccessPoint(string ssid, string key)
         {
             lock (Gate)
             {
@@ -450,8 +446,8 @@ namespace Android.OS
         }
 
         // Adds a configured network (as the user would in the settings); returns its network id.
-        public static int SaveNetwork(string ssid, string key = null)
-            => AddNetwork(new WifiConfiguration { Ssid = Quote(ssid), PreSharedKey = key == null ? null : Quote(key) });
+        public static int SaveNetwork(string ssid, string key)
+            => AddNetwork(new WifiConfiguration { Ssid = Quote(ssid), PreSharedKey = Quote(key) });
 
         public static void Reset()
         {
@@ -465,7 +461,6 @@ namespace Android.OS
             }
             SdkInt = 29;
             GpsEnabled = true;
-            BatteryLevel = 80;
         }
 
         // ---- used by WifiManager and ConnectivityManager ----
@@ -479,8 +474,7 @@ namespace Android.OS
         {
             AccessPoint ap;
             lock (Gate) ap = _accessPoints.FirstOrDefault(a => a.Ssid == ssid);
-            if (ap == null) return false;
-            return string.IsNullOrEmpty(ap.Key) ? string.IsNullOrEmpty(key) : ap.Key == key;
+            return ap != null && ap.Key == key;
         }
 
         internal static WifiInfo ConnectionInfo()
@@ -560,10 +554,8 @@ namespace Android.OS
                 _currentSsid = ssid;
             }
             Console.WriteLine(ssid == null ? "[wifi] disconnected" : $"[wifi] connected to \"{ssid}\"");
-            Broadcast(new Intent(WifiManager.NetworkStateChangedAction));
+            Android.App.Application.Context.SendBroadcast(new Intent(WifiManager.NetworkStateChangedAction));
             if (ssid != null) ConnectivityManager.OnWifiConnected();
         }
-
-        private static void Broadcast(Intent intent) => Android.App.Application.Context.SendBroadcast(intent);
     }
 }
