@@ -17,7 +17,6 @@ namespace Android.Net
         // "scheme://..." is split as a URI; anything else (a file path) is a path with no scheme.
         public static Uri Parse(string uriString) => new StringUri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
 
-
         private sealed class StringUri : Uri
         {
             private readonly string _text;
@@ -90,9 +89,9 @@ namespace Android.Net
         }
     }
 
-    // Over AndroidDevice's Wi-Fi state. RequestNetwork with a WifiNetworkSpecifier connects when an access point
-    // with that SSID is in range and the passphrase is its key (OnAvailable), else calls OnUnavailable. Callbacks
-    // registered with RegisterNetworkCallback hear OnAvailable as Wi-Fi connects.
+    // Over AndroidDevice's Wi-Fi state. RequestNetwork (with a WifiNetworkSpecifier, the only request made) connects
+    // when an access point with that SSID is in range and the passphrase is its key (OnAvailable), else calls
+    // OnUnavailable. Callbacks registered with RegisterNetworkCallback hear OnAvailable as Wi-Fi connects.
     public class ConnectivityManager : Java.Lang.Object
     {
         private static readonly object Gate = new object();
@@ -121,31 +120,18 @@ namespace Android.Net
                 Instrumentation.Post(() => networkCallback.OnAvailable(current));
         }
 
-        public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
+        public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback) => Instrumentation.Post(() =>
         {
-            Instrumentation.Post(() =>
+            var wifi = (WifiNetworkSpecifier)request.Specifier;
+            if (AndroidDevice.WifiEnabled && AndroidDevice.KeyMatches(wifi.Ssid, wifi.Passphrase))
             {
-                Network network = null;
-                if (request.Specifier is WifiNetworkSpecifier wifi)
-                {
-                    if (AndroidDevice.WifiEnabled && AndroidDevice.KeyMatches(wifi.Ssid, wifi.Passphrase))
-                    {
-                        AndroidDevice.SetConnected(wifi.Ssid);
-                        network = new Network(TransportType.Wifi);
-                    }
-                }
-                else
-                {
-                    var current = ActiveNetwork;
-                    if (Matches(request, current)) network = current;
-                }
-                if (network != null) networkCallback.OnAvailable(network);
-                else networkCallback.OnUnavailable();
-            });
-        }
+                AndroidDevice.SetConnected(wifi.Ssid);
+                networkCallback.OnAvailable(new Network(TransportType.Wifi));
+            }
+            else networkCallback.OnUnavailable();
+        });
 
-        private static bool Matches(NetworkRequest request, Network network)
-            => request.Transports.Count == 0 || request.Transports.Contains(network.Transport);
+        private static bool Matches(NetworkRequest request, Network network) => request.Transports.Contains(network.Transport);
 
         internal static void OnWifiConnected()
         {
@@ -280,7 +266,6 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
 
         internal LocationManager() { }
-
 
         public bool IsProviderEnabled(string provider) => AndroidDevice.GpsEnabled;
     }
