@@ -13,7 +13,7 @@ using Android.Widget;
 namespace AndroidX.Fragment.App
 {
     // Lifecycle driven by its activity: shown -> attached, OnCreate, OnCreateView (the view goes into the container),
-    // OnViewCreated, started, OnResume; covered or activity paused -> OnPause, stopped; removed -> destroyed.
+    // OnViewCreated, OnResume; covered or activity paused -> OnPause, stopped; removed -> destroyed.
     public class Fragment : Java.Lang.Object
     {
         private bool _hasOptionsMenu;
@@ -50,7 +50,6 @@ namespace AndroidX.Fragment.App
         internal void PerformCreate(FragmentActivity activity, ViewGroup container)
         {
             Activity = activity;
-            OnViewLifecycle(ViewLifecycle.BeforeCreate);
             OnCreate(null);
             State = ActivityState.Created;
             View = OnCreateView(Activity.LayoutInflater, container, null);
@@ -100,7 +99,6 @@ namespace AndroidX.Fragment.App
         // The fragments shown with addToBackStack, last on top, with who to tell when the back button pops one.
         private readonly List<(Fragment Fragment, Action<Fragment> Dropped)> _backStack = new List<(Fragment, Action<Fragment>)>();
 
-
         private List<Fragment> ShownFragments() => Attached.Where(f => f.Shown && f.State != ActivityState.Destroyed).ToList();
 
         // The new fragment replaces the one shown in the container; with addToBackStack the old one is kept (and
@@ -118,7 +116,7 @@ namespace AndroidX.Fragment.App
                 {
                     previous.PerformDestroy();
                     Attached.Remove(previous);
-                    dropped?.Invoke(previous);
+                    dropped(previous);
                 }
             }
             fragment.ContainerId = containerId;
@@ -165,7 +163,7 @@ namespace AndroidX.Fragment.App
             }
             var (fragment, dropped) = _backStack[^1];
             CloseFragment(fragment);
-            dropped?.Invoke(fragment);
+            dropped(fragment);
         }
 
         internal override void PauseChildren()
