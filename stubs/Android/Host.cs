@@ -216,9 +216,6 @@ namespace Android.App
                 try { d(state); }
                 catch (Exception e) { ReportCrash(e); }
             }
-
-            public override void Send(SendOrPostCallback d, object state) => d(state);
-
         }
 
         internal static object Create(Type type)
