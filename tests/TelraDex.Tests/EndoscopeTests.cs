@@ -96,12 +96,19 @@ namespace TelraDex.Tests
 			relance.PerformClick();
 		}
 
+		// L'écran regardé entre deux tâches du fil principal, comme l'utilisateur le voit avant de toucher
 		private static bool Attendre(Func<bool> condition, int secondes = 10)
 		{
+			bool Vu()
+			{
+				var vu = false;
+				Instrumentation.RunOnMainThread(() => vu = condition());
+				return vu;
+			}
 			var fin = DateTime.Now.AddSeconds(secondes);
-			while (!condition() && DateTime.Now < fin)
+			while (!Vu() && DateTime.Now < fin)
 				Thread.Sleep(50);
-			return condition();
+			return Vu();
 		}
 
 		private static async Task<EndoscopeViewModel> VersionLight()
