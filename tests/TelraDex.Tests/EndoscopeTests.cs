@@ -260,6 +260,7 @@ namespace TelraDex.Tests
 			AndroidDevice.GpsEnabled = false;
 			Relancer(ecran);
 			Assert.Contains("[alert] " + AppResources.LocalisationNonActive, UserDialogs.Shown);
+			AndroidDevice.GpsEnabled = true;
 
 			// Android 9 : le téléphone sur le Wi-Fi de la maison, l'endoscope à portée
 			AndroidDevice.SdkInt = 28;
@@ -288,12 +289,15 @@ namespace TelraDex.Tests
 			// Déconnecté : l'appui suivant relance la recherche, et l'endoscope est rejoint de nouveau
 			bouton.PerformClick();
 			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Gone && AndroidDevice.CurrentSsid == null));
-			var choix = DateTime.Now;
 			bouton.PerformClick();
 			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && connecte.Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == Ssid, 20));
+
+			// De retour sur l'endoscope (par les paramètres), la recherche le trouve sur son Wi-Fi : l'image arrive
 			Instrumentation.PressBack();
-			// La recherche (toutes les 5 s) fait son dernier tour avant la fin du test
-			Thread.Sleep(choix.AddSeconds(5.5) - DateTime.Now);
+			Instrumentation.PressBack();
+			Assert.Same(ecran, MvxAndroidViewPresenter.Current);
+			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
+			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
 		}
 	}
 }

@@ -26,6 +26,9 @@ namespace TelraDex.Droid.Services
             if (intent.Action == WifiManager.ScanResultsAvailableAction)
             {
                 communicationService.GetEndoscopeNetworks();
+                // Une recherche (relance de l'écran de l'endoscope) alors que le téléphone est déjà sur son Wi-Fi : la connexion est annoncée
+                if (communicationService.WifiConnected)
+                    Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IsConnectedMessage(this, true));
                 return;
             }
 
