@@ -15,8 +15,9 @@ namespace Android.App
     // The "main thread" of the stand-in. Lifecycle work (activity starts and finishes, service starts, broadcasts,
     // presenter transactions) is queued and run in order by whichever thread pumps: a request made while a lifecycle
     // callback is running waits until that callback returns, as on Android. While pumping, the thread's
-    // SynchronizationContext runs posted continuations inline and catches what an async void method throws; such a
-    // crash is rethrown to the host by the pump (or by the next one, if it happened on another thread meanwhile).
+    // SynchronizationContext queues posted continuations the same way (one at a time, as on the main looper) and
+    // catches what an async void method throws; such a crash is rethrown to the host by the pump (or by the next one,
+    // if it happened on another thread meanwhile).
     public static class Instrumentation
     {
         private static readonly object Gate = new object();
@@ -211,11 +212,11 @@ namespace Android.App
         {
             internal static readonly MainThreadContext Instance = new MainThreadContext();
 
-            public override void Post(SendOrPostCallback d, object state)
+            public override void Post(SendOrPostCallback d, object state) => Instrumentation.Post(() =>
             {
                 try { d(state); }
                 catch (Exception e) { ReportCrash(e); }
-            }
+            });
         }
 
         internal static object Create(Type type)

@@ -103,6 +103,7 @@ namespace TelraDex.Tests
 			vue.FindViewById(Resource.Id.Login_Connexion).PerformClick();
 			for (int i = 0; i < 300 && !(UserDialogs.Shown.Contains("[loading] hide") && (Ecran<MainViewModel>() != null || UserDialogs.Shown.Any(o => o.StartsWith("[alert]")))); i++)
 				await Task.Delay(100);
+			Instrumentation.RunOnMainThread(() => { }); // l'écran tel qu'il est vu : le fil principal a fini sa tâche en cours
 			return MvxAndroidViewPresenter.Current;
 		}
 
@@ -123,6 +124,7 @@ namespace TelraDex.Tests
 			Enumerable.Range(0, items.ChildCount).Select(items.GetChildAt).Single(o => o.FindViewById<TextView>(Resource.Id.MenuItem_Libelle).Text == libelle).PerformClick();
 			for (int i = 0; i < 200 && Ecran<T>() == avant; i++)
 				await Task.Delay(50);
+			Instrumentation.RunOnMainThread(() => { });
 			return Ecran<T>();
 		}
 
