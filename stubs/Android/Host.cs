@@ -516,7 +516,7 @@ namespace Android.OS
             WifiConfiguration config;
             lock (Gate) config = _saved.FirstOrDefault(c => c.NetworkId == networkId);
             if (config == null) return false;
-            if (attemptConnect) TryConnect(config);
+            if (attemptConnect && !TryConnect(config)) ReportIfDisconnected();
             return true;
         }
 
@@ -525,13 +525,21 @@ namespace Android.OS
             if (!WifiEnabled || CurrentSsid != null) return true;
             foreach (var config in SavedNetworks.OrderByDescending(c => c.Priority))
                 if (TryConnect(config)) break;
+            ReportIfDisconnected();
             return true;
         }
 
         internal static bool Disconnect()
         {
-            SetConnected(null);
+            if (CurrentSsid == null) ReportIfDisconnected();
+            else SetConnected(null);
             return true;
+        }
+
+        // As a device, an attempt that ends without a connection still reports the Wi-Fi's state (disconnected).
+        private static void ReportIfDisconnected()
+        {
+            if (CurrentSsid == null) Android.App.Application.Context.SendBroadcast(new Intent(WifiManager.NetworkStateChangedAction));
         }
 
         private static bool TryConnect(WifiConfiguration config)

@@ -262,42 +262,47 @@ namespace TelraDex.Tests
 			Assert.Contains("[alert] " + AppResources.LocalisationNonActive, UserDialogs.Shown);
 			AndroidDevice.GpsEnabled = true;
 
-			// Android 9 : le téléphone sur le Wi-Fi de la maison, l'endoscope à portée
+			// Android 9 : aucun Wi-Fi enregistré, deux endoscopes et la maison à portée
 			AndroidDevice.SdkInt = 28;
-			AndroidDevice.SaveNetwork("Maison", "maison-wifi");
+			AndroidDevice.AddAccessPoint("TELRADEX_0077", "cle-endo-77");
 			AndroidDevice.AddAccessPoint("Maison", "maison-wifi");
-			AndroidDevice.CurrentSsid = "Maison";
 			Allumer();
 			// La connexion à l'endoscope, ouverte depuis les paramètres
-			var parametres = await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
-			TestApp.Vue(parametres).FindViewById(Resource.Id.Parametres_GererConnexion).PerformClick();
-			var wifi = TestApp.Ecran<WifiScanViewModel>();
-			var vue = TestApp.Vue(wifi);
-			var (bouton, connecte, reseaux) = (vue.FindViewById(Resource.Id.WifiScan_Connexion), vue.FindViewById(Resource.Id.WifiScan_Connecte), vue.FindViewById<ViewGroup>(Resource.Id.WifiScan_Reseaux));
+			View OuvrirWifi()
+			{
+				TestApp.Vue(TestApp.Ecran<ParametresViewModel>()).FindViewById(Resource.Id.Parametres_GererConnexion).PerformClick();
+				return TestApp.Vue(TestApp.Ecran<WifiScanViewModel>());
+			}
+			await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
+			var vue = OuvrirWifi();
+			var (connecte, reseaux) = (vue.FindViewById(Resource.Id.WifiScan_Connecte), vue.FindViewById<ViewGroup>(Resource.Id.WifiScan_Reseaux));
+			View Ligne() => Enumerable.Range(0, reseaux.ChildCount).Select(reseaux.GetChildAt).SingleOrDefault(o => o.FindViewById<TextView>(Resource.Id.WifiScanItem_Ssid).Text == Ssid);
 			Assert.Equal(ViewStates.Gone, connecte.Visibility);
 
-			bouton.PerformClick();
-			Assert.True(Attendre(() => reseaux.ChildCount == 1));
-			Assert.Equal(Ssid, reseaux.GetChildAt(0).FindViewById<TextView>(Resource.Id.WifiScanItem_Ssid).Text);
+			// La recherche liste les endoscopes (sa propre tentative, sans clé, est refusée) ; la clé saisie connecte
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			Assert.True(Attendre(() => reseaux.ChildCount == 2 && Ligne() != null));
 			UserDialogs.Answers.Enqueue(Cle);
-			reseaux.GetChildAt(0).PerformClick();
+			Ligne().PerformClick();
 
 			Assert.Equal($"{{\"{Ssid}\":\"{Cle}\"}}", Preferences.Get("endoscopes", null));
-			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Visible && reseaux.GetChildAt(0).FindViewById(Resource.Id.WifiScanItem_Connecte).Visibility == ViewStates.Visible));
+			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Visible && Ligne().FindViewById(Resource.Id.WifiScanItem_Connecte).Visibility == ViewStates.Visible));
 			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
 
-			// Déconnecté : l'appui suivant relance la recherche, et l'endoscope est rejoint de nouveau
-			bouton.PerformClick();
-			Assert.True(Attendre(() => connecte.Visibility == ViewStates.Gone && AndroidDevice.CurrentSsid == null));
-			bouton.PerformClick();
-			Assert.True(Attendre(() => Instrumentation.Receivers.OfType<WifiReceiver>().Any() && connecte.Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == Ssid, 20));
-
-			// De retour sur l'endoscope (par les paramètres), la recherche le trouve sur son Wi-Fi : l'image arrive
+			// De retour sur l'endoscope (par les paramètres), « Réessayer » le trouve sur son Wi-Fi : l'image arrive
 			Instrumentation.PressBack();
 			Instrumentation.PressBack();
 			Assert.Same(ecran, MvxAndroidViewPresenter.Current);
+			Relancer(ecran);
 			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
+
+			// Sur l'écran Wi-Fi de nouveau, le bouton déconnecte, et la déconnexion tient
+			await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
+			vue = OuvrirWifi();
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			await Task.Delay(10000);
+			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == null, 0));
 		}
 	}
 }

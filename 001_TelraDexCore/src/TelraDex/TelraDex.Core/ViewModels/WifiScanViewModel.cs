@@ -149,7 +149,8 @@ namespace TelraDex.Core.ViewModels
             while (scanning)
             {
                 await Task.Delay(5000);
-                communicationService.ConnectWifiEndoscope();
+                if (scanning)
+                    communicationService.ConnectWifiEndoscope();
             }
         }
     }
