@@ -315,7 +315,10 @@ namespace MvvmCross.Platforms.Android.Binding
 
         private void OnEdited(object sender, EventArgs e)
         {
-            if (!_applying && !_released) _source.Value = _property.GetValue(_view);
+            if (_applying || _released) return;
+            // A value the source refuses (its setter throws) is logged, as MvvmCross does; the widget keeps what was typed.
+            try { _source.Value = _property.GetValue(_view); }
+            catch (Exception ex) { Console.WriteLine($"[binding] {_target}: {ex.GetBaseException().Message}"); }
         }
 
         private void OnClick(object sender, EventArgs e) => Execute();

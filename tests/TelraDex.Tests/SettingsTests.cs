@@ -156,8 +156,10 @@ namespace TelraDex.Tests
 				(Resource.Id.ParametresAvances_MasqueSSID, "ENDO_"), (Resource.Id.ParametresAvances_PortTCP, "40001") })
 				Widget<EditText>(ecran, champ).Text = texte;
 
-			Assert.Throws<FormatException>(() => ecran.TCPPort = "4OOO2");
-			Assert.Equal("40001", ecran.TCPPort);
+			// Un port non numérique est refusé par le modèle de vue (journalisé) : le champ garde la saisie, la configuration l'ancien port
+			var port = Widget<EditText>(ecran, Resource.Id.ParametresAvances_PortTCP);
+			port.Text = "4O283";
+			Assert.Equal(("4O283", "40001"), (port.Text, ecran.TCPPort));
 			var ini = File.ReadAllText(Path.Combine(TestApp.Dossier, "files", "configuration.ini"));
 			Assert.Contains("[Endoscope]\nIPAddress = 192.168.4.1\nMJpegPort = 8081\nSSIDMask = ENDO_\nTCPPort = 40001\n", ini.Replace("\r", ""));
 		}
