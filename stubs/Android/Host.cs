@@ -13,16 +13,19 @@ using Android.Net.Wifi;
 namespace Android.App
 {
     // The "main thread" of the stand-in. Lifecycle work (activity starts and finishes, service starts, broadcasts,
-    // presenter transactions) is queued and run in order by whichever thread pumps: a request made while a lifecycle
-    // callback is running waits until that callback returns, as on Android. While pumping, the thread's
+    // presenter transactions) is queued and run in order by whichever thread pumps: a request made while another thread
+    // pumps waits until the queue has run dry, as when it pumps itself. While pumping, the thread's
     // SynchronizationContext queues posted continuations the same way (one at a time, as on the main looper) and
     // catches what an async void method throws; such a crash is rethrown to the host by the pump (or by the next one,
-    // if it happened on another thread meanwhile).
+    // if it happened on another thread meanwhile). Layout work runs once the current task is over, before the rest of
+    // the queue, as Android's layout pass.
     public static class Instrumentation
     {
         private static readonly object Gate = new object();
         private static readonly Queue<Action> Pending = new Queue<Action>();
+        private static readonly Queue<Action> Layouts = new Queue<Action>();
         private static volatile Thread _pumpThread;
+        private static int _drained;
         private static readonly List<Activity> _activities = new List<Activity>();
         private static readonly List<Service> _services = new List<Service>();
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
@@ -78,6 +81,7 @@ namespace Android.App
             lock (Gate)
             {
                 Pending.Clear();
+                Layouts.Clear();
                 _activities.Clear();
                 _services.Clear();
                 _receivers.Clear();
@@ -118,12 +122,12 @@ namespace Android.App
 
         internal static bool IsMainThread => _pumpThread == Thread.CurrentThread;
 
-        // Queues work; runs it (and everything queued meanwhile) now unless a pump is already running.
-        internal static void Post(Action action)
+        // Queues work (layout work ahead of the rest); runs it (and everything queued meanwhile) now unless a pump is already running.
+        internal static void Post(Action action, bool layout = false)
         {
             lock (Gate)
             {
-                Pending.Enqueue(action);
+                (layout ? Layouts : Pending).Enqueue(action);
                 if (_pumpThread != null) return;
                 _pumpThread = Thread.CurrentThread;
             }
@@ -137,7 +141,7 @@ namespace Android.App
                 action();
                 return;
             }
-            ManualResetEventSlim done = null;
+            int? drained = null;
             ExceptionDispatchInfo error = null;
             lock (Gate)
             {
@@ -148,22 +152,22 @@ namespace Android.App
                 }
                 else
                 {
-                    done = new ManualResetEventSlim();
+                    drained = _drained;
                     Pending.Enqueue(() =>
                     {
                         try { action(); }
                         catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-                        finally { done.Set(); }
                     });
                 }
             }
-            if (done == null)
+            if (drained == null)
             {
                 Pump();
                 return;
             }
-            done.Wait();
-            done.Dispose();
+            // As when it pumps itself, the caller goes on once the queue has run dry.
+            lock (Gate)
+                while (_drained == drained) Monitor.Wait(Gate);
             error?.Throw();
         }
 
@@ -181,12 +185,14 @@ namespace Android.App
                     lock (Gate)
                     {
                         while (_pendingCrashes.Count > 0) failures.Add(ExceptionDispatchInfo.Capture(_pendingCrashes.Dequeue()));
-                        if (Pending.Count == 0)
+                        if (Pending.Count == 0 && Layouts.Count == 0)
                         {
                             _pumpThread = null;
+                            _drained++;
+                            Monitor.PulseAll(Gate);
                             break;
                         }
-                        next = Pending.Dequeue();
+                        next = Layouts.Count > 0 ? Layouts.Dequeue() : Pending.Dequeue();
                     }
                     try { next(); }
                     catch (Exception e) { failures.Add(ExceptionDispatchInfo.Capture(e)); }

@@ -335,7 +335,8 @@ namespace MvvmCross.Platforms.Android.Binding
 
     // The item views of a bound list: for each item of ItemsSource, the list's MvxItemTemplate inflated and bound to
     // the item (without a template, a TextView showing the item's ToString()), added as the list's children; all made
-    // again when the source raises CollectionChanged. An item view's PerformClick is handed to the list.
+    // again when the source raises CollectionChanged, at the next layout pass (once the main thread's current task is
+    // over), from the last items told. An item view's PerformClick is handed to the list.
     internal sealed class MvxItemViews
     {
         private readonly ViewGroup _list;
@@ -344,6 +345,7 @@ namespace MvvmCross.Platforms.Android.Binding
         private readonly List<object> _items = new List<object>();
         private readonly MvxBindingSet _bindings = new MvxBindingSet();
         private IEnumerable _source;
+        private List<object> _pending;
 
         internal MvxItemViews(ViewGroup list, IAttributeSet attrs, Action<int> click)
         {
@@ -365,7 +367,7 @@ namespace MvvmCross.Platforms.Android.Binding
                 if (_source is INotifyCollectionChanged old) old.CollectionChanged -= OnCollectionChanged;
                 _source = value;
                 if (value is INotifyCollectionChanged observed) observed.CollectionChanged += OnCollectionChanged;
-                Show(Snapshot());
+                Layout(Snapshot());
             }
         }
 
@@ -381,11 +383,23 @@ namespace MvvmCross.Platforms.Android.Binding
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var (source, items) = (_source, Snapshot());
-            MvxAndroidBinder.OnMainThread(() =>
+            if (sender == _source) Layout(Snapshot());
+        }
+
+        private void Layout(List<object> items)
+        {
+            bool queued;
+            lock (_bindings)
             {
-                if (source == _source) Show(items);
-            });
+                queued = _pending != null;
+                _pending = items;
+            }
+            if (queued) return;
+            Instrumentation.Post(() =>
+            {
+                lock (_bindings) (items, _pending) = (_pending, null);
+                Show(items);
+            }, layout: true);
         }
 
         private void Show(List<object> items)

@@ -170,6 +170,10 @@ namespace TelraDex.Tests
 			Toucher(ecran, "NOISETTE", Selectionner);
 			Assert.Equal("NOISETTE", S<ContextService>().AnimalSelected.Nom);
 			Assert.DoesNotContain(ecran, MvxAndroidViewPresenter.Shown);
+			// La liste rouverte : la vache choisie (seule) cochée
+			var liste = ListeVaches(await TestApp.OuvrirMenu<AnimalSelectionViewModel>(Selvache_Titre));
+			Assert.Equal(new[] { "NOISETTE" }, Lignes(liste).Where(o => o.FindViewById(Resource.Id.AnimalSelectionItem_Choisie).Visibility == ViewStates.Visible)
+				.Select(o => o.FindViewById<TextView>(Resource.Id.AnimalSelectionItem_Nom).Text));
 		}
 
 		[Fact]

@@ -138,6 +138,7 @@ namespace TelraDex.Tests
 			Widget<View>(synchro, Resource.Id.Synchro_Synchroniser).PerformClick();
 			for (int i = 0; i < 300 && synchro.Synchronizing; i++)
 				await Task.Delay(100);
+			Instrumentation.RunOnMainThread(() => { }); // la liste des étapes mise en page
 			var etapes = Widget<ViewGroup>(synchro, Resource.Id.Synchro_Etapes);
 			var titres = Enumerable.Range(0, etapes.ChildCount).Select(i => etapes.GetChildAt(i).FindViewById<TextView>(Resource.Id.SynchroEtape_Titre).Text).ToList();
 			Assert.Contains(AppResources.Synchro_EnvoiMedias, titres);
