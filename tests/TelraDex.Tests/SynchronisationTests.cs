@@ -65,16 +65,12 @@ namespace TelraDex.Tests
 
 		private static List<View> Lignes(ViewGroup liste) => Enumerable.Range(0, liste.ChildCount).Select(liste.GetChildAt).ToList();
 
-		/// <summary>Le rapport de la dernière étape, tel que la liste des étapes le montre (entre deux tâches du fil principal).</summary>
+		/// <summary>Le rapport de la dernière étape, tel que la liste des étapes le montre.</summary>
 		private static string Rapport(SynchronisationViewModel ecran)
 		{
-			string rapport = null;
-			Instrumentation.RunOnMainThread(() =>
-			{
-				var etapes = TestApp.Vue(ecran).FindViewById<ViewGroup>(Resource.Id.Synchro_Etapes);
-				rapport = etapes.GetChildAt(etapes.ChildCount - 1).FindViewById<TextView>(Resource.Id.SynchroEtape_Rapport).Text;
-			});
-			return rapport;
+			Instrumentation.RunOnMainThread(() => { }); // la liste des étapes mise en page
+			var etapes = TestApp.Vue(ecran).FindViewById<ViewGroup>(Resource.Id.Synchro_Etapes);
+			return etapes.GetChildAt(etapes.ChildCount - 1).FindViewById<TextView>(Resource.Id.SynchroEtape_Rapport).Text;
 		}
 
 		private static async Task Attendre(Func<bool> condition)
