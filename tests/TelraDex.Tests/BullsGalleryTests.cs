@@ -104,6 +104,8 @@ namespace TelraDex.Tests
 			Assert.Equal("JOCKO,KIRCHNER,OSCAR", Noms());
 			recherche.Text = "2997001";
 			Assert.Equal("JOCKO", Noms());
+			recherche.Text = "1497"; // un autre taureau, autant de résultats
+			Assert.Equal("OSCAR", Noms());
 			recherche.Text = "29970";
 			Assert.Equal("JOCKO,KIRCHNER", Noms());
 			recherche.Text = "";

@@ -154,6 +154,8 @@ namespace TelraDex.Tests
 			Assert.Equal("MARGUERITE NOISETTE PERLE", Noms(ecran));
 			recherche.Text = "noi";
 			Assert.Equal("NOISETTE", Noms(ecran));
+			recherche.Text = "per"; // une autre vache, autant de résultats
+			Assert.Equal("PERLE", Noms(ecran));
 			recherche.Text = "";
 			foreach (var attendu in new[] { "5001 5002 5003", "5003 5002 5001" })
 			{
@@ -244,6 +246,9 @@ namespace TelraDex.Tests
 			await TestApp.Connecter();
 			await Ias(("MARGUERITE", Jours(3), "EN_EnAttente"), ("NOISETTE", Jours(10), "EN_Envoye"), ("MARGUERITE", Jours(40), "EN_Valide"),
 				("MARGUERITE", D(2021, 12, 1), "EN_Erreur"), ("ROSETTE", Jours(5), "EN_EnAttente"));
+			var sansNom = (await S<IIAService>().GetIAsVacheAsync("FR", Vaches["MARGUERITE"])).Single(o => o.CodeEtat == "EN_EnAttente");
+			sansNom.NomAnimal = null; // enregistrée avant que les IA gardent le nom de la vache
+			await S<IIAService>().SaveAsync(sansNom);
 			var ecran = await ListeIA(); // cheptel choisi ensuite sur l'écran
 			Assert.Contains(UserDialogs.Shown, o => o.Contains(SaisieIA_SynchroQuestion)); // pas de taureau : Non
 			var cheptel = Widget<MvxSpinner>(ecran, Resource.Id.ListeIA_Cheptel);
@@ -264,6 +269,8 @@ namespace TelraDex.Tests
 			recherche.SetQuery("noi", false);
 			Listees(ecran, "EN_Envoye");
 			Assert.Equal("NOISETTE", Assert.Single(ecran.IAs).NomAnimal);
+			recherche.SetQuery(Vaches["MARGUERITE"], false); // une autre vache : ses trois IA, dont celle sans nom
+			Attendre(() => ecran.IAs.Count == 3 && ecran.IAs.All(o => o.NumeroOfficielAnimal == Vaches["MARGUERITE"]));
 			recherche.SetQuery("n", false); // un seul caractère : tout revient
 			Assert.Equal(4, ecran.IAs.Count);
 

@@ -90,20 +90,13 @@ namespace TelraDex.Core.ViewModels
                 }
 
                 var nbAnimalsResult = animauxCollection.Count(o => matchFilter(o, false));
+                var toRemove = Animaux.Where(o => matchFilter(o, true)).ToList();
+                Animaux.RemoveRange(toRemove, NotifyCollectionChangedAction.Reset);
                 if (nbAnimalsResult == Animaux.Count) return;
 
-                
-                if(nbAnimalsResult < Animaux.Count)
-                {
-                    var toRemove = Animaux.Where(o => matchFilter(o, true)).ToList();
-                    Animaux.RemoveRange(toRemove, NotifyCollectionChangedAction.Reset);
-                }
-                else
-                {
-                    var toAdd = animauxCollection.Where(o => matchFilter(o, false)).Except(Animaux).ToList();
-                    Animaux.AddRange(toAdd, NotifyCollectionChangedAction.Add);
-                    Animaux.Sort((x, y) => x.Nom.CompareTo(y.Nom));
-                }
+                var toAdd = animauxCollection.Where(o => matchFilter(o, false)).Except(Animaux).ToList();
+                Animaux.AddRange(toAdd, NotifyCollectionChangedAction.Add);
+                Animaux.Sort((x, y) => x.Nom.CompareTo(y.Nom));
             }
         }
 

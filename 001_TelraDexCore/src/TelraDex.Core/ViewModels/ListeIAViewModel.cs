@@ -252,21 +252,15 @@ namespace TelraDex.Core.ViewModels
                 }
 
                 var totalReachable = iasCollection.Count(o => su(o, false));
+                var remove = this.IAs.Where(o => su( o, true)).ToList();
+                this.IAs.RemoveRange(remove, NotifyCollectionChangedAction.Reset);
 
                 if (totalReachable == IAs.Count)
                     return;
 
-                if (totalReachable < this.IAs.Count)
-                {
-                    var remove = this.IAs.Where(o => su( o, true)).ToList();
-                    this.IAs.RemoveRange(remove, NotifyCollectionChangedAction.Reset);
-                }
-                else
-                {
-                    var add = this.iasCollection.Where(o => su(o, false)).Except(this.IAs).ToList();
-                    this.IAs.AddRange(add, NotifyCollectionChangedAction.Add);
-                    IAs.Sort((x, y) => x.NomAnimal.CompareTo(y.NomAnimal));
-                }
+                var add = this.iasCollection.Where(o => su(o, false)).Except(this.IAs).ToList();
+                this.IAs.AddRange(add, NotifyCollectionChangedAction.Add);
+                IAs.Sort((x, y) => string.Compare(x.NomAnimal, y.NomAnimal));
 
             }
         }

@@ -136,15 +136,12 @@ namespace TelraDex.Core.ViewModels
                 else
                 {
                     var numberToRemove = taureauxFavorisCollection.Count(o => xf(o));
+                    IEnumerable<TaureauCheptelDto> resultFavorisToRemove = TaureauxFavoris.Where(o => !xf(o)).ToList();
+                    TaureauxFavoris.RemoveRange(resultFavorisToRemove, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
 
                     if (numberToRemove == TaureauxFavoris.Count)
                     {
                         return;
-                    }
-                    else if (numberToRemove < TaureauxFavoris.Count)
-                    {
-                        IEnumerable<TaureauCheptelDto> resultFavorisToRemove = TaureauxFavoris.Where(o => !xf(o)).ToList();
-                        TaureauxFavoris.RemoveRange(resultFavorisToRemove, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
                     }
                     else
                     {
