@@ -301,6 +301,8 @@ namespace TelraDex.Tests
 			Cliquer(saisie, Resource.Id.SaisieIA_VacheRecherche);
 			var choix = TestApp.Ecran<AnimalSelectionViewModel>();
 			Widget<MvxSpinner>(choix, Resource.Id.AnimalSelection_Cheptel).SetSelection(0);
+			Instrumentation.MoveToBackground(); // l'application quittée un instant pendant le choix
+			Instrumentation.MoveToForeground();
 			Toucher(choix, "NOISETTE"); // recherche seule : choisie sans feuille d'actions
 			Assert.Contains("NOISETTE", Widget<TextView>(saisie, Resource.Id.SaisieIA_Vache).Text);
 			Assert.Equal(0, Proposes(saisie, "29").ChildCount);

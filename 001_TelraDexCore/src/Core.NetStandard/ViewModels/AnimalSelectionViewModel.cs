@@ -152,8 +152,15 @@ namespace TelraDex.Core.ViewModels
 
         public override void ViewDisappearing()
         {
-            CloseCompletionSource?.TrySetResult(false);
             if (eventSubscriptionSynchro != null) eventSubscriptionSynchro.Dispose();
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (!viewFinishing) return;
+            CloseCompletionSource?.TrySetResult(null);
+            NavigationService.AfterClose -= NavigationService_AfterClose;
+            Context.PropertyChanged -= ContextService_PropertyChanged;
         }
 
         public async override void ViewAppeared()
