@@ -141,6 +141,7 @@ namespace TelraDex.Core.ViewModels
             {
                 showLoading = true;
                 UserDialogs.Instance.ShowLoading(AppResources.Synchro_EnCours_Loading, MaskType.Black);
+                eventSubscriptionSynchro?.Dispose();
                 eventSubscriptionSynchro = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<DatabaseLibere>(async message => { await Initialize(); });
             }
         }

@@ -177,6 +177,7 @@ namespace TelraDex.Core.ViewModels
             else
             {
                 UserDialogs.Instance.ShowLoading(AppResources.Synchro_EnCours_Loading);
+                eventSubscriptionSynchro?.Dispose();
                 eventSubscriptionSynchro = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<DatabaseLibere>(async message => {
                     await Initialize();
                 });
@@ -206,6 +207,15 @@ namespace TelraDex.Core.ViewModels
             if (this.eventSubscriptionSynchro != null)
                 this.eventSubscriptionSynchro.Dispose();
         }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+
+            if (viewFinishing)
+                NavigationService.AfterClose -= NavigationService_AfterClose;
+        }
+
         private async Task loadIAs()
         {
             this.iasCollection = await iaService.GetIAsAsync(this.CheptelSelected.Id, LastMonth, InError, NoTransfered);
