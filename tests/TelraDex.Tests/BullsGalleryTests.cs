@@ -160,6 +160,13 @@ namespace TelraDex.Tests
 			precedente.PerformClick();
 			await Attendre(() => liste.ChildCount == 1000);
 			Assert.Equal("1", page.Text);
+			suivante.PerformClick(); // un autre cheptel depuis la page 2 : sa première page
+			await Attendre(() => liste.ChildCount == 1);
+			Choisir(cheptels, "22654321");
+			await Attendre(() => liste.ChildCount == 1000);
+			Assert.Equal(("1", false, true), (page.Text, precedente.Enabled, suivante.Enabled));
+			Choisir(cheptels, "35123456");
+			Assert.True(Favori("JOCKO"));
 
 			// Recherche, puis ajout aux favoris d'un appui : Non, OK, puis un taureau déjà favori ne demande rien
 			var recherche = Widget<EditText>(ecran, Resource.Id.ListeTaureauxExternes_Recherche);

@@ -148,7 +148,7 @@ namespace TelraDex.Core.ViewModels
                     {
                         cheptelSelected = Context.CheptelAnimalSelected;
                     }
-                    var cheptelSelection = Cheptels.FirstOrDefault(o => o.Id == cheptelSelected.Id);
+                    var cheptelSelection = Cheptels?.FirstOrDefault(o => o.Id == cheptelSelected?.Id);
 
                     await onCheptelSelectedCommand(cheptelSelection);
                     filter = null;
@@ -206,7 +206,7 @@ namespace TelraDex.Core.ViewModels
         }
         private async Task updateTaureauxPage()
         {
-            var taureaux = await taureauService.GetTaureauxAvecBornes((page - 1) * 1000, 1000, cheptelSelected.Id);
+            var taureaux = CheptelSelected != null ? await taureauService.GetTaureauxAvecBornes((page - 1) * 1000, 1000, cheptelSelected.Id) : null;
 
             taureauxCollection = CheptelSelected != null && taureaux != null ? new List<TaureauDto>(taureaux.OrderBy(o => o.Nom)) : new List<TaureauDto>();
             Taureaux = new ObservableRangeCollection<TaureauDto>(taureauxCollection);
@@ -249,16 +249,18 @@ namespace TelraDex.Core.ViewModels
         {
             CheptelSelected = cheptel;
             Context.CheptelAnimalSelected = cheptel;
+            Page = 1;
 
             //On ACTUALISE le NB MAX AVEC LA BD
             var count = await taureauService.CountTaureauxAsync();
             nbMaxPage = (int)Math.Ceiling(count / 1000d);
 
-            var taureaux = await taureauService.GetTaureauxAvecBornes(0, 1000, cheptelSelected.Id);
+            var taureaux = CheptelSelected != null ? await taureauService.GetTaureauxAvecBornes(0, 1000, cheptelSelected.Id) : null;
             taureauxCollection = CheptelSelected != null && taureaux != null ? new List<TaureauDto>(taureaux.OrderBy(o => o.Nom)) : new List<TaureauDto>();
 
             Taureaux = null;
             Filter = null;
+            await RaisePropertyChanged("EnablePagePrecedente");
             await RaisePropertyChanged("EnablePageSuivante");
         }
         private async Task onTaureauCommand(TaureauDto taureau)
