@@ -171,6 +171,10 @@ namespace TelraDex.Tests
 			// Recherche, puis ajout aux favoris d'un appui : Non, OK, puis un taureau déjà favori ne demande rien
 			var recherche = Widget<EditText>(ecran, Resource.Id.ListeTaureauxExternes_Recherche);
 			recherche.Text = "kirch";
+			recherche.Text = ""; // effacée aussitôt : la liste entière reste
+			await Task.Delay(500);
+			Assert.Equal(1000, liste.ChildCount);
+			recherche.Text = "kirch";
 			await Attendre(() => liste.ChildCount == 1);
 			UserDialogs.Answers.Enqueue(false);
 			Ligne("KIRCHNER").PerformClick();

@@ -78,15 +78,25 @@ namespace TelraDex.Core.ViewModels
                     return;
                 }
 
-                //Recherche
-                Task filterTask = new Task(async()=>
+                //Recherche (sur le fil de l'écran)
+                var recherche = filter;
+                Func<Task> filterTask = async () =>
                 {
-                    var TaureauxExternesCorrespondants = await taureauService.GetTaureauxWithNameOrNumeroOfficiel(filter);
+                    try
+                    {
+                        var TaureauxExternesCorrespondants = await taureauService.GetTaureauxWithNameOrNumeroOfficiel(recherche);
+                        //Une saisie plus récente a remplacé cette recherche
+                        if (recherche != filter) return;
 
-                    Taureaux = new ObservableRangeCollection<TaureauDto>(TaureauxExternesCorrespondants);
-                    hasFilteredTaureauxExternes = true;
-                });
-                filterTask.Start();
+                        Taureaux = new ObservableRangeCollection<TaureauDto>(TaureauxExternesCorrespondants);
+                        hasFilteredTaureauxExternes = true;
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error(e, "Filter");
+                    }
+                };
+                filterTask();
             }
         }
 
