@@ -219,10 +219,10 @@ namespace TelraDex.Core.ViewModels
                         cheptelSelected = Context.CheptelAnimalSelected;
                     }
 
-                    var cheptelNext = Cheptels.FirstOrDefault(o => o.Id == cheptelSelected.Id);
+                    var cheptelNext = Cheptels?.FirstOrDefault(o => o.Id == cheptelSelected?.Id);
                     await onCheptelSelectedCommand(cheptelNext);
 
-                    TaureauxFavoris = new ObservableRangeCollection<TaureauCheptelDto>(taureauxFavorisCollection);
+                    SortFunctionCheck();
 
 
                     UserDialogs.Instance.HideLoading();
@@ -238,12 +238,12 @@ namespace TelraDex.Core.ViewModels
                 {
                     cheptelSelected = Context.CheptelAnimalSelected;
                 }
-                var isThereTaureauToShow = await taureauCheptelService.GetNombreTaureauxFav(cheptelSelected.Id);
+                var isThereTaureauToShow = cheptelSelected != null ? await taureauCheptelService.GetNombreTaureauxFav(cheptelSelected.Id) : 0;
                 if (isThereTaureauToShow>this.taureauFavoris.Count)
                 {
                     var cheptelNext = Cheptels.FirstOrDefault(o => o.Id == cheptelSelected.Id);
                     await onCheptelSelectedCommand(cheptelNext);
-                    TaureauxFavoris = new ObservableRangeCollection<TaureauCheptelDto>(taureauxFavorisCollection);
+                    SortFunctionCheck();
                 }
                
             }
