@@ -22,9 +22,11 @@ namespace TelraDex.Core.Extensions
 
             for (int i = 0; i < sorted.Count; i++)
             {
-                var initial = collection.IndexOf(sorted[i]);
+                // Cherché après les éléments déjà placés, qu'un doublon placé ne soit pas déplacé
+                var initial = i;
+                while (initial < collection.Count && !EqualityComparer<T>.Default.Equals(collection[initial], sorted[i])) initial++;
                 var final = i;
-                if (initial == final || initial == -1)
+                if (initial == final || initial == collection.Count)
                     continue;
 
                 collection.Move(initial, final);
