@@ -124,12 +124,15 @@ namespace TelraDex.Tests
 			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, photo), new byte[] { 1, 2, 3 });
 			var media = await Service<IMediaService>().AddAsync(new MediaDto(photo, cheptel.Id, "FR", numero));
 			await Service<IMediaService>().UpdateMediaNoteAsync(media.Id, "chaleurs"); // commentée avant son premier envoi
+			string video = Path.ChangeExtension(photo, ".mp4"); // filmée dans la même seconde
+			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, video), new byte[] { 4, 5, 6 });
+			await Service<IMediaService>().AddAsync(new MediaDto(video, cheptel.Id, "FR", numero));
 
 			var ecran = await Synchroniser();
 
 			Assert.DoesNotContain(ecran.SynchroSteps, o => o.Etat == AppResources.Synchro_Erreur);
 			Assert.Equal(AppResources.Synchro_Succes, Rapport(ecran));
-			Assert.Equal("1/1", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
+			Assert.Equal("2/2", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
 			Assert.True(Telephone.Taureaux.Count() >= 8);
 			Assert.Equal(4, Telephone.RefRace.Count());
 			var race = Telephone.RefRace.Single(o => o.IdRace == "56");
@@ -144,6 +147,7 @@ namespace TelraDex.Tests
 				Assert.Equal((cheptel.Id, "chaleurs"), (recu.CheptelId, recu.Note));
 			}
 			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", photo)));
+			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", video)));
 			Assert.Contains(Directory.GetFiles(Path.Combine(TestApp.DossierServeur, "logs", "eleveur@telradex.test")), o => o.EndsWith("DeviceInfo.txt"));
 			Assert.True((await Service<IMediaService>().GetByFileNameAsync(photo)).Envoye);
 

@@ -128,9 +128,9 @@ namespace TelraDex.Core.Services
                      .ToList();
             return res;
         }
-        public SortedDictionary<DateTime, string> RecupererCapturesParDate()
+        public IEnumerable<KeyValuePair<DateTime, string>> RecupererCapturesParDate()
         {
-            var res = new SortedDictionary<DateTime, string>();
+            var res = new List<KeyValuePair<DateTime, string>>();
 
             var tabCheminImages = Directory.GetFiles(DossierMedias, "??????????????_*.png");
             var tabCheminVideos = Directory.GetFiles(DossierMedias, "??????????????_*.mp4");
@@ -138,15 +138,15 @@ namespace TelraDex.Core.Services
             foreach (var chemin in tabCheminImages)
             {
                 var nomFicher = Path.GetFileName(chemin);
-                res.Add(RecupererDateDepuisNomFichier(nomFicher.Substring(0, nomFicher.IndexOf('_'))), chemin);
+                res.Add(new KeyValuePair<DateTime, string>(RecupererDateDepuisNomFichier(nomFicher.Substring(0, nomFicher.IndexOf('_'))), chemin));
             }
 
             foreach (var chemin in tabCheminVideos)
             {
                 var nomFicher = Path.GetFileName(chemin);
-                res.Add(RecupererDateDepuisNomFichier(nomFicher.Substring(0, nomFicher.IndexOf('_'))), chemin);
+                res.Add(new KeyValuePair<DateTime, string>(RecupererDateDepuisNomFichier(nomFicher.Substring(0, nomFicher.IndexOf('_'))), chemin));
             }
-            return res;
+            return res.OrderBy(o => o.Key);
         }
 
         /// <summary>
