@@ -151,9 +151,19 @@ namespace TelraDex.Tests
 			Assert.Contains(Directory.GetFiles(Path.Combine(TestApp.DossierServeur, "logs", "eleveur@telradex.test")), o => o.EndsWith("DeviceInfo.txt"));
 			Assert.True((await Service<IMediaService>().GetByFileNameAsync(photo)).Envoye);
 
+			// Une capture de la veille que le serveur refuse (il tient déjà un média de ce nom) : elle reste à envoyer
+			string refusee = $"{DateTime.Now.AddDays(-1):yyyyMMddHHmmss}_FR{numero}.png";
+			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, refusee), new byte[] { 7, 8, 9 });
+			await Service<IMediaService>().AddAsync(new MediaDto(refusee, cheptel.Id, "FR", numero));
+			using (var serveur = Serveur())
+			{
+				serveur.Medias.Add(new TelraDex.Entity.Media { Id = Guid.NewGuid().ToString(), NomFichier = refusee, CheptelId = cheptel.Id });
+				serveur.SaveChanges();
+			}
 			await Synchroniser();
 			Telephone.ChangeTracker.Clear();
 			Assert.Equal("EN_Valide", Telephone.IAs.Find(ia.Id).CodeEtat);
+			Assert.False((await Service<IMediaService>().GetByFileNameAsync(refusee)).Envoye);
 		}
 
 		[Fact]

@@ -267,10 +267,11 @@ namespace TelraDex.Core.Services.Synchronisation
                         try
                         {
                             count.Invoke(index, nbFichiers);
-                            await sendFile(media, context.Configuration.Synchronisation.Url + "/medias", (sent, total) =>
+                            if (!await sendFile(media, context.Configuration.Synchronisation.Url + "/medias", (sent, total) =>
                             {
                                 fileProgress.Invoke(media.Name, sent, total);
-                            });
+                            }))
+                                throw new HttpRequestException("Envoi refusé par le serveur : " + media.Name);
                             count.Invoke(++index, nbFichiers);
 
                             try
