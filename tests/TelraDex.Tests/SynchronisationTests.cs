@@ -222,6 +222,20 @@ namespace TelraDex.Tests
 			await Attendre(() => !ecran.Synchronizing);
 			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single().Etat);
 			Assert.Equal(date, ecran.DateDerniereSynchro);
+
+			// Serveur joint puis perdu : des téléchargements échouent, et aucune des deux dates de synchronisation ne bouge
+			configuration.Synchronisation.Url = TestApp.UrlServeur;
+			ecran.PropertyChanged += (o, e) =>
+			{
+				if (e.PropertyName == nameof(ecran.SynchroSteps) && ecran.SynchroSteps != null)
+					ecran.SynchroSteps.CollectionChanged += (o2, e2) => { if (ecran.SynchroSteps.Count > 1) configuration.Synchronisation.Url = "http://127.0.0.1:9"; };
+			};
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
+			Assert.Equal(AppResources.Ok, ecran.SynchroSteps[0].Etat);
+			Assert.Contains(ecran.SynchroSteps, o => o.Title == AppResources.Synchro_Taureaux && o.Etat == AppResources.Synchro_Erreur);
+			Assert.Equal(date, ecran.DateDerniereSynchro);
+			Assert.Equal(date, Preferences.Get("dateDerniereSynchroUserData", DateTime.MinValue));
 		}
 
 		[Fact]

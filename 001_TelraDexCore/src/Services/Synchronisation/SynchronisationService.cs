@@ -459,7 +459,6 @@ namespace TelraDex.Core.Services.Synchronisation
             }
             ContextService.Login = user.Login;
             ContextService.isVersionLight = user.isVersionLight;
-            Preferences.Set("dateDerniereSynchroUserData", DateTime.Now);
             Preferences.Set("login", ContextService.Login);
             if (Preferences.Get("isVersionLight", false) && !ContextService.isVersionLight)
             {

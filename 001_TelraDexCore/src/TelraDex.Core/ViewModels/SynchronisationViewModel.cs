@@ -582,7 +582,8 @@ namespace TelraDex.Core.ViewModels
                     RapportColor = (countErreur == 0 ? AppResources.Synchro_Succes : AppResources.Synchro_Erreur),
                     Rapport = (countErreur == 0 ? AppResources.Synchro_Succes : string.Format(AppResources.Synchro_AvecErreurs, countErreur))
                 });
-                DateDerniereSynchro = DateTime.Now;
+                if (countErreur == 0)
+                    DateDerniereSynchro = DateTime.Now;
 
 
                 // on nettoie les referes à l'életat Synchro (évitera d'avoir trop de message lors de la synchro suivant)
