@@ -46,11 +46,13 @@ namespace TelraDex.Tests
 			provider.MvxLogLevel = (MvxLogLevel)Enum.Parse(typeof(MvxLogLevel), config.Logs.Level);
 			log.Info("information filtrée");
 			log.Error("erreur gardée");
+			log.Log(MvxLogLevel.Error, () => "réponse {\"id\":1}"); // sans paramètres, comme les extensions de MvvmCross
 
 			var fichier = Path.Combine(dossier, $"TelraDex.{DateTime.Now:yyyy-MM-dd}.log");
 			var contenu = File.ReadAllText(fichier);
 			Assert.DoesNotContain("information filtrée", contenu);
 			Assert.Contains("erreur gardée", contenu);
+			Assert.Contains("réponse {\"id\":1}", contenu);
 
 			LogHelper.Delete(fichier);
 			Assert.False(File.Exists(fichier));

@@ -44,7 +44,7 @@ namespace TelraDex.Core.Logs
         public bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters)
         {
             string message = messageFunc();
-            if (formatParameters != null)
+            if (formatParameters?.Length > 0)
                 message = string.Format(message, formatParameters);
 
             Log<string>(logLevel.ToLogLevel(), new Microsoft.Extensions.Logging.EventId(), message, exception, null);
