@@ -107,7 +107,8 @@ namespace TelraDex.Core.ViewModels
             using (var loader = UserDialogs.Instance.Loading())
             {
 
-                if (Identifiant == "appstore@test.example" && Password == "<REVIEW_ACCOUNT_PASSWORD>")
+                // Compte de revue des stores : l'application passe sur les serveurs de recette, qui vérifient son mot de passe
+                if (Identifiant == "appstore@test.example")
                 {
                     Context.Configuration.Synchronisation.Url = "https://dev.vendor.example/telradex/api/v1";
                     Context.Configuration.Authentification.BaseUrl = "https://preprod.partner.example";
