@@ -37,7 +37,7 @@ namespace TelraDex.Core
 
 			TelraDex.Core.Validator.Rules.RequiredRule.DefaultMessage = AppResources.Validator_Required;
 
-			return task;
+			return await task;
 		}
 
 		protected override Task NavigateToFirstViewModel(object hint = null)
