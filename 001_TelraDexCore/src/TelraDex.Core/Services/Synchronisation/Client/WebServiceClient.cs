@@ -156,16 +156,17 @@ namespace TelraDex.Core.Services.Synchronisation.Client
                     client.DefaultRequestHeaders.AddEncryptedLogin();
                 }
 
+                using var jeton = new System.Threading.CancellationTokenSource(Timeout);
                 HttpResponseMessage result;
 
                 //--- Méthode GET
                 if (verb == "GET")
-                    result = await client.GetAsync(query == null ? BaseUrl + path : QueryHelpers.AddQueryString(BaseUrl + path, query), new System.Threading.CancellationTokenSource(Timeout).Token);
+                    result = await client.GetAsync(query == null ? BaseUrl + path : QueryHelpers.AddQueryString(BaseUrl + path, query), jeton.Token);
                 //--- Méthode POST
                 else if (verb == "POST")
                 {
                     var httpContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-                    result = await client.PostAsync(BaseUrl + path, httpContent, new System.Threading.CancellationTokenSource(Timeout).Token);
+                    result = await client.PostAsync(BaseUrl + path, httpContent, jeton.Token);
                 }
                 else throw new NotImplementedException();
 
@@ -184,6 +185,7 @@ namespace TelraDex.Core.Services.Synchronisation.Client
                         }
                         exception = new Exception(message);
                     }
+                    result.Dispose();
                 }
                 //--- Resultat stream
                 else
@@ -193,6 +195,7 @@ namespace TelraDex.Core.Services.Synchronisation.Client
 
                     if (!result.IsSuccessStatusCode)
                     {
+                        result.Dispose();
                         message = AppResources.WS_StreamErreur;
                         exception = new Exception(message);
                     }
