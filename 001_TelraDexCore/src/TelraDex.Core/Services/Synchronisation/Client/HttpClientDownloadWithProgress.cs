@@ -115,7 +115,7 @@ namespace TelraDex.Core.Services.Synchronisation.Client
 
                         await textWriter.WriteAsync(buffer, 0, bytesRead);
 
-                        totalBytesRead += bytesRead;
+                        totalBytesRead += reader.CurrentEncoding.GetByteCount(buffer, 0, bytesRead);
                         readCount += 1;
                         if (readCount % 10 == 0)
                             TriggerProgressChanged(totalDownloadSize, totalBytesRead);
