@@ -239,6 +239,32 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task IANonRecueParLeServeurResteARenvoyerPuisPart()
+		{
+			await TestApp.Connecter();
+			var ia = await NouvelleIA();
+			var ecran = await OuvrirSynchronisation();
+
+			// Réseau absent à l'appui, revenu aussitôt : le serveur répond, pas au client créé à l'appui, qui envoie les IA
+			var configuration = Service<ContextService>().Configuration;
+			configuration.Synchronisation.Url = "http://127.0.0.1:9";
+			ecran.PropertyChanged += (o, e) =>
+			{
+				if (e.PropertyName == nameof(ecran.SynchroSteps) && ecran.SynchroSteps != null)
+					ecran.SynchroSteps.CollectionChanged += (o2, e2) => configuration.Synchronisation.Url = TestApp.UrlServeur;
+			};
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
+			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiIAs).Etat);
+			Telephone.ChangeTracker.Clear();
+			Assert.Equal("EN_Renvoyer", Telephone.IAs.Find(ia.Id).CodeEtat);
+
+			await Synchroniser();
+			using (var serveur = Serveur())
+				Assert.Equal("EN_Envoye", serveur.IAs.Find(ia.Id).CodeEtat);
+		}
+
+		[Fact]
 		public async Task ReinitialiserEffaceVachesEtTaureauxPuisRetelechargeTout()
 		{
 			await TestApp.Connecter();

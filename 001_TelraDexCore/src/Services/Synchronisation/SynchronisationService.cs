@@ -164,7 +164,20 @@ namespace TelraDex.Core.Services.Synchronisation
                 iasToSend.Add(updatedIA);
             }
 
-            await client.PostAsync("/notificationsIA", iasToSend, true);
+            try
+            {
+                await client.PostAsync("/notificationsIA", iasToSend, true);
+            }
+            catch
+            {
+                // Non reçues par le serveur : elles restent à renvoyer
+                foreach (IADto ia in iasToSend)
+                {
+                    ia.CodeEtat = "EN_Renvoyer";
+                    await iaService.SaveAsync(ia);
+                }
+                throw;
+            }
         }
 
         public async Task SendTaureaux(WebServiceClient wsClient = null)
