@@ -124,12 +124,15 @@ namespace TelraDex.Tests
 			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, photo), new byte[] { 1, 2, 3 });
 			var media = await Service<IMediaService>().AddAsync(new MediaDto(photo, cheptel.Id, "FR", numero));
 			await Service<IMediaService>().UpdateMediaNoteAsync(media.Id, "chaleurs"); // commentée avant son premier envoi
+			string video = Path.ChangeExtension(photo, ".mp4"); // filmée dans la même seconde
+			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, video), new byte[] { 4, 5, 6 });
+			await Service<IMediaService>().AddAsync(new MediaDto(video, cheptel.Id, "FR", numero));
 
 			var ecran = await Synchroniser();
 
 			Assert.DoesNotContain(ecran.SynchroSteps, o => o.Etat == AppResources.Synchro_Erreur);
 			Assert.Equal(AppResources.Synchro_Succes, Rapport(ecran));
-			Assert.Equal("1/1", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
+			Assert.Equal("2/2", ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiMedias).Etat);
 			Assert.True(Telephone.Taureaux.Count() >= 8);
 			Assert.Equal(4, Telephone.RefRace.Count());
 			var race = Telephone.RefRace.Single(o => o.IdRace == "56");
@@ -144,12 +147,23 @@ namespace TelraDex.Tests
 				Assert.Equal((cheptel.Id, "chaleurs"), (recu.CheptelId, recu.Note));
 			}
 			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", photo)));
+			Assert.True(File.Exists(Path.Combine(TestApp.DossierServeur, "medias", video)));
 			Assert.Contains(Directory.GetFiles(Path.Combine(TestApp.DossierServeur, "logs", "eleveur@telradex.test")), o => o.EndsWith("DeviceInfo.txt"));
 			Assert.True((await Service<IMediaService>().GetByFileNameAsync(photo)).Envoye);
 
+			// Une capture de la veille que le serveur refuse (il tient déjà un média de ce nom) : elle reste à envoyer
+			string refusee = $"{DateTime.Now.AddDays(-1):yyyyMMddHHmmss}_FR{numero}.png";
+			File.WriteAllBytes(Path.Combine(Service<FileSystemService>().DossierMedias, refusee), new byte[] { 7, 8, 9 });
+			await Service<IMediaService>().AddAsync(new MediaDto(refusee, cheptel.Id, "FR", numero));
+			using (var serveur = Serveur())
+			{
+				serveur.Medias.Add(new TelraDex.Entity.Media { Id = Guid.NewGuid().ToString(), NomFichier = refusee, CheptelId = cheptel.Id });
+				serveur.SaveChanges();
+			}
 			await Synchroniser();
 			Telephone.ChangeTracker.Clear();
 			Assert.Equal("EN_Valide", Telephone.IAs.Find(ia.Id).CodeEtat);
+			Assert.False((await Service<IMediaService>().GetByFileNameAsync(refusee)).Envoye);
 		}
 
 		[Fact]
@@ -208,6 +222,46 @@ namespace TelraDex.Tests
 			await Attendre(() => !ecran.Synchronizing);
 			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single().Etat);
 			Assert.Equal(date, ecran.DateDerniereSynchro);
+
+			// Serveur joint puis perdu : des téléchargements échouent, et aucune des deux dates de synchronisation ne bouge
+			configuration.Synchronisation.Url = TestApp.UrlServeur;
+			ecran.PropertyChanged += (o, e) =>
+			{
+				if (e.PropertyName == nameof(ecran.SynchroSteps) && ecran.SynchroSteps != null)
+					ecran.SynchroSteps.CollectionChanged += (o2, e2) => { if (ecran.SynchroSteps.Count > 1) configuration.Synchronisation.Url = "http://127.0.0.1:9"; };
+			};
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
+			Assert.Equal(AppResources.Ok, ecran.SynchroSteps[0].Etat);
+			Assert.Contains(ecran.SynchroSteps, o => o.Title == AppResources.Synchro_Taureaux && o.Etat == AppResources.Synchro_Erreur);
+			Assert.Equal(date, ecran.DateDerniereSynchro);
+			Assert.Equal(date, Preferences.Get("dateDerniereSynchroUserData", DateTime.MinValue));
+		}
+
+		[Fact]
+		public async Task IANonRecueParLeServeurResteARenvoyerPuisPart()
+		{
+			await TestApp.Connecter();
+			var ia = await NouvelleIA();
+			var ecran = await OuvrirSynchronisation();
+
+			// Réseau absent à l'appui, revenu aussitôt : le serveur répond, pas au client créé à l'appui, qui envoie les IA
+			var configuration = Service<ContextService>().Configuration;
+			configuration.Synchronisation.Url = "http://127.0.0.1:9";
+			ecran.PropertyChanged += (o, e) =>
+			{
+				if (e.PropertyName == nameof(ecran.SynchroSteps) && ecran.SynchroSteps != null)
+					ecran.SynchroSteps.CollectionChanged += (o2, e2) => configuration.Synchronisation.Url = TestApp.UrlServeur;
+			};
+			Appuyer(ecran, Resource.Id.Synchro_Synchroniser);
+			await Attendre(() => !ecran.Synchronizing);
+			Assert.Equal(AppResources.Synchro_Erreur, ecran.SynchroSteps.Single(o => o.Title == AppResources.Synchro_EnvoiIAs).Etat);
+			Telephone.ChangeTracker.Clear();
+			Assert.Equal("EN_Renvoyer", Telephone.IAs.Find(ia.Id).CodeEtat);
+
+			await Synchroniser();
+			using (var serveur = Serveur())
+				Assert.Equal("EN_Envoye", serveur.IAs.Find(ia.Id).CodeEtat);
 		}
 
 		[Fact]

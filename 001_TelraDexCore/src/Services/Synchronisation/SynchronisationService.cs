@@ -164,7 +164,20 @@ namespace TelraDex.Core.Services.Synchronisation
                 iasToSend.Add(updatedIA);
             }
 
-            await client.PostAsync("/notificationsIA", iasToSend, true);
+            try
+            {
+                await client.PostAsync("/notificationsIA", iasToSend, true);
+            }
+            catch
+            {
+                // Non reçues par le serveur : elles restent à renvoyer
+                foreach (IADto ia in iasToSend)
+                {
+                    ia.CodeEtat = "EN_Renvoyer";
+                    await iaService.SaveAsync(ia);
+                }
+                throw;
+            }
         }
 
         public async Task SendTaureaux(WebServiceClient wsClient = null)
@@ -267,10 +280,11 @@ namespace TelraDex.Core.Services.Synchronisation
                         try
                         {
                             count.Invoke(index, nbFichiers);
-                            await sendFile(media, context.Configuration.Synchronisation.Url + "/medias", (sent, total) =>
+                            if (!await sendFile(media, context.Configuration.Synchronisation.Url + "/medias", (sent, total) =>
                             {
                                 fileProgress.Invoke(media.Name, sent, total);
-                            });
+                            }))
+                                throw new HttpRequestException("Envoi refusé par le serveur : " + media.Name);
                             count.Invoke(++index, nbFichiers);
 
                             try
@@ -458,7 +472,6 @@ namespace TelraDex.Core.Services.Synchronisation
             }
             ContextService.Login = user.Login;
             ContextService.isVersionLight = user.isVersionLight;
-            Preferences.Set("dateDerniereSynchroUserData", DateTime.Now);
             Preferences.Set("login", ContextService.Login);
             if (Preferences.Get("isVersionLight", false) && !ContextService.isVersionLight)
             {
