@@ -85,6 +85,21 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task RowThatCannotBeSavedFailsTheImport()
+		{
+			using var db = TestDb.Create();
+			var cheptelId = await CheptelAsync(db);
+			var taureaux = new TaureauService(db, Log);
+
+			// un pays que le téléphone ne connaît pas, puis le favori d'un taureau absent du téléphone : rien n'est gardé, l'étape échoue
+			await Assert.ThrowsAnyAsync<Exception>(() => taureaux.ImportSqlCsv(Taureaux($"{Guid.NewGuid()};2024-05-04 08:00:00;NOIR;FR3234567890;2222;{Guid.NewGuid()};{FR};66;0"), (i, total) => { }));
+			await Assert.ThrowsAnyAsync<Exception>(() => new TaureauCheptelService(db, Log).ImportSqlCsv(Lignes($"{Rouge};{cheptelId};2024-05-01 10:20:30;1"), (i, total) => { }));
+
+			Assert.Equal(0, await taureaux.CountTaureauxAsync());
+			Assert.Empty(db.TaureauxCheptelComplement);
+		}
+
+		[Fact]
 		public async Task FavouriteOlderThanLocalCopyIsSkipped()
 		{
 			using var db = TestDb.Create();

@@ -124,6 +124,8 @@ namespace TelraDex.Service.RefLienOrganisme
                 {
                     transaction.Rollback();
                     Log.LogError(ex, "ImportRefLienOrganismeInventaire()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }

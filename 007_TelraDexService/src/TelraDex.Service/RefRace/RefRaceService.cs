@@ -93,6 +93,8 @@ namespace TelraDex.Service.RefRace
                 {
                     transaction.Rollback();
                     Log.LogError(ex, nameof(ImportRefRaceInventaire) + "()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }
@@ -255,6 +257,8 @@ namespace TelraDex.Service.RefRace
                 {
                     transaction.Rollback();
                     Log.LogError(ex, nameof(ImportSqlCsv) + "()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }

@@ -312,6 +312,7 @@ namespace TelraDex.Service.Taureau
             catch(Exception e)
             {
                 Log.LogError(e, "ImportExternalCsv()");
+                throw;
             }
         }
 
@@ -393,6 +394,8 @@ namespace TelraDex.Service.Taureau
                 {
                     transaction.Rollback();
                     Log.LogError(e, "ImportSqlCsv()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
             }
 
@@ -507,6 +510,8 @@ namespace TelraDex.Service.Taureau
                 {
                     transaction.Rollback();
                     Log.LogError(e, "ImportTaureauxInventaire()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
             }
 

@@ -159,6 +159,8 @@ namespace TelraDex.Service.TaureauCheptel
 				{
 					transaction.Rollback();
 					Log.LogError(e, "ImportSqlCsv()");
+					db.ChangeTracker.AutoDetectChangesEnabled = true;
+					throw;
 				}
 			}
 			db.ChangeTracker.AutoDetectChangesEnabled = true;

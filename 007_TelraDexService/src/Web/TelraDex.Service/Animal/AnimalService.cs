@@ -420,6 +420,8 @@ WHERE NumeroOfficiel = @p2 AND PaysId = @p3 AND CheptelId <> @p0";
                 {
                     transaction.Rollback();
                     Log.LogError(ex, "ImportAnimauxInventaire()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
             }
 
