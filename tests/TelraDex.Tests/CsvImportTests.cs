@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using TelraDex.Common.Exceptions;
+using TelraDex.Service.RefApplication;
 using TelraDex.Service.RefRace;
 using TelraDex.Service.Taureau;
 using TelraDex.Service.TaureauCheptel;
@@ -82,6 +84,19 @@ namespace TelraDex.Tests
 			await Assert.ThrowsAnyAsync<Exception>(() => service.ImportSqlCsv(Taureaux($"{Guid.NewGuid()};pas une date;NOIR;FR3234567890;2222;{FR};{FR};66;0"), (i, total) => { }));
 
 			Assert.Equal(0, await service.CountTaureauxAsync());
+		}
+
+		[Fact]
+		public async Task RaceOrParameterRowThatDoesNotParseStopsTheImportAsADataError()
+		{
+			using var db = TestDb.Create();
+			var service = new RefRaceService(db, Log);
+
+			await Assert.ThrowsAsync<MetierException>(() => service.ImportSqlCsv(Lignes("66;2024-05-01 10:20:30;PRIM'HOLSTEIN;PH", "56;pas une date;MONTBELIARDE;MO"), (i, total) => { }));
+			// /Application : Id;Code;Valeur;DateMaj
+			Assert.Throws<MetierException>(() => new RefApplicationService(db, Log).ImportCsvIntoPreferences(Lignes($"{Guid.NewGuid()};FRAMERATE;15;2024-05-01 10:20:30", $"{Guid.NewGuid()};FRAMERATE")));
+
+			Assert.Empty(await service.GetRaces());
 		}
 
 		[Fact]

@@ -73,7 +73,15 @@ namespace TelraDex.Service.RefApplication
             var _csvParser = new CsvParser<TelraDex.Entity.RefApplication>(_csvParserOptions, _csvMapper);
 
             var _csvReaderOptions = new CsvReaderOptions(new[] { Environment.NewLine });
-            var x = _csvParser.ReadFromString(_csvReaderOptions, csv).ToList().Select(o => new TelraDex.Entity.RefApplication() { Id = o.Result.Id, DateMaj = o.Result.DateMaj, Code = o.Result.Code.Trim(), Valeur = o.Result.Valeur.Trim() }).ToList();
+            var lignes = _csvParser.ReadFromString(_csvReaderOptions, csv).ToList();
+
+            // Une ligne qui ne se lit pas arrête l'import : aucun paramètre n'est enregistré
+            if (lignes.Any(o => !o.IsValid))
+            {
+                throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
+            }
+
+            var x = lignes.Select(o => new TelraDex.Entity.RefApplication() { Id = o.Result.Id, DateMaj = o.Result.DateMaj, Code = o.Result.Code.Trim(), Valeur = o.Result.Valeur.Trim() }).ToList();
             return x;
         }
     }

@@ -78,8 +78,8 @@ namespace TelraDex.Service.RefLienOrganisme
             //Les options pour que les liens soient séparés par une nouvelle ligne
             var readerOptions = new TinyCsvParser.CsvReaderOptions(new[] { Environment.NewLine });
 
-            //Converti en table
-            var inventaires = csvParser.ReadFromString(readerOptions, lines).ToList();
+            //Converti en table, sans les lignes qui ne se lisent pas
+            var inventaires = csvParser.ReadFromString(readerOptions, lines).Where(o => o.IsValid).ToList();
 
             //Les refs qu'on importe
             DateTime now = DateTime.Now;

@@ -49,8 +49,8 @@ namespace TelraDex.Service.RefRace
             //Les options pour que les liens soient séparés par une nouvelle ligne
             var readerOptions = new TinyCsvParser.CsvReaderOptions(new[] { Environment.NewLine });
 
-            //Converti en table
-            var inventaires = csvParser.ReadFromString(readerOptions, lines).ToList();
+            //Converti en table, sans les lignes qui ne se lisent pas
+            var inventaires = csvParser.ReadFromString(readerOptions, lines).Where(o => o.IsValid).ToList();
 
             //Les refs qu'on importe
             DateTime now = DateTime.Now;
@@ -213,6 +213,12 @@ namespace TelraDex.Service.RefRace
 
             //Converti en table
             var export = csvParser.ReadFromString(readerOptions, csv).ToList();
+
+            //Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (export.Any(o => !o.IsValid))
+            {
+                throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
+            }
 
             //Les Races qu'on import
             IEnumerable<TelraDex.Entity.RefRace> races = export.Select(o => new TelraDex.Entity.RefRace()

@@ -257,6 +257,12 @@ namespace TelraDex.Service.Taureau
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
 
+            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (results.Any(o => !o.IsValid))
+            {
+                throw new MetierException(AppResources.ErreurSauvegarde);
+            }
+
             var dateDuJour = DateTime.Now;
 
             var taureauxAInserer = results.Select(o => new TelraDex.Entity.Taureau()
@@ -335,6 +341,12 @@ namespace TelraDex.Service.Taureau
             CsvReaderOptions csvOptions = new CsvReaderOptions(new[] { Environment.NewLine });
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
+
+            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (results.Any(o => !o.IsValid))
+            {
+                throw new MetierException(AppResources.ErreurSauvegarde);
+            }
 
             var taureauxAInserer = results.Select(o => new TelraDex.Entity.Taureau()
             {

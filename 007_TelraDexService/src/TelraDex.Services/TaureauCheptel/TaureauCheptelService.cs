@@ -112,6 +112,13 @@ namespace TelraDex.Service.TaureauCheptel
 			var csvParser = new CsvParser<TelraDex.Entity.TaureauCheptel>(csvParserOptions, csvMapper);
 			var readerOptions = new CsvReaderOptions(new[] { Environment.NewLine });
 			var result = csvParser.ReadFromString(readerOptions, csv).ToList();
+
+			// Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+			if (result.Any(o => !o.IsValid))
+			{
+				throw new MetierException(AppResources.ErreurSauvegarde);
+			}
+
 			var taureauxCheptels = result
 				.Select(o=>new TelraDex.Entity.TaureauCheptel{
 					IdTaureau = o.Result.IdTaureau,
