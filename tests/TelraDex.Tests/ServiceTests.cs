@@ -33,6 +33,21 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task HerdSentWithItsCountryIsSavedAndFoundById()
+		{
+			using var db = TestDb.Create();
+			await CheptelAsync(db);
+			var service = new CheptelService(db, Log);
+			var cheptel = new CheptelDto { Id = Guid.NewGuid().ToString(), Numero = "22654321", PaysId = FR, Pays = new PaysDto { Id = FR, Code = "FR", Libelle = "France" }, DateMaj = DateTime.Now };
+
+			await service.SaveRangeWithUtilisateurAsync(new List<CheptelDto> { cheptel }, Login);
+			db.ChangeTracker.Clear();
+
+			var trouve = await service.GetAsync(cheptel.Id);
+			Assert.Equal(("22654321", "FR"), (trouve.Numero, trouve.Pays.Code));
+		}
+
+		[Fact]
 		public async Task CowsAreSavedWithPresencesAndCalvingsAndListedPerHerd()
 		{
 			using var db = TestDb.Create();

@@ -98,9 +98,9 @@ namespace TelraDex.Service.Cheptel
 
         public async Task<CheptelDto> GetAsync(string id)
         {
-            var dto = await db.Cheptels.Include(o => o.Pays)
-                .Select(o => o.ToCheptelDto()).FirstOrDefaultAsync(o => o.Id == id);
-            return dto;
+            var entity = await db.Cheptels.Include(o => o.Pays)
+                .FirstOrDefaultAsync(o => o.Id == id);
+            return entity?.ToCheptelDto();
         }
 
         public async Task<CheptelDto> GetAsync(string codePays, string numero)
@@ -160,6 +160,8 @@ namespace TelraDex.Service.Cheptel
                     if (dbCheptel == null)
                     {
                         dbCheptel = item.ToCheptelEntity();
+                        //Le pays existe déjà : seul son Id est gardé
+                        dbCheptel.Pays = null;
                         //On insere le sélectionner :
                         db.Add(dbCheptel);
                         db.Add(new TelraDex.Entity.CheptelUtilisateur
