@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using TelraDex.Db;
 using TelraDex.Dto;
+using TelraDex.Model;
 using TelraDex.Service.Animal;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.Media;
@@ -45,6 +46,24 @@ namespace TelraDex.Tests
 
 			var trouve = await service.GetAsync(cheptel.Id);
 			Assert.Equal(("22654321", "FR"), (trouve.Numero, trouve.Pays.Code));
+		}
+
+		[Fact]
+		public async Task AccountsAreCreatedWithTheirHerdAndUsersAreRead()
+		{
+			using var db = TestDb.Create();
+			var service = new UtilisateurService(db, Log);
+			CompteModel Compte(string login) => new CompteModel { Login = login, Cheptels = new List<CheptelModel> { new CheptelModel { CodePays = "fr", Numero = "35123456" } } };
+
+			await service.CreerCompteAsync(Compte(Login)); // cheptel nouveau
+			await service.CreerCompteAsync(Compte("edel@telradex.fr")); // cheptel déjà là
+			var edel = await service.GetAsync("edel@telradex.fr");
+			await service.SaveInfosEdel(edel, "edel", "mdp", DateTime.Now);
+
+			var cheptel = db.Cheptels.Single();
+			Assert.Equal(db.Utilisateurs.Select(o => o.Id).OrderBy(o => o), db.CheptelUtilisateurs.Where(o => o.CheptelId == cheptel.Id).Select(o => o.UtilisateurId).OrderBy(o => o));
+			Assert.Equal(Login, (await service.GetFirstAsync()).Login);
+			Assert.Equal("edel@telradex.fr", Assert.Single(await service.GetAllWhoUseEdel()).Login);
 		}
 
 		[Fact]

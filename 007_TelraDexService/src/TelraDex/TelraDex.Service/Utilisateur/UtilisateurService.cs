@@ -97,10 +97,10 @@ namespace TelraDex.Service.Utilisateur
                 {
                     foreach (CheptelModel cheptel in compte.Cheptels)
                     {
-                        Entity.Cheptel cheptelDb = await db.Cheptels.FirstOrDefaultAsync(o => string.Equals(o.Pays.Code, cheptel.CodePays, StringComparison.CurrentCultureIgnoreCase) && o.Numero == cheptel.Numero);
+                        Entity.Cheptel cheptelDb = await db.Cheptels.FirstOrDefaultAsync(o => o.Pays.Code.ToLower() == cheptel.CodePays.ToLower() && o.Numero == cheptel.Numero);
                         if (cheptelDb == null)
                         {
-                            Entity.Pays paysDb = await db.Pays.FirstOrDefaultAsync(o => string.Equals(o.Code, cheptel.CodePays, StringComparison.CurrentCultureIgnoreCase));
+                            Entity.Pays paysDb = await db.Pays.FirstOrDefaultAsync(o => o.Code.ToLower() == cheptel.CodePays.ToLower());
                             cheptelDb = new Entity.Cheptel()
                             {
                                 DateMaj = DateTime.Now,
@@ -140,16 +140,16 @@ namespace TelraDex.Service.Utilisateur
 
         public async Task<UtilisateurDto> GetFirstAsync()
         {
-            var u = await db.Utilisateurs.SingleOrDefaultAsync();
+            var u = await db.Utilisateurs.FirstOrDefaultAsync();
             return u?.ToUtilisateurDto();
         }
 
         public async Task<List<UtilisateurDto>> GetAllWhoUseEdel()
         {
-            var u = await db.Utilisateurs.Select(o => o.ToUtilisateurDto())
+            var u = await db.Utilisateurs
                 .Where(o=> o.DateSuppression == null 
                     && o.isVersionLight == false
-                    && !string.IsNullOrEmpty(o.LoginEdel)).ToListAsync();
+                    && !string.IsNullOrEmpty(o.LoginEdel)).Select(o => o.ToUtilisateurDto()).ToListAsync();
             return u;
         }
 
