@@ -10,6 +10,7 @@ using TelraDex.Model;
 using TelraDex.Service.Animal;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.Media;
+using TelraDex.Service.RefLienOrganisme;
 using TelraDex.Service.Utilisateur;
 using Xunit;
 
@@ -64,6 +65,16 @@ namespace TelraDex.Tests
 			Assert.Equal(db.Utilisateurs.Select(o => o.Id).OrderBy(o => o), db.CheptelUtilisateurs.Where(o => o.CheptelId == cheptel.Id).Select(o => o.UtilisateurId).OrderBy(o => o));
 			Assert.Equal(Login, (await service.GetFirstAsync()).Login);
 			Assert.Equal("edel@telradex.fr", Assert.Single(await service.GetAllWhoUseEdel()).Login);
+		}
+
+		[Fact]
+		public async Task HerdWithNoOrganismOfItsOwnTakesItsDepartmentsOne()
+		{
+			using var db = TestDb.Create();
+			db.RefLienOrganisme.Add(new Entity.RefLienOrganisme { CodePays = FR, NumeroDepartement = "35", NumeroCheptel = "35000001", CodeOrganisme = "C350", DateMaj = DateTime.Now });
+			await db.SaveChangesAsync();
+
+			Assert.Equal("C350", await new RefLienOrganismeService(db, Log).GetCodeOrganismeAsync("35123456", FR));
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace TelraDex.Service.RefLienOrganisme
                 return result.ToRefLienOrganismeDto().CodeOrganisme;
             }
 
-            result = await db.RefLienOrganisme.FirstOrDefaultAsync(o => o.NumeroCheptel == numeroCheptel.Substring(0, 2));
+            result = await db.RefLienOrganisme.FirstOrDefaultAsync(o => o.NumeroDepartement == numeroCheptel.Substring(0, 2));
             if (result != null)
             {
                 return result.ToRefLienOrganismeDto().CodeOrganisme;
