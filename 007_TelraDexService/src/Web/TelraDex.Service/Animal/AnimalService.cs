@@ -251,7 +251,7 @@ namespace TelraDex.Service.Animal
                     {
                         command.Transaction = dbTran;
                         #region animaux maj
-                        if (animauxMaj.Count() > 0)
+                        if (animauxMaj.Count() > 0 || animauxSuppr.Count() > 0)
                         {
                             #region animaux insert / update
                             var sqlInsert = @"INSERT INTO Animaux (Id,DateMaj,CheptelId,DateNaissance,Nom,NumeroOfficiel,NumeroTravail,PaysId,Race,CodePaysMere,NumeroOfficielMere,CodePaysPere,NumeroOfficielPere)
@@ -357,7 +357,7 @@ WHERE Animaux.DateMaj = @p0
                                     !presencesSuppr.Any(s => s != null && s.Animal.PaysId == o.Result.PaysId && s.Animal.NumeroOfficiel == o.Result.NumeroOfficiel && s.CheptelId == o.Result.CheptelId && s.DateEntree == o.Result.DateEntree)
                             ).Select(async o => await o.Result.GetEntityAsync(db, animauxMaj)).ToArray());
 
-                        if (presences.Count() > 0)
+                        if (presences.Count() > 0 || presencesSuppr.Count() > 0)
                         {
                             #region presences insert / update
                             var sqlPresence = @"INSERT INTO Presences(AnimalId,CheptelId,DateEntree,DateSortie)
