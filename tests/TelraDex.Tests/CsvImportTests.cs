@@ -49,6 +49,18 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task BullWithAnEmptyLocalColumnIsNotLocal()
+		{
+			using var db = TestDb.Create();
+			var service = new TaureauService(db, Log);
+
+			await service.ImportSqlCsv(Lignes($"{Rouge};2024-05-01 10:20:30;ROUGE;FR1234567890;4567;{FR};{FR};66;"), (i, total) => { });
+
+			Assert.Equal(1, await service.CountTaureauxAsync());
+			Assert.Empty(await service.GetAllTaureauxLocaux()); // il ne repart pas au serveur comme taureau créé sur le téléphone
+		}
+
+		[Fact]
 		public async Task FavouriteBullsAreImported()
 		{
 			using var db = TestDb.Create();

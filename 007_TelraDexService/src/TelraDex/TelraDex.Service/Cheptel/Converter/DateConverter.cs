@@ -45,7 +45,7 @@ namespace TelraDex.Service
 
         public bool TryConvert(string value, out bool? result)
         {
-            result = value != "0";
+            result = string.IsNullOrWhiteSpace(value) ? (bool?)null : value != "0";
             return true;
         }
     }
