@@ -60,6 +60,7 @@ namespace TelraDex.Service.RefApplication
             }
             catch (Exception e)
             {
+                db.Database.CloseConnection();
                 Log.LogError(e, "Export()");
             }
             return null;

@@ -21,7 +21,7 @@ namespace TelraDex.Service.RefErreurNotif
         {
             var existante = await db.RefErreurNotif.FirstOrDefaultAsync(o => o.Code == codeErreur && o.PaysId == paysId);
             var pays = await db.Pays.FirstOrDefaultAsync(o => o.Id.ToLower() == paysId.ToLower());
-            var refErreurNotif = existante ?? new TelraDex.Entity.RefErreurNotif() { Code = codeErreur, DateMaj = DateTime.Now, PaysId = pays.Id };
+            var refErreurNotif = existante ?? new TelraDex.Entity.RefErreurNotif() { Code = codeErreur, DateMaj = DateTime.Now, PaysId = pays?.Id ?? paysId };
             TelraDex.Entity.RefLibelleErreurNotif libelleErreur = null;
             try
             {

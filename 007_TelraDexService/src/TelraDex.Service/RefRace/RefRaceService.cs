@@ -187,6 +187,7 @@ namespace TelraDex.Service.RefRace
             }
             catch (Exception er)
             {
+                db.Database.CloseConnection();
                 Log.LogError(er, nameof(Export) + "()");
             }
 

@@ -190,6 +190,7 @@ namespace TelraDex.Service.Taureau
             }
             catch(Exception e)
             {
+                db.Database.CloseConnection();
                 Log.LogError(e, "Export()");
                 return null;
             }

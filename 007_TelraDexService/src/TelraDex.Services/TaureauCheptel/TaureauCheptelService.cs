@@ -257,6 +257,7 @@ namespace TelraDex.Service.TaureauCheptel
 			}
 			catch (System.Exception e)
 			{
+				db.Database.CloseConnection();
 				Log.LogError(e, "Export()");
 			}
 			return null;
