@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using TelraDex.Db;
@@ -19,10 +20,11 @@ namespace TelraDex.Tests
 				db.Database.ExecuteSqlRaw("DELETE FROM RefEtatNotifs WHERE Code = 'EN_Externe'; UPDATE _DatabaseInfo SET Version = 16;");
 			}
 
+			var avant = DateTime.Now;
 			using (var db = TestDb.Create(folder))
 			{
 				Assert.Equal(19, db._DatabaseInfo.Single().Version);
-				Assert.True(db.RefEtatNotifs.Any(o => o.Code == "EN_Externe"));
+				Assert.True(db.RefEtatNotifs.Single(o => o.Code == "EN_Externe").DateMaj >= avant); // daté de la mise à jour, pas de la création de la base
 				Assert.Empty(db.Utilisateurs.Where(o => o.admin || o.DateSuppression != null).ToList());
 			}
 		}

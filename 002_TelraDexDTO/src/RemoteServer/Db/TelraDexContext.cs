@@ -1,5 +1,7 @@
 using System;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
+using Microsoft.EntityFrameworkCore.ValueGeneration;
 using TelraDex.Entity;
 
 namespace TelraDex.Db
@@ -74,44 +76,44 @@ namespace TelraDex.Db
             //Index pour animaux unique
             modelBuilder.Entity<Animal>().HasIndex(c => new { c.PaysId, c.NumeroOfficiel }).IsUnique();
             modelBuilder.Entity<Animal>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Animal>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Animal>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour taureaux unique
             modelBuilder.Entity<Taureau>().HasIndex(c => new { c.PaysUtilisationId, c.PaysId, c.NumeroOfficiel }).IsUnique();
             modelBuilder.Entity<Taureau>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Taureau>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Taureau>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour cheptel unique
             modelBuilder.Entity<Cheptel>().HasIndex(c => new { c.PaysId, c.Numero }).IsUnique();
             modelBuilder.Entity<Cheptel>().HasIndex(c => new { c.Numero }).IsUnique();
             modelBuilder.Entity<Cheptel>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Cheptel>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Cheptel>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
             modelBuilder.Entity<Cheptel>().Property(o => o.DateDernierAppelEdel).HasDefaultValue(new DateTime(1970, 01, 01));
 
             //Index pour IA unique
             modelBuilder.Entity<IA>().HasIndex(c => new { c.CheptelId, c.CodePaysAnimal, c.NumeroOfficielAnimal, c.DateIA }).IsUnique();
             modelBuilder.Entity<IA>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<IA>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<IA>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour HistoriqueVelage unique
             modelBuilder.Entity<HistoriqueVelage>().HasIndex(c => new { c.CheptelId, c.AnimalId, c.DateVelage }).IsUnique();
             modelBuilder.Entity<HistoriqueVelage>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<HistoriqueVelage>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<HistoriqueVelage>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour langage unique
             modelBuilder.Entity<Langage>().HasIndex(c => new { c.Code }).IsUnique();
             modelBuilder.Entity<Langage>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Langage>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Langage>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour media unique
             modelBuilder.Entity<Media>().HasIndex(c => new { c.NomFichier }).IsUnique();
             modelBuilder.Entity<Media>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Media>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Media>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Index pour pays unique
             modelBuilder.Entity<Pays>().HasIndex(c => new { c.Code }).IsUnique();
             modelBuilder.Entity<Pays>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Pays>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Pays>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //tables associées dans la table taureau faisant références au pays
             modelBuilder
@@ -134,21 +136,21 @@ namespace TelraDex.Db
             //Index pour utilisateur unique
             modelBuilder.Entity<Utilisateur>().HasIndex(c => new { c.Login }).IsUnique();
             modelBuilder.Entity<Utilisateur>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
-            modelBuilder.Entity<Utilisateur>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<Utilisateur>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
             modelBuilder.Entity<Utilisateur>().Property(o => o.isVersionLight).HasDefaultValue(true);
             modelBuilder.Entity<Utilisateur>().Property(o => o.admin).HasDefaultValue(false);
 
             //Index pour RefEtatNotif
             modelBuilder.Entity<RefEtatNotif>().HasIndex(o => o.CodeTrad).IsUnique();
-            modelBuilder.Entity<RefEtatNotif>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefEtatNotif>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //cle primaire du RefLibelleErreurNotif
             modelBuilder.Entity<RefLibelleErreurNotif>().HasKey(c => new { c.LangageId, c.CodeRefErreurNotif, c.PaysIdRefErreurNotif });
-            modelBuilder.Entity<RefLibelleErreurNotif>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefLibelleErreurNotif>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //cle primaire du RefErreurNotif
             modelBuilder.Entity<RefErreurNotif>().HasKey(c => new { c.Code, c.PaysId });
-            modelBuilder.Entity<RefErreurNotif>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefErreurNotif>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //liaison des 2 tables RefErreurNotif et Ia sur deux clefs composites
             modelBuilder
@@ -165,36 +167,46 @@ namespace TelraDex.Db
                 .HasForeignKey(c => new { c.CodeRefErreurNotif, c.PaysIdRefErreurNotif });
 
             modelBuilder.Entity<RefSexage>().HasIndex(o => o.CodeTrad).IsUnique();
-            modelBuilder.Entity<RefSexage>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefSexage>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Cle composite de la table des URL
             modelBuilder.Entity<RefLienOrganisme>().HasKey(o => new { o.CodePays, o.NumeroDepartement, o.NumeroCheptel, o.CodeOrganisme });
             modelBuilder.Entity<RefLienOrganisme>().HasIndex(o => new { o.CodePays, o.NumeroDepartement, o.NumeroCheptel, o.CodeOrganisme });
-            modelBuilder.Entity<RefLienOrganisme>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefLienOrganisme>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             //Cle composite de la table des Identifiants
             modelBuilder.Entity<RefIdentifiantWSOrganisme>().HasKey(o => new { o.Login, o.CodeOrganisme });
             modelBuilder.Entity<RefIdentifiantWSOrganisme>().HasIndex(o => new { o.Login, o.CodeOrganisme });
-            modelBuilder.Entity<RefIdentifiantWSOrganisme>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefIdentifiantWSOrganisme>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             modelBuilder.Entity<TaureauCheptel>().HasKey(o => new { o.IdTaureau, o.IdCheptel });
 
             //relation TaureauCheptel
             modelBuilder.Entity<TaureauCheptel>().HasIndex(o => new { o.IdTaureau, o.IdCheptel }).IsUnique();
-            modelBuilder.Entity<TaureauCheptel>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<TaureauCheptel>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
             modelBuilder.Entity<TaureauCheptel>().Property(o => o.IsFavori).HasDefaultValue(true);
 
 
             // RefRace
             modelBuilder.Entity<RefRace>().HasKey(o => new { o.IdRace, o.Libelle, o.LibelleCourt });
             modelBuilder.Entity<RefRace>().HasIndex(o => new { o.IdRace, o.Libelle, o.LibelleCourt });
-            modelBuilder.Entity<RefRace>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefRace>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
 
             // RefApplication
             modelBuilder.Entity<RefApplication>().HasKey(o => new { o.Id});
             modelBuilder.Entity<RefApplication>().HasIndex(o => new { o.Code,o.Valeur }).IsUnique();
-            modelBuilder.Entity<RefApplication>().Property(o => o.DateMaj).HasDefaultValue(DateTime.Now);
+            modelBuilder.Entity<RefApplication>().Property(o => o.DateMaj).HasValueGenerator<DateMajGenerator>();
             modelBuilder.Entity<RefApplication>().Property(o => o.Id).HasDefaultValue(Guid.NewGuid().ToString());
+        }
+
+        /// <summary>
+        /// Date de mise a jour d'une ligne inseree sans DateMaj : l'heure de l'insertion, et non celle de la creation du modele
+        /// </summary>
+        private sealed class DateMajGenerator : ValueGenerator<DateTime>
+        {
+            public override bool GeneratesTemporaryValues => false;
+
+            public override DateTime Next(EntityEntry entry) => DateTime.Now;
         }
         #endregion
     }
