@@ -15,7 +15,7 @@ namespace TelraDex.Db.Migrations.Scripts
 
             if (connection.GetType().Name == "SqliteConnection") //Si Sqlite
             {
-                command.CommandText = @"DROP TABLE IF EXISTS TaureauxCheptelComplement;";
+                command.CommandText = @"ALTER TABLE TaureauxCheptelComplement RENAME TO TaureauxCheptelComplement_10;";
                 command.ExecuteNonQuery();
 
                 command.CommandText = @"CREATE TABLE ""TaureauxCheptelComplement"" (
@@ -26,6 +26,13 @@ namespace TelraDex.Db.Migrations.Scripts
 	                                    CONSTRAINT ""FK_TaureauxCheptelComplement_Cheptels"" FOREIGN KEY (""IdCheptel"") REFERENCES ""Cheptels"" (""Id"") ON DELETE CASCADE ON UPDATE RESTRICT,
 	                                    CONSTRAINT ""FK_TaureauxCheptelComplement_Taureaux_2"" FOREIGN KEY (""IdTaureau"") REFERENCES ""Taureaux"" (""Id"") ON DELETE CASCADE ON UPDATE RESTRICT
                                         );";
+                command.ExecuteNonQuery();
+
+                //Les favoris sont gardés, sans les colonnes des doses
+                command.CommandText = @"INSERT INTO TaureauxCheptelComplement (IdTaureau, IdCheptel, DateMaj, isFavori) SELECT IdTaureau, IdCheptel, DateMaj, IsFavori FROM TaureauxCheptelComplement_10;";
+                command.ExecuteNonQuery();
+
+                command.CommandText = @"DROP TABLE TaureauxCheptelComplement_10;";
                 command.ExecuteNonQuery();
 
                 command.CommandText = @"CREATE TABLE IF NOT EXISTS ""TaureauDose"" (
