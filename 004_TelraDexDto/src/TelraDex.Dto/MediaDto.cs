@@ -66,7 +66,7 @@ namespace TelraDex.Dto
 					? DateTime.ParseExact(fileParts[0], StaticValues.FileNameDateFormat, CultureInfo.InvariantCulture).ToString("HH:mm:ss")
 					: null;
 
-				return date + (TriParAnimal ? "" : $" - {fileParts?[1]}");
+				return date + (TriParAnimal ? "" : $" - {(fileParts?.Length > 1 ? fileParts[1] : null)}");
 			}
 		}
 

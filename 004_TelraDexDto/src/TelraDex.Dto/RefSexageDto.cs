@@ -16,7 +16,7 @@ namespace TelraDex.Dto
 
 		public String Caption
 		{
-			get { return AppResources.ResourceManager.GetString(CodeTrad); }
+			get { return CodeTrad == null ? String.Empty : AppResources.ResourceManager.GetString(CodeTrad); }
 		}
 
 		#endregion
