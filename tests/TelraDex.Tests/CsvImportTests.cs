@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using TelraDex.Common.Exceptions;
+using TelraDex.Service.RefApplication;
 using TelraDex.Service.RefRace;
 using TelraDex.Service.Taureau;
 using TelraDex.Service.TaureauCheptel;
@@ -47,6 +49,18 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task BullWithAnEmptyLocalColumnIsNotLocal()
+		{
+			using var db = TestDb.Create();
+			var service = new TaureauService(db, Log);
+
+			await service.ImportSqlCsv(Lignes($"{Rouge};2024-05-01 10:20:30;ROUGE;FR1234567890;4567;{FR};{FR};66;"), (i, total) => { });
+
+			Assert.Equal(1, await service.CountTaureauxAsync());
+			Assert.Empty(await service.GetAllTaureauxLocaux()); // il ne repart pas au serveur comme taureau créé sur le téléphone
+		}
+
+		[Fact]
 		public async Task FavouriteBullsAreImported()
 		{
 			using var db = TestDb.Create();
@@ -82,6 +96,34 @@ namespace TelraDex.Tests
 			await Assert.ThrowsAnyAsync<Exception>(() => service.ImportSqlCsv(Taureaux($"{Guid.NewGuid()};pas une date;NOIR;FR3234567890;2222;{FR};{FR};66;0"), (i, total) => { }));
 
 			Assert.Equal(0, await service.CountTaureauxAsync());
+		}
+
+		[Fact]
+		public async Task RaceOrParameterRowThatDoesNotParseStopsTheImportAsADataError()
+		{
+			using var db = TestDb.Create();
+			var service = new RefRaceService(db, Log);
+
+			await Assert.ThrowsAsync<MetierException>(() => service.ImportSqlCsv(Lignes("66;2024-05-01 10:20:30;PRIM'HOLSTEIN;PH", "56;pas une date;MONTBELIARDE;MO"), (i, total) => { }));
+			// /Application : Id;Code;Valeur;DateMaj
+			Assert.Throws<MetierException>(() => new RefApplicationService(db, Log).ImportCsvIntoPreferences(Lignes($"{Guid.NewGuid()};FRAMERATE;15;2024-05-01 10:20:30", $"{Guid.NewGuid()};FRAMERATE")));
+
+			Assert.Empty(await service.GetRaces());
+		}
+
+		[Fact]
+		public async Task RowThatCannotBeSavedFailsTheImport()
+		{
+			using var db = TestDb.Create();
+			var cheptelId = await CheptelAsync(db);
+			var taureaux = new TaureauService(db, Log);
+
+			// un pays que le téléphone ne connaît pas, puis le favori d'un taureau absent du téléphone : rien n'est gardé, l'étape échoue
+			await Assert.ThrowsAnyAsync<Exception>(() => taureaux.ImportSqlCsv(Taureaux($"{Guid.NewGuid()};2024-05-04 08:00:00;NOIR;FR3234567890;2222;{Guid.NewGuid()};{FR};66;0"), (i, total) => { }));
+			await Assert.ThrowsAnyAsync<Exception>(() => new TaureauCheptelService(db, Log).ImportSqlCsv(Lignes($"{Rouge};{cheptelId};2024-05-01 10:20:30;1"), (i, total) => { }));
+
+			Assert.Equal(0, await taureaux.CountTaureauxAsync());
+			Assert.Empty(db.TaureauxCheptelComplement);
 		}
 
 		[Fact]

@@ -6,9 +6,11 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using TelraDex.Db;
 using TelraDex.Dto;
+using TelraDex.Model;
 using TelraDex.Service.Animal;
 using TelraDex.Service.Cheptel;
 using TelraDex.Service.Media;
+using TelraDex.Service.RefLienOrganisme;
 using TelraDex.Service.Utilisateur;
 using Xunit;
 
@@ -30,6 +32,49 @@ namespace TelraDex.Tests
 			var cheptel = new CheptelDto { Id = Guid.NewGuid().ToString(), Numero = "35123456", PaysId = FR, DateMaj = DateTime.Now };
 			await new CheptelService(db, Log).SaveRangeWithUtilisateurAsync(new List<CheptelDto> { cheptel }, Login);
 			return cheptel.Id;
+		}
+
+		[Fact]
+		public async Task HerdSentWithItsCountryIsSavedAndFoundById()
+		{
+			using var db = TestDb.Create();
+			await CheptelAsync(db);
+			var service = new CheptelService(db, Log);
+			var cheptel = new CheptelDto { Id = Guid.NewGuid().ToString(), Numero = "22654321", PaysId = FR, Pays = new PaysDto { Id = FR, Code = "FR", Libelle = "France" }, DateMaj = DateTime.Now };
+
+			await service.SaveRangeWithUtilisateurAsync(new List<CheptelDto> { cheptel }, Login);
+			db.ChangeTracker.Clear();
+
+			var trouve = await service.GetAsync(cheptel.Id);
+			Assert.Equal(("22654321", "FR"), (trouve.Numero, trouve.Pays.Code));
+		}
+
+		[Fact]
+		public async Task AccountsAreCreatedWithTheirHerdAndUsersAreRead()
+		{
+			using var db = TestDb.Create();
+			var service = new UtilisateurService(db, Log);
+			CompteModel Compte(string login) => new CompteModel { Login = login, Cheptels = new List<CheptelModel> { new CheptelModel { CodePays = "fr", Numero = "35123456" } } };
+
+			await service.CreerCompteAsync(Compte(Login)); // cheptel nouveau
+			await service.CreerCompteAsync(Compte("edel@telradex.fr")); // cheptel déjà là
+			var edel = await service.GetAsync("edel@telradex.fr");
+			await service.SaveInfosEdel(edel, "edel", "mdp", DateTime.Now);
+
+			var cheptel = db.Cheptels.Single();
+			Assert.Equal(db.Utilisateurs.Select(o => o.Id).OrderBy(o => o), db.CheptelUtilisateurs.Where(o => o.CheptelId == cheptel.Id).Select(o => o.UtilisateurId).OrderBy(o => o));
+			Assert.Equal(Login, (await service.GetFirstAsync()).Login);
+			Assert.Equal("edel@telradex.fr", Assert.Single(await service.GetAllWhoUseEdel()).Login);
+		}
+
+		[Fact]
+		public async Task HerdWithNoOrganismOfItsOwnTakesItsDepartmentsOne()
+		{
+			using var db = TestDb.Create();
+			db.RefLienOrganisme.Add(new Entity.RefLienOrganisme { CodePays = FR, NumeroDepartement = "35", NumeroCheptel = "35000001", CodeOrganisme = "C350", DateMaj = DateTime.Now });
+			await db.SaveChangesAsync();
+
+			Assert.Equal("C350", await new RefLienOrganismeService(db, Log).GetCodeOrganismeAsync("35123456", FR));
 		}
 
 		[Fact]

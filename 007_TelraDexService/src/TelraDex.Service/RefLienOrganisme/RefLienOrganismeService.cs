@@ -37,7 +37,7 @@ namespace TelraDex.Service.RefLienOrganisme
                 return result.ToRefLienOrganismeDto().CodeOrganisme;
             }
 
-            result = await db.RefLienOrganisme.FirstOrDefaultAsync(o => o.NumeroCheptel == numeroCheptel.Substring(0, 2));
+            result = await db.RefLienOrganisme.FirstOrDefaultAsync(o => o.NumeroDepartement == numeroCheptel.Substring(0, 2));
             if (result != null)
             {
                 return result.ToRefLienOrganismeDto().CodeOrganisme;
@@ -78,8 +78,8 @@ namespace TelraDex.Service.RefLienOrganisme
             //Les options pour que les liens soient séparés par une nouvelle ligne
             var readerOptions = new TinyCsvParser.CsvReaderOptions(new[] { Environment.NewLine });
 
-            //Converti en table
-            var inventaires = csvParser.ReadFromString(readerOptions, lines).ToList();
+            //Converti en table, sans les lignes qui ne se lisent pas
+            var inventaires = csvParser.ReadFromString(readerOptions, lines).Where(o => o.IsValid).ToList();
 
             //Les refs qu'on importe
             DateTime now = DateTime.Now;
@@ -124,6 +124,8 @@ namespace TelraDex.Service.RefLienOrganisme
                 {
                     transaction.Rollback();
                     Log.LogError(ex, "ImportRefLienOrganismeInventaire()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }

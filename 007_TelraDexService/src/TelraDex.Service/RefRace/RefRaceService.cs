@@ -49,8 +49,8 @@ namespace TelraDex.Service.RefRace
             //Les options pour que les liens soient séparés par une nouvelle ligne
             var readerOptions = new TinyCsvParser.CsvReaderOptions(new[] { Environment.NewLine });
 
-            //Converti en table
-            var inventaires = csvParser.ReadFromString(readerOptions, lines).ToList();
+            //Converti en table, sans les lignes qui ne se lisent pas
+            var inventaires = csvParser.ReadFromString(readerOptions, lines).Where(o => o.IsValid).ToList();
 
             //Les refs qu'on importe
             DateTime now = DateTime.Now;
@@ -93,6 +93,8 @@ namespace TelraDex.Service.RefRace
                 {
                     transaction.Rollback();
                     Log.LogError(ex, nameof(ImportRefRaceInventaire) + "()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }
@@ -185,6 +187,7 @@ namespace TelraDex.Service.RefRace
             }
             catch (Exception er)
             {
+                db.Database.CloseConnection();
                 Log.LogError(er, nameof(Export) + "()");
             }
 
@@ -211,6 +214,12 @@ namespace TelraDex.Service.RefRace
 
             //Converti en table
             var export = csvParser.ReadFromString(readerOptions, csv).ToList();
+
+            //Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (export.Any(o => !o.IsValid))
+            {
+                throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
+            }
 
             //Les Races qu'on import
             IEnumerable<TelraDex.Entity.RefRace> races = export.Select(o => new TelraDex.Entity.RefRace()
@@ -255,6 +264,8 @@ namespace TelraDex.Service.RefRace
                 {
                     transaction.Rollback();
                     Log.LogError(ex, nameof(ImportSqlCsv) + "()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
 
             }

@@ -190,6 +190,7 @@ namespace TelraDex.Service.Taureau
             }
             catch(Exception e)
             {
+                db.Database.CloseConnection();
                 Log.LogError(e, "Export()");
                 return null;
             }
@@ -257,6 +258,12 @@ namespace TelraDex.Service.Taureau
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
 
+            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (results.Any(o => !o.IsValid))
+            {
+                throw new MetierException(AppResources.ErreurSauvegarde);
+            }
+
             var dateDuJour = DateTime.Now;
 
             var taureauxAInserer = results.Select(o => new TelraDex.Entity.Taureau()
@@ -312,6 +319,7 @@ namespace TelraDex.Service.Taureau
             catch(Exception e)
             {
                 Log.LogError(e, "ImportExternalCsv()");
+                throw;
             }
         }
 
@@ -334,6 +342,12 @@ namespace TelraDex.Service.Taureau
             CsvReaderOptions csvOptions = new CsvReaderOptions(new[] { Environment.NewLine });
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
+
+            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+            if (results.Any(o => !o.IsValid))
+            {
+                throw new MetierException(AppResources.ErreurSauvegarde);
+            }
 
             var taureauxAInserer = results.Select(o => new TelraDex.Entity.Taureau()
             {
@@ -393,6 +407,8 @@ namespace TelraDex.Service.Taureau
                 {
                     transaction.Rollback();
                     Log.LogError(e, "ImportSqlCsv()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
             }
 
@@ -507,6 +523,8 @@ namespace TelraDex.Service.Taureau
                 {
                     transaction.Rollback();
                     Log.LogError(e, "ImportTaureauxInventaire()");
+                    db.ChangeTracker.AutoDetectChangesEnabled = true;
+                    throw;
                 }
             }
 

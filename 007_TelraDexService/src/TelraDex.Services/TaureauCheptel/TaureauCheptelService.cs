@@ -112,6 +112,13 @@ namespace TelraDex.Service.TaureauCheptel
 			var csvParser = new CsvParser<TelraDex.Entity.TaureauCheptel>(csvParserOptions, csvMapper);
 			var readerOptions = new CsvReaderOptions(new[] { Environment.NewLine });
 			var result = csvParser.ReadFromString(readerOptions, csv).ToList();
+
+			// Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
+			if (result.Any(o => !o.IsValid))
+			{
+				throw new MetierException(AppResources.ErreurSauvegarde);
+			}
+
 			var taureauxCheptels = result
 				.Select(o=>new TelraDex.Entity.TaureauCheptel{
 					IdTaureau = o.Result.IdTaureau,
@@ -159,6 +166,8 @@ namespace TelraDex.Service.TaureauCheptel
 				{
 					transaction.Rollback();
 					Log.LogError(e, "ImportSqlCsv()");
+					db.ChangeTracker.AutoDetectChangesEnabled = true;
+					throw;
 				}
 			}
 			db.ChangeTracker.AutoDetectChangesEnabled = true;
@@ -248,6 +257,7 @@ namespace TelraDex.Service.TaureauCheptel
 			}
 			catch (System.Exception e)
 			{
+				db.Database.CloseConnection();
 				Log.LogError(e, "Export()");
 			}
 			return null;
