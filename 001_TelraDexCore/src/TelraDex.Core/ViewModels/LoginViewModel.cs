@@ -9,6 +9,8 @@ using TelraDex.Resources;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
@@ -107,8 +109,8 @@ namespace TelraDex.Core.ViewModels
             using (var loader = UserDialogs.Instance.Loading())
             {
 
-                // Compte de revue des stores : l'application passe sur les serveurs de recette, qui vérifient son mot de passe
-                if (Identifiant == "appstore@test.example")
+                // Compte de revue des stores (mot de passe comparé à son empreinte SHA-256) : l'application passe sur les serveurs de recette
+                if (Identifiant == "appstore@test.example" && Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Password))) == "A0B1FFEB26F9F475CC403C9A8D79FEBA27B84CAB71A93367330B7B0BF05C0A96")
                 {
                     Context.Configuration.Synchronisation.Url = "https://dev.vendor.example/telradex/api/v1";
                     Context.Configuration.Authentification.BaseUrl = "https://preprod.partner.example";
