@@ -273,6 +273,28 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task SynchronisationEnTacheDeFondSurAndroid7()
+		{
+			TestApp.NouvelAppareil(("langue", "fr"), ("infoslegales", true));
+			TestApp.Lancer();
+			Android.OS.AndroidDevice.SdkInt = 25; // Android 7.1 : pas de canal de notification
+			await TestApp.Identifier("eleveur@telradex.test", "vache2024");
+			var service = Instrumentation.Services.OfType<SynchroBackgroundService>().Single();
+			CrossConnectivity.IsConnectedOverride = true;
+			Instrumentation.MoveToBackground();
+			try
+			{
+				service.OnStartCommand(null, 0, 2);
+				await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
+				Assert.Equal(AppResources.Synchro_Succes, Instrumentation.Notifications.Last().Text);
+			}
+			finally
+			{
+				CrossConnectivity.IsConnectedOverride = null;
+			}
+		}
+
+		[Fact]
 		public async Task NotificationsDIAEnregistreeEtDeModificationsASynchroniser()
 		{
 			await TestApp.Connecter();

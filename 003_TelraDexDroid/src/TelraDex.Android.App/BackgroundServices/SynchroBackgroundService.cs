@@ -98,10 +98,11 @@ namespace TelraDex.Droid.BackgroundServices
         {
             base.OnCreate();
 
+            // Le gestionnaire et la notification servent à chaque synchronisation ; le canal n'existe qu'à partir d'Android 8
+            notificationManager = (NotificationManager)GetSystemService(NotificationService);
+            mBuilder = new NotificationCompat.Builder(Android.App.Application.Context, "notif_telradex");
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                notificationManager = (NotificationManager)GetSystemService(NotificationService);
-                mBuilder = new NotificationCompat.Builder(Android.App.Application.Context, "notif_telradex");
                 var channelId = "notif_telradex";
                 var channel = new NotificationChannel(channelId,
                     AppResources.Endoscope_Titre,
