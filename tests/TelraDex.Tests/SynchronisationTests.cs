@@ -273,7 +273,7 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
-		public async Task SynchronisationEnTacheDeFondSurAndroid7()
+		public async Task SynchronisationEnTacheDeFondSurAndroid7PuisEtapeEnErreurGardeLaDate()
 		{
 			TestApp.NouvelAppareil(("langue", "fr"), ("infoslegales", true));
 			TestApp.Lancer();
@@ -287,6 +287,25 @@ namespace TelraDex.Tests
 				service.OnStartCommand(null, 0, 2);
 				await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
 				Assert.Equal(AppResources.Synchro_Succes, Instrumentation.Notifications.Last().Text);
+
+				// Un jour plus tard, le serveur ne donne pas les races : la date reste celle de la synchronisation précédente
+				var date = DateTime.Now.AddDays(-2);
+				Preferences.Set("dateDerniereSynchro", date);
+				Preferences.Remove("showErrorSynchro");
+				using (var serveur = Serveur())
+					serveur.Database.ExecuteSqlRaw("ALTER TABLE RefRace RENAME TO RefRaceHorsService");
+				try
+				{
+					service.OnStartCommand(null, 0, 3);
+					await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
+				}
+				finally
+				{
+					using (var serveur = Serveur())
+						serveur.Database.ExecuteSqlRaw("ALTER TABLE RefRaceHorsService RENAME TO RefRace");
+				}
+				Assert.Equal(string.Format(AppResources.Synchro_AvecErreurs, 1), Instrumentation.Notifications.Last().Text);
+				Assert.Equal(date, Preferences.Get("dateDerniereSynchro", DateTime.MinValue));
 			}
 			finally
 			{

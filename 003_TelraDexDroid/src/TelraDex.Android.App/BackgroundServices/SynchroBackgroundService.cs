@@ -572,7 +572,8 @@ namespace TelraDex.Droid.BackgroundServices
 
                     notificationManager.Notify(1, mBuilder.Build());
 
-                    DateDerniereSynchro = DateTime.Now;
+                    if (errorCount == 0)
+                        DateDerniereSynchro = DateTime.Now;
                     ContextService.messages.RemoveAll(o => o.typeNotif == "Synchro");
                 }
                 catch (Exception ex)
