@@ -40,6 +40,22 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public void LocalisationActiveeAuPremierDemarragePuisLePremierEcranMontreUneFoisParDemarrage()
+		{
+			// La localisation coupée : l'application demande de l'activer, l'utilisateur accepte
+			TestApp.NouvelAppareil();
+			Android.OS.AndroidDevice.Reset();
+			Android.OS.AndroidDevice.GpsEnabled = false;
+			UserDialogs.Reset();
+			Instrumentation.Launch(typeof(SplashScreen));
+			Assert.Equal(new[] { "SetupViewModel", "LangageViewModel" }, TestApp.Montres);
+
+			// Au démarrage suivant, l'écran de langue n'est montré qu'une fois
+			TestApp.Lancer();
+			Assert.Equal(new[] { "SetupViewModel", "LangageViewModel" }, TestApp.Montres);
+		}
+
+		[Fact]
 		public void UnreadableConfigurationIsReplacedByTheDefaults()
 		{
 			var dossier = TestApp.NouvelAppareil();

@@ -44,6 +44,7 @@ namespace TelraDex.Droid.Views.Activities
 		};
 		private const int permissionsCode = 0;
 		private static bool localizationPermissionGranted;
+		private bool initialized;
 
 		public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
 		{
@@ -159,7 +160,7 @@ namespace TelraDex.Droid.Views.Activities
 		{
 			base.OnResume();
 
-			//Si on a l'autorsiation, on navigue dans l'app
+			//Si on a l'autorsiation, on navigue dans l'app (si ce n'est déjà fait)
 			if (localizationPermissionGranted)
 			{
 				await InitializeAfterPermissionsGranting();
@@ -168,6 +169,11 @@ namespace TelraDex.Droid.Views.Activities
 
 		private async Task InitializeAfterPermissionsGranting()
 		{
+			// Une seule fois par activité : OnResume la relancerait sinon, le drapeau statique restant levé
+			if (initialized)
+				return;
+			initialized = true;
+
 			var dataBase = SqliteContextFactory<TelraDexContext>.GetContext(Mvx.IoCProvider.Resolve<FileSystemService>().DatabaseFilePath);
 			Mvx.IoCProvider.RegisterSingleton(dataBase);
 			dataBase.Database.EnsureCreated();
