@@ -83,6 +83,8 @@ namespace TelraDex.Droid.Views.Fragments
 
             stopVideoRecording();
 
+            if (videoRec != null) { videoRec.Dispose(); }
+
             if (mediaPlayerRec != null)
             {
                 mediaPlayerRec.Dispose();
@@ -159,9 +161,6 @@ namespace TelraDex.Droid.Views.Fragments
             videoRec.MediaPlayer.Stop();
 
             if (mediaRec != null) { mediaRec.Dispose(); }
-
-            if (videoRec != null) { videoRec.Dispose(); }
-            
 
             ViewModel.IsRecording = false;
             ViewModel.VideoIcon = "{md-videocam}";
