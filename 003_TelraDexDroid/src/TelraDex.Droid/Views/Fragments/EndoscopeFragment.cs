@@ -172,19 +172,19 @@ namespace TelraDex.Droid.Views.Fragments
             List<string> options = new List<string>();
 
             //Param lecture video fluide
-            options.Add(" &ndash; aout=opensles");
-            options.Add(" &ndash; vout=android_display");
+            options.Add("--aout=opensles");
+            options.Add("--vout=android_display");
 
-            options.Add(" &ndash; audio-time-stretch");
-            options.Add(" &ndash; no-sub-autodetect-file");
+            options.Add("--audio-time-stretch");
+            options.Add("--no-sub-autodetect-file");
 
-            options.Add(" &ndash; swscale-mode=0");
-            options.Add(" &ndash; network-caching=500");
+            options.Add("--swscale-mode=0");
+            options.Add("--network-caching=500");
 
-            options.Add(" &ndash; no-drop-late-frames");
-            options.Add(" &ndash; no-skip-frames");
-            options.Add(" &ndash; avcodec-skip-frame");
-            options.Add(" &ndash; avcodec-hw=any");
+            options.Add("--no-drop-late-frames");
+            options.Add("--no-skip-frames");
+            options.Add("--avcodec-skip-frame");
+            options.Add("--avcodec-hw=any");
 
             libVLC = new LibVLC(options.ToArray());
 
