@@ -13,7 +13,7 @@ using Android.Widget;
 namespace AndroidX.Fragment.App
 {
     // Lifecycle driven by its activity: shown -> attached, OnCreate, OnCreateView (the view goes into the container),
-    // OnViewCreated, OnResume; covered or activity paused -> OnPause, stopped; removed -> destroyed.
+    // OnViewCreated, OnResume; covered or activity paused -> OnPause, stopped; removed -> OnDestroyView, destroyed.
     public class Fragment : Java.Lang.Object
     {
         private bool _hasOptionsMenu;
@@ -43,6 +43,7 @@ namespace AndroidX.Fragment.App
         public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
+        public virtual void OnDestroyView() { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
 
         internal virtual void OnViewLifecycle(ViewLifecycle stage) { }
@@ -88,6 +89,7 @@ namespace AndroidX.Fragment.App
             if (State == ActivityState.Destroyed) return;
             if (State == ActivityState.Resumed) PerformPause();
             if (State == ActivityState.Paused) PerformStop();
+            OnDestroyView();
             State = ActivityState.Destroyed;
             OnViewLifecycle(ViewLifecycle.Destroyed);
         }

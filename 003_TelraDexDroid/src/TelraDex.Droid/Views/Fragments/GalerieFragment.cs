@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Linq;
 using Android.OS;
 using Android.Views;
@@ -47,12 +48,16 @@ namespace TelraDex.Droid.Views.Fragments
 
             // Après une suppression, le tri ou le choix d'une vache, on relit les médias
             ViewModel.NeedRefresh += relireMedias;
-            ViewModel.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(ViewModel.TriParAnimal) || e.PropertyName == nameof(ViewModel.FiltreNumeroOfficiel))
-                    relireMedias();
-            };
+            ViewModel.PropertyChanged += surProprieteModifiee;
             return view;
+        }
+
+        // La vue détruite (fragment remplacé ou détaché), on ne suit plus le view model, qui peut lui survivre
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            ViewModel.NeedRefresh -= relireMedias;
+            ViewModel.PropertyChanged -= surProprieteModifiee;
         }
 
         // À l'affichage, et au retour d'un média (qui a pu être supprimé), on relit les médias
@@ -89,6 +94,12 @@ namespace TelraDex.Droid.Views.Fragments
             selection.Visibility = ViewStates.Visible;
             mediaAdapter.SetSelectionMode(true);
             mediaAdapter.NotifyDataSetChanged();
+        }
+
+        private void surProprieteModifiee(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ViewModel.TriParAnimal) || e.PropertyName == nameof(ViewModel.FiltreNumeroOfficiel))
+                relireMedias();
         }
 
         private void relireMedias() => Activity.RunOnUiThread(() =>
