@@ -144,6 +144,8 @@ namespace Android.Media
 
         public void SetDataSource(Context context, Android.Net.Uri uri) => _path = uri.Path;
 
+        public void Release() => _path = null;
+
         // Only Duration is asked for.
         public string ExtractMetadata(MetadataKey keyCode)
         {

@@ -86,6 +86,8 @@ namespace TelraDex.Droid.Views.Adapters
 
                     string time = metaRetriever.ExtractMetadata(MetadataKey.Duration);
 
+                    metaRetriever.Release();
+
                     long timeInMilliSec = long.Parse(time);
 
                     long minutes = Java.Util.Concurrent.TimeUnit.Milliseconds.ToMinutes(timeInMilliSec);
