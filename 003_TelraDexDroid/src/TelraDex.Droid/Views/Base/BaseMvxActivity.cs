@@ -188,7 +188,7 @@ namespace TelraDex.Droid.Views.Base
                     }
                 case ".mp4":
                     {
-                        return "video/x-msvideo";
+                        return "video/mp4";
                     }
                 default:
                     {
