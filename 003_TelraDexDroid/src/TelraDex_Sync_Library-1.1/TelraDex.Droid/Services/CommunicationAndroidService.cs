@@ -320,7 +320,7 @@ namespace TelraDex.Droid.Services
                 if (actualSSID.Contains(context.Configuration.Endoscope.SSIDMask))
                 {
                     EndoscopeNetworks = new ObservableRangeCollection<EndoscopeWifiModel>();
-                    EndoscopeNetworks.Add(new EndoscopeWifiModel() { Ssid = actualSSID, IsConnected = true });
+                    EndoscopeNetworks.Add(new EndoscopeWifiModel() { Ssid = extractSSID(actualSSID), IsConnected = true });
                 }
             }
             else
