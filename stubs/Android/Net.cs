@@ -329,6 +329,8 @@ namespace Android.Gms.Common.Apis
 
         public void Connect() { }
 
+        public void Disconnect() { }
+
         public class Builder : Java.Lang.Object
         {
             public Builder(Context context) { }

@@ -139,6 +139,7 @@ namespace TelraDex.Droid.Views.Activities
 				locationSettingsRequestBuilder.SetAlwaysShow(false);
 
 				var result = await LocationServices.SettingsApi.CheckLocationSettingsAsync(ApiClient, locationSettingsRequestBuilder.Build());
+				ApiClient.Disconnect();
 				var locationSettingsResult = result;
 				if (locationSettingsResult.Status.StatusCode == CommonStatusCodes.ResolutionRequired && !localizationPermissionGranted)
 				{
