@@ -327,6 +327,47 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task SynchronisationEnTacheDeFondSurAndroid7PuisEtapeEnErreurGardeLaDate()
+		{
+			TestApp.NouvelAppareil(("langue", "fr"), ("infoslegales", true));
+			TestApp.Lancer();
+			Android.OS.AndroidDevice.SdkInt = 25; // Android 7.1 : pas de canal de notification
+			await TestApp.Identifier("eleveur@telradex.test", "vache2024");
+			var service = Instrumentation.Services.OfType<SynchroBackgroundService>().Single();
+			CrossConnectivity.IsConnectedOverride = true;
+			Instrumentation.MoveToBackground();
+			try
+			{
+				service.OnStartCommand(null, 0, 2);
+				await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
+				Assert.Equal(AppResources.Synchro_Succes, Instrumentation.Notifications.Last().Text);
+
+				// Un jour plus tard, le serveur ne donne pas les races : la date reste celle de la synchronisation précédente
+				var date = DateTime.Now.AddDays(-2);
+				Preferences.Set("dateDerniereSynchro", date);
+				Preferences.Remove("showErrorSynchro");
+				using (var serveur = Serveur())
+					serveur.Database.ExecuteSqlRaw("ALTER TABLE RefRace RENAME TO RefRaceHorsService");
+				try
+				{
+					service.OnStartCommand(null, 0, 3);
+					await Attendre(() => Preferences.ContainsKey("showErrorSynchro") && !SynchroBackgroundService.Synchronizing);
+				}
+				finally
+				{
+					using (var serveur = Serveur())
+						serveur.Database.ExecuteSqlRaw("ALTER TABLE RefRaceHorsService RENAME TO RefRace");
+				}
+				Assert.Equal(string.Format(AppResources.Synchro_AvecErreurs, 1), Instrumentation.Notifications.Last().Text);
+				Assert.Equal(date, Preferences.Get("dateDerniereSynchro", DateTime.MinValue));
+			}
+			finally
+			{
+				CrossConnectivity.IsConnectedOverride = null;
+			}
+		}
+
+		[Fact]
 		public async Task NotificationsDIAEnregistreeEtDeModificationsASynchroniser()
 		{
 			await TestApp.Connecter();

@@ -98,10 +98,11 @@ namespace TelraDex.Droid.BackgroundServices
         {
             base.OnCreate();
 
+            // Le gestionnaire et la notification servent à chaque synchronisation ; le canal n'existe qu'à partir d'Android 8
+            notificationManager = (NotificationManager)GetSystemService(NotificationService);
+            mBuilder = new NotificationCompat.Builder(Android.App.Application.Context, "notif_telradex");
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                notificationManager = (NotificationManager)GetSystemService(NotificationService);
-                mBuilder = new NotificationCompat.Builder(Android.App.Application.Context, "notif_telradex");
                 var channelId = "notif_telradex";
                 var channel = new NotificationChannel(channelId,
                     AppResources.Endoscope_Titre,
@@ -571,7 +572,8 @@ namespace TelraDex.Droid.BackgroundServices
 
                     notificationManager.Notify(1, mBuilder.Build());
 
-                    DateDerniereSynchro = DateTime.Now;
+                    if (errorCount == 0)
+                        DateDerniereSynchro = DateTime.Now;
                     ContextService.messages.RemoveAll(o => o.typeNotif == "Synchro");
                 }
                 catch (Exception ex)

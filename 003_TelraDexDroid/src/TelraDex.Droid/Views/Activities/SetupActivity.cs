@@ -44,6 +44,7 @@ namespace TelraDex.Droid.Views.Activities
 		};
 		private const int permissionsCode = 0;
 		private static bool localizationPermissionGranted;
+		private bool initialized;
 
 		public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
 		{
@@ -138,6 +139,7 @@ namespace TelraDex.Droid.Views.Activities
 				locationSettingsRequestBuilder.SetAlwaysShow(false);
 
 				var result = await LocationServices.SettingsApi.CheckLocationSettingsAsync(ApiClient, locationSettingsRequestBuilder.Build());
+				ApiClient.Disconnect();
 				var locationSettingsResult = result;
 				if (locationSettingsResult.Status.StatusCode == CommonStatusCodes.ResolutionRequired && !localizationPermissionGranted)
 				{
@@ -159,7 +161,7 @@ namespace TelraDex.Droid.Views.Activities
 		{
 			base.OnResume();
 
-			//Si on a l'autorsiation, on navigue dans l'app
+			//Si on a l'autorsiation, on navigue dans l'app (si ce n'est déjà fait)
 			if (localizationPermissionGranted)
 			{
 				await InitializeAfterPermissionsGranting();
@@ -168,6 +170,11 @@ namespace TelraDex.Droid.Views.Activities
 
 		private async Task InitializeAfterPermissionsGranting()
 		{
+			// Une seule fois par activité : OnResume la relancerait sinon, le drapeau statique restant levé
+			if (initialized)
+				return;
+			initialized = true;
+
 			var dataBase = SqliteContextFactory<TelraDexContext>.GetContext(Mvx.IoCProvider.Resolve<FileSystemService>().DatabaseFilePath);
 			Mvx.IoCProvider.RegisterSingleton(dataBase);
 			dataBase.Database.EnsureCreated();
