@@ -204,6 +204,8 @@ namespace TelraDex.Tests
 			var saisie = Saisie;
 			Cliquer(saisie, Resource.Id.SaisieIA_CreerTaureau);
 			var taureau = TestApp.Ecran<AnimalCreationViewModel>();
+			Instrumentation.MoveToBackground(); // l'application quittée un instant pendant la création
+			Instrumentation.MoveToForeground();
 			Creer(taureau, "2997001234", "1234", "JOCKO"); // déjà au catalogue
 			Assert.Equal(2, UserDialogs.Shown.Count(o => o == $"[alert] {NumeroAnimalDejaAttribue}"));
 			Choisir(Widget<MvxSpinner>(taureau, Resource.Id.AnimalCreation_Race), o => o.StartsWith("56 "));

@@ -150,9 +150,10 @@ namespace TelraDex.Core.ViewModels
 			this.SaveValidationState();
 		}
 
-		public override void ViewDisappearing()
+		public override void ViewDestroy(bool viewFinishing = true)
 		{
-			CloseCompletionSource?.TrySetResult(false);
+			if (viewFinishing)
+				CloseCompletionSource?.TrySetResult(null);
 		}
 
 		private async Task onAnimalCreationCommand()
