@@ -354,6 +354,12 @@ namespace TelraDex.Tests
 				Assert.Equal(attendu == "EN_Valide" ? 0 : 4, apres.Note);
 				Assert.Equal(gardee, avant.DateMaj == (await service.GetAsync(avant.Id)).DateMaj);
 			}
+			// Seul le commentaire changé : l'IA est enregistrée
+			var commentee = historique.IAs.Single(o => o.DateIA.Year == 2022);
+			Widget<MvxRecyclerView>(historique, Resource.Id.AnimalHistorique_IAs).GetChildAt(historique.IAs.IndexOf(commentee)).PerformClick();
+			Widget<EditText>(Saisie, Resource.Id.SaisieIA_Commentaire).Text = "Chaleur nette";
+			Cliquer(Saisie, Resource.Id.SaisieIA_Enregistrer);
+			Assert.Equal("Chaleur nette", (await service.GetAsync(commentee.Id)).Commentaire);
 
 			Instrumentation.PressBack();
 			Toucher(selection, "MARGUERITE", Selectionner);

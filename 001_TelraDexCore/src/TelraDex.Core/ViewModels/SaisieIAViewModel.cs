@@ -397,7 +397,9 @@ namespace TelraDex.Core.ViewModels
                                 ia.NomTaureau == taureauDto.Nom &&
                                 ia.CodeSexage == SexageSelected.Code &&
                                 ia.CodeEtat == Etat.Code &&
-                                ia.DateIA.Date == Date.Date)
+                                ia.DateIA.Date == Date.Date &&
+                                ia.Commentaire == Commentaire &&
+                                (Vache == null || (ia.CodePaysAnimal == Vache.Pays.Code && ia.NumeroOfficielAnimal == Vache.NumeroOfficiel)))
                             {
                                 canContinue = false;
                             }
