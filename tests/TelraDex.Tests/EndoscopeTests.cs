@@ -8,7 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Content;
 using Android.Graphics.Drawables;
+using Android.Net.Wifi;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -253,6 +255,13 @@ namespace TelraDex.Tests
 			Assert.True(Attendre(() => endo.Visibility == ViewStates.Gone && niveau.Text == ""));
 		}
 
+		// Compte les recherches de réseaux Wi-Fi
+		private class Recherches : BroadcastReceiver
+		{
+			public int Nombre;
+			public override void OnReceive(Context context, Intent intent) => Nombre++;
+		}
+
 		[Fact]
 		public async Task WifiScanListeLesEndoscopesGardeLaCleSaisieEtSeConnecte()
 		{
@@ -297,9 +306,19 @@ namespace TelraDex.Tests
 			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
 
-			// Sur l'écran Wi-Fi de nouveau, le bouton déconnecte, et la déconnexion tient
+			// Sur l'écran Wi-Fi de nouveau, déconnecté puis relancé aussitôt par le bouton : une seule recherche toutes les 5 s
 			await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
 			vue = OuvrirWifi();
+			var recherches = new Recherches();
+			Application.Context.RegisterReceiver(recherches, new IntentFilter(WifiManager.ScanResultsAvailableAction));
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible));
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			await Task.Delay(7000);
+			Assert.True(Attendre(() => recherches.Nombre == 1, 0));
+			Application.Context.UnregisterReceiver(recherches);
+
+			// Le bouton déconnecte, et la déconnexion tient
 			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
 			await Task.Delay(10000);
 			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == null, 0));

@@ -17,6 +17,7 @@ namespace TelraDex.Core.ViewModels
         private readonly CommunicationService communicationService;
         private MvxCommand connectWifiCommand;
         private bool scanning;
+        private int scanCourant;
         private MvxCommand<EndoscopeWifiModel> wifiSelectedCommand;
 
         public MvxCommand ConnectWifiCommand
@@ -146,10 +147,12 @@ namespace TelraDex.Core.ViewModels
         private async void scan()
         {
             scanning = true;
-            while (scanning)
+            // Une recherche relancée remplace la précédente, encore en attente
+            var scanNumero = ++scanCourant;
+            while (scanning && scanNumero == scanCourant)
             {
                 await Task.Delay(5000);
-                if (scanning)
+                if (scanning && scanNumero == scanCourant)
                     communicationService.ConnectWifiEndoscope();
             }
         }
