@@ -306,22 +306,21 @@ namespace TelraDex.Tests
 			var image = Widget<DynamicImageView>(ecran, Resource.Id.Endoscope_CameraSwitchButton);
 			Assert.True(Attendre(() => (image.Drawable as BitmapDrawable)?.Bitmap.Width > 0));
 
-			// Sur l'écran Wi-Fi de nouveau, déconnecté puis relancé aussitôt par le bouton : une seule recherche toutes les 5 s
+			// Sur l'écran Wi-Fi de nouveau, le bouton déconnecte, et la déconnexion tient
 			await TestApp.OuvrirMenu<ParametresViewModel>(AppResources.Parametres_Titre);
 			vue = OuvrirWifi();
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			await Task.Delay(10000);
+			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == null, 0));
+
+			// Deux appuis sur le bouton relancent la recherche : une seule toutes les 5 s
 			var recherches = new Recherches();
 			Application.Context.RegisterReceiver(recherches, new IntentFilter(WifiManager.ScanResultsAvailableAction));
 			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
-			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible));
 			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
 			await Task.Delay(7000);
 			Assert.True(Attendre(() => recherches.Nombre == 1, 0));
 			Application.Context.UnregisterReceiver(recherches);
-
-			// Le bouton déconnecte, et la déconnexion tient
-			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
-			await Task.Delay(10000);
-			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == null, 0));
 		}
 	}
 }
