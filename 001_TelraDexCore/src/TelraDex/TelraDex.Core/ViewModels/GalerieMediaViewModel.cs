@@ -57,6 +57,10 @@ namespace TelraDex.Core.ViewModels
 
         public void Comment()
         {
+            // Le média n'est pas (encore) trouvé par Prepare : pas de note à montrer ni à garder
+            if (Media == null)
+                return;
+
             UserDialogs.Instance.Prompt(new PromptConfig
             {
                 Title = Resources.AppResources.Commentaire,
