@@ -337,6 +337,10 @@ namespace TelraDex.Tests
 			var selection = await Cheptel();
 			await Taureaux();
 			await Ias(("MARGUERITE", D(2021, 12, 1), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(selection, "PERLE", Historique);
+			var ferme = TestApp.Ecran<AnimalHistoriqueViewModel>();
+			var iasFerme = ferme.IAs;
+			Instrumentation.PressBack();
 			Toucher(selection, "MARGUERITE", Historique);
 			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
 			var service = S<IIAService>();
@@ -354,6 +358,7 @@ namespace TelraDex.Tests
 				Assert.Equal(attendu == "EN_Valide" ? 0 : 4, apres.Note);
 				Assert.Equal(gardee, avant.DateMaj == (await service.GetAsync(avant.Id)).DateMaj);
 			}
+			Assert.Same(iasFerme, ferme.IAs); // l'historique fermé avant ne se recharge plus
 			// Seul le commentaire changé : l'IA est enregistrée
 			var commentee = historique.IAs.Single(o => o.DateIA.Year == 2022);
 			Widget<MvxRecyclerView>(historique, Resource.Id.AnimalHistorique_IAs).GetChildAt(historique.IAs.IndexOf(commentee)).PerformClick();

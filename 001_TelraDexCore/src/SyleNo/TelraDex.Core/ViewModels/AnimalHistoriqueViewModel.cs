@@ -130,6 +130,13 @@ namespace TelraDex.Core.ViewModels
             AnimalHistorique = animal;
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (viewFinishing)
+                navigationService.AfterClose -= NavigationService_AfterClose;
+        }
+
         private async Task loadIAs()
         {
             List<IADto> listIAs = await iaService.GetIAsVacheAsync(AnimalHistorique.Pays.Code, AnimalHistorique.NumeroOfficiel);
