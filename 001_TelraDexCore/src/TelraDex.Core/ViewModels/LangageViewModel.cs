@@ -3,6 +3,7 @@ using TelraDex.Dto;
 using TelraDex.Service.Langage;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using TelraDex.Core.Services;
 using MvvmCross.Commands;
@@ -53,9 +54,11 @@ namespace TelraDex.Core.ViewModels
         public async override Task Initialize()
         {
             this.Langues = await langageService.GetAllAsync();
+            await RaisePropertyChanged(nameof(Langues));
             var currentLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             var actualLanguage = Preferences.Get("langue", currentLanguage);
-            this.SelectedLangue = this.Langues.Find(o => o.Code == actualLanguage);
+            // Langue enregistrée ou de l'appareil absente de la liste : la première, celle que la liste montre
+            this.SelectedLangue = this.Langues.Find(o => o.Code == actualLanguage) ?? this.Langues.FirstOrDefault();
         }
 
         private async Task setLangue()
