@@ -28,6 +28,9 @@ namespace TelraDex.Core.ViewModels
         public override async Task Initialize()
         {
             Langues = await langageService.GetAllAsync();
+            // La vue peut être liée avant la fin du chargement
+            await RaisePropertyChanged(nameof(Langues));
+            await RaisePropertyChanged(nameof(SelectedLangue));
         }
 
         public bool ShowAdvancedParameters{
