@@ -347,6 +347,9 @@ namespace TelraDex.Core.ViewModels
                 //The timer has not yet been activated, so this
                 //is the first time the user has clicked.
 
+                //The previous timer, stopped, is released.
+                clickTimer.Dispose();
+
                 //This creates a new timer. After the specified
                 //delay in the constructor, the timer will run
                 //the code specified in the delegate.
@@ -448,13 +451,18 @@ namespace TelraDex.Core.ViewModels
                 if (Preferences.Get("isVersionLight", false))
                 {
                     MediaDto media = new MediaDto(imageName, "fc0e3ed4-0444-4232-a410-c3fdce397de6", "FR", "9999999999");
+                    // Le média n'est gardé que si l'image est écrite
+                    if (!fileSystemService.EnregistrerImage(image, imageName))
+                        return false;
                     await mediaService.AddAsync(media);
-                    return fileSystemService.EnregistrerImage(image, imageName);
+                    return true;
                 }
 
                 var file = new MediaDto(imageName, Cheptel.Id, Animal.Pays.Code, Animal.NumeroOfficiel);
+                if (!fileSystemService.EnregistrerImage(image, imageName))
+                    return false;
                 await mediaService.AddAsync(file);
-                return fileSystemService.EnregistrerImage(image, imageName);
+                return true;
             }
             catch
             {
@@ -478,6 +486,7 @@ namespace TelraDex.Core.ViewModels
 
             try
             {
+                source?.Dispose(); // celle du flux précédent, terminé
                 source = new System.Threading.CancellationTokenSource();
 
                 int sizeTcpBuffer = 4096;
