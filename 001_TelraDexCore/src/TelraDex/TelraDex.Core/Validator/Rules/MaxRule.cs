@@ -47,8 +47,8 @@ namespace TelraDex.Core.Validator.Rules
 	         }
 	         else
 	         {
-	            int intvalue;
-	            if (int.TryParse(strValue, out intvalue))
+	            decimal intvalue;
+	            if (decimal.TryParse(strValue, NumberStyles.Integer, CultureInfo.CurrentCulture, out intvalue))
 	            {
 	               value = intvalue;
 	            }
