@@ -205,6 +205,10 @@ namespace TelraDex.Core.Validator
 					entry.Errors.Clear();
 					raiseErrorPropertyChanded(entry, true);
 				}
+				foreach (var autre in entries.Select(e => e.ViewModel).Where(o => o != viewModel).Distinct())
+				{
+					autre.PropertyChanged -= ViewModel_PropertyChanged;
+				}
 				entries.Clear();
 				ClearSavedState();
 			}
