@@ -239,6 +239,20 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task HistoriqueEnAllemandDepuisLeDernierVelage()
+		{
+			TestApp.NouvelAppareil(("langue", "de"), ("infoslegales", true));
+			TestApp.Lancer();
+			var ecran = (AnimalSelectionViewModel)await TestApp.Identifier("eleveur@telradex.test", "vache2024");
+			Widget<MvxSpinner>(ecran, Resource.Id.AnimalSelection_Cheptel).SetSelection(0);
+			await Ias(("MARGUERITE", D(2021, 5, 3), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(ecran, "MARGUERITE", Historique); // vêlage du 02.10.2021, écrit à l'allemande
+			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
+			Assert.Equal(1, Widget<ListView>(historique, Resource.Id.AnimalHistorique_DepuisVelage).ChildCount);
+			Assert.Equal(ViewStates.Visible, Widget<View>(historique, Resource.Id.AnimalHistorique_DerniereIA).Visibility);
+		}
+
+		[Fact]
 		public async Task IAsParCheptelFiltreesRechercheesTriees()
 		{
 			await TestApp.Connecter();

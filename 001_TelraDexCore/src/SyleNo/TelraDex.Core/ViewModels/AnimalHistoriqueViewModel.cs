@@ -146,7 +146,8 @@ namespace TelraDex.Core.ViewModels
 
         private void loadIaSinceVelage(List<IADto> listIAs)
         {
-            Regex regexDate = new Regex(@"(\d+)[\/](\d+)[\/](\d+)");
+            // La date est écrite avec le séparateur de la langue choisie : "/" ou "." (allemand)
+            Regex regexDate = new Regex(@"(\d+)[\/.](\d+)[\/.](\d+)");
             string stringDate = regexDate.Match(AnimalHistorique.DateDernierVelage).Groups[0].Value;
             DateTime dateVelage;
             try
