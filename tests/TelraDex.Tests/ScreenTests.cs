@@ -239,6 +239,24 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task IADUneVacheSupprimeeModifiee()
+		{
+			var selection = await Cheptel();
+			await Taureaux();
+			await Ias(("PERLE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(selection, "PERLE", Supprimer, true);
+			Toucher(selection, "MARGUERITE", Selectionner);
+			var liste = await ListeIA();
+			Listees(liste, "EN_Envoye");
+			Ligne(liste, liste.IAs.Single()).PerformClick();
+			Assert.Equal("PERLE / 3512345003", Widget<TextView>(Saisie, Resource.Id.SaisieIA_Vache).Text);
+			Widget<RatingBar>(Saisie, Resource.Id.SaisieIA_Note).Rating = 4;
+			Cliquer(Saisie, Resource.Id.SaisieIA_Enregistrer);
+			var ia = (await S<IIAService>().GetIAsVacheAsync("FR", Vaches["PERLE"])).Single();
+			Assert.Equal(("EN_Renvoyer", 4, "PERLE"), (ia.CodeEtat, ia.Note, ia.NomAnimal));
+		}
+
+		[Fact]
 		public async Task HistoriqueEnAllemandDepuisLeDernierVelage()
 		{
 			TestApp.NouvelAppareil(("langue", "de"), ("infoslegales", true));

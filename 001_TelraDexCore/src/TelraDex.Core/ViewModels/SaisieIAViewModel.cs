@@ -340,7 +340,10 @@ namespace TelraDex.Core.ViewModels
                 id = parameters.IA.Id;
                 Date = parameters.IA.DateIA;
 
-                Vache = await animalService.GetAsync(parameters.IA.CodePaysAnimal, parameters.IA.NumeroOfficielAnimal);
+                // Vache retirée du téléphone depuis : l'IA garde la sienne
+                Vache = await animalService.GetAsync(parameters.IA.CodePaysAnimal, parameters.IA.NumeroOfficielAnimal)
+                    ?? new AnimalDto { Pays = new PaysDto { Code = parameters.IA.CodePaysAnimal }, NumeroOfficiel = parameters.IA.NumeroOfficielAnimal,
+                        Nom = parameters.IA.NomAnimal, NumeroTravail = parameters.IA.NumeroTravailAnimal };
 
                 TaureauSelected = await taureauService.GetTaureauByCodePaysAndNumeroAsync(
                     parameters.IA.CodePaysTaureau, parameters.IA.NumeroOfficielTaureau);
@@ -399,7 +402,8 @@ namespace TelraDex.Core.ViewModels
                                 ia.CodeEtat == Etat.Code &&
                                 ia.DateIA.Date == Date.Date &&
                                 ia.Commentaire == Commentaire &&
-                                (Vache == null || (ia.CodePaysAnimal == Vache.Pays.Code && ia.NumeroOfficielAnimal == Vache.NumeroOfficiel)))
+                                ia.CodePaysAnimal == Vache.Pays.Code &&
+                                ia.NumeroOfficielAnimal == Vache.NumeroOfficiel)
                             {
                                 canContinue = false;
                             }
