@@ -257,6 +257,19 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task IASansVacheChoisieRefusee()
+		{
+			await TestApp.Connecter();
+			await Taureaux();
+			Cliquer(await ListeIA(), Resource.Id.ListeIA_AddButton);
+			var saisie = Saisie;
+			Lignes(Proposes(saisie, "LINDO"))[0].PerformClick();
+			Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
+			Alerte(AnimalCreation_CorrigerErreurs);
+			Assert.Contains(saisie, MvxAndroidViewPresenter.Shown);
+		}
+
+		[Fact]
 		public async Task HistoriqueEnAllemandDepuisLeDernierVelage()
 		{
 			TestApp.NouvelAppareil(("langue", "de"), ("infoslegales", true));

@@ -368,6 +368,7 @@ namespace TelraDex.Core.ViewModels
             }
 
             AddValidationFor(() => TaureauSelected).WithErrorProperty(() => TaureauErrors).Required();
+            AddValidationFor(() => Vache).Required(); // aucune vache choisie avant la saisie
 
             SaveValidationState();
         }
