@@ -8,7 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Content;
 using Android.Graphics.Drawables;
+using Android.Net.Wifi;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -253,6 +255,13 @@ namespace TelraDex.Tests
 			Assert.True(Attendre(() => endo.Visibility == ViewStates.Gone && niveau.Text == ""));
 		}
 
+		// Compte les recherches de réseaux Wi-Fi
+		private class Recherches : BroadcastReceiver
+		{
+			public int Nombre;
+			public override void OnReceive(Context context, Intent intent) => Nombre++;
+		}
+
 		[Fact]
 		public async Task WifiScanListeLesEndoscopesGardeLaCleSaisieEtSeConnecte()
 		{
@@ -303,6 +312,15 @@ namespace TelraDex.Tests
 			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
 			await Task.Delay(10000);
 			Assert.True(Attendre(() => vue.FindViewById(Resource.Id.WifiScan_Deconnecte).Visibility == ViewStates.Visible && AndroidDevice.CurrentSsid == null, 0));
+
+			// Deux appuis sur le bouton relancent la recherche : une seule toutes les 5 s
+			var recherches = new Recherches();
+			Application.Context.RegisterReceiver(recherches, new IntentFilter(WifiManager.ScanResultsAvailableAction));
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			vue.FindViewById(Resource.Id.WifiScan_Connexion).PerformClick();
+			await Task.Delay(7000);
+			Assert.True(Attendre(() => recherches.Nombre == 1, 0));
+			Application.Context.UnregisterReceiver(recherches);
 		}
 	}
 }

@@ -243,6 +243,51 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task IADUneVacheSupprimeeModifiee()
+		{
+			var selection = await Cheptel();
+			await Taureaux();
+			await Ias(("PERLE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(selection, "PERLE", Supprimer, true);
+			Toucher(selection, "MARGUERITE", Selectionner);
+			var liste = await ListeIA();
+			Listees(liste, "EN_Envoye");
+			Ligne(liste, liste.IAs.Single()).PerformClick();
+			Assert.Equal("PERLE / 3512345003", Widget<TextView>(Saisie, Resource.Id.SaisieIA_Vache).Text);
+			Widget<RatingBar>(Saisie, Resource.Id.SaisieIA_Note).Rating = 4;
+			Cliquer(Saisie, Resource.Id.SaisieIA_Enregistrer);
+			var ia = (await S<IIAService>().GetIAsVacheAsync("FR", Vaches["PERLE"])).Single();
+			Assert.Equal(("EN_Renvoyer", 4, "PERLE"), (ia.CodeEtat, ia.Note, ia.NomAnimal));
+		}
+
+		[Fact]
+		public async Task IASansVacheChoisieRefusee()
+		{
+			await TestApp.Connecter();
+			await Taureaux();
+			Cliquer(await ListeIA(), Resource.Id.ListeIA_AddButton);
+			var saisie = Saisie;
+			Lignes(Proposes(saisie, "LINDO"))[0].PerformClick();
+			Cliquer(saisie, Resource.Id.SaisieIA_Enregistrer);
+			Alerte(AnimalCreation_CorrigerErreurs);
+			Assert.Contains(saisie, MvxAndroidViewPresenter.Shown);
+		}
+
+		[Fact]
+		public async Task HistoriqueEnAllemandDepuisLeDernierVelage()
+		{
+			TestApp.NouvelAppareil(("langue", "de"), ("infoslegales", true));
+			TestApp.Lancer();
+			var ecran = (AnimalSelectionViewModel)await TestApp.Identifier("eleveur@telradex.test", "vache2024");
+			Widget<MvxSpinner>(ecran, Resource.Id.AnimalSelection_Cheptel).SetSelection(0);
+			await Ias(("MARGUERITE", D(2021, 5, 3), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(ecran, "MARGUERITE", Historique); // vêlage du 02.10.2021, écrit à l'allemande
+			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
+			Assert.Equal(1, Widget<ListView>(historique, Resource.Id.AnimalHistorique_DepuisVelage).ChildCount);
+			Assert.Equal(ViewStates.Visible, Widget<View>(historique, Resource.Id.AnimalHistorique_DerniereIA).Visibility);
+		}
+
+		[Fact]
 		public async Task IAsParCheptelFiltreesRechercheesTriees()
 		{
 			await TestApp.Connecter();
@@ -348,6 +393,10 @@ namespace TelraDex.Tests
 			var selection = await Cheptel();
 			await Taureaux();
 			await Ias(("MARGUERITE", D(2021, 12, 1), "EN_Valide"), ("MARGUERITE", D(2022, 2, 10), "EN_Envoye"));
+			Toucher(selection, "PERLE", Historique);
+			var ferme = TestApp.Ecran<AnimalHistoriqueViewModel>();
+			var iasFerme = ferme.IAs;
+			Instrumentation.PressBack();
 			Toucher(selection, "MARGUERITE", Historique);
 			var historique = TestApp.Ecran<AnimalHistoriqueViewModel>();
 			var service = S<IIAService>();
@@ -365,6 +414,13 @@ namespace TelraDex.Tests
 				Assert.Equal(attendu == "EN_Valide" ? 0 : 4, apres.Note);
 				Assert.Equal(gardee, avant.DateMaj == (await service.GetAsync(avant.Id)).DateMaj);
 			}
+			Assert.Same(iasFerme, ferme.IAs); // l'historique fermé avant ne se recharge plus
+			// Seul le commentaire changé : l'IA est enregistrée
+			var commentee = historique.IAs.Single(o => o.DateIA.Year == 2022);
+			Widget<MvxRecyclerView>(historique, Resource.Id.AnimalHistorique_IAs).GetChildAt(historique.IAs.IndexOf(commentee)).PerformClick();
+			Widget<EditText>(Saisie, Resource.Id.SaisieIA_Commentaire).Text = "Chaleur nette";
+			Cliquer(Saisie, Resource.Id.SaisieIA_Enregistrer);
+			Assert.Equal("Chaleur nette", (await service.GetAsync(commentee.Id)).Commentaire);
 
 			Instrumentation.PressBack();
 			Toucher(selection, "MARGUERITE", Selectionner);

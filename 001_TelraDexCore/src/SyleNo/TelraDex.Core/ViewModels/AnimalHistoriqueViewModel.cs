@@ -130,6 +130,13 @@ namespace TelraDex.Core.ViewModels
             AnimalHistorique = animal;
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (viewFinishing)
+                navigationService.AfterClose -= NavigationService_AfterClose;
+        }
+
         private async Task loadIAs()
         {
             List<IADto> listIAs = await iaService.GetIAsVacheAsync(AnimalHistorique.Pays.Code, AnimalHistorique.NumeroOfficiel);
@@ -139,7 +146,8 @@ namespace TelraDex.Core.ViewModels
 
         private void loadIaSinceVelage(List<IADto> listIAs)
         {
-            Regex regexDate = new Regex(@"(\d+)[\/](\d+)[\/](\d+)");
+            // La date est écrite avec le séparateur de la langue choisie : "/" ou "." (allemand)
+            Regex regexDate = new Regex(@"(\d+)[\/.](\d+)[\/.](\d+)");
             string stringDate = regexDate.Match(AnimalHistorique.DateDernierVelage).Groups[0].Value;
             DateTime dateVelage;
             try
