@@ -7,7 +7,7 @@ namespace TelraDex.Db.Sqlite
 {
     public class SqliteContextFactory<T> where T : DbContext
     {
-        private sealed class SqliteContext : IContextFactory<T>
+        private sealed class Factory : IContextFactory<T>
         {
             public T Get(string dbFilePath)
             {
@@ -19,7 +19,7 @@ namespace TelraDex.Db.Sqlite
 
         public static T GetContext(string dbFilePath)
         {
-            return new SqliteContext().Get(dbFilePath);
+            return new Factory().Get(dbFilePath);
         }
     }
 }
