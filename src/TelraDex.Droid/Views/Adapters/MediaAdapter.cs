@@ -52,9 +52,9 @@ namespace TelraDex.Droid.Views.Adapters
         {
             MediaDto item = viewModel.Medias[position];
 
-            int resource = this.GetItemViewType(position);
+            int viewType = this.GetItemViewType(position);
 
-            if (resource == 1)
+            if (viewType == MediaPresentationType.header)
             {
                 HeaderMediaAdapterViewHolder castedHolder = (HeaderMediaAdapterViewHolder)viewHolder;
 
@@ -147,7 +147,7 @@ namespace TelraDex.Droid.Views.Adapters
 
             View itemView;
 
-            if (viewType == 1) // HEADER
+            if (viewType == MediaPresentationType.header)
             {
                 itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.library_header_card, parent, false);
 
