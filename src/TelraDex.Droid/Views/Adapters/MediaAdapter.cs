@@ -73,7 +73,7 @@ namespace TelraDex.Droid.Views.Adapters
 
                     bitmap = BitmapFactory.DecodeFile(item.FullPath);
 
-                    ((TextView)castedHolder.ImageType).Text = "";
+                    castedHolder.ImageType.Text = "";
                 }
                 else
                 {
@@ -94,9 +94,9 @@ namespace TelraDex.Droid.Views.Adapters
 
                     long seconds = Java.Util.Concurrent.TimeUnit.Milliseconds.ToSeconds(timeInMilliSec) % 60;
 
-                    string tt = minutes.ToString("#0") + ":" + seconds.ToString("00");
+                    string duration = minutes.ToString("#0") + ":" + seconds.ToString("00");
 
-                    ((TextView)castedHolder.ImageType).Text = tt + " {md-play-circle-filled}";
+                    castedHolder.ImageType.Text = duration + " {md-play-circle-filled}";
                 }
 
                 ViewGroup.MarginLayoutParams marginParam = (ViewGroup.MarginLayoutParams)(castedHolder.Image.LayoutParameters);
@@ -124,13 +124,13 @@ namespace TelraDex.Droid.Views.Adapters
 
                 if (item.Selected)
                 {
-                    ((TextView)castedHolder.SelectedBox).Text = "{md-check-circle}";
-                    ((TextView)castedHolder.SelectedBox).SetTextColor(Android.Graphics.Color.Blue);
+                    castedHolder.SelectedBox.Text = "{md-check-circle}";
+                    castedHolder.SelectedBox.SetTextColor(Android.Graphics.Color.Blue);
                 }
                 else
                 {
-                    ((TextView)castedHolder.SelectedBox).Text = "{md-radio-button-unchecked}";
-                    ((TextView)castedHolder.SelectedBox).SetTextColor(Android.Graphics.Color.Black);
+                    castedHolder.SelectedBox.Text = "{md-radio-button-unchecked}";
+                    castedHolder.SelectedBox.SetTextColor(Android.Graphics.Color.Black);
                 }
 
                 int imageMargin = (Int32)(elementSpacing * imageRatio);
