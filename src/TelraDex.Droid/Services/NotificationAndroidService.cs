@@ -34,7 +34,7 @@ namespace TelraDex.Droid.Services
 
         public override void SendNotification(int number, string typeNotif)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 string CHANNEL_ID = "notif_telradex";
 
