@@ -146,7 +146,7 @@ namespace TelraDex.Droid.Views.Base
 
         private bool obtenirPermission(string permission, int codeRequete)
         {
-            if (CheckSelfPermission(permission) != (int)Permission.Granted)
+            if (CheckSelfPermission(permission) != Permission.Granted)
             {
                 base.RequestPermissions(new string[] { permission }, codeRequete);
                 return false;
@@ -160,7 +160,7 @@ namespace TelraDex.Droid.Views.Base
 
             foreach (string permission in permissions)
             {
-                if (CheckSelfPermission(permission) != (int)Permission.Granted)
+                if (CheckSelfPermission(permission) != Permission.Granted)
                 {
                     permissionsVacantes.Add(permission);
                 }
