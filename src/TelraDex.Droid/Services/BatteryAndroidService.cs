@@ -17,10 +17,9 @@ namespace TelraDex.Droid.Services
 
             int level = batteryStatus.GetIntExtra("level", -1);
             int scale = batteryStatus.GetIntExtra("scale", -1);
-            decimal multi = (((decimal)level) / ((decimal)scale));
-            decimal batteryLevelPct = multi * 100;
+            decimal multi = (decimal)level / scale;
 
-            return batteryLevelPct;
+            return multi * 100;
         }
     }
 }
