@@ -107,14 +107,10 @@ namespace TelraDex.Droid.Views.Activities
 
 			SetContentView(Resource.Layout.activity_setup);
 
-			var essayerObtenirPermissions = EssayerObtenirPermissions(neededPermissions, permissionsCode);
-
-			if (!essayerObtenirPermissions)
+			if (!EssayerObtenirPermissions(neededPermissions, permissionsCode))
 				return;
 
-			var isGooglePlayservicesInstalled = await IsGooglePlayServicesInstalled();
-
-			if (!isGooglePlayservicesInstalled)
+			if (!await IsGooglePlayServicesInstalled())
 			{
 				await InitializeAfterPermissionsGranting();
 				return;
@@ -138,9 +134,8 @@ namespace TelraDex.Droid.Views.Activities
 																		   .AddLocationRequest(locationRequest);
 				locationSettingsRequestBuilder.SetAlwaysShow(false);
 
-				var result = await LocationServices.SettingsApi.CheckLocationSettingsAsync(ApiClient, locationSettingsRequestBuilder.Build());
+				var locationSettingsResult = await LocationServices.SettingsApi.CheckLocationSettingsAsync(ApiClient, locationSettingsRequestBuilder.Build());
 				ApiClient.Disconnect();
-				var locationSettingsResult = result;
 				if (locationSettingsResult.Status.StatusCode == CommonStatusCodes.ResolutionRequired && !localizationPermissionGranted)
 				{
 					locationSettingsResult.Status.StartResolutionForResult(this, permissionsCode);
