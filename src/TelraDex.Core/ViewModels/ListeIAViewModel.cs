@@ -261,21 +261,21 @@ namespace TelraDex.Core.ViewModels
                     return;
                 }
 
-                var totalReachable = iasCollection.Count(o => su(o, false));
-                var remove = this.IAs.Where(o => su( o, true)).ToList();
+                var totalReachable = iasCollection.Count(o => matchFilter(o, false));
+                var remove = this.IAs.Where(o => matchFilter( o, true)).ToList();
                 this.IAs.RemoveRange(remove, NotifyCollectionChangedAction.Reset);
 
                 if (totalReachable == IAs.Count)
                     return;
 
-                var add = this.iasCollection.Where(o => su(o, false)).Except(this.IAs).ToList();
+                var add = this.iasCollection.Where(o => matchFilter(o, false)).Except(this.IAs).ToList();
                 this.IAs.AddRange(add, NotifyCollectionChangedAction.Add);
                 IAs.Sort((x, y) => string.Compare(x.NomAnimal, y.NomAnimal));
 
             }
         }
 
-        private bool su(IADto ia, bool negate)
+        private bool matchFilter(IADto ia, bool negate)
         {
             if(negate)
                 return !(ia.NumeroTravailAnimal?? "").ToUpper().Contains(filter.ToUpper()) && !(ia.NomAnimal?? "").ToUpper().Contains(filter.ToUpper()) &&
