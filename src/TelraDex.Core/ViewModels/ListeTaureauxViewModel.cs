@@ -135,17 +135,17 @@ namespace TelraDex.Core.ViewModels
                 }
                 else
                 {
-                    var numberToRemove = taureauxFavorisCollection.Count(o => xf(o));
-                    IEnumerable<TaureauCheptelDto> resultFavorisToRemove = TaureauxFavoris.Where(o => !xf(o)).ToList();
+                    var nbTaureauxResult = taureauxFavorisCollection.Count(o => matchFilter(o));
+                    IEnumerable<TaureauCheptelDto> resultFavorisToRemove = TaureauxFavoris.Where(o => !matchFilter(o)).ToList();
                     TaureauxFavoris.RemoveRange(resultFavorisToRemove, System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
 
-                    if (numberToRemove == TaureauxFavoris.Count)
+                    if (nbTaureauxResult == TaureauxFavoris.Count)
                     {
                         return;
                     }
                     else
                     {
-                        IEnumerable<TaureauCheptelDto> resultFavoris = taureauxFavorisCollection.Where(o => xf(o)).Except(TaureauxFavoris).ToList();
+                        IEnumerable<TaureauCheptelDto> resultFavoris = taureauxFavorisCollection.Where(o => matchFilter(o)).Except(TaureauxFavoris).ToList();
                         TaureauxFavoris.AddRange(resultFavoris, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
                         TaureauxFavoris.Sort((x, y) => x.Taureau.Nom.CompareTo(y.Taureau.Nom));
                     }
@@ -360,7 +360,7 @@ namespace TelraDex.Core.ViewModels
 
         
 
-        bool xf(TaureauCheptelDto animal) => animal.Taureau.Nom.ToUpper().Contains(filter.ToUpper()) || animal.Taureau.NumeroOfficiel.ToUpper().Contains(filter.ToUpper());
+        bool matchFilter(TaureauCheptelDto animal) => animal.Taureau.Nom.ToUpper().Contains(filter.ToUpper()) || animal.Taureau.NumeroOfficiel.ToUpper().Contains(filter.ToUpper());
         #endregion
     }
 
