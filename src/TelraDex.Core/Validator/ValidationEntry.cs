@@ -82,7 +82,7 @@ namespace TelraDex.Core.Validator
 		public IValidationEntry WithErrorProperty<T>(T viewModel, Expression<Func<T, IValidationErrors>> errorProperty)
 			where T : MvxNotifyPropertyChanged
 		{
-			ErrorViewModel = (MvxNotifyPropertyChanged)viewModel;
+			ErrorViewModel = viewModel;
 			ErrorProperty = ((MemberExpression) errorProperty.Body).Member as PropertyInfo;
 			return this;
 		}

@@ -116,7 +116,7 @@ namespace TelraDex.Core.Services.Synchronisation
             WebServiceClient client = wsClient ?? new WebServiceClient(context.Configuration.Synchronisation.Url);
             try
             {
-                await client.GetAsync("/ping", (Dictionary<string, string>)null, false);
+                await client.GetAsync("/ping", null, false);
                 return true;
             }
             catch
