@@ -32,8 +32,7 @@ namespace TelraDex.Core
 			canStart = await setupConfiguration();
 
 			var logger = (MvxTelraDexLoggerProvider)Mvx.IoCProvider.Resolve<ILoggerProvider>();
-			var mvxLogLevel = (MvxLogLevel)Enum.Parse(typeof(MvxLogLevel), context.Configuration.Logs.Level);
-			logger.MvxLogLevel = mvxLogLevel;
+			logger.MvxLogLevel = (MvxLogLevel)Enum.Parse(typeof(MvxLogLevel), context.Configuration.Logs.Level);
 
 			TelraDex.Core.Validator.Rules.RequiredRule.DefaultMessage = AppResources.Validator_Required;
 

@@ -156,8 +156,7 @@ namespace TelraDex.Core.Validator
 
 		public IValidationEntry For(String propertyName)
 		{
-			var pInfo = viewModel.GetType().GetRuntimeProperty(propertyName);
-			return For(pInfo);
+			return For(viewModel.GetType().GetRuntimeProperty(propertyName));
 		}
 
 		public IValidationEntry For(PropertyInfo pInfo)

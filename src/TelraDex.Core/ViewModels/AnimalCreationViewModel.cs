@@ -193,8 +193,7 @@ namespace TelraDex.Core.ViewModels
 					if (this.IsTaureau)
 					{
 						animal = await this.taureauService.AddAsync(animal as TaureauDto, this.cheptel.Id);
-						var taureauDto = animal as TaureauDto;
-                        await this.taureauCheptelService.CreateTaureauFavoris(taureauDto.Id, this.cheptel.Id);
+                        await this.taureauCheptelService.CreateTaureauFavoris((animal as TaureauDto).Id, this.cheptel.Id);
                         if (Context.OS == OS.iOS)
 						{
 							Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new TaureauMessage(this, animal));

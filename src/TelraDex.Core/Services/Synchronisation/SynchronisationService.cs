@@ -128,8 +128,7 @@ namespace TelraDex.Core.Services.Synchronisation
         public async Task sendTaureauxFavsAsync(List<TaureauCheptelDto> taureauxFromServer, WebServiceClient wsClient = null)
         {
             WebServiceClient client = wsClient ?? new WebServiceClient(context.Configuration.Synchronisation.Url);
-            List<TaureauCheptelDto> tauCheptels = taureauxFromServer;
-            List<TaureauCheptel> completedFavList = await taureauCheptelService.GetTaureauxToSend(tauCheptels, await cheptelService.GetAllAsync() ?? new List<CheptelDto>());
+            List<TaureauCheptel> completedFavList = await taureauCheptelService.GetTaureauxToSend(taureauxFromServer, await cheptelService.GetAllAsync() ?? new List<CheptelDto>());
             if (completedFavList.Count > 0)
             {
                 await client.PostAsync("/taureaux/envoiTaureauxFavs", completedFavList, true);
