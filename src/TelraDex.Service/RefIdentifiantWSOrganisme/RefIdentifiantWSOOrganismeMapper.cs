@@ -5,7 +5,7 @@ namespace TelraDex.Service.RefIdentifiantWSOrganisme
 {
     public static class RefIdentifiantWSOOrganismeMapper
     {
-        public static RefIdentifiantWSOrganismeDto ToRefLienOrganismeDto(this TelraDex.Entity.RefIdentifiantWSOrganisme refIdentifiantWSOrganisme, Type[] excludedTypes = null)
+        public static RefIdentifiantWSOrganismeDto ToRefIdentifiantWSOrganismeDto(this TelraDex.Entity.RefIdentifiantWSOrganisme refIdentifiantWSOrganisme, Type[] excludedTypes = null)
         {
             if (refIdentifiantWSOrganisme == null)
                 return null;
