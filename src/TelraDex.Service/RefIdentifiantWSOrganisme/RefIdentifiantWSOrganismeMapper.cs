@@ -3,7 +3,7 @@ using System;
 
 namespace TelraDex.Service.RefIdentifiantWSOrganisme
 {
-    public static class RefIdentifiantWSOOrganismeMapper
+    public static class RefIdentifiantWSOrganismeMapper
     {
         public static RefIdentifiantWSOrganismeDto ToRefIdentifiantWSOrganismeDto(this TelraDex.Entity.RefIdentifiantWSOrganisme refIdentifiantWSOrganisme, Type[] excludedTypes = null)
         {
