@@ -397,12 +397,12 @@ WHERE NumeroOfficiel = @p2 AND PaysId = @p3 AND CheptelId <> @p0";
                             }
                             #endregion
                             #region presences à supprimer
-                            var sqlUpdatePere = @"DELETE FROM Presences WHERE AnimalId = @p0 AND CheptelId = @p1";
+                            var sqlDeletePresence = @"DELETE FROM Presences WHERE AnimalId = @p0 AND CheptelId = @p1";
                             foreach (var presence in presencesSuppr)
                             {
                                 if (presence != null)
                                 {
-                                    command.CommandText = sqlUpdatePere;
+                                    command.CommandText = sqlDeletePresence;
                                     definirParametres(command,
                                         presence.AnimalId,
                                         presence.CheptelId);
