@@ -53,10 +53,10 @@ namespace TelraDex.Service.Taureau
                 Log.LogError(ex, "Erreur SQL");
                 throw new MetierException(AppResources.ErreurSQL + " : " + ex.InnerException?.Message, ex);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 db.Entry(taureauDb).State = EntityState.Detached;
-                throw new MetierException(AppResources.ErreurSauvegarde, ex2);
+                throw new MetierException(AppResources.ErreurSauvegarde, ex);
             }
         }
 
@@ -96,10 +96,10 @@ namespace TelraDex.Service.Taureau
                 Log.LogError(ex, "Erreur SQL");
                 throw new MetierException(AppResources.ErreurSQL + " : " + ex.InnerException?.Message, ex);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 db.Entry(taureauToAddOrUpdate).State = EntityState.Detached; ;
-                throw new MetierException(AppResources.ErreurSauvegarde, ex2);
+                throw new MetierException(AppResources.ErreurSauvegarde, ex);
             }
         }
 
