@@ -68,14 +68,14 @@ namespace TelraDex.Service
                 return true;
             }
 
-            bool v = DateTime.TryParseExact(
+            bool converted = DateTime.TryParseExact(
                value,
                 format,
                 CultureInfo.InvariantCulture,
                 DateTimeStyles.AssumeLocal,
-                out DateTime res1);
-            result = res1;
-            return v;
+                out DateTime date);
+            result = date;
+            return converted;
         }
     }
 }
