@@ -22,7 +22,7 @@ namespace TelraDex.Service.Taureau
         Task<Stream> Export(DateTime? dateMaj, string login);
         Task<TaureauDto> GetTaureauByCodePaysAndNumeroAsync(string codePays, string numeroOfficiel);
         List<TaureauDto> GetTaureaux(string textHint);
-        Task<List<TaureauDto>> GetTaureauxAvecBornes(int start, int end, string cheptelId);
+        Task<List<TaureauDto>> GetTaureauxAvecBornes(int start, int number, string cheptelId);
         Task<List<TaureauDto>> GetTaureauxWithNameOrNumeroOfficiel(string critere);
         Task ImportExternalCsv(string csv);
         Task ImportForDatabaseServerInit();
