@@ -54,8 +54,7 @@ namespace TelraDex.Service.Animal
                 };
                 db.Presences.Add(presenceDb);
                 await db.SaveChangesAsync();
-                var animalSaved = AnimalServiceMapper.ToAnimalDto(animalDb, new[] { typeof(AnimalDto), typeof(CheptelDto) });
-                return animalSaved;
+                return AnimalServiceMapper.ToAnimalDto(animalDb, new[] { typeof(AnimalDto), typeof(CheptelDto) });
             }
             catch (DbUpdateException ex)
             {
