@@ -43,11 +43,9 @@ namespace TelraDex.Service.IA
                 excludedTypes.Add(typeof(CheptelDto));
             }
 
-            var query = await db.IAs.Where(o => o.CodeEtat == "EN_EnAttente" || o.CodeEtat == "EN_Renvoyer" || (getDeported && o.CodeEtat == "EN_Deporte") || (getDeported && o.CodeEtat == "EN_Envoye"))
+            return await db.IAs.Where(o => o.CodeEtat == "EN_EnAttente" || o.CodeEtat == "EN_Renvoyer" || (getDeported && o.CodeEtat == "EN_Deporte") || (getDeported && o.CodeEtat == "EN_Envoye"))
                 .If(withCheptel, q => q.Include(c => c.Cheptel).ThenInclude(p=>p.Pays)).Select(o => IAServiceMapper.ToIADto(o, excludedTypes.ToArray()))
                 .ToListAsync();
-
-            return query;
         }
 
         public async Task Validate(IADto ia)
@@ -109,20 +107,18 @@ namespace TelraDex.Service.IA
         public async Task<List<IADto>> GetIAsAsync(string cheptelId, bool lastMonth = false, bool inError = false, bool noTransfered = false)
         {
             DateTime dernierMois = DateTime.Now.AddMonths(-1);
-            var list = await db.IAs
+            return await db.IAs
                 .Include(o => o.Cheptel)
                 .Include(o => o.Erreur)
                 .Include(o => o.Etat)
                 .Include(o => o.Sexage).Where(o => o.CheptelId == cheptelId && (!lastMonth || o.DateIA >= dernierMois) && (!inError || o.CodeEtat == "EN_Erreur") && (!noTransfered || (o.CodeEtat != "EN_Envoye" && o.CodeEtat != "EN_Valide")))
                 .OrderByDescending(o => o.DateIA)
                 .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
-
-            return list;
         }
 
         public object GetIAsForListAsync(string cheptelId)
         {
-            var query = db.IAs
+            return db.IAs
                 .Where(o => o.CheptelId == cheptelId)
                 .OrderByDescending(o => o.DateIA)
                 .Select(o => new
@@ -141,19 +137,15 @@ namespace TelraDex.Service.IA
                     o.Note,
                     o.Commentaire,
                 }).ToList();
-
-            return query;
         }
 
         public async Task<List<IADto>> GetIAsVacheAsync(string codePays, string numeroOfficiel)
         {
-            var list = await db.IAs
+            return await db.IAs
                 .Include(o => o.Etat)
                 .Include(o => o.Sexage).Where(o => o.CodePaysAnimal == codePays && o.NumeroOfficielAnimal == numeroOfficiel)
                 .OrderByDescending(o => o.DateIA)
                 .Select(o => IAServiceMapper.ToIADto(o)).ToListAsync();
-
-            return list;
         }
 
         public async Task<int> NumberAIToSend()
