@@ -138,7 +138,7 @@ namespace TelraDex.Service.Media
         {
             var possibleUsers = getPossibleUsers(cheptel.Id);
 
-            var query = db.Medias
+            return db.Medias
                 .Where(m => m.CheptelId == cheptel.Id
                         && (m.DateMaj.Date >= dateDebut && m.DateMaj.Date <= dateFin))
                 .Select(m => new
@@ -151,8 +151,6 @@ namespace TelraDex.Service.Media
                     dateMedia = ParseNomFichier(m.NomFichier),
                     Suppression = m.Suppression != null ? true : false,
                 }).ToList();
-
-            return query;
         }
 
         private DateTime ParseNomFichier(string name)
