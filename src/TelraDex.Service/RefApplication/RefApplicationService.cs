@@ -82,8 +82,7 @@ namespace TelraDex.Service.RefApplication
                 throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
             }
 
-            var x = lignes.Select(o => new TelraDex.Entity.RefApplication() { Id = o.Result.Id, DateMaj = o.Result.DateMaj, Code = o.Result.Code.Trim(), Valeur = o.Result.Valeur.Trim() }).ToList();
-            return x;
+            return lignes.Select(o => new TelraDex.Entity.RefApplication() { Id = o.Result.Id, DateMaj = o.Result.DateMaj, Code = o.Result.Code.Trim(), Valeur = o.Result.Valeur.Trim() }).ToList();
         }
     }
 
