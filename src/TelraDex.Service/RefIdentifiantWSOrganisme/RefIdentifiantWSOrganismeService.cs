@@ -16,8 +16,7 @@ namespace TelraDex.Service.RefIdentifiantWSOrganisme
 
         public async Task<RefIdentifiantWSOrganismeDto> GetRefIdentifiantWithCodeAsync(string CodeOrga)
         {
-            var ref_ws_orga = (await db.RefIdentifiantWSOrganisme.FirstOrDefaultAsync(o => o.CodeOrganisme == CodeOrga)).ToRefIdentifiantWSOrganismeDto();
-            return ref_ws_orga;
+            return (await db.RefIdentifiantWSOrganisme.FirstOrDefaultAsync(o => o.CodeOrganisme == CodeOrga)).ToRefIdentifiantWSOrganismeDto();
         }
     }
 }
