@@ -146,11 +146,10 @@ namespace TelraDex.Service.Utilisateur
 
         public async Task<List<UtilisateurDto>> GetAllWhoUseEdel()
         {
-            var u = await db.Utilisateurs
+            return await db.Utilisateurs
                 .Where(o=> o.DateSuppression == null 
                     && o.isVersionLight == false
                     && !string.IsNullOrEmpty(o.LoginEdel)).Select(o => o.ToUtilisateurDto()).ToListAsync();
-            return u;
         }
 
         public async Task SaveInfosEdel(UtilisateurDto utilisateur, string loginEdel, string mdpEdel, DateTime dateMaj)
