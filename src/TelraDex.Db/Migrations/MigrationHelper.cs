@@ -13,8 +13,7 @@ namespace TelraDex.Db.Migrations
     {
         public static void Migrate(this TelraDexContext db)
         {
-            Migration_Init migrationInitDB = new Migration_Init(db);
-            migrationInitDB.Init();
+            new Migration_Init(db).Init();
 
             var versionActuelle = db.getVersion();
 
