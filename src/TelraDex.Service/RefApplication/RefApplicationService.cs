@@ -76,11 +76,7 @@ namespace TelraDex.Service.RefApplication
             var _csvReaderOptions = new CsvReaderOptions(new[] { Environment.NewLine });
             var lignes = _csvParser.ReadFromString(_csvReaderOptions, csv).ToList();
 
-            // Une ligne qui ne se lit pas arrête l'import : aucun paramètre n'est enregistré
-            if (lignes.Any(o => !o.IsValid))
-            {
-                throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
-            }
+            VerifierLignesCsv(lignes);
 
             return lignes.Select(o => new TelraDex.Entity.RefApplication() { Id = o.Result.Id, DateMaj = o.Result.DateMaj, Code = o.Result.Code.Trim(), Valeur = o.Result.Valeur.Trim() }).ToList();
         }

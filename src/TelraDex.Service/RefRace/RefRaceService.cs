@@ -215,11 +215,7 @@ namespace TelraDex.Service.RefRace
             //Converti en table
             var export = csvParser.ReadFromString(readerOptions, csv).ToList();
 
-            //Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
-            if (export.Any(o => !o.IsValid))
-            {
-                throw new Common.Exceptions.MetierException(Resources.AppResources.ErreurSauvegarde);
-            }
+            VerifierLignesCsv(export);
 
             //Les Races qu'on import
             IEnumerable<TelraDex.Entity.RefRace> races = export.Select(o => new TelraDex.Entity.RefRace()

@@ -258,11 +258,7 @@ namespace TelraDex.Service.Taureau
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
 
-            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
-            if (results.Any(o => !o.IsValid))
-            {
-                throw new MetierException(AppResources.ErreurSauvegarde);
-            }
+            VerifierLignesCsv(results);
 
             var dateDuJour = DateTime.Now;
 
@@ -343,11 +339,7 @@ namespace TelraDex.Service.Taureau
 
             var results = csvParser.ReadFromString(csvOptions, csv).ToList();
 
-            // Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
-            if (results.Any(o => !o.IsValid))
-            {
-                throw new MetierException(AppResources.ErreurSauvegarde);
-            }
+            VerifierLignesCsv(results);
 
             var taureauxAInserer = results.Select(o => new TelraDex.Entity.Taureau()
             {

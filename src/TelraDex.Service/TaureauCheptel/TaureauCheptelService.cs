@@ -113,11 +113,7 @@ namespace TelraDex.Service.TaureauCheptel
 			var readerOptions = new CsvReaderOptions(new[] { Environment.NewLine });
 			var result = csvParser.ReadFromString(readerOptions, csv).ToList();
 
-			// Une ligne qui ne se lit pas arrête l'import : rien n'est enregistré
-			if (result.Any(o => !o.IsValid))
-			{
-				throw new MetierException(AppResources.ErreurSauvegarde);
-			}
+			VerifierLignesCsv(result);
 
 			var taureauxCheptels = result
 				.Select(o=>new TelraDex.Entity.TaureauCheptel{
