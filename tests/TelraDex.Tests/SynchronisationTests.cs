@@ -187,6 +187,7 @@ namespace TelraDex.Tests
 			var liste = await TestApp.OuvrirMenu<ListeIAViewModel>(AppResources.ListeIA_Titre);
 			var vue = TestApp.Vue(liste);
 			var cheptels = vue.FindViewById<MvxSpinner>(Resource.Id.ListeIA_Cheptel);
+			await Attendre(() => Lignes(cheptels).Any(o => (o as TextView)?.Text == "35123456")); // la liste rechargée après la synchronisation
 			cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == "35123456"));
 			Appuyer(liste, Resource.Id.ListeIA_EnErreur);
 			var lignes = vue.FindViewById<ViewGroup>(Resource.Id.ListeIA_RecyclerView);
@@ -376,6 +377,7 @@ namespace TelraDex.Tests
 			// Une vache choisie, puis une IA ajoutée depuis la liste des IA : le taureau trouvé en tapant son numéro, « Enregistrer »
 			var selection = TestApp.Ecran<AnimalSelectionViewModel>();
 			var cheptels = TestApp.Vue(selection).FindViewById<MvxSpinner>(Resource.Id.AnimalSelection_Cheptel);
+			await Attendre(() => Lignes(cheptels).Any(o => (o as TextView)?.Text == "35123456")); // la liste rechargée après la synchronisation
 			cheptels.SetSelection(Lignes(cheptels).FindIndex(o => ((TextView)o).Text == "35123456"));
 			UserDialogs.Answers.Enqueue(AppResources.Selectionner);
 			TestApp.Vue(selection).FindViewById<ViewGroup>(Resource.Id.AnimalSelection_Liste).GetChildAt(0).PerformClick();
