@@ -97,6 +97,8 @@ namespace TelraDex.Tests
 			configuration.Synchronisation.Url = UrlServeur;
 			configuration.Save();
 
+			for (int i = 0; i < 100 && MvxAndroidViewPresenter.ViewFor(Ecran<LoginViewModel>()) == null; i++)
+				await Task.Delay(50); // l'écran de login, montré quand le lancement a fini
 			var vue = Vue(Ecran<LoginViewModel>());
 			vue.FindViewById<EditText>(Resource.Id.Login_Identifiant).Text = login;
 			vue.FindViewById<EditText>(Resource.Id.Login_MotDePasse).Text = motDePasse;
