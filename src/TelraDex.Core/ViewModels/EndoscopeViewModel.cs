@@ -448,20 +448,14 @@ namespace TelraDex.Core.ViewModels
 
             try
             {
-                if (Preferences.Get("isVersionLight", false))
-                {
-                    MediaDto media = new MediaDto(imageName, "fc0e3ed4-0444-4232-a410-c3fdce397de6", "FR", "9999999999");
-                    // Le média n'est gardé que si l'image est écrite
-                    if (!fileSystemService.EnregistrerImage(image, imageName))
-                        return false;
-                    await mediaService.AddAsync(media);
-                    return true;
-                }
+                MediaDto media = Preferences.Get("isVersionLight", false)
+                    ? new MediaDto(imageName, "fc0e3ed4-0444-4232-a410-c3fdce397de6", "FR", "9999999999")
+                    : new MediaDto(imageName, Cheptel.Id, Animal.Pays.Code, Animal.NumeroOfficiel);
 
-                var file = new MediaDto(imageName, Cheptel.Id, Animal.Pays.Code, Animal.NumeroOfficiel);
+                // Le média n'est gardé que si l'image est écrite
                 if (!fileSystemService.EnregistrerImage(image, imageName))
                     return false;
-                await mediaService.AddAsync(file);
+                await mediaService.AddAsync(media);
                 return true;
             }
             catch
