@@ -17,9 +17,7 @@ namespace TelraDex.Droid.Services
 
             int level = batteryStatus.GetIntExtra("level", -1);
             int scale = batteryStatus.GetIntExtra("scale", -1);
-            decimal multi = (decimal)level / scale;
-
-            return multi * 100;
+            return (decimal)level / scale * 100;
         }
     }
 }
