@@ -91,12 +91,16 @@ namespace Android.Content
 
         public Permission CheckSelfPermission(string permission) => Permission.Granted;
 
-        // With no receiver, a filter for ACTION_BATTERY_CHANGED returns the sticky battery intent.
+        // With no receiver, a filter for ACTION_BATTERY_CHANGED returns the sticky battery intent. NETWORK_STATE_CHANGED_ACTION
+        // is sticky too: a receiver for it is handed the current network state at once, as if just broadcast.
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             if (receiver == null) return filter.HasAction(Intent.ActionBatteryChanged) ? BatteryIntent() : null;
             Instrumentation.RegisterReceiver(receiver, filter);
-            return null;
+            if (!filter.HasAction(WifiManager.NetworkStateChangedAction)) return null;
+            var state = new Intent(WifiManager.NetworkStateChangedAction);
+            Instrumentation.SendBroadcast(this, state, receiver);
+            return state;
         }
 
         public void UnregisterReceiver(BroadcastReceiver receiver) => Instrumentation.UnregisterReceiver(receiver);

@@ -338,10 +338,11 @@ namespace Android.App
             }
         }
 
-        internal static void SendBroadcast(Context context, Intent intent)
+        // To every receiver whose filter has the action, or to the one given only (a sticky intent on registering).
+        internal static void SendBroadcast(Context context, Intent intent, BroadcastReceiver only = null)
         {
             List<BroadcastReceiver> targets;
-            lock (Gate) targets = _receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
+            lock (Gate) targets = _receivers.Where(r => r.Filter.HasAction(intent.Action) && (only == null || r.Receiver == only)).Select(r => r.Receiver).ToList();
             if (targets.Count == 0) return;
             Post(() =>
             {

@@ -170,6 +170,27 @@ namespace TelraDex.Tests
 		}
 
 		[Fact]
+		public async Task Android9RelanceeSurLeWifiDeLEndoscopeRetrouveLImage()
+		{
+			var ecran = await VersionLight();
+			AndroidDevice.SdkInt = 28;
+			Allumer();
+			Preferences.Set("endoscopes", $"{{\"{Ssid}\":\"{Cle}\"}}");
+			Relancer(ecran);
+			Assert.True(Attendre(() => ecran.ImageIsDisplayed));
+
+			// L'application quittée puis relancée par le lanceur, le téléphone toujours sur le Wi-Fi de l'endoscope
+			Instrumentation.MoveToBackground();
+			Instrumentation.Launch(typeof(SplashScreen));
+			Assert.True(Attendre(() => TestApp.Ecran<EndoscopeViewModel>() is { } nouvel && MvxAndroidViewPresenter.ViewFor(nouvel) != null));
+			ecran = TestApp.Ecran<EndoscopeViewModel>();
+			Assert.Equal(Ssid, AndroidDevice.CurrentSsid);
+
+			Relancer(ecran);
+			Assert.True(Attendre(() => ecran.ImageIsDisplayed));
+		}
+
+		[Fact]
 		public async Task PhotoEnregistreLImageSousLaDateEtLaVacheAvecSonMedia()
 		{
 			var ecran = await AvecVache();
